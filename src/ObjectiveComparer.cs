@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Enabled objectives sort ahead of the rest. Every other pair compares equal, so the sort decides
+/// their relative order.
+/// </summary>
+public class ObjectiveComparer : IComparer<Objective>
+{
+	public int Compare(Objective o1, Objective o2)
+	{
+		if (o1.state == ObjectiveState.Enabled)
+		{
+			return -1;
+		}
+		return 0;
+	}
+}

@@ -1,0 +1,9 @@
+public enum SteamStatType
+{
+	/// <summary>
+	/// INT is zero, the default type.
+	/// </summary>
+	INT,
+	FLOAT,
+	AVG
+}

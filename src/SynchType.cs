@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public enum SynchType
+{
+	/// <summary>
+	/// Global is zero and is the default.
+	/// </summary>
+	Global,
+	Local
+}

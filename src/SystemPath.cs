@@ -1,0 +1,8 @@
+public enum SystemPath
+{
+	/// <summary>
+	/// Forward is zero and is the default.
+	/// </summary>
+	Forward,
+	Deferred
+}

@@ -1,0 +1,10 @@
+public enum TutorialPass
+{
+	/// <summary>
+	/// Init is zero and is the default pass.
+	/// </summary>
+	Init,
+	Start,
+	Update,
+	Draw
+}

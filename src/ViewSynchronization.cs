@@ -1,0 +1,10 @@
+public enum ViewSynchronization
+{
+	/// <summary>
+	/// Off is zero, so a default view sends no updates.
+	/// </summary>
+	Off,
+	ReliableDeltaCompressed,
+	Unreliable,
+	UnreliableOnChange
+}
