@@ -1,18 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class CallForHelp
-{
-	public UnitController srcUnit;
-	public float timeStamp;
-
-	public CallForHelp (UnitController src, float time)
-	{
-		srcUnit = src;
-		timeStamp = time;
-	}
-}
-
 public class AIBehavior : MonoBehaviour {
 
 	List<CallForHelp> callsForHelp = new List<CallForHelp>();
@@ -465,9 +453,9 @@ public class AIBehavior : MonoBehaviour {
         Item hand2Item = unit.inventory.GetEquipedItem(InventorySlot.Hand2);
         WeaponController hand1WC = hand1Item == null ? null : hand1Item.weaponController;
         WeaponController hand2WC = hand2Item == null ? null : hand2Item.weaponController;
-        bool cUseItem1 = hand1WC != null && hand1WC.CanUnitUseWeapon(unit, unit.inventory) == CheckActionResult.Succeed &&
+        bool cUseItem1 = hand1WC != null && hand1WC.CanUnitUseWeapon(unit, unit.inventory) == WeaponUseValidation.CanUse &&
                             (hand1WC.HasAmmoToShoot(unit.inventory) || hand1WC.CanReload(unit.inventory, null));
-        bool cUseItem2 = hand2WC != null && hand2WC.CanUnitUseWeapon(unit, unit.inventory) == CheckActionResult.Succeed &&
+        bool cUseItem2 = hand2WC != null && hand2WC.CanUnitUseWeapon(unit, unit.inventory) == WeaponUseValidation.CanUse &&
                             (hand2WC.HasAmmoToShoot(unit.inventory) || hand2WC.CanReload(unit.inventory, null));
         if (!cUseItem1 && !cUseItem2) // both weapons cannot be used due to no ammo or restriction.
         {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Photon;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -239,11 +238,11 @@ public class AmbientSounds : MonoBehaviour
             bool tileUnderground = TerrainSurface.GetInstance().GetHeightAtLocation(tile.transform.position) + 0.5f >= tile.transform.position.y;
             // ambientSoundType is offset by one from ambientSoundSets, with NONE excluded by the
             // test before the lookup.
-            if (!wasUnderground && wasUnderground == tileUnderground && tile.ambientSoundType != AmbientSoundSetType.NONE && ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsOutside.Count > 0)
+            if (!wasUnderground && wasUnderground == tileUnderground && tile.ambientSoundType != AmbientSoundSetID.None && ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsOutside.Count > 0)
             {
                 matchFound = true;
                 randomSource.PlayOneShot(ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsOutside[Random.Range(0, ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsOutside.Count)]);
-            }else if(wasUnderground && wasUnderground == tileUnderground && tile.ambientSoundType != AmbientSoundSetType.NONE && ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsUnderground.Count > 0)
+            }else if(wasUnderground && wasUnderground == tileUnderground && tile.ambientSoundType != AmbientSoundSetID.None && ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsUnderground.Count > 0)
             {
                 matchFound = true;
                 randomSource.PlayOneShot(ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsUnderground[Random.Range(0, ambientSoundSets[(int)tile.ambientSoundType - 1].ambientSoundsUnderground.Count)]);

@@ -4,7 +4,6 @@ using UnityEngine.AI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 
 /// <summary>
 /// Door entity synced over Photon. Open/close changes go through RPCs to all clients; animation,

@@ -12,7 +12,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI.Extensions;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
-using Random = UnityEngine.Random;
 
 
 public class GameUI : AbstractUIScreen
@@ -4000,7 +3999,7 @@ public class GameUI : AbstractUIScreen
 		if (selectedUnit.activeWeaponController != null)
 		{
 			selectedUnit.SwitchAimTarget((int)mask);
-			GameManager.GetInstance().ReceiveSystemEvent(selectedUnit.photonView.viewID, (byte)ItemEffectType.ActivateBodyPart, mask.ToString());
+			GameManager.GetInstance().ReceiveSystemEvent(selectedUnit.photonView.viewID, (byte)SystemEvent.AimTargetSet, mask.ToString());
 		}
 	}
 

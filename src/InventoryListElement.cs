@@ -45,8 +45,8 @@ public class InventoryListElement : MonoBehaviour, IDynamicListElement<Item>, IB
                 {
                     // In the armory, a red tint marks an item the character being edited cannot
                     // use; white restores items that become usable when the slot is reused.
-                    ItemData.UsableBy useable = GUIManager.GetInstance().GetEditedCharacter().CanUseItem(item.itemData);
-                    if (useable != ItemData.UsableBy.eUsable)
+                    ItemUseValidation useable = GUIManager.GetInstance().GetEditedCharacter().CanUseItem(item.itemData);
+                    if (useable != ItemUseValidation.CanUse)
                     {
                         image.color = Color.red;
                     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Prototype;
 using UnityEngine.Serialization;
 using UnityStandardAssets.ImageEffects;
 

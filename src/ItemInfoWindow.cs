@@ -192,7 +192,7 @@ public class ItemInfoWindow: MonoBehaviour{
 
 				FillAndCompare( firemode1DamageAmountLabel, "itemData.weaponDefinition.fireModes[0].baseDamage", 1, item, comparedItem );
 
-				if( item.itemData.weaponDefinition.fireModes[0].specialDamageType != DamageType.Unknown ){
+				if( item.itemData.weaponDefinition.fireModes[0].specialDamageType != SpecialDamageType.none ){
 					firemode1SpecDamageTypeLabel.transform.parent.gameObject.SetActive( true );
 					FillAndCompare( firemode1SpecDamageTypeLabel, "itemData.weaponDefinition.fireModes[0].specialDamageType", 0, item );
 					FillAndCompare( firemode1SpecDamageAmountLabel, "itemData.weaponDefinition.fireModes[0].specialDamage", 1, item, comparedItem );
@@ -230,7 +230,7 @@ public class ItemInfoWindow: MonoBehaviour{
 
 				FillAndCompare( fireMode2DamageAmountLabel, "itemData.weaponDefinition.fireModes[1].baseDamage", 1, item, comparedItem );
 
-				if( item.itemData.weaponDefinition.fireModes[1].specialDamageType != DamageType.Unknown ){
+				if( item.itemData.weaponDefinition.fireModes[1].specialDamageType != SpecialDamageType.none ){
 					fireMode2SpecDamageTypeLabel.transform.parent.gameObject.SetActive( true );
 					FillAndCompare( fireMode2SpecDamageTypeLabel, "itemData.weaponDefinition.fireModes[1].specialDamageType", 0, item );
 					FillAndCompare( fireMode2SpecDamageAmountLabel, "itemData.weaponDefinition.fireModes[1].specialDamage", 1, item, comparedItem );
@@ -272,7 +272,7 @@ public class ItemInfoWindow: MonoBehaviour{
 
 			FillAndCompare( firemode1DamageAmountLabel, "itemData.trapProperties.trapAttackMode.baseDamage", 1, item, comparedItem );
 
-			if( item.itemData.trapProperties.trapAttackMode.specialDamageType != DamageType.Unknown ){
+			if( item.itemData.trapProperties.trapAttackMode.specialDamageType != SpecialDamageType.none ){
 				FillAndCompare( firemode1SpecDamageTypeLabel, "itemData.trapProperties.trapAttackMode.specialDamageType", 0, item );
 				FillAndCompare( firemode1SpecDamageAmountLabel, "itemData.trapProperties.trapAttackMode.specialDamage", 1, item, comparedItem );
 			} else {
@@ -337,7 +337,7 @@ public class ItemInfoWindow: MonoBehaviour{
 				FillAndCompare( ammoDamageTypeLabel, "itemData.ammoProps.baseDamageTypeOverride", 0, item  );					
 			}
 
-			if( item.itemData.ammoProps.specialDamageTypeOverride != DamageType.Unknown ){
+			if( item.itemData.ammoProps.specialDamageTypeOverride != SpecialDamageType.none ){
 				FillAndCompare( ammoSpecDamageTypeLabel, "itemData.ammoProps.specialDamageTypeOverride", 0, item  );					
 				FillAndCompare( ammoSpecDamageAmtLabel,  "itemData.ammoProps.specialDamageOverride", 0, item  );						
 			}

@@ -13,8 +13,6 @@ using Debug = UnityEngine.Debug;
 
 using Steamworks;
 
-using uint64 = System.UInt64;
-using uint32 = System.UInt32;
 
 [Serializable]
 public class MapCache : MonoBehaviour {

@@ -3,17 +3,6 @@ using System.Linq;
 using UnityEngine;
 
 
-/// <summary>
-/// Records where map data was loaded from, which determines how related resources are resolved.
-/// </summary>
-public enum MapDataLocation
-{
-	Resources,
-	AssetBundle,
-	FullUserPath,
-	SteamWorkshop
-}
-
 [System.Serializable]
 public class MapData
 {

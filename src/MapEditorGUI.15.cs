@@ -5,7 +5,7 @@ using UnityEngine;
 /// Map editor side panel. Draws the property editors for the selected placed item or vehicle each
 /// IMGUI pass and writes edits straight back to the instance.
 /// </summary>
-public class MapEditorGUI : AbstractGUIScreen {
+public partial class MapEditorGUI : AbstractGUIScreen {
 	private const int MENUBUTTON_WIDTH = 80;
 
 	private bool showPopupArmory;

@@ -58,7 +58,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			unitInstance.currentStance = thisStance;
 			// Changing the stance replays idle in that stance, then updates the collider to fit
 			// the new pose.
-			unitInstance.PlayAnimationRPC((int)AnimState.Idle, (int)thisStance, (int)unitInstance.GetCurrentWeaponType(), 0, 0f, 1f, true);
+			unitInstance.PlayAnimationRPC((int)AnimationSlot.Idle, (int)thisStance, (int)unitInstance.GetCurrentWeaponType(), 0, 0f, 1f, true);
 			unitInstance.UpdateCapsuleCollider();
 		}
 
@@ -293,7 +293,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			unitInstance.ShowEquipedItem(unitInstance.inventory.GetEquipedItem(InventorySlot.Hand1), true);
 			// After new gear is shown, idle is replayed with the current stance and the new weapon
 			// type so the pose matches the held item.
-			unitInstance.PlayAnimationRPC((int)AnimState.Idle, (int)unitInstance.currentStance, (int)unitInstance.GetCurrentWeaponType(), 0, 0f, 1f, true);
+			unitInstance.PlayAnimationRPC((int)AnimationSlot.Idle, (int)unitInstance.currentStance, (int)unitInstance.GetCurrentWeaponType(), 0, 0f, 1f, true);
 		}
 		GUI.enabled = true;
 
@@ -439,7 +439,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				thisUnit.currentStance = newStance;
 				// Each unit replays idle with its own weapon type, because selected units may hold
 				// different weapons.
-				thisUnit.PlayAnimationRPC((int)AnimState.Idle, (int)newStance, (int)thisUnit.GetCurrentWeaponType(), 0, 0f, 1f, true);
+				thisUnit.PlayAnimationRPC((int)AnimationSlot.Idle, (int)newStance, (int)thisUnit.GetCurrentWeaponType(), 0, 0f, 1f, true);
 				thisUnit.UpdateCapsuleCollider();
 			}
 		}

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using FoW;
 using Photon;
 using UnityEngine;
 using Quaternion = UnityEngine.Quaternion;
-using Random = UnityEngine.Random;
-using Time = UnityEngine.Time;
 using Vector3 = UnityEngine.Vector3;
 using TMPro;
 

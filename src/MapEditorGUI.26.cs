@@ -90,8 +90,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
     List<Vector3> tempPosList = new List<Vector3>();
 
-    TileNodeState[] bpStateArray;
-
     void PrepareTileStateArray()
     {
         float MIN_X = int.MaxValue;

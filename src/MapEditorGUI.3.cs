@@ -4,9 +4,7 @@ using System.Collections;
 using UnityEngine;
 using static UnitController;
 using UnityEngine.SceneManagement;
-using UnityEngine.Networking;
 
-using SimpleJSON;
 
 public partial class MapEditorGUI : AbstractGUIScreen
 {

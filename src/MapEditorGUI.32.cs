@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ExtDataChestManager = ExtendedDataChestManager;
-using portal = AssetDB.Portal;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,11 +13,8 @@ using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 
-using HighlightingSystem;
 
-using MapEditor;
 
-using PlacementMode = MapEditor.PlacementMode;
 
 
 public partial class MapEditorGUI : AbstractGUIScreen {

@@ -7,10 +7,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Valve.Newtonsoft.Json;
 using static Dialogue;
-using static Steamworks.InventoryItemId_t;
-using static Steamworks.SteamInventoryResult_t;
 
 
 public partial class MapEditorGUI : AbstractGUIScreen

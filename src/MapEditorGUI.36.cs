@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RAIN.Navigation.Graph;
 using UnityEngine;
 
 public partial class MapEditorGUI : AbstractGUIScreen

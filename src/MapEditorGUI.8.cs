@@ -3,20 +3,12 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
 
-using CoherentNoise;
-using CoherentNoise.Generation.Noise;
-using CoherentNoise.Generation.Displacement;
-using CoherentNoise.Generation.Fractal;
-using CoherentNoise.Generation.Combination;
 
 using UnityEngine;
 using UnityEngine.Rendering;
 
 using Photon;
-using Photon.MmoDemo;
 
-using RaycastSimulator;
-using BinaryStreamFacility;
 
 public partial class MapEditorGUI:AbstractGUIScreen
 {

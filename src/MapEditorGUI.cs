@@ -16,7 +16,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private const int DIALOG_WIDTH = 800;
     private const int DIALOG_HEIGHT = 800;
     private const int EDITORWINDOWWIDTH = 820;
-    private const int MENUBUTTON_WIDTH = 80;
     private const int MENUBUTTON_HEIGHT = 90;
     private const int ITEMIMAGEWIDTH = 260;
     private const int ITEMIMAGEHEIGHT = 148;
@@ -150,10 +149,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private bool continuousPlacement = true;
     private Dictionary<Vector3, TileNodeState> nodeStates = new Dictionary<Vector3, TileNodeState>();
     private Dictionary<Vector3, BPTileSet> nodeTileSets = new Dictionary<Vector3, BPTileSet>();
-    private Dictionary<Vector3, TileNodeState> tempNodeStates = new Dictionary<Vector3, TileNodeState>();
-    private Dictionary<Vector3, BPTileSet> tempNodeTileSets = new Dictionary<Vector3, BPTileSet>();
 
-    private List<Vector3> tempPosList = new List<Vector3>();
     private List<Vector3> insidePositions = new List<Vector3>();
     private float placementSpacing = 2;
 
@@ -206,8 +202,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
     private List<ItemData> filteredArmoryItems;
     private ItemType armoryTypeFilter;
-    private Rect[] seatRects;
-    private bool showPopupArmory = false;
 
     private Rect colorPickerRect;
     private Rect mineFieldItemRect;
@@ -390,7 +384,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
     // Blueprints
     public BlueprintDefinitions blueprintDefinitions;
-    private Vector3 drawBPStartPos;
     private bool drawingBP = false;
     public Color blueprintWallColor;
     public Color blueprintFloorColor;
@@ -400,11 +393,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private bool forceBPReMatch = false;
     private bool forceBPFullFloorRecalc = false;
     private OcclusionDataSet bpOcclSet;
-    private int arrayDimX;
-    private int arrayDimY;
-    private int arrayDimZ;
-    private Vector3 arrayMinPos;
-    private Vector3 arrayMaxPos;
     private List<Vector3> removalList;
     private bool showBPOverlay;
 

@@ -145,11 +145,11 @@ public class MissionManager : MonoBehaviour
 			{
 				// Head and groin counts need the target to be a UnitController; cripples count on
 				// any target.
-				if ((shot_data.limbMask & LimbMask.Head) > LimbMask.None && shot_data.target is UnitController)
+				if ((shot_data.limbMask & Limb.head) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.HeadShots, 1);
 				}
-				if ((shot_data.limbMask & LimbMask.Groin) > LimbMask.None && shot_data.target is UnitController)
+				if ((shot_data.limbMask & Limb.groin) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.GroinShots, 1);
 				}
@@ -200,11 +200,11 @@ public class MissionManager : MonoBehaviour
 						this.QueueUpdate(shooter.GetOwner(), MissionType.Weapon_kills_traps, 1);
 					}
 				}
-				if ((shot_data.limbMask & LimbMask.Head) > LimbMask.None && shot_data.target is UnitController)
+				if ((shot_data.limbMask & Limb.head) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.HeadShots, 1);
 				}
-				if ((shot_data.limbMask & LimbMask.Groin) > LimbMask.None && shot_data.target is UnitController)
+				if ((shot_data.limbMask & Limb.groin) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.GroinShots, 1);
 				}

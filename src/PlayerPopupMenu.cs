@@ -71,7 +71,7 @@ public class PlayerPopupMenu : MonoBehaviour
         
         List<TeamData> autoAndSpectatorAndTeams = new List<TeamData>();
         // The auto-assign entry is offered only outside a match.
-        if (GameManager.GetInstance() != null && GameManager.GetInstance().currentState == MatchStates.NotInMatch)
+        if (GameManager.GetInstance() != null && GameManager.GetInstance().currentState == GameState.InLobby)
         {
             autoAndSpectatorAndTeams.Add(RoomUI.autoAssignTeam);
         }

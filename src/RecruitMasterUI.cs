@@ -263,10 +263,10 @@ public class RecruitMasterUI : MonoBehaviour
                 SelectedCharStatValues[i].text = Mathf.RoundToInt(currentValue).ToString(Stats.GetFormatPattern(statIDs[i]));
             }
 
-            selectedCharWeapon1.texture = inventory.slots[(int)ItemSlotType.RightHand].GetImage() == null ? emptySlotImage : inventory.slots[(int)ItemSlotType.RightHand].GetImage();
-            selectedCharWeapon2.texture = inventory.slots[(int)ItemSlotType.LeftHand].GetImage() == null ? emptySlotImage : inventory.slots[(int)ItemSlotType.LeftHand].GetImage();
+            selectedCharWeapon1.texture = inventory.slots[(int)InventorySlot.Hand1].GetImage() == null ? emptySlotImage : inventory.slots[(int)InventorySlot.Hand1].GetImage();
+            selectedCharWeapon2.texture = inventory.slots[(int)InventorySlot.Hand2].GetImage() == null ? emptySlotImage : inventory.slots[(int)InventorySlot.Hand2].GetImage();
             // Only the armour slot is checked for null; both hand slots are assumed to exist.
-            selectedCharArmor.texture = inventory.slots[(int)ItemSlotType.Armor] == null || inventory.slots[(int)ItemSlotType.Armor].GetImage() == null ? emptySlotImage : inventory.slots[(int)ItemSlotType.Armor].GetImage();
+            selectedCharArmor.texture = inventory.slots[(int)InventorySlot.Armor] == null || inventory.slots[(int)InventorySlot.Armor].GetImage() == null ? emptySlotImage : inventory.slots[(int)InventorySlot.Armor].GetImage();
             AbstractUIScreen.UpdateDynamicList<InventoryListElement, Item>(invItemPrefab, activeInventoryList,
                 inventory.items, null);
         }

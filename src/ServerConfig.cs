@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Match rules for one game. Fields start with the initializer values, but

@@ -425,7 +425,7 @@ public partial class Tutorial : AbstractGUIScreen
 		{
 			// Only the first unit found sitting in a Driver seat is returned; this is null if none
 			// is driving.
-			if (units[i].currentVehicle != null && units[i].currentVehicle.vehicleData.seats[units[i].currentSeat].type == Vehicle.SeatType.Driver)
+			if (units[i].currentVehicle != null && units[i].currentVehicle.vehicleData.seats[units[i].currentSeat].type == SeatType.Driver)
 			{
 				return units[i];
 			}

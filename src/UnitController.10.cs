@@ -459,7 +459,7 @@ public partial class UnitController : DestructibleEntity
 				}
 				else
 				{
-					Debuggy.Log("Out of reach");
+					Debug.Log("Out of reach");
 				}
 			}
 		}

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using Photon;
-using Pathfinding;
 
 
 public partial class UnitController : DestructibleEntity

@@ -616,9 +616,9 @@ public partial class UnitController : DestructibleEntity
             if (entity.GetDialogue() != null)
             {
                 int ownerId = GetOwnerPlayerID();
-                GameManager.PlayerInfo playerInfo = GameManager.GetInstance().FindPlayerInfo(ownerId);
+                PlayerInfo playerInfo = GameManager.GetInstance().FindPlayerInfo(ownerId);
                 List<UnitController> playerUnits = playerInfo.units;
-                List<Topic> activeTopicsOberservedUnits = entity.GetDialogue().GetActiveTopics(playerUnits);
+                List<DialogueTopic> activeTopicsOberservedUnits = entity.GetDialogue().GetActiveTopics(playerUnits);
                 if (activeTopicsOberservedUnits.Count > 0)
                 {
                     if (Vector3.Distance(transform.position, body.transform.position) <= 2.0f)
@@ -910,7 +910,7 @@ public partial class UnitController : DestructibleEntity
 
         // && binds tighter than ||, so the default body is used when the item is null, or when the
         // unit cannot use it and it is not itself a default body.
-        if (newArmor == null || charInfo.CanUseItem(newArmor.itemData) != InventoryErrorType.Success && newArmor.itemData.itemType != ItemType.DefaultBody) // If the item is not equipable or not valid armor, then the unit will instead wear a default body.
+        if (newArmor == null || charInfo.CanUseItem(newArmor.itemData) != ItemUseValidation.CanUse && newArmor.itemData.itemType != ItemType.DefaultBody) // If the item is not equipable or not valid armor, then the unit will instead wear a default body.
         {
             // ID won't be 0, and the character must have a race by this point, because all units (including civs) get randomised/decided on game start
             int defaultItem = AssetDB.GetInstance().balanceData.GetRaceData(charInfo.race).defaultBodyRef;
@@ -1022,7 +1022,7 @@ public partial class UnitController : DestructibleEntity
 
         ApplyAnimationReplacements();
 
-        PlayAnimationRPC((int)AnimationStates.Idle_and_relaxed, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
+        PlayAnimationRPC((int)AnimationSlot.Idle, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
 
         if (charInfo.HasVice(PerkID.Stinky))
         {

@@ -166,7 +166,7 @@ public partial class UnitController:DestructibleEntity {
         if(currentVehicle != null) {
 
             // only issue vehicle move order if we are not running in the back of a vehicle
-            if(currentVehicle != null && currentVehicle.vehicleData.seats[currentSeat].type == VehicleSeatType.Driver && !moveSlow) {
+            if(currentVehicle != null && currentVehicle.vehicleData.seats[currentSeat].type == SeatType.Driver && !moveSlow) {
                 currentVehicle.SetTarget(target);
             }
             if(moveSlow) {
@@ -541,7 +541,7 @@ public partial class UnitController:DestructibleEntity {
         ClearTaskQueue(Action.Stop);
 
         // only the driver stops the vehicle
-        if(currentVehicle!=null && currentVehicle.vehicleData.seats[currentSeat].type == VehicleSeatType.Driver) {
+        if(currentVehicle!=null && currentVehicle.vehicleData.seats[currentSeat].type == SeatType.Driver) {
             currentVehicle.Stop();
         }
 

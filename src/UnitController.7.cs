@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using BELLATIX.Gameplay.GridSystem.Core;
 using UnityEngine;
 using UnityEngine.AI;
-using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 public partial class UnitController : DestructibleEntity
@@ -264,7 +262,7 @@ public partial class UnitController : DestructibleEntity
         public override bool Process()
         {
             //Don't require AI for aggressive dead eye
-            if (!unit.enableAI && unit.currentBehavior == UnitBehavior.Aggressive && unit.TenthSecTimer())
+            if (!unit.enableAI && unit.currentBehavior == Behavior.Aggressive && unit.TenthSecTimer())
                 FindAndAttackClosestEnemy();
 
             if (unit.enableAI && unit.AIBehavior.patrolWaitCounter > 0)
@@ -306,7 +304,7 @@ public partial class UnitController : DestructibleEntity
                 if (unit.activeWeaponController != null
                     && !unit.activeWeaponController.GetCurrentMode().forceFireOnly
                     && !unit.activeWeaponController.IsCoolingDown()
-                    && unit.activeWeaponController.CanUnitUseWeapon(unit, unit.inventory) == Error.None
+                    && unit.activeWeaponController.CanUnitUseWeapon(unit, unit.inventory) == WeaponUseValidation.CanUse
                     && (unit.activeWeaponController.HasAmmoToShoot(unit.inventory) || unit.activeWeaponController.CanReload(unit.inventory)))
                 {
                     bool tooClose, tooFar;

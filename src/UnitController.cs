@@ -6,7 +6,6 @@ using UnityEngine.UI;
 [RequireComponent(typeof(RagdollHelper))]
 [RequireComponent(typeof(MecanimControl))]
 [RequireComponent(typeof(Inventory))]
-[Serializable]
 public partial class UnitController : DestructibleEntity
 {
     internal float horizontalReach = 0.75f;
@@ -408,7 +407,7 @@ public partial class UnitController : DestructibleEntity
         SetRendererVisiblility(IsVisible());
         if (IsAlive())
         {
-            PlayAnimationRPC((int)CharacterAnimation.IdleMovement, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
+            PlayAnimationRPC((int)AnimationSlot.Idle, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
         }
     }
 
@@ -427,9 +426,9 @@ public partial class UnitController : DestructibleEntity
         sneakIndicator.SetActive(false);
         targetIndicator.SetActive(false);
         heightLevelIndicator.SetActive(false);
-        PlayAnimationRPC((int)CharacterAnimation.IdleMovement, (int)stance, (int)GetCurrentWeaponType(), 0, 0.5f, 1, false);
+        PlayAnimationRPC((int)AnimationSlot.Idle, (int)stance, (int)GetCurrentWeaponType(), 0, 0.5f, 1, false);
         // HACK: Used to force weaponcontroller mirror state
-        PlayAnimationRPC((int)CharacterAnimation.IdleMovement, (int)stance, (int)GetCurrentWeaponType(), 0, 0.5f, 1f, false);
+        PlayAnimationRPC((int)AnimationSlot.Idle, (int)stance, (int)GetCurrentWeaponType(), 0, 0.5f, 1f, false);
         // Disable sync after init
         InitSynchronization(null);
     }
@@ -761,7 +760,7 @@ public partial class UnitController : DestructibleEntity
                 sneakIndicator.SetActive(false);
                 targetIndicator.SetActive(false);
                 heightLevelIndicator.SetActive(false);
-                PlayAnimationRPC((int)CharacterAnimation.IdleMovement, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
+                PlayAnimationRPC((int)AnimationSlot.Idle, (int)currentStance, (int)GetCurrentWeaponType(), 0, 0, 1, false);
             }
         }
     }

@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
-using SSAA;
 using System.IO;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
@@ -985,13 +984,13 @@ public class Utilities : Photon.MonoBehaviour
     #region Color utilities
 
 
-    public static SpaceIM.Limb[] GetLimbsFromMask(SpaceIM.Limb limbMask)
+    public static Limb[] GetLimbsFromMask(Limb limbMask)
     {
-        List<SpaceIM.Limb> limbs = new List<SpaceIM.Limb>();
-        SpaceIM.Limb[] possibleLimbs = Utilities.GetEnumValues<SpaceIM.Limb>();
-        foreach (SpaceIM.Limb possibleLimb in possibleLimbs)
+        List<Limb> limbs = new List<Limb>();
+        Limb[] possibleLimbs = Utilities.GetEnumValues<Limb>();
+        foreach (Limb possibleLimb in possibleLimbs)
         {
-            if ((limbMask & possibleLimb) > 0 && possibleLimb != SpaceIM.Limb.none)
+            if ((limbMask & possibleLimb) > 0 && possibleLimb != Limb.none)
             {
                 limbs.Add(possibleLimb);
             }
@@ -1018,20 +1017,20 @@ public class Utilities : Photon.MonoBehaviour
         return 0;
     }
 
-    public static SpaceIM.Limb GetFirstLimbFromMask(SpaceIM.Limb limbMask)
+    public static Limb GetFirstLimbFromMask(Limb limbMask)
     {
-        SpaceIM.Limb[] possibleLimbs = Utilities.GetEnumValues<SpaceIM.Limb>();
-        foreach (SpaceIM.Limb possibleLimb in possibleLimbs)
+        Limb[] possibleLimbs = Utilities.GetEnumValues<Limb>();
+        foreach (Limb possibleLimb in possibleLimbs)
         {
-            if (possibleLimb != SpaceIM.Limb.none && (limbMask & possibleLimb) > 0)
+            if (possibleLimb != Limb.none && (limbMask & possibleLimb) > 0)
             {
                 return possibleLimb;
             }
         }
-        return SpaceIM.Limb.none;
+        return Limb.none;
     }
 
-    public static ImpactFX FindImpactFXInArray(SpaceIM.VisualDamageType damageType, SpaceIM.SurfaceType surfaceType, HitType hitType, ImpactFX[] array)
+    public static ImpactFX FindImpactFXInArray(VisualDamageType damageType, SurfaceType surfaceType, HitType hitType, ImpactFX[] array)
     {
         if (array != null)
         {
@@ -1267,7 +1266,7 @@ public class Utilities : Photon.MonoBehaviour
     }
 
 
-    public static string GetActionName(SpaceIM.ControllerInput.Action action)
+    public static string GetActionName(Action action)
     {
         string actionName = string.Empty;
         if (!actionNameDict.TryGetValue((int)action, out actionName))
@@ -1508,7 +1507,7 @@ public class Utilities : Photon.MonoBehaviour
                 UnitController targetController = (UnitController)target;
                 if (targetController.isRagdoll)
                 {
-                    return targetController.GetLimbBone(SpaceIM.Limb.torso).transform.position + (attacker.transform.position - target.transform.position).normalized * targetController.capsule.radius;
+                    return targetController.GetLimbBone(Limb.torso).transform.position + (attacker.transform.position - target.transform.position).normalized * targetController.capsule.radius;
                 }
 
                 return targetController.visibility_source[0].position + (attacker.transform.position - target.transform.position).normalized * targetController.capsule.radius;
@@ -1578,7 +1577,7 @@ public class Utilities : Photon.MonoBehaviour
 
                 if (targetController.isRagdoll)
                 {
-                    reachPos = GetReachableApproachPointNearPosition(targetController.GetLimbBone(SpaceIM.Limb.torso).position, source, source.capsule.radius + source.horizontalReach * 0.9f, null);
+                    reachPos = GetReachableApproachPointNearPosition(targetController.GetLimbBone(Limb.torso).position, source, source.capsule.radius + source.horizontalReach * 0.9f, null);
                 }
                 else
                 {

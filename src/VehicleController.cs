@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using System.Collections.Generic;
 using System;
-using Pathfinding;
 
 
 [System.Serializable]

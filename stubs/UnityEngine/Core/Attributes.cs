@@ -1,21 +1,49 @@
-// Stand-in for the Unity engine's script attributes and UnityEvent. They mark fields for the editor,
-// which does not run here; a stand-in.
+// Stand-in for the Unity engine's script attributes and UnityEvent. The attributes mark fields for the
+// editor, which does not run here (RequireComponent is honoured by AddComponent, SerializeField by
+// Instantiate's copy); UnityEvent keeps its listeners and calls them in order. A stand-in.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed partial class RequireComponent : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public abstract class PropertyAttribute : Attribute { }
-	public sealed partial class RangeAttribute : PropertyAttribute { }
-	public partial class TooltipAttribute : PropertyAttribute { }
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed partial class RequireComponent : Attribute
+	{
+		public Type m_Type0;
+		public Type m_Type1;
+		public Type m_Type2;
+		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+	}
+
+	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
+	public abstract class PropertyAttribute : Attribute { }
+
+	public sealed partial class RangeAttribute : PropertyAttribute
+	{
+		public readonly float min;
+		public readonly float max;
+		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+	}
+
+	public partial class TooltipAttribute : PropertyAttribute
+	{
+		public readonly string tooltip;
+		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+	}
 }
 
 namespace UnityEngine.Serialization
 {
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public partial class FormerlySerializedAsAttribute : Attribute { }
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public partial class FormerlySerializedAsAttribute : Attribute
+	{
+		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+		public string oldName { get; }
+	}
 }
 
 namespace UnityEngine.Events
@@ -23,7 +51,38 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public partial class UnityEvent { }
-	public partial class UnityEvent<T0> { }
-	public partial class UnityEvent<T0, T1> { }
+
+	[Serializable]
+	public abstract class UnityEventBase
+	{
+		internal readonly List<Delegate> m_listeners = new List<Delegate>();
+
+		internal void Add(Delegate d) { if (d != null) m_listeners.Add(d); }
+		internal void Remove(Delegate d) { int i = m_listeners.LastIndexOf(d); if (i >= 0) m_listeners.RemoveAt(i); }
+		public void RemoveAllListeners() { m_listeners.Clear(); }
+	}
+
+	[Serializable]
+	public partial class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) { Add(call); }
+		public void RemoveListener(UnityAction call) { Remove(call); }
+		public void Invoke() { foreach (Delegate d in m_listeners.ToArray()) ((UnityAction)d)(); }
+	}
+
+	[Serializable]
+	public partial class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+		public void Invoke(T0 arg0) { foreach (Delegate d in m_listeners.ToArray()) ((UnityAction<T0>)d)(arg0); }
+	}
+
+	[Serializable]
+	public partial class UnityEvent<T0, T1> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
+		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
+		public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in m_listeners.ToArray()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
+	}
 }

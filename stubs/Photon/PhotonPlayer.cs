@@ -1,0 +1,93 @@
+// Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo and Room; custom properties are kept in this process.
+using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+
+public class PhotonPlayer : IComparable<PhotonPlayer>
+{
+	private int actorID;
+	private string nameField;
+	public readonly bool IsLocal;
+
+	public PhotonPlayer(bool isLocal, int actorID, string name)
+	{
+		CustomProperties = new Hashtable();
+		IsLocal = isLocal;
+		this.actorID = actorID;
+		nameField = name;
+	}
+
+	public int ID { get { return actorID; } }
+
+	public string NickName
+	{
+		get { return nameField; }
+		set { if (IsLocal && value != null) nameField = value; }
+	}
+
+	public bool IsMasterClient { get { PhotonPlayer master = PhotonNetwork.masterClient; return master != null && master.ID == ID; } }
+
+	public Hashtable CustomProperties { get; private set; }
+
+	internal void ChangeID(int newID) { actorID = newID; }
+
+	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	{
+		if (propertiesToSet == null) return;
+		Hashtable changed = PhotonNetwork.MergeProperties(CustomProperties, propertiesToSet, expectedValues);
+		if (changed != null) PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", this, changed);
+	}
+
+	public static PhotonPlayer Find(int ID)
+	{
+		PhotonPlayer local = PhotonNetwork.player;
+		return local.ID == ID ? local : null;
+	}
+
+	public override bool Equals(object p)
+	{
+		PhotonPlayer pp = p as PhotonPlayer;
+		return pp != null && GetHashCode() == pp.GetHashCode();
+	}
+
+	public override int GetHashCode() { return ID; }
+
+	public int CompareTo(PhotonPlayer other) { return other == null ? 0 : GetHashCode().CompareTo(other.GetHashCode()); }
+
+	public override string ToString() { return string.Format("#{0:00} '{1}'{2}", ID, NickName, IsMasterClient ? "(master)" : string.Empty); }
+}
+
+public class RoomInfo
+{
+	protected string nameField;
+	protected bool openField = true;
+	protected bool visibleField = true;
+	protected int maxPlayersField;
+	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+
+	protected RoomInfo(string roomName)
+	{
+		nameField = roomName;
+		CustomProperties = new Hashtable();
+	}
+
+	public Hashtable CustomProperties { get; private set; }
+	public string Name { get { return nameField; } }
+	public int PlayerCount { get { return players.Count; } }
+	public int MaxPlayers { get { return maxPlayersField; } }
+}
+
+public class Room : RoomInfo
+{
+	internal Room(string roomName) : base(roomName) { }
+
+	public bool open { get { return openField; } set { openField = value; } }
+	public bool visible { get { return visibleField; } set { visibleField = value; } }
+
+	public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+	{
+		if (propertiesToSet == null) return;
+		Hashtable changed = PhotonNetwork.MergeProperties(CustomProperties, propertiesToSet, expectedValues);
+		if (changed != null) PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changed);
+	}
+}

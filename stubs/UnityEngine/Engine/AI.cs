@@ -1,0 +1,75 @@
+// Stand-in for Unity's navigation (UnityEngine.AI: NavMesh, NavMeshPath, NavMeshHit, NavMeshObstacle, OffMeshLink).
+// A stand-in, not the engine: there is no baked mesh, so every point is on it and every path is the straight
+// line from start to end.
+using System;
+
+namespace UnityEngine.AI
+{
+	public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+
+	public sealed partial class NavMeshPath
+	{
+		private Vector3[] m_corners = new Vector3[0];
+		public Vector3[] corners { get { return (Vector3[])m_corners.Clone(); } }
+		public NavMeshPathStatus status { get; private set; } = NavMeshPathStatus.PathInvalid;
+
+		internal void Set(Vector3[] points, NavMeshPathStatus s) { m_corners = points; status = s; }
+
+		public void ClearCorners() { m_corners = new Vector3[0]; }
+	}
+
+	public partial struct NavMeshHit
+	{
+		public Vector3 position { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public bool hit { get; set; }
+	}
+
+	public partial struct NavMeshTriangulation
+	{
+		public Vector3[] vertices;
+		public int[] indices;
+		public int[] areas;
+	}
+
+	public static partial class NavMesh
+	{
+		public const int AllAreas = -1;
+
+		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
+		{
+			path.Set(new[] { sourcePosition, targetPosition }, NavMeshPathStatus.PathComplete);
+			return true;
+		}
+
+		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+		{
+			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, hit = true };
+			return true;
+		}
+
+		// Nothing blocks the line: no hit, and the ray ends at the target.
+		public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
+		{
+			hit = new NavMeshHit { position = targetPosition, normal = Vector3.zero, distance = Vector3.Distance(sourcePosition, targetPosition), hit = false };
+			return false;
+		}
+
+		public static NavMeshTriangulation CalculateTriangulation()
+		{
+			return new NavMeshTriangulation { vertices = new Vector3[0], indices = new int[0], areas = new int[0] };
+		}
+	}
+
+	public sealed partial class NavMeshObstacle : Behaviour { }
+
+	public sealed partial class OffMeshLink : Behaviour
+	{
+		public bool activated { get; set; } = true;
+		public Transform startTransform { get; set; }
+		public Transform endTransform { get; set; }
+		public float costOverride { get; set; } = -1f;
+		public void UpdatePositions() { }
+	}
+}

@@ -1,0 +1,433 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIContent, GUIUtility, Event ...).
+// A stand-in, not the engine: nothing is drawn, no button is ever pressed, and fields return the value passed in.
+// The current event is always a Repaint event with no key and the mouse at zero.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+	public enum FocusType { Keyboard = 1, Passive = 2 }
+
+	public enum EventType
+	{
+		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8,
+		Used = 12,
+		[Obsolete] keyDown = 4,
+		[Obsolete] repaint = 7
+	}
+
+	public sealed partial class Event
+	{
+		private static readonly Event s_current = new Event { type = EventType.Repaint };
+		public static Event current { get { return s_current; } }
+
+		public EventType type { get; set; }
+		public KeyCode keyCode { get; set; }
+		public Vector2 mousePosition { get; set; }
+		public Vector2 delta { get; set; }
+		public int button { get; set; }
+		public int clickCount { get; set; }
+		public char character { get; set; }
+		public bool shift { get; set; }
+		public bool control { get; set; }
+		public bool alt { get; set; }
+
+		public EventType GetTypeForControl(int controlID) { return type; }
+
+		// Repaint and Layout events can't be used up, as in Unity.
+		public void Use()
+		{
+			if (type != EventType.Repaint && type != EventType.Layout) type = EventType.Used;
+		}
+	}
+
+	[Serializable]
+	public partial class RectOffset
+	{
+		public int left { get; set; }
+		public int right { get; set; }
+		public int top { get; set; }
+		public int bottom { get; set; }
+		public int horizontal { get { return left + right; } }
+		public int vertical { get { return top + bottom; } }
+
+		public RectOffset() { }
+		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
+		internal RectOffset Copy() { return new RectOffset(left, right, top, bottom); }
+	}
+
+	[Serializable]
+	public partial class GUIStyleState
+	{
+		public Texture2D background { get; set; }
+		public Color textColor { get; set; } = new Color(0f, 0f, 0f, 1f);
+		internal GUIStyleState Copy() { return new GUIStyleState { background = background, textColor = textColor }; }
+	}
+
+	[Serializable]
+	public sealed partial class GUIStyle
+	{
+		private static readonly GUIStyle s_none = new GUIStyle { name = "StyleNone" };
+		public static GUIStyle none { get { return s_none; } }
+
+		public string name { get; set; } = "";
+		public GUIStyleState normal { get; set; } = new GUIStyleState();
+		public GUIStyleState hover { get; set; } = new GUIStyleState();
+		public GUIStyleState active { get; set; } = new GUIStyleState();
+		public GUIStyleState focused { get; set; } = new GUIStyleState();
+		public GUIStyleState onNormal { get; set; } = new GUIStyleState();
+		public GUIStyleState onHover { get; set; } = new GUIStyleState();
+		public GUIStyleState onActive { get; set; } = new GUIStyleState();
+		public GUIStyleState onFocused { get; set; } = new GUIStyleState();
+		public RectOffset padding { get; set; } = new RectOffset();
+		public RectOffset margin { get; set; } = new RectOffset();
+		public RectOffset border { get; set; } = new RectOffset();
+		public RectOffset overflow { get; set; } = new RectOffset();
+		public int fontSize { get; set; }
+		public FontStyle fontStyle { get; set; }
+		public TextAnchor alignment { get; set; }
+		public bool wordWrap { get; set; }
+		public bool richText { get; set; }
+		public float fixedWidth { get; set; }
+		public float fixedHeight { get; set; }
+
+		public GUIStyle() { }
+		public GUIStyle(GUIStyle other)
+		{
+			if (other == null) return;
+			name = other.name;
+			normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy(); focused = other.focused.Copy();
+			onNormal = other.onNormal.Copy(); onHover = other.onHover.Copy(); onActive = other.onActive.Copy(); onFocused = other.onFocused.Copy();
+			padding = other.padding.Copy(); margin = other.margin.Copy(); border = other.border.Copy(); overflow = other.overflow.Copy();
+			fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText;
+			fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
+		}
+
+		// As in Unity, a style name can stand for the style of that name in the current skin.
+		public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
+
+		// No font is loaded: text is measured as if each character were half the font size wide and each line
+		// 1.2 font sizes high (font size 0 counts as 13, Unity's default).
+		private float Size { get { return fontSize > 0 ? fontSize : 13f; } }
+
+		private float LineHeight { get { return (float)Math.Ceiling(Size * 1.2f); } }
+
+		private string[] Lines(GUIContent content)
+		{
+			string text = content == null || content.text == null ? "" : content.text;
+			return text.Split('\n');
+		}
+
+		public Vector2 CalcSize(GUIContent content)
+		{
+			float w = 0f;
+			string[] lines = Lines(content);
+			foreach (string l in lines) w = Math.Max(w, (float)Math.Ceiling(l.Length * Size * 0.5f));
+			float h = lines.Length * LineHeight;
+			if (content != null && content.image != null) { w += content.image.width; h = Math.Max(h, content.image.height); }
+			return new Vector2(fixedWidth > 0f ? fixedWidth : w + padding.horizontal, fixedHeight > 0f ? fixedHeight : h + padding.vertical);
+		}
+
+		public float CalcHeight(GUIContent content, float width)
+		{
+			if (fixedHeight > 0f) return fixedHeight;
+			float inner = Math.Max(1f, width - padding.horizontal);
+			float charW = Size * 0.5f;
+			int lines = 0;
+			foreach (string l in Lines(content))
+				lines += wordWrap ? Math.Max(1, (int)Math.Ceiling(l.Length * charW / inner)) : 1;
+			return lines * LineHeight + padding.vertical;
+		}
+	}
+
+	[Serializable]
+	public partial class GUIContent
+	{
+		private static readonly GUIContent s_none = new GUIContent("");
+		public static GUIContent none { get { return s_none; } }
+
+		public string text { get; set; } = "";
+		public Texture image { get; set; }
+		public string tooltip { get; set; } = "";
+
+		public GUIContent() { }
+		public GUIContent(string text) : this(text, null, "") { }
+		public GUIContent(Texture image) : this("", image, "") { }
+		public GUIContent(string text, Texture image) : this(text, image, "") { }
+		public GUIContent(string text, string tooltip) : this(text, null, tooltip) { }
+		public GUIContent(Texture image, string tooltip) : this("", image, tooltip) { }
+		public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
+		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
+	}
+
+	public sealed partial class GUISkin : ScriptableObject
+	{
+		public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
+		public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
+		public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
+		public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
+		public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea" };
+		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
+		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
+		public GUIStyle horizontalSlider { get; set; } = new GUIStyle { name = "horizontalslider" };
+		public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle { name = "horizontalsliderthumb" };
+		public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
+		public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle { name = "horizontalscrollbar" };
+		public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
+		public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
+
+		private IEnumerable<GUIStyle> All()
+		{
+			yield return box; yield return button; yield return label; yield return textField; yield return textArea; yield return toggle;
+			yield return window; yield return horizontalSlider; yield return horizontalSliderThumb; yield return verticalScrollbar;
+			yield return horizontalScrollbar; yield return scrollView;
+			foreach (GUIStyle s in customStyles) yield return s;
+		}
+
+		// Names are compared ignoring case, as in Unity.
+		public GUIStyle FindStyle(string styleName)
+		{
+			if (styleName == null) return null;
+			foreach (GUIStyle s in All())
+				if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
+			return null;
+		}
+
+		private readonly HashSet<string> warned = new HashSet<string>();
+
+		// A missing style gives GUIStyle.none with a warning, as in Unity (here once per name).
+		public GUIStyle GetStyle(string styleName)
+		{
+			GUIStyle s = FindStyle(styleName);
+			if (s != null) return s;
+			if (warned.Add(styleName ?? "")) Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "'");
+			return GUIStyle.none;
+		}
+	}
+
+	public sealed partial class GUILayoutOption
+	{
+		internal readonly int kind;
+		internal readonly object value;
+		internal GUILayoutOption(int kind, object value) { this.kind = kind; this.value = value; }
+	}
+
+	public partial class TextEditor
+	{
+		public void SelectAll() { }
+	}
+
+	public static partial class GUIUtility
+	{
+		private static readonly Dictionary<KeyValuePair<Type, int>, object> states = new Dictionary<KeyValuePair<Type, int>, object>();
+		private static int nextControlID = 1;
+
+		public static int keyboardControl { get; set; }
+		public static int hotControl { get; set; }
+
+		public static int GetControlID(int hint, FocusType focus) { return nextControlID++; }
+
+		public static object GetStateObject(Type t, int controlID)
+		{
+			object o;
+			KeyValuePair<Type, int> key = new KeyValuePair<Type, int>(t, controlID);
+			if (!states.TryGetValue(key, out o) || o.GetType() != t)
+			{
+				o = Activator.CreateInstance(t);
+				states[key] = o;
+			}
+			return o;
+		}
+
+		public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) { return screenPoint; }
+	}
+
+	public static partial class GUILayoutUtility
+	{
+		// What Unity gives while laying out: a placeholder rectangle.
+		public static Rect GetLastRect() { return new Rect(0f, 0f, 1f, 1f); }
+	}
+
+	public partial class GUI
+	{
+		public delegate void WindowFunction(int id);
+
+		private static GUISkin s_skin;
+		private static string focusedControl = "";
+
+		public static GUISkin skin
+		{
+			get { if (s_skin == null) s_skin = ScriptableObject.CreateInstance<GUISkin>(); return s_skin; }
+			set { s_skin = value; }
+		}
+
+		public static bool enabled { get; set; } = true;
+		public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+		public static Color contentColor { get; set; } = new Color(1f, 1f, 1f, 1f);
+		public static Color backgroundColor { get; set; } = new Color(1f, 1f, 1f, 1f);
+		public static int depth { get; set; }
+
+		public static void Label(Rect position, string text) { }
+		public static void Label(Rect position, Texture image) { }
+		public static void Label(Rect position, GUIContent content) { }
+		public static void Label(Rect position, string text, GUIStyle style) { }
+		public static void Label(Rect position, Texture image, GUIStyle style) { }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+
+		public static void Box(Rect position, string text) { }
+		public static void Box(Rect position, GUIContent content) { }
+		public static void Box(Rect position, string text, GUIStyle style) { }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
+
+		public static bool Button(Rect position, string text) { return false; }
+		public static bool Button(Rect position, Texture image) { return false; }
+		public static bool Button(Rect position, GUIContent content) { return false; }
+		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+		public static bool Button(Rect position, Texture image, GUIStyle style) { return false; }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
+
+		public static bool RepeatButton(Rect position, string text) { return false; }
+		public static bool RepeatButton(Rect position, GUIContent content) { return false; }
+		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return false; }
+		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return false; }
+
+		public static bool Toggle(Rect position, bool value, string text) { return value; }
+		public static bool Toggle(Rect position, bool value, Texture image) { return value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content) { return value; }
+		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return value; }
+		public static bool Toggle(Rect position, bool value, Texture image, GUIStyle style) { return value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return value; }
+
+		public static string TextField(Rect position, string text) { return text; }
+		public static string TextField(Rect position, string text, int maxLength) { return text; }
+		public static string TextField(Rect position, string text, GUIStyle style) { return text; }
+		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return text; }
+
+		public static string PasswordField(Rect position, string password, char maskChar) { return password; }
+		public static string PasswordField(Rect position, string password, char maskChar, int maxLength) { return password; }
+		public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return password; }
+		public static string PasswordField(Rect position, string password, char maskChar, int maxLength, GUIStyle style) { return password; }
+
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount, GUIStyle style) { return selected; }
+
+		public static void DrawTexture(Rect position, Texture image) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
+
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) { return scrollPosition; }
+		public static void EndScrollView() { }
+		public static void EndScrollView(bool handleScrollWheel) { }
+
+		public static void BeginGroup(Rect position) { }
+		public static void EndGroup() { }
+
+		// As in Unity, the window's function is called to lay out its contents (nothing is drawn).
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { func(id); return clientRect; }
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func(id); return clientRect; }
+		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) { func(id); return clientRect; }
+		public static void BringWindowToFront(int windowID) { }
+
+		// Focus is held by name: the control named last in FocusControl is the focused one.
+		public static void SetNextControlName(string name) { }
+		public static void FocusControl(string name) { focusedControl = name ?? ""; }
+		public static string GetNameOfFocusedControl() { return focusedControl; }
+	}
+
+	public partial class GUILayout
+	{
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(0, width); }
+		public static GUILayoutOption Height(float height) { return new GUILayoutOption(1, height); }
+		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(2, minHeight); }
+		public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption(3, maxHeight); }
+		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(4, expand); }
+		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(5, expand); }
+
+		public static void Label(string text, params GUILayoutOption[] options) { }
+		public static void Label(Texture image, params GUILayoutOption[] options) { }
+		public static void Label(GUIContent content, params GUILayoutOption[] options) { }
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
+
+		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		public static bool Button(Texture image, params GUILayoutOption[] options) { return false; }
+		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
+
+		public static bool RepeatButton(string text, params GUILayoutOption[] options) { return false; }
+		public static bool RepeatButton(GUIContent content, params GUILayoutOption[] options) { return false; }
+		public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool RepeatButton(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool RepeatButton(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
+
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, Texture image, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return value; }
+
+		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return text; }
+
+		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static string TextArea(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return text; }
+
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, Texture[] images, int xCount, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, Texture[] images, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
+
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) { return value; }
+
+		public static void Space(float pixels) { }
+		public static void FlexibleSpace() { }
+
+		public static void BeginHorizontal(params GUILayoutOption[] options) { }
+		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginHorizontal(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void EndHorizontal() { }
+
+		public static void BeginVertical(params GUILayoutOption[] options) { }
+		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void BeginVertical(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void EndVertical() { }
+
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return scrollPosition; }
+		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options) { return scrollPosition; }
+		public static void EndScrollView() { }
+
+		public static void BeginArea(Rect screenRect) { }
+		public static void BeginArea(Rect screenRect, string text) { }
+		public static void BeginArea(Rect screenRect, GUIContent content) { }
+		public static void BeginArea(Rect screenRect, GUIStyle style) { }
+		public static void BeginArea(Rect screenRect, string text, GUIStyle style) { }
+		public static void BeginArea(Rect screenRect, GUIContent content, GUIStyle style) { }
+		public static void EndArea() { }
+	}
+}

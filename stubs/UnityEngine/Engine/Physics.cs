@@ -1,0 +1,187 @@
+// Stand-in for Unity's physics (Physics queries, colliders, Rigidbody, joints, Collision, RaycastHit). A stand-in,
+// not the engine: nothing is simulated, every query hits nothing, and the components hold their values.
+using System;
+
+namespace UnityEngine
+{
+	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+
+	[Flags]
+	public enum RigidbodyConstraints
+	{
+		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+	}
+
+	public static partial class Physics
+	{
+		public const int DefaultRaycastLayers = -5;
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			hitInfo = new RaycastHit();
+			return false;
+		}
+
+		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+
+		public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+
+		public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return new Collider[0]; }
+
+		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+
+		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+
+		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
+
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
+	}
+
+	public partial class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
+		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+
+		// The world box of the shape, from the transform's position, rotation and scale.
+		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+
+		protected Bounds BoxBounds(Vector3 center, Vector3 size)
+		{
+			Vector3 h = size * 0.5f;
+			Vector3 first = transform.TransformPoint(center - h);
+			Bounds b = new Bounds(first, Vector3.zero);
+			for (int i = 1; i < 8; i++)
+			{
+				Vector3 corner = new Vector3((i & 1) != 0 ? h.x : -h.x, (i & 2) != 0 ? h.y : -h.y, (i & 4) != 0 ? h.z : -h.z);
+				b.Encapsulate(transform.TransformPoint(center + corner));
+			}
+			return b;
+		}
+	}
+
+	public sealed partial class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+		public override Bounds bounds { get { return BoxBounds(center, size); } }
+	}
+
+	public sealed partial class SphereCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		public override Bounds bounds { get { return BoxBounds(center, Vector3.one * (radius * 2f)); } }
+	}
+
+	public sealed partial class CapsuleCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
+		public int direction { get; set; } = 1;
+
+		public override Bounds bounds
+		{
+			get
+			{
+				float d = radius * 2f, l = Math.Max(height, d);
+				Vector3 size = direction == 0 ? new Vector3(l, d, d) : direction == 2 ? new Vector3(d, d, l) : new Vector3(d, l, d);
+				return BoxBounds(center, size);
+			}
+		}
+	}
+
+	public sealed partial class MeshCollider : Collider
+	{
+		public Mesh sharedMesh { get; set; }
+		public bool convex { get; set; }
+
+		public override Bounds bounds { get { return sharedMesh != null ? BoxBounds(sharedMesh.bounds.center, sharedMesh.bounds.size) : base.bounds; } }
+	}
+
+	public sealed partial class WheelCollider : Collider
+	{
+		public float radius { get; set; } = 0.5f;
+		public float motorTorque { get; set; }
+		public float brakeTorque { get; set; }
+		public float steerAngle { get; set; }
+		public float rpm { get { return 0f; } }
+		public bool isGrounded { get { return false; } }
+
+		public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+		{
+			pos = transform.position;
+			quat = transform.rotation;
+		}
+	}
+
+	public sealed partial class TerrainCollider : Collider
+	{
+		public TerrainData terrainData { get; set; }
+	}
+
+	public sealed partial class Rigidbody : Component
+	{
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public RigidbodyConstraints constraints { get; set; }
+		public RigidbodyInterpolation interpolation { get; set; }
+		public CollisionDetectionMode collisionDetectionMode { get; set; }
+		public Vector3 centerOfMass { get; set; }
+
+		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
+		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
+		public void MovePosition(Vector3 position) { transform.position = position; }
+		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
+		public void Sleep() { }
+		public void WakeUp() { }
+	}
+
+	public partial class Joint : Component
+	{
+		public float breakForce { get; set; } = float.PositiveInfinity;
+		public float breakTorque { get; set; } = float.PositiveInfinity;
+	}
+
+	public partial class CharacterJoint : Joint { }
+
+	public partial struct ContactPoint
+	{
+		public Vector3 point { get; internal set; }
+		public Vector3 normal { get; internal set; }
+	}
+
+	public partial class Collision
+	{
+		public Vector3 relativeVelocity { get; internal set; }
+		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
+		public Collider collider { get; internal set; }
+		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
+	}
+
+	public partial struct RaycastHit
+	{
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get; internal set; }
+		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+	}
+}
