@@ -117,7 +117,7 @@ public class DroppedItemHolder : Entity
 
 				// Ammo is loaded only into weapons and only when the amount is positive. Synching
 				// pushes the new magazine to the other clients.
-				if (currentItemInstance.itemData.itemType == ItemData.ItemType.Weapon &&
+				if (currentItemInstance.itemData.itemType == ItemType.Weapon &&
 				    loadedAmmoRef != null &&
 				    loadedAmmoRef.amount > 0)
 				{

@@ -460,10 +460,10 @@ public partial class Tutorial : AbstractGUIScreen
 				// Once the door is open, the target is made to shoot the kicker, unless it is
 				// already aiming. In that case its own aim is left alone.
 				if(door.open == true &&
-				   (!target.IsActionActive(UnitController.Action.Aim) && !target.IsActionPending(UnitController.Action.Aim))
+				   (!target.IsActionActive(Action.Aim) && !target.IsActionPending(Action.Aim))
 				   )//allow the guy to act normally if hes cocked on the trigger
 				{
-					target.InterruptActiveStates(UnitController.Action.Stop);
+					target.InterruptActiveStates(Action.Stop);
 					target.ShootEntity(mainCharacter.photonView.viewID);
 				}
 				// Sneaking is not allowed on the kick pages. It is turned off over the network and
@@ -755,7 +755,7 @@ public partial class Tutorial : AbstractGUIScreen
 				{
 					overlayRect = ScaledSubRect(guiManager.gameGUI.invRect,1439,1316,238,81);
 				}
-				else if(mainCharacter.activeWeaponController.GetAmmoCount() == 0 && mainCharacter.IsActionActive(UnitController.Action.Reload)==false)
+				else if(mainCharacter.activeWeaponController.GetAmmoCount() == 0 && mainCharacter.IsActionActive(Action.Reload)==false)
 				{
 					Item ka = mainCharacter.inventory.FindItemByAssetID(ka75Holder.itemData.assetID);
 					if(mainCharacter.inventory.GetItemsSlot(ka)==InventorySlot.Hand1)
@@ -981,7 +981,7 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Update)
 			{
 				UnitController teammate = GetEntityByTagName("teammate_healing") as UnitController;
-				if(guiManager.GetInputHandler().IsInUseMode() && guiManager.GetInputHandler().GetUsedSkill()==Skill.Medicine && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode() && guiManager.GetInputHandler().GetUsedSkill()==Skill.Medicine && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker(teammate.transform.position);
 				}
@@ -1004,8 +1004,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = ScaledSubRect(guiManager.gameGUI.middleRect,1110,35,110,110);
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -1055,8 +1055,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Start)
 			{
 				Time.timeScale = 0;
-				mainCharacter.InterruptActiveStates(UnitController.Action.KnockedOut);
-				mainCharacter.ClearTaskQueue(UnitController.Action.KnockedOut);
+				mainCharacter.InterruptActiveStates(Action.KnockedOut);
+				mainCharacter.ClearTaskQueue(Action.KnockedOut);
 			}
 			if(currentPass == TutorialPass.Update)
 			{
@@ -1069,13 +1069,13 @@ public partial class Tutorial : AbstractGUIScreen
 					movedToPitCamYet = true;
 					Vector3 pos = ScriptEngine.GetInstance().FindFirstEntityWithTagName("PitCam").transform.position;
 					IsoCameraMovement.GetInstance().SetPosition(pos,true);
-					mainCharacter.InterruptActiveStates(UnitController.Action.Stop);//interrupt kick
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.InterruptActiveStates(Action.Stop);//interrupt kick
+					mainCharacter.ClearTaskQueue(Action.Stop);
 				}
 				
 				// While paused, starting to aim the kick unpauses the game and forces the hit and
 				// knockdown rolls, so the demonstration always lands.
-				if(raider.IsAlive()==false || ((mainCharacter.IsActionPending(UnitController.Action.Aim) || mainCharacter.IsActionActive(UnitController.Action.Aim)) &&
+				if(raider.IsAlive()==false || ((mainCharacter.IsActionPending(Action.Aim) || mainCharacter.IsActionActive(Action.Aim)) &&
 				   mainCharacter.activeHand == InventorySlot.Special &&
 				   Time.timeScale==0))
 				{
@@ -1249,8 +1249,8 @@ public partial class Tutorial : AbstractGUIScreen
 				SetUnitThatShudBeSelected(mainCharacter);
 				closedInvYet = false;
 				guiManager.gameGUI.CloseAllWindows();
-				mainCharacter.InterruptActiveStates(UnitController.Action.Stop);
-				mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+				mainCharacter.InterruptActiveStates(Action.Stop);
+				mainCharacter.ClearTaskQueue(Action.Stop);
 			}
 			if(currentPass == TutorialPass.Update)
 			{
@@ -1264,8 +1264,8 @@ public partial class Tutorial : AbstractGUIScreen
 				}
 				// While a drop is in progress, the inventory is closed and input is frozen, so the
 				// drop can finish without interference.
-				if(mainCharacter.IsActionActive(UnitController.Action.Drop_Item) ||
-				   mainCharacter.IsActionPending(UnitController.Action.Drop_Item))
+				if(mainCharacter.IsActionActive(Action.Drop_Item) ||
+				   mainCharacter.IsActionPending(Action.Drop_Item))
 				{
 					closedInvYet = true;
 					guiManager.gameGUI.CloseInventory();
@@ -1279,8 +1279,8 @@ public partial class Tutorial : AbstractGUIScreen
 					   mainCharacter.inventory.GetEquipedItem(InventorySlot.Hand1).itemData.assetID.Equals(flamethrowerHolder.itemData.assetID) ||
 					   mainCharacter.inventory.GetEquipedItem(InventorySlot.Hand2).itemData.assetID.Equals(flamethrowerHolder.itemData.assetID))
 					{
-						if(closedInvYet == true && mainCharacter.IsActionActive(UnitController.Action.Drop_Item)==false &&
-						   mainCharacter.IsActionPending(UnitController.Action.Drop_Item)==false)
+						if(closedInvYet == true && mainCharacter.IsActionActive(Action.Drop_Item)==false &&
+						   mainCharacter.IsActionPending(Action.Drop_Item)==false)
 						{
 							closedInvYet = false;
 							InputHandler.ignoreInput = false;
@@ -1383,8 +1383,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Update)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==true &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false &&
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false &&
 				   (GetEntityByTagName("objDoor4") as DoorEntity).locked==true)
 				{
 					Vector3 pos = ScriptEngine.GetInstance().FindFirstEntityWithTagName("objDoor4").transform.position;
@@ -1403,8 +1403,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.LockpickSkillSlot.transform as RectTransform));
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -1702,20 +1702,20 @@ public partial class Tutorial : AbstractGUIScreen
 				// The unit patrols between its original position and the end position. When it
 				// goes idle for 2 seconds, both legs are requeued. Reaching either end within 1
 				// unit queues the opposite end.
-				if(mainCharacter.IsActionActive(UnitController.Action.Idle) && Utilities.EveryUnscaledXSeconds("TutorialIdleCount", 2))
+				if(mainCharacter.IsActionActive(Action.Idle) && Utilities.EveryUnscaledXSeconds("TutorialIdleCount", 2))
 				{
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(pos,false));//goto the next pos
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(mainCharacter.originalPosition,false));//goto the next pos
 				}
 				if(Vector3.Distance(mainCharacter.transform.position, mainCharacter.originalPosition) < 1)
 				{//fast fwd anim
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(pos,false));//goto the next pos
 				}
 				if(Vector3.Distance(mainCharacter.transform.position, pos) < 1)
 				{//fast fwd anim
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(mainCharacter.originalPosition,false));//goto the next pos
 				}
 			}
@@ -1755,20 +1755,20 @@ public partial class Tutorial : AbstractGUIScreen
 				}
 				//player loop
 				Vector3 pos = ScriptEngine.GetInstance().FindFirstEntityWithTagName("stopKillEndPos").transform.position;
-				if(mainCharacter.IsActionActive(UnitController.Action.Idle) && Utilities.EveryUnscaledXSeconds("TutorialIdleCount", 2))
+				if(mainCharacter.IsActionActive(Action.Idle) && Utilities.EveryUnscaledXSeconds("TutorialIdleCount", 2))
 				{
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(pos,false));//goto the next pos
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(mainCharacter.originalPosition,false));//goto the next pos
 				}
 				if(Vector3.Distance(mainCharacter.transform.position, mainCharacter.originalPosition) < 1)
 				{//fast fwd anim
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(pos,false));//goto the next pos
 				}
 				if(Vector3.Distance(mainCharacter.transform.position, pos) < 1)
 				{//fast fwd anim
-					mainCharacter.ClearTaskQueue(UnitController.Action.Stop);
+					mainCharacter.ClearTaskQueue(Action.Stop);
 					mainCharacter.taskQueue.Add(UnitController.MoveAction.CreateTask(mainCharacter.originalPosition,false));//goto the next pos
 				}
 			}
@@ -1872,7 +1872,7 @@ public partial class Tutorial : AbstractGUIScreen
 				// player and step back. Every cycle adds 1 to forceFireCounter, and 5 cycles
 				// advance the page.
 				if(Vector3.Distance(pos_in, target.transform.position)<1 &&
-				   target.IsActionActive(UnitController.Action.Idle))
+				   target.IsActionActive(Action.Idle))
 				{
 					target.taskQueue.Add(UnitController.MoveAction.CreateTask(pos_out,false));//goto to pos_out
 					target.taskQueue.Add(UnitController.AimAction.CreateTask(mainCharacter));//aim at player
@@ -1900,7 +1900,7 @@ public partial class Tutorial : AbstractGUIScreen
 				Vector3 pos_in = ScriptEngine.GetInstance().FindFirstEntityWithTagName("target_raider_pos_in").transform.position;
 				Vector3 pos_out = ScriptEngine.GetInstance().FindFirstEntityWithTagName("target_raider_pos_out").transform.position;
 				if(Vector3.Distance(pos_in, target.transform.position)<1 &&
-				   target.IsActionActive(UnitController.Action.Idle))
+				   target.IsActionActive(Action.Idle))
 				{
 					// Sneaking removes the raider's view cone from the display during the kill
 					// phase.
@@ -2011,8 +2011,8 @@ public partial class Tutorial : AbstractGUIScreen
 				// Behavior is forced back to Passive every Update, so the unit does not pick a
 				// target by itself.
 				mainCharacter.currentBehavior = Behavior.Passive;
-				if(mainCharacter.IsActionPending(UnitController.Action.Aim) ||
-				   mainCharacter.IsActionActive(UnitController.Action.Aim))
+				if(mainCharacter.IsActionPending(Action.Aim) ||
+				   mainCharacter.IsActionActive(Action.Aim))
 				{
 					// Time resumes only once the player is aiming at the named target. Any other
 					// choice leaves the game paused.
@@ -2072,8 +2072,8 @@ public partial class Tutorial : AbstractGUIScreen
 				UnitController rifle = GetEntityByTagName("sux_rifle_prio") as UnitController;
 				UnitController melee = GetEntityByTagName("melee_prio") as UnitController;
 				mainCharacter.currentBehavior = Behavior.Passive;
-				if(mainCharacter.IsActionPending(UnitController.Action.Aim) ||
-				   mainCharacter.IsActionActive(UnitController.Action.Aim))
+				if(mainCharacter.IsActionPending(Action.Aim) ||
+				   mainCharacter.IsActionActive(Action.Aim))
 				{
 					if(mainCharacter.targetEntity == rifle.photonView.viewID)
 					{
@@ -2201,7 +2201,7 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Update)
 			{
 				VehicleEntity veh = GetEntityByTagName("car") as VehicleEntity;
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker(veh.transform.position,3f);
 				}
@@ -2221,8 +2221,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				VehicleEntity veh = GetEntityByTagName("car") as VehicleEntity;
-				if(guiManager.gameGUI.showSkillItemPicker==false && guiManager.GetInputHandler().IsInUseMode()==false && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false &&
+				if(guiManager.gameGUI.showSkillItemPicker==false && guiManager.GetInputHandler().IsInUseMode()==false && mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false &&
 				   veh.GetCurrentHP()<veh.GetMaxHP())
 				{
 					overlayRect = Convert((guiManager.gameGUI.RepairSkillSlot.transform as RectTransform));
@@ -2488,7 +2488,7 @@ public partial class Tutorial : AbstractGUIScreen
 				{
 					overlayRect = ScaledSubRect(guiManager.gameGUI.invRect,1439,1316,238,81);
 				}
-				else if(target.IsActionActive(UnitController.Action.Reload)==false && target.IsActionPending(UnitController.Action.Reload)==false)
+				else if(target.IsActionActive(Action.Reload)==false && target.IsActionPending(Action.Reload)==false)
 				{
 					overlayRect = ScaledSubRect(guiManager.gameGUI.middleRect,405,47,640,194);
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -2616,7 +2616,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					// The marker follows plantMineCounter through the tags mines_plantpos_1
 					// onward. The page advances at 6, so five positions are used, starting from
@@ -2646,8 +2646,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.TrapsSkillSlot.transform as RectTransform));
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -2795,7 +2795,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker((GetEntityByTagName("C4_plantpos_"+plantMineCounter)as Entity).transform.position,0.3f);
 				}
@@ -2830,8 +2830,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.TrapsSkillSlot.transform as RectTransform));
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -3099,7 +3099,7 @@ public partial class Tutorial : AbstractGUIScreen
 				}
 				// If the unit gets stuck on the trap, the mine is set off at once and the page
 				// fails.
-				if(mainCharacter.IsActionActive(UnitController.Action.StuckOnTrap))
+				if(mainCharacter.IsActionActive(Action.StuckOnTrap))
 				{
 					mine.TrapExplosion();
 					StartCoroutine("ChapterFailed");//dont remove the condition!! its the fall back objective
@@ -3109,8 +3109,8 @@ public partial class Tutorial : AbstractGUIScreen
 			{
 				if(ScriptEngine.GetInstance().FindFirstEntityWithTagName("mine") != null &&
 				   guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					Vector3 pos_out = GetEntityByTagName("mine").transform.position;
 					Vector3 pos = Camera.main.WorldToScreenPoint(pos_out);
@@ -3137,7 +3137,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Traps && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker(GetEntityByTagName("replantPos").transform.position,0.3f);
 				}
@@ -3163,8 +3163,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false &&
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false &&
 				   mainCharacter.inventory.GetAmountOfItem(mineHolder.itemData.assetID)>0)
 				{
 					overlayRect = Convert((guiManager.gameGUI.TrapsSkillSlot.transform as RectTransform));
@@ -3209,7 +3209,7 @@ public partial class Tutorial : AbstractGUIScreen
 						guiManager.ShowMessage(Texts.GetText("Tutorial.disarm_trap_axe.PopUpText"));
 					}
 				}
-				if(mainCharacter.IsActionActive(UnitController.Action.StuckOnTrap))
+				if(mainCharacter.IsActionActive(Action.StuckOnTrap))
 				{
 					mine.TrapExplosion();
 					StartCoroutine("ChapterFailed");//dont remove the condition!! its the fall back objective
@@ -3267,7 +3267,7 @@ public partial class Tutorial : AbstractGUIScreen
 						guiManager.ShowMessage(Texts.GetText("Tutorial.disarm_trap_axe.PopUpText"));
 					}
 				}
-				if(mainCharacter.IsActionActive(UnitController.Action.StuckOnTrap))
+				if(mainCharacter.IsActionActive(Action.StuckOnTrap))
 				{
 					mine.TrapExplosion();
 					StartCoroutine("ChapterFailed");//dont remove the condition!! its the fall back objective
@@ -3459,7 +3459,7 @@ public partial class Tutorial : AbstractGUIScreen
 				// counts when the unit goes idle, or after the 3-second timer.
 				if(Mathf.Abs(ScriptEngine.GetInstance().FindFirstEntityWithTagName("basementPos").transform.position.y - mainCharacter.transform.position.y)<1)
 				{
-					if(mainCharacter.IsActionActive(UnitController.Action.Idle)==true || Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition",3))
+					if(mainCharacter.IsActionActive(Action.Idle)==true || Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition",3))
 					{
 						HideObjectiveMarker();
 						SetNextPage();
@@ -3482,7 +3482,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Draw)
 			{
-				if(mainCharacter.IsMoving() || mainCharacter.IsActionPending(UnitController.Action.Move))
+				if(mainCharacter.IsMoving() || mainCharacter.IsActionPending(Action.Move))
 				{
 					drawBox = false;
 				}
@@ -3496,7 +3496,7 @@ public partial class Tutorial : AbstractGUIScreen
 			{
 				if(Mathf.Abs(ScriptEngine.GetInstance().FindFirstEntityWithTagName("groundFloorPos").transform.position.y - mainCharacter.transform.position.y)<1)
 				{
-					if(mainCharacter.IsActionActive(UnitController.Action.Idle)==true || Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition",3))
+					if(mainCharacter.IsActionActive(Action.Idle)==true || Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition",3))
 					{
 						HideObjectiveMarker();
 						StartCoroutine("ChapterCompleted");
@@ -3517,7 +3517,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Draw)
 			{
-				if(mainCharacter.IsMoving() || mainCharacter.IsActionPending(UnitController.Action.Move))
+				if(mainCharacter.IsMoving() || mainCharacter.IsActionPending(Action.Move))
 				{
 					drawBox = false;
 				}
@@ -3636,7 +3636,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker(GetEntityByTagName("hurt_turret").transform.position);
 				}
@@ -3662,8 +3662,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.RepairSkillSlot.transform as RectTransform));
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -3684,7 +3684,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false)
+				if(guiManager.GetInputHandler().IsInUseMode()==true && guiManager.GetInputHandler().GetUsedSkill()==Skill.Repair && mainCharacter.IsActionActive(Action.Use_Skill)==false)
 				{
 					SetObjectiveMarker(GetEntityByTagName("hurt_barricade").transform.position);
 				}
@@ -3710,8 +3710,8 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInUseMode()==false &&
-				   mainCharacter.IsActionActive(UnitController.Action.Use_Skill)==false &&
-				   mainCharacter.IsActionPending(UnitController.Action.Use_Skill)==false)
+				   mainCharacter.IsActionActive(Action.Use_Skill)==false &&
+				   mainCharacter.IsActionPending(Action.Use_Skill)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.RepairSkillSlot.transform as RectTransform));
 					highlightText = Texts.GetText("UI.Generic.LClick");
@@ -3757,7 +3757,7 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInBuildMode()==false&&
-				   mainCharacter.IsActionActive(UnitController.Action.BuildItem)==false)
+				   mainCharacter.IsActionActive(Action.BuildItem)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.deployBarricadeWidgetPanel));
 				}
@@ -3798,13 +3798,13 @@ public partial class Tutorial : AbstractGUIScreen
 					// The page advances once the barricade is fully built or the build action
 					// stops. If no build exists and build mode is off, it goes back through the
 					// pickup page via SetNextPage.
-					if(barricadeUnderConstruction.GetCurrentHP()==barricadeUnderConstruction.GetMaxHP() || mainCharacter.IsActionActive(UnitController.Action.BuildItem)==false)
+					if(barricadeUnderConstruction.GetCurrentHP()==barricadeUnderConstruction.GetMaxHP() || mainCharacter.IsActionActive(Action.BuildItem)==false)
 					{
 						HideObjectiveMarker();
 						SetNextPage();
 					}
 				}
-				if(barricadeUnderConstruction == null && !guiManager.GetInputHandler().IsInBuildMode() && !mainCharacter.IsActionPending(UnitController.Action.BuildItem)
+				if(barricadeUnderConstruction == null && !guiManager.GetInputHandler().IsInBuildMode() && !mainCharacter.IsActionPending(Action.BuildItem)
 				   && Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition", 1))
 				{
 					// Setting the pickup page and then calling SetNextPage lands on
@@ -3815,7 +3815,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Draw)
 			{
-				if(mainCharacter.IsActionActive(UnitController.Action.BuildItem)==true || mainCharacter.IsActionPending(UnitController.Action.BuildItem)==true)
+				if(mainCharacter.IsActionActive(Action.BuildItem)==true || mainCharacter.IsActionPending(Action.BuildItem)==true)
 				{
 					drawBox = false;
 				}
@@ -3856,7 +3856,7 @@ public partial class Tutorial : AbstractGUIScreen
 			if(currentPass == TutorialPass.Draw)
 			{
 				if(guiManager.GetInputHandler().IsInBuildMode()==false&&
-				   mainCharacter.IsActionActive(UnitController.Action.BuildItem)==false)
+				   mainCharacter.IsActionActive(Action.BuildItem)==false)
 				{
 					overlayRect = Convert((guiManager.gameGUI.deployTurretWidgetPanel));
 				}
@@ -3893,13 +3893,13 @@ public partial class Tutorial : AbstractGUIScreen
 				}
 				if(turretUnderConstruction != null)
 				{
-					if(turretUnderConstruction.GetCurrentHP()==turretUnderConstruction.GetMaxHP() || mainCharacter.IsActionActive(UnitController.Action.BuildItem)==false)
+					if(turretUnderConstruction.GetCurrentHP()==turretUnderConstruction.GetMaxHP() || mainCharacter.IsActionActive(Action.BuildItem)==false)
 					{
 						HideObjectiveMarker();
 						StartCoroutine("ChapterCompleted");
 					}
 				}
-				if(turretUnderConstruction == null && !guiManager.GetInputHandler().IsInBuildMode() && !mainCharacter.IsActionPending(UnitController.Action.BuildItem)
+				if(turretUnderConstruction == null && !guiManager.GetInputHandler().IsInBuildMode() && !mainCharacter.IsActionPending(Action.BuildItem)
 				   && Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition", 1))
 				{
 					currentpageId = TutorialPageID.build_turret_pickup;//scapegoat
@@ -3908,7 +3908,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Draw)
 			{
-				if(mainCharacter.IsActionActive(UnitController.Action.BuildItem)==true || mainCharacter.IsActionPending(UnitController.Action.BuildItem)==true)
+				if(mainCharacter.IsActionActive(Action.BuildItem)==true || mainCharacter.IsActionPending(Action.BuildItem)==true)
 				{
 					drawBox = false;
 				}

@@ -362,7 +362,7 @@ public partial class UnitController : DestructibleEntity
 
         if (currentVehicle != null && !currentVehicle.Equals(targetEntity) && !Equals(targetEntity))
         {
-            if (targetEntity == null || targetEntity.entityType != Entity.EntityType.unit || !currentVehicle.Equals(((UnitController)targetEntity).currentVehicle))
+            if (targetEntity == null || targetEntity.entityType != EntityType.Unit || !currentVehicle.Equals(((UnitController)targetEntity).currentVehicle))
             {
                 GameManager.GetInstance().SendSystemEvent(photonView.viewID, SystemEvent.CannotDoThatFromVehicle, string.Empty);
                 return;
@@ -535,7 +535,7 @@ public partial class UnitController : DestructibleEntity
             {
                 if (currentVehicle != null && !currentVehicle.Equals(target) && !Equals(target))
                 {
-                    if (target == null || target.entityType != Entity.EntityType.unit || !currentVehicle.Equals(((UnitController)target).currentVehicle))
+                    if (target == null || target.entityType != EntityType.Unit || !currentVehicle.Equals(((UnitController)target).currentVehicle))
                     {
                         GameManager.GetInstance().SendSystemEvent(photonView.viewID, SystemEvent.CannotDoThatFromVehicle, string.Empty);
                         return;
@@ -577,7 +577,7 @@ public partial class UnitController : DestructibleEntity
                 {
                     if (currentVehicle != null && !currentVehicle.Equals(target) && !Equals(target))
                     {
-                        if (target == null || target.entityType != Entity.EntityType.unit || !currentVehicle.Equals(((UnitController)target).currentVehicle))
+                        if (target == null || target.entityType != EntityType.Unit || !currentVehicle.Equals(((UnitController)target).currentVehicle))
                         {
                             GameManager.GetInstance().SendSystemEvent(photonView.viewID, SystemEvent.CannotDoThatFromVehicle, string.Empty);
                             return;

@@ -14,8 +14,6 @@ namespace UnityEngine
 	public sealed partial class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
 
@@ -24,15 +22,12 @@ namespace UnityEngine
 
 	public sealed partial class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+		public RangeAttribute(float min, float max) { }
 	}
 
 	public partial class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 }
 
@@ -41,8 +36,7 @@ namespace UnityEngine.Serialization
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public partial class FormerlySerializedAsAttribute : Attribute
 	{
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-		public string oldName { get; }
+		public FormerlySerializedAsAttribute(string oldName) { }
 	}
 }
 

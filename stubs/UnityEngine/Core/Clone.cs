@@ -14,7 +14,7 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
 		private const int MaxDepth = 10;
 
-		public static Object Copy(Object original, Transform parent, bool worldSpace, Pose? pose)
+		public static Object Copy(Object original, Transform parent, bool worldSpace, SpawnPose? pose)
 		{
 			if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject;
@@ -151,10 +151,11 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
-			if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t == typeof(object)) return false;
-			if (t.IsGenericType && !t.IsValueType && !t.IsDefined(typeof(SerializableAttribute), false)) return false;
+			if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || IsSystemType(t)) return false;
 			return t.IsDefined(typeof(SerializableAttribute), false);
 		}
+
+		private static bool IsSystemType(Type t) { return t.Namespace != null && (t.Namespace == "System" || t.Namespace.StartsWith("System.")); }
 
 		private static void CopyFields(object src, object dst, Type type, Dictionary<object, object> map, int depth)
 		{
@@ -201,7 +202,7 @@ namespace UnityEngine
 				CopyStructFields(v, box, t, engine, map, depth + 1);
 				return box;
 			}
-			if (!t.IsDefined(typeof(SerializableAttribute), false) || t.Assembly == typeof(object).Assembly) return engine ? v : null;
+			if (!t.IsDefined(typeof(SerializableAttribute), false) || IsSystemType(t)) return engine ? v : null;
 			object copy = NewInstance(t);
 			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 			{

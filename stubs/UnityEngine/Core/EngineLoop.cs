@@ -15,7 +15,7 @@ namespace UnityEngine
 		private static readonly List<Behaviour> s_behaviours = new List<Behaviour>();
 		private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		private static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
-		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+		private static readonly Dictionary<(Type, string, bool), MethodInfo> s_methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		private static int s_holdWake;
 		private static readonly List<GameObject> s_heldWake = new List<GameObject>();
 		private static int s_phase;
@@ -110,8 +110,7 @@ namespace UnityEngine
 				return null;
 			}
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type req in new Type[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && !req.IsAbstract && (object)go.GetComponent(req) == null) AddComponent(go, req);
+				if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && (object)go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
 			Component c = CreateComponent(go, type);
 			MonoBehaviour mb = c as MonoBehaviour;
 			if ((object)mb != null && go.activeInHierarchy) Wake(go, mb);
@@ -232,7 +231,7 @@ namespace UnityEngine
 
 		private static MethodInfo FindMethod(Type type, string name, bool withArg)
 		{
-			string key = type.AssemblyQualifiedName + "|" + name + "|" + withArg;
+			(Type, string, bool) key = (type, name, withArg);
 			MethodInfo found;
 			if (s_methods.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)

@@ -54,8 +54,8 @@ namespace UnityEngine
 		public static Object Instantiate(Object original) { return ObjectCopier.Copy(original, null, false, null); }
 		public static Object Instantiate(Object original, Transform parent) { return ObjectCopier.Copy(original, parent, false, null); }
 		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return ObjectCopier.Copy(original, parent, instantiateInWorldSpace, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return ObjectCopier.Copy(original, null, true, new Pose(position, rotation)); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return ObjectCopier.Copy(original, parent, true, new Pose(position, rotation)); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return ObjectCopier.Copy(original, null, true, new SpawnPose(position, rotation)); }
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return ObjectCopier.Copy(original, parent, true, new SpawnPose(position, rotation)); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Instantiate((Object)original, parent, worldPositionStays); }
@@ -109,11 +109,11 @@ namespace UnityEngine
 		}
 	}
 
-	internal struct Pose
+	internal struct SpawnPose
 	{
 		public Vector3 position;
 		public Quaternion rotation;
-		public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+		public SpawnPose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
@@ -326,11 +326,9 @@ namespace UnityEngine
 	{
 		internal bool m_awake;
 
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-		public static ScriptableObject CreateInstance(Type type)
+		public static T CreateInstance<T>() where T : ScriptableObject
 		{
-			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			T so = (T)Activator.CreateInstance(typeof(T), true);
 			EngineLoop.WakeScriptableObject(so);
 			return so;
 		}

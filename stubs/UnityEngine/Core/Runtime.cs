@@ -48,16 +48,16 @@ namespace UnityEngine
 
 	public class WaitForSecondsRealtime : CustomYieldInstruction
 	{
+		private readonly float m_waitTime;
 		private float m_until = -1f;
-		public float waitTime { get; set; }
 
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
+		public WaitForSecondsRealtime(float time) { m_waitTime = time; }
 
 		public override bool keepWaiting
 		{
 			get
 			{
-				if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
+				if (m_until < 0f) m_until = Time.realtimeSinceStartup + m_waitTime;
 				if (Time.realtimeSinceStartup < m_until) return true;
 				m_until = -1f;
 				return false;
@@ -92,7 +92,7 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
 		public static float timeSinceLevelLoad { get { return time - s_levelLoadTime; } }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		internal static float fixedDeltaTime = 0.02f;
 
 		private static float s_timeScale = 1f;
 		public static float timeScale

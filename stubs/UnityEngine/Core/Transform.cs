@@ -74,7 +74,7 @@ namespace UnityEngine
 
 		public int GetSiblingIndex() { return (object)m_parent == null ? EngineLoop.RootIndex(this) : m_parent.m_children.IndexOf(this); }
 
-		public void SetSiblingIndex(int index)
+		private void SetSiblingIndex(int index)
 		{
 			if ((object)m_parent == null) return;
 			List<Transform> list = m_parent.m_children;
@@ -109,7 +109,7 @@ namespace UnityEngine
 			get { return (object)m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
 		}
 
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
@@ -148,20 +148,13 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 local = m_localRotation * Vector3.Scale(m_localScale, v);
-			return (object)m_parent == null ? local : m_parent.TransformVector(local);
-		}
+		public void LookAt(Transform target) { if ((object)target != null) LookAt(target.position); }
 
-		public void LookAt(Transform target) { if ((object)target != null) LookAt(target.position, Vector3.up); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+		public void LookAt(Vector3 worldPosition)
 		{
 			Vector3 d = worldPosition - position;
 			if (d.sqrMagnitude < 1e-12f) return;
-			rotation = Quaternion.LookRotation(d, worldUp);
+			rotation = Quaternion.LookRotation(d, Vector3.up);
 		}
 
 		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
