@@ -347,7 +347,7 @@ public class AIBehavior : MonoBehaviour {
 						}
 					}
 
-					if (unit.currentBehavior == Behavior.Offensive)
+					if (unit.currentBehavior == Behavior.Aggressive)
 					{
 		                // Offensive units always shoot. They also close in whenever the weapon is
 		                // melee, the target is unseen, or the target is out of range.
@@ -1829,7 +1829,7 @@ public class AIBehavior : MonoBehaviour {
 			if ((detectInfo.canSee && Utilities.GetWeightedDistance(unit.visibility_source[0].transform.position,friend.visibility_source[0].transform.position) < 7.5f) ||
 			    (detectInfo.canHear && Utilities.GetWeightedDistance(unit.visibility_source[0].transform.position,friend.visibility_source[0].transform.position) < 3.5f))
 			{
-				if (friend.currentBehavior == Behavior.Offensive && shooter != null && shooter is UnitController)
+				if (friend.currentBehavior == Behavior.Aggressive && shooter != null && shooter is UnitController)
 				{
 					Vector3 reachPos = Utilities.GetReachPosition(shooter, friend);
 

@@ -36,6 +36,9 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
 	
 	//SIZES
 	protected static int chatTextSize = 40;
+	public const int kSmallFont = 35;
+	public const int kMediumFont = 40;
+	public const int kLargeFont = 60;
 
 	public static Color brightGreen = Utilities.HexToColor("d1ff9b");
 	public static Color regularGreen = Utilities.HexToColor("a1b58a");
@@ -142,7 +145,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
 		workingSkin.label.fontSize = oldFontSize;
 	}
 
-	public GUIStyle GetScaledTextStyle(string styleName, int sourcePixelHeight)
+	public GUIStyle GetScaledTextStyle(string styleName, int sourcePixelHeight = kMediumFont)
 	{
 		// This overload rounds the scaled height, while the other overloads truncate it, so the
 		// same input can pick a size one step apart.
@@ -625,7 +628,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
 		return false;
 	}
     
-    protected SortState SortButton(Rect bounds, SortState state, Action clearSortingButtons)
+    protected SortState SortButton(Rect bounds, SortState state, System.Action clearSortingButtons)
 	{
 		GUIStyle style = workingSkin.FindStyle("SortingButton");
 		// The control id is hinted by the rect's hash, so each distinct rect keeps a stable id
@@ -658,7 +661,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
 		return state;
 	}
     
-    protected SortState RollSortState(SortState state, Action clearSortingButtons)
+    protected SortState RollSortState(SortState state, System.Action clearSortingButtons)
     {
         // The other buttons are reset before this one's new state is returned, so exactly one
         // column stays sorted.
@@ -836,7 +839,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
     /// <summary>
     /// Replaces any open dialog. There is only one dialog slot per screen.
     /// </summary>
-    public void OpenMessageDialog(int windowId, string text, DialogType type, Action<bool> dialogCallback)
+    public void OpenMessageDialog(int windowId, string text, DialogType type = DialogType.OkMessage, Action<bool> dialogCallback = null)
     {
         this.windowId = windowId;
         showDialog = true;
@@ -892,7 +895,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
     /// A dialog closes only if windowId matches the open one, unless forceCloseAll is set. Clearing
     /// the callbacks stops stale handlers from firing later.
     /// </summary>
-    public void CloseDialog(int windowId, bool forceCloseAll)
+    public void CloseDialog(int windowId, bool forceCloseAll = false)
     {
         if(forceCloseAll || this.windowId == windowId)
         {

@@ -108,7 +108,7 @@ public abstract class AbstractUIScreen : MonoBehaviour
 	/// Grows or shrinks a pool of list items cloned from the prefab to match the data count, then
 	/// binds item i to data i.
 	/// </summary>
-	public static void UpdateDynamicList<T, V>(T prefab, System.Collections.Generic.List<T> activeUIElements, System.Collections.Generic.List<V> dataList, V currentSelection ) where T : Component, IDynamicListElement<V>
+	public static void UpdateDynamicList<T, V>(T prefab, System.Collections.Generic.List<T> activeUIElements, System.Collections.Generic.List<V> dataList, V currentSelection = default(V) ) where T : Component, IDynamicListElement<V>
 	{
 		while(activeUIElements.Count < dataList.Count)
 		{

@@ -103,17 +103,17 @@ public class AnimationData
 	/// </summary>
 	public static string GetStateName (Stance stance, AnimationSlot slot, WeaponType weaponType, AttackType attackSlot) {
 		StringBuilder sb = new StringBuilder(50);
-		// Normal stance adds no prefix, so Normal, Walk, Unarmed gives "Walk_Unarmed".
-		if (stance != Stance.Normal) {
+		// Stand stance adds no prefix, so Stand, Walk, None gives "Walk_Unarmed".
+		if (stance != Stance.Stand) {
 			sb.Append(stance.ToString());
 			sb.Append("_");
 		}
 		sb.Append(slot.ToString());
-		if (slot == AnimationSlot.General || slot == AnimationSlot.Combat_Ready || slot == AnimationSlot.Walk 
+		if (slot == AnimationSlot.Idle || slot == AnimationSlot.Combat_Ready || slot == AnimationSlot.Walk 
 				  || slot == AnimationSlot.Run || slot == AnimationSlot.Reload || slot == AnimationSlot.Reload_Post 
 				  || slot == AnimationSlot.Reload_Pre || slot == AnimationSlot.Attack_Windup 
 				  || slot == AnimationSlot.Attack_Release || slot == AnimationSlot.Attack_Post_Release) {
-			if (weaponType == WeaponType.Unarmed) {
+			if (weaponType == WeaponType.None) {
 				sb.Append("_Unarmed");
 			} else {
 				sb.Append("_");

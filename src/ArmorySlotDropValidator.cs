@@ -26,7 +26,7 @@ public class ArmorySlotDropValidator : MonoBehaviour, IPointerEnterHandler, IPoi
         bool valid = true;
         if (validate != null)
         {
-            if (inventorySlot == InventorySlot.ArmorSlot && validate.itemData.itemType != ItemType.Armor)
+            if (inventorySlot == InventorySlot.Armor && validate.itemData.itemType != ItemType.Armor)
                 valid = false;
 
             if (inventorySlot == InventorySlot.Hand1 && validate.itemData.itemType != ItemType.Weapon)

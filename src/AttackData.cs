@@ -28,7 +28,7 @@ public struct AttackData {
 	}
 
 	public SpecialDamageType GetSpecialDamageType() {
-		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.specialDamageTypeOverride != SpecialDamageType.None && fireMode.ammoConsumptionPerShot > 0) {
+		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.specialDamageTypeOverride != SpecialDamageType.none && fireMode.ammoConsumptionPerShot > 0) {
 			return ammo.itemData.ammoProps.specialDamageTypeOverride;
 		}
 
@@ -46,7 +46,7 @@ public struct AttackData {
 	}
 
 	public SpreadType GetSpreadType() {
-		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.spreadOverride != SpreadType.None && fireMode.ammoConsumptionPerShot > 0) {
+		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.spreadOverride != SpreadType.none && fireMode.ammoConsumptionPerShot > 0) {
 			return ammo.itemData.ammoProps.spreadOverride;
 		}
 
@@ -56,7 +56,7 @@ public struct AttackData {
 	public float GetSpreadRange() {
 		// Spread range follows the spread type override, so a non-None spreadOverride replaces the
 		// range too, even with a zero spreadRangeOverride.
-		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.spreadOverride != SpreadType.None && fireMode.ammoConsumptionPerShot > 0) {
+		if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.spreadOverride != SpreadType.none && fireMode.ammoConsumptionPerShot > 0) {
 			return ammo.itemData.ammoProps.spreadRangeOverride;
 		}
 
@@ -68,7 +68,7 @@ public struct AttackData {
 
         // Unchanged keeps the fire mode's value; any other override replaces it, and only True
         // enables penetration.
-        if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.penetrationOverride != BooleanOverride.Unchanged && fireMode.ammoConsumptionPerShot > 0) {
+        if (ammo != null && ammo.itemData.itemType == ItemType.Ammo && ammo.itemData.ammoProps.penetrationOverride != BooleanOverride.None && fireMode.ammoConsumptionPerShot > 0) {
 			canPenetrate = ammo.itemData.ammoProps.penetrationOverride == BooleanOverride.True;
 		}
 

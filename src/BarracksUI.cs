@@ -86,7 +86,7 @@ public class BarracksUI : AbstractUIScreen {
 	public override GUIManager.GUIScreen getScreenEnum() {
 		// The reported screen depends on edit mode, so frame buttons and screen changes use the
 		// matching one.
-		return enableEditing ? GUIManager.GUIScreen.barracksEdit : GUIManager.GUIScreen.barracks;
+		return enableEditing ? GUIManager.GUIScreen.barracks : GUIManager.GUIScreen.squadPicker;
 	}
 	public override void Open(GUIManager.GUIScreen lastScreen) {
 		enableEditing = GUIManager.GetInstance().barracksEditMode;
@@ -332,7 +332,7 @@ public class BarracksUI : AbstractUIScreen {
 			
 			string errMsg = string.Empty;
 			CharacterValidationError valErr = selectedCharacter.Validate(out errMsg);
-			if ( valErr != CharacterValidationError.NoError ) {
+			if ( valErr != CharacterValidationError.None ) {
 				if ( valErr == CharacterValidationError.RankLocked ) {
 					selectedCharLockIcon.gameObject.SetActive(true);
 					selectedCharLockText.text = errMsg;
@@ -553,7 +553,7 @@ public class BarracksUI : AbstractUIScreen {
 					
 					// Editor and debug builds skip validation, so invalid or rank-locked fighters
 					// can be added there.
-					if ( Application.isEditor || Debug.isDebugBuild || selectedCharacter.Validate( out outErrorMessage ) == CharacterValidationError.NoError ) {
+					if ( Application.isEditor || Debug.isDebugBuild || selectedCharacter.Validate( out outErrorMessage ) == CharacterValidationError.None ) {
 						selectedSquad.Add( selectedCharacter );
 					} else {
 						GUIManager.GetInstance().OpenMessageDialog( outErrorMessage, DialogType.OkMessage, null );
@@ -733,7 +733,7 @@ public class BarracksUI : AbstractUIScreen {
 			CharacterData charData = (CharacterData)dropEvent.droppedItem;
 			string outErrorMessage = string.Empty;
 			
-			if ( Application.isEditor || Debug.isDebugBuild || charData.Validate( out outErrorMessage ) == CharacterValidationError.NoError ) {
+			if ( Application.isEditor || Debug.isDebugBuild || charData.Validate( out outErrorMessage ) == CharacterValidationError.None ) {
 				selectedSquad.Add(charData);
 			} else {
 				GUIManager.GetInstance().OpenMessageDialog( outErrorMessage, DialogType.OkMessage, null );

@@ -279,7 +279,7 @@ public class CampaignSelectorUI : AbstractUIScreen
 		serverConfig.customSettings = false;
 		GameManager.GetInstance().SetServerConfig(serverConfig);
 		// Ids above the official threshold load as Global, the rest as Local.
-		GameManager.GetInstance().SetCurrentMap(((this.selectedMap.publishedFileID > MapCache.OFFICIAL_MAP_THRESHOLD) ? MapDataLocation.Global : MapDataLocation.Local), this.selectedMap.publishedFileID, this.selectedMap.name, string.Empty);
+		GameManager.GetInstance().SetCurrentMap(((this.selectedMap.publishedFileID > MapCache.OFFICIAL_MAP_THRESHOLD) ? MapDataLocation.UGCCampaign : MapDataLocation.OfficialCampaigns), this.selectedMap.publishedFileID, this.selectedMap.name, string.Empty);
 		// StartGame compares this CRC with the loaded map's, so it must be set after the map.
 		GameManager.GetInstance().serverMapCrc = this.selectedMap.crc32;
 	}
@@ -480,7 +480,7 @@ public class CampaignSelectorUI : AbstractUIScreen
     /// Clears every column before rolling, so at most one sort column is ever active. Off and
     /// Descending both go to Ascending, so a column never rolls back to Off.
     /// </summary>
-    protected SortState RollSortState(SortState state, Action clearSortingButtons)
+    protected SortState RollSortState(SortState state, System.Action clearSortingButtons)
     {
         clearSortingButtons();
         switch (state)
@@ -503,7 +503,7 @@ public class CampaignSelectorUI : AbstractUIScreen
 	/// </summary>
 	public void SortBy(int index)
 	{
-		this.sortingStates[index] = this.RollSortState(this.sortingStates[index], new Action(this.ClearSortingStates));
+		this.sortingStates[index] = this.RollSortState(this.sortingStates[index], new System.Action(this.ClearSortingStates));
 		this.SortMaps();
 	}
 

@@ -509,19 +509,6 @@ public class CharacterData : System.ICloneable
 
 	#region Validation & Calcs CostCalcForCharacterData
 
-	public enum CharacterValidationError
-	{
-		None,
-		StatPointNegative,
-		StatPointTooHigh,
-		TooManyVices,
-		CostTooHigh,
-		MissingName,
-		InvalidItemsEquiped,
-		RankLocked,
-		RaceBannedForTerri,
-	}
-
 	/// <summary>
 	/// Returns the first rule that fails, checked in this order: stat points, vices, cost, name,
 	/// equipped usability, rank locks, race ban. message is null only when the result is None.

@@ -374,7 +374,7 @@ public class CharacterEditorUI : AbstractUIScreen {
         } else {
             slot1.image.texture = (slot1.item.GetImage());
             // Equipped items the character cannot use are tinted red instead of being removed.
-            slot1.image.color = charData.CanUseItem(slot1.item.itemData) == ItemUseValidation.Valid ? Color.white : Color.red;
+            slot1.image.color = charData.CanUseItem(slot1.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
             slot1Label.gameObject.SetActive(false);
             slot1.ValidateRank();
         }
@@ -385,7 +385,7 @@ public class CharacterEditorUI : AbstractUIScreen {
             slot2.lockedIcon.gameObject.SetActive(false);
         } else {
             slot2.image.texture = (slot2.item.GetImage());
-            slot2.image.color = charData.CanUseItem(slot2.item.itemData) == ItemUseValidation.Valid ? Color.white : Color.red;
+            slot2.image.color = charData.CanUseItem(slot2.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
             slot2Label.gameObject.SetActive(false);
             slot2.ValidateRank();
         }
@@ -396,7 +396,7 @@ public class CharacterEditorUI : AbstractUIScreen {
             armorSlot.lockedIcon.gameObject.SetActive(false);
         } else {
             armorSlot.image.texture = (armorSlot.item.GetArmorImage());
-            armorSlot.image.color = charData.CanUseItem(armorSlot.item.itemData) == ItemUseValidation.Valid ? Color.white : Color.red;
+            armorSlot.image.color = charData.CanUseItem(armorSlot.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
             armorSlotLabel.gameObject.SetActive(false);
             armorSlot.ValidateRank();
         }
@@ -476,7 +476,7 @@ public class CharacterEditorUI : AbstractUIScreen {
         ItemType lastType = filteredArmoryItems[0].itemData.itemType;
         WeaponCategory lastCategory = filteredArmoryItems[0].itemData.weaponDefinition.category;
         string headerKey;
-        if (lastType == ItemType.MeleeWeapon || lastType == ItemType.MeleeAttack) {
+        if (lastType == ItemType.Weapon || lastType == ItemType.MeleeAttack) {
             headerKey = "UI.Armory.category." + lastCategory;
         } else {
             headerKey = "UI.Armory.category." + lastType;
@@ -488,7 +488,7 @@ public class CharacterEditorUI : AbstractUIScreen {
 
             // A new section starts when the item type changes, or for melee weapons when the
             // weapon category changes; the first header is set separately above.
-            if (item.itemData.itemType != lastType || lastType == ItemType.MeleeWeapon && lastCategory != item.itemData.weaponDefinition.category) {
+            if (item.itemData.itemType != lastType || lastType == ItemType.Weapon && lastCategory != item.itemData.weaponDefinition.category) {
                 lastType = item.itemData.itemType;
                 lastCategory = item.itemData.weaponDefinition.category;
                 // Items lay out two per row, so an odd count gets a spacer to finish the row
@@ -502,7 +502,7 @@ public class CharacterEditorUI : AbstractUIScreen {
                 RectTransform rectTransf = (RectTransform) sepItem.transform;
                 categorySeparatorList.Add(rectTransf);
                 sepItem.SetActive(true);
-                if (lastType == ItemType.MeleeWeapon || lastType == ItemType.MeleeAttack) {
+                if (lastType == ItemType.Weapon || lastType == ItemType.MeleeAttack) {
                     headerKey = "UI.Armory.category." + lastCategory;
                 } else {
                     headerKey = "UI.Armory.category." + lastType;
@@ -674,7 +674,7 @@ public class CharacterEditorUI : AbstractUIScreen {
 
         string errorMsg;
         CharacterValidationError validationError = charData.Validate(out errorMsg);
-        if (validationError == CharacterValidationError.Ok) {
+        if (validationError == CharacterValidationError.None) {
             bool popupSaveAsNew = false;
             bool popupSaveNameChanged = false;
             bool popupNewChar = false;
@@ -751,11 +751,11 @@ public class CharacterEditorUI : AbstractUIScreen {
         foreach (var armoryItem in allArmoryItems) {
             if (showAll) {
                 filteredArmoryItems.Add(armoryItem);
-            } else if (armoryItem.itemData.itemType == ItemType.MeleeWeapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Melee && showMelee) {
+            } else if (armoryItem.itemData.itemType == ItemType.Weapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Melee && showMelee) {
                 filteredArmoryItems.Add(armoryItem);
-            } else if (armoryItem.itemData.itemType == ItemType.MeleeWeapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Light && showLight) {
+            } else if (armoryItem.itemData.itemType == ItemType.Weapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Light && showLight) {
                 filteredArmoryItems.Add(armoryItem);
-            } else if (armoryItem.itemData.itemType == ItemType.MeleeWeapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Heavy && showHeavy) {
+            } else if (armoryItem.itemData.itemType == ItemType.Weapon && armoryItem.itemData.weaponDefinition.category == WeaponCategory.Heavy && showHeavy) {
                 filteredArmoryItems.Add(armoryItem);
             } else if (armoryItem.itemData.itemType == ItemType.Grenade && showThrown) {
                 filteredArmoryItems.Add(armoryItem);
@@ -1213,13 +1213,13 @@ public class CharacterEditorUI : AbstractUIScreen {
                 if (targetSlot == InventorySlot.Hand1 || targetSlot == InventorySlot.Hand2) {
                     // Hand slots reject any Item that is not a MeleeWeapon; the cast to Item below
                     // assumes the payload is an Item once these checks pass.
-                    if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.MeleeWeapon) {
+                    if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.Weapon) {
                         return;
                     }
                 }
                 //validation
                 ItemUseValidation validation = unitControl.charInfo.CanUseItem(((Item) dropEvent.droppedItem).itemData);
-                if (validation != ItemUseValidation.Valid) {
+                if (validation != ItemUseValidation.CanUse) {
                     GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + validation));
                     return;
                 }
@@ -1230,12 +1230,12 @@ public class CharacterEditorUI : AbstractUIScreen {
                     return;
                 }
                 if (targetSlot == InventorySlot.Hand1 || targetSlot == InventorySlot.Hand2) {
-                    if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.MeleeWeapon) {
+                    if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.Weapon) {
                         return;
                     }
                 }
                 ItemUseValidation validation = unitControl.charInfo.CanUseItem(((Item) dropEvent.droppedItem).itemData);
-                if (validation != ItemUseValidation.Valid) {
+                if (validation != ItemUseValidation.CanUse) {
                     GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + validation));
                     return;
                 }
@@ -1267,7 +1267,7 @@ public class CharacterEditorUI : AbstractUIScreen {
             if (dropEvent.dragSource == DragLocation.Armory) {
                 // Stackable types (not weapons or armor) ask for an amount first; weapons and
                 // armor are added at once, 10 with Shift held, otherwise 1.
-                if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.MeleeWeapon && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.Armor) {
+                if (dropEvent.droppedItem is Item && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.Weapon && ((Item) dropEvent.droppedItem).itemData.itemType != ItemType.Armor) {
                     amountDialog.Open((Item) dropEvent.droppedItem, 1, 1f, delegate(int amt) {
                             AddArmoryItemToInventory((Item) dropEvent.droppedItem, amt);
                             charChanged = true;
@@ -1363,7 +1363,7 @@ public class CharacterEditorUI : AbstractUIScreen {
                     appearanceChanged = true;
                 } else if (clickSrc.dragSource == DragLocation.Inventory) {
                     InventorySlot targetSlot = InventorySlot.None;
-                    if (clickSrc.item.itemData.itemType == ItemType.MeleeWeapon) {
+                    if (clickSrc.item.itemData.itemType == ItemType.Weapon) {
                         targetSlot = InventorySlot.Hand1;
                     }
                     if (clickSrc.item.itemData.itemType == ItemType.Armor) {
@@ -1373,7 +1373,7 @@ public class CharacterEditorUI : AbstractUIScreen {
                     if (targetSlot != InventorySlot.None) {
                         //validation
                         ItemUseValidation validation = unitControl.charInfo.CanUseItem(clickSrc.item.itemData);
-                        if (validation != ItemUseValidation.Valid) {
+                        if (validation != ItemUseValidation.CanUse) {
                             GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + validation));
                             return;
                         }

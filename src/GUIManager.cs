@@ -464,7 +464,7 @@ public class GUIManager : Photon.MonoBehaviour
     return faceCache;
   }
 
-  public void OpenMessageDialog(string text, DialogType type, Action<bool> dialogCallback)
+  public void OpenMessageDialog(string text, DialogType type, Action<bool> dialogCallback = null)
   {
     Debug.Log ("OpenDialog" + type);
     popupMessageUI.OpenMessageDialog (text, type, dialogCallback);
@@ -472,7 +472,7 @@ public class GUIManager : Photon.MonoBehaviour
 
   public void OpenInputDialog(string text, bool hideInput, Action<bool,string> dialogCallback)
   {
-    popupMessageUI.OpenMessageDialog (text, hideInput ? DialogType.PasswordInput : DialogType.TextInput, dialogCallback);
+    popupMessageUI.OpenMessageDialog (text, hideInput ? DialogType.PasswordInput : DialogType.PlainTextInput, dialogCallback);
   }
 
   public void CloseDialog()
@@ -483,7 +483,7 @@ public class GUIManager : Photon.MonoBehaviour
 
   public void ShowMessage(string text)
   {
-    popupMessageUI.OpenMessageDialog (text, DialogType.OkMessage, null);
+    popupMessageUI.OpenMessageDialog (text, DialogType.OkMessage, (Action<bool>) null);
   }
 
   public void ShowMessage (string text, Action<bool> callback)

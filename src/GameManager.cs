@@ -183,7 +183,7 @@ public partial class GameManager : Photon.MonoBehaviour
 			this.serverConfig = newServerConfig;
 
 			ulong newMapId = ulong.Parse(PlayerPrefs.GetString("LastHostedMap", mapCache.GetAvailableOfficialMaps(GameStyleID.Cooperative)[0].publishedFileID.ToString()));
-			this.SetCurrentMap(newMapId < MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.OfficialLevel : MapDataLocation.UGC, newMapId);
+			this.SetCurrentMap(newMapId < MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.OfficialMaps : MapDataLocation.UGC, newMapId);
 		}
         else
 		{
@@ -387,7 +387,7 @@ public partial class GameManager : Photon.MonoBehaviour
 				{
 					if (this.curentCampaignMission == null || this.curentCampaignMission.Length == 0)
 					{
-						CampaignData data = mapCache.ReadCampaignDefinitionData(editorPlayTest ? MapDataLocation.EditorTest : (currentMapId > MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.UGCCampaign : MapDataLocation.OfficialCampaign), currentMapId, curentCampaignName);
+						CampaignData data = mapCache.ReadCampaignDefinitionData(editorPlayTest ? MapDataLocation.MyCampaigns : (currentMapId > MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.UGCCampaign : MapDataLocation.OfficialCampaigns), currentMapId, curentCampaignName);
 						this.curentCampaignMission = data.locations [0].missionName;
 						this.playerWorldMapPosition = data.locations [0].worldMapPosition;
 						this.currentLocation = data.locations [0];
@@ -397,7 +397,7 @@ public partial class GameManager : Photon.MonoBehaviour
 						me.characters.Add(data.playerCharacter);
 					}
 
-					currentMapData = mapCache.ReadMapData(editorPlayTest || Application.isEditor ? MapDataLocation.EditorTest : (currentMapId > MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.UGCCampaign : MapDataLocation.OfficialCampaign), currentMapId, curentCampaignMission, curentCampaignName);
+					currentMapData = mapCache.ReadMapData(editorPlayTest || Application.isEditor ? MapDataLocation.MyCampaigns : (currentMapId > MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.UGCCampaign : MapDataLocation.OfficialCampaigns), currentMapId, curentCampaignMission, curentCampaignName);
 				}else if(currentMapId != 0){
 					currentMapData = mapCache.ReadMapData(currentMapLocation, currentMapId, string.Empty, string.Empty);
 					photonView.RPC("UpdatePlayerMapLoadingProgress", PhotonTargets.MasterClient, PhotonNetwork.player, 100); //In case progress updates are way slow, like on official levels

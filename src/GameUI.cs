@@ -9,7 +9,6 @@ using ExitGames.Client.Photon;
 using TMPro;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
-using UnityEngine.UI.Extensions;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 
@@ -985,17 +984,17 @@ public class GameUI : AbstractUIScreen
 
 		pausedLabel.gameObject.SetActive(Time.timeScale < 1);
 
-		UpdateDynamicList<OnScreenChatMessage, ChatMessage>(onScreenChatPrefab, activeChatMessages, GameManager.GetInstance().chatMessages, null);
-		UpdateDynamicList<IngameObjectiveListElement, Objective>(topObjectivePrefab, topActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives, null);
-		UpdateDynamicList<IngameObjectiveListElement, Objective>(topObjectivePrefab, topActiveGlobalObjectiveList, GameManager.GetInstance().currentGlobalObjectives, null);
+		UpdateDynamicList<OnScreenChatMessage, ChatMessage>(onScreenChatPrefab, activeChatMessages, GameManager.GetInstance().chatMessages);
+		UpdateDynamicList<IngameObjectiveListElement, Objective>(topObjectivePrefab, topActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives);
+		UpdateDynamicList<IngameObjectiveListElement, Objective>(topObjectivePrefab, topActiveGlobalObjectiveList, GameManager.GetInstance().currentGlobalObjectives);
 
 		if (showPda)
 		{
-			UpdateDynamicList<ScoreObjectiveListElement, Objective>(pdaObjectiveListPrefab, pdaActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives, null);
-			UpdateDynamicList<PDAMapObjectivemarker, Objective>(pdaMapObjectiveMarkerPrefab, pdaMapActiveObjectiveMarkerList, GameManager.GetInstance().currentMissionObjectives, null);
-			UpdateDynamicList<PDAExitZoneMarker, GenericZone>(pdaExitZoneMarkerPrefab, pdaActiveExitZoneMarkers, exitZones, null);
+			UpdateDynamicList<ScoreObjectiveListElement, Objective>(pdaObjectiveListPrefab, pdaActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives);
+			UpdateDynamicList<PDAMapObjectivemarker, Objective>(pdaMapObjectiveMarkerPrefab, pdaMapActiveObjectiveMarkerList, GameManager.GetInstance().currentMissionObjectives);
+			UpdateDynamicList<PDAExitZoneMarker, GenericZone>(pdaExitZoneMarkerPrefab, pdaActiveExitZoneMarkers, exitZones);
 
-			UpdateDynamicList<PDATaskListElement, Objective>(pdaTaskListPrefab, pdaActiveTaskList, GameManager.GetInstance().currentGlobalObjectives, null);
+			UpdateDynamicList<PDATaskListElement, Objective>(pdaTaskListPrefab, pdaActiveTaskList, GameManager.GetInstance().currentGlobalObjectives);
 
 			// While the PDA is open, the player marker follows the selected unit every frame.
 			Vector3 camPoint = pdaMapCam.WorldToViewportPoint(selectedUnit.transform.position);
@@ -1028,7 +1027,7 @@ public class GameUI : AbstractUIScreen
 
 			dialoguePanel.SetActive(true);
 			dialogueText.text = localDialogueHistory;
-			UpdateDynamicList<DialoueTopicButton, DialogueTopic>(topicPrefab, activeTopicInstances, currentDialogue.activeTopics, null);
+			UpdateDynamicList<DialoueTopicButton, DialogueTopic>(topicPrefab, activeTopicInstances, currentDialogue.activeTopics);
 
 		}
 		else
@@ -1057,7 +1056,7 @@ public class GameUI : AbstractUIScreen
 			transmissionWindow.gameObject.SetActive(false);
 		}
 
-		UpdateDynamicList<IngameCornerObjectiveListElement, Objective>(cornerObjectivePrefab, cornerActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives, null);
+		UpdateDynamicList<IngameCornerObjectiveListElement, Objective>(cornerObjectivePrefab, cornerActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives);
 		// Objective-change notices are shown one at a time from a FIFO queue. Each one blocks the
 		// next until its text has been on screen long enough to read.
 		if ((pendingObjectiveUpdates.Count > 0) && (nextObjectiveUpdateTime <= Time.unscaledTime) && (pendingObjectiveUpdates.Count > 0))
@@ -1067,7 +1066,7 @@ public class GameUI : AbstractUIScreen
 
 			string objId = update.ID;
 			Objective o = GameManager.GetInstance().FindObjectiveByID(objId);
-			if ((o != null) && (update.state != ObjectiveState.Undefined))
+			if ((o != null) && (update.state != ObjectiveState.None))
 			{
 				// Team -1 means the objective belongs to all teams. Notices for other teams are
 				// dropped without delaying the queue.
@@ -1201,7 +1200,7 @@ public class GameUI : AbstractUIScreen
 			statusScroll.gameObject.SetActive(true);
 			scoreScroll.gameObject.SetActive(false);
 			UpdateDynamicList<PlayerStatusListElement, PlayerInfo>(statusPrefab, activeStatusList, GameManager.GetInstance().players);
-			UpdateDynamicList<ScoreObjectiveListElement, Objective>(scoreWindowObjectivePrefab, scoreWindowActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives, null);
+			UpdateDynamicList<ScoreObjectiveListElement, Objective>(scoreWindowObjectivePrefab, scoreWindowActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives);
 		}
 		else
 		{
@@ -1213,11 +1212,11 @@ public class GameUI : AbstractUIScreen
 
 				if (GameManager.GetInstance().GetServerConfig().freeForAllMode)
 				{
-					UpdateDynamicList<ScoreListTeamElement, TeamData>(scoreTeamPrefab, activeScoreTeamList, ffaTeamList, null);
+					UpdateDynamicList<ScoreListTeamElement, TeamData>(scoreTeamPrefab, activeScoreTeamList, ffaTeamList);
 				}
 				else
 				{
-					UpdateDynamicList<ScoreListTeamElement, TeamData>(scoreTeamPrefab, activeScoreTeamList, GameManager.GetInstance().currentMapData.teams, null);
+					UpdateDynamicList<ScoreListTeamElement, TeamData>(scoreTeamPrefab, activeScoreTeamList, GameManager.GetInstance().currentMapData.teams);
 				}
 
 				float panelSize = 0;
@@ -1239,7 +1238,7 @@ public class GameUI : AbstractUIScreen
 				newSize.y = panelSize;
 				scoreTeamsGrid.cellSize = newSize;
 
-				UpdateDynamicList<ScoreObjectiveListElement, Objective>(scoreWindowObjectivePrefab, scoreWindowActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives, null);
+				UpdateDynamicList<ScoreObjectiveListElement, Objective>(scoreWindowObjectivePrefab, scoreWindowActiveObjectiveList, GameManager.GetInstance().currentMissionObjectives);
 			}
 			else
 			{
@@ -1332,7 +1331,7 @@ public class GameUI : AbstractUIScreen
 		try
 		{
 			pushKickCooldown.fillAmount = Mathf.Clamp(1f - selectedUnit.inventory.pushKick.weaponController.GetCoolDownRemaining(), 0, 1);
-			if (selectedUnit.inventory.pushKick.weaponController.CanUnitUseWeapon(selectedUnit, selectedUnit.inventory) != ItemUseValidation.OK)
+			if (selectedUnit.inventory.pushKick.weaponController.CanUnitUseWeapon(selectedUnit, selectedUnit.inventory) != WeaponUseValidation.CanUse)
 			{
 				pushKickCooldown.fillAmount = 1;
 			}
@@ -1340,7 +1339,7 @@ public class GameUI : AbstractUIScreen
 			if (selectedUnit.lastUsedThrownItem != null)
 			{
 				grenadeCooldown.fillAmount = Mathf.Clamp(1f - selectedUnit.lastUsedThrownItem.weaponController.GetCoolDownRemaining(), 0, 1);;
-				if(selectedUnit.lastUsedThrownItem.weaponController.CanUnitUseWeapon(selectedUnit, selectedUnit.inventory) != ItemUseValidation.OK)
+				if(selectedUnit.lastUsedThrownItem.weaponController.CanUnitUseWeapon(selectedUnit, selectedUnit.inventory) != WeaponUseValidation.CanUse)
 				{
 					grenadeCooldown.fillAmount = 1;
 				}
@@ -2006,7 +2005,7 @@ public class GameUI : AbstractUIScreen
 		else
 		{
 			invSlot1.image.texture = invSlot1.item.GetImage();
-			invSlot1.image.color = selectedUnit.GetCharacterData().CanUseItem(invSlot1.item.itemData) == ItemUseValidation.OK ? Color.white : Color.red;
+			invSlot1.image.color = selectedUnit.GetCharacterData().CanUseItem(invSlot1.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
 			invSlot1Label.SetActive(false);
 		}
 
@@ -2019,7 +2018,7 @@ public class GameUI : AbstractUIScreen
 		else
 		{
 			invSlot2.image.texture = invSlot2.item.GetImage();
-			invSlot2.image.color = selectedUnit.GetCharacterData().CanUseItem(invSlot2.item.itemData) == ItemUseValidation.OK ? Color.white : Color.red;
+			invSlot2.image.color = selectedUnit.GetCharacterData().CanUseItem(invSlot2.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
 			invSlot2Label.SetActive(false);
 		}
 
@@ -2032,7 +2031,7 @@ public class GameUI : AbstractUIScreen
 		else
 		{
 			armorSlot.image.texture = armorSlot.item.GetArmorImage();
-			armorSlot.image.color = selectedUnit.GetCharacterData().CanUseItem(armorSlot.item.itemData) == ItemUseValidation.OK ? Color.white : Color.red;
+			armorSlot.image.color = selectedUnit.GetCharacterData().CanUseItem(armorSlot.item.itemData) == ItemUseValidation.CanUse ? Color.white : Color.red;
 			armorSlotLabel.gameObject.SetActive(false);
 		}
 
@@ -2727,7 +2726,7 @@ public class GameUI : AbstractUIScreen
 		{
 			if (s.IsSneaking() != newValue)
 			{
-				s.UseSkill((int)Skill.Sneaking, 0, 0, Vector3.zero);
+				s.UseSkill((int)Skill.Stealth, 0, 0, Vector3.zero);
 			}
 		}
 	}
@@ -3496,8 +3495,8 @@ public class GameUI : AbstractUIScreen
 				// The game style is read before disconnecting, because it decides which menu
 				// screen to return to.
 				GUIManager.GetInstance().SetCurrentScreen((prevGameStyleID == GameStyleID.CampaignMission || prevGameStyleID == GameStyleID.SoloMission)
-					                                          ? GUIManager.GUIScreen.campaignChooser
-					                                          : GUIManager.GUIScreen.serverList);
+					                                          ? GUIManager.GUIScreen.campaignSelector
+					                                          : GUIManager.GUIScreen.lobby);
 
 				// Offline sessions also leave offline mode and flag a reconnect to Photon for the
 				// menu.
@@ -3614,7 +3613,7 @@ public class GameUI : AbstractUIScreen
 					else
 					{
 						ItemUseValidation val = selectedUnit.charInfo.CanUseItem(clickedElement.item.itemData);
-						if (val != ItemUseValidation.OK)
+						if (val != ItemUseValidation.CanUse)
 						{
 							GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + val));
 						}
@@ -3745,7 +3744,7 @@ public class GameUI : AbstractUIScreen
 				}
 
 				ItemUseValidation val = selectedUnit.charInfo.CanUseItem(((Item) dropEvent.droppedItem).itemData);
-				if (val != ItemUseValidation.OK)
+				if (val != ItemUseValidation.CanUse)
 				{
 					GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + val));
 					return;
@@ -3769,7 +3768,7 @@ public class GameUI : AbstractUIScreen
 
 				int transferItemID = ((Item) dropEvent.droppedItem).photonView.viewID;
 				ItemUseValidation val = selectedUnit.charInfo.CanUseItem(((Item) dropEvent.droppedItem).itemData);
-				if (val != ItemUseValidation.OK)
+				if (val != ItemUseValidation.CanUse)
 				{
 					GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.CharacterEditor.Validation." + val));
 					return;

@@ -253,7 +253,7 @@ public class InGameHandSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 		this.pressed_Overlay.gameObject.SetActive(false);
 	}
 
-	public void ShowAmmoPicker(BaseEventData data)
+	public void ShowAmmoPicker(BaseEventData data = null)
 	{
 		if (this.unit.activeHand == this.slot)
 		{

@@ -321,12 +321,12 @@ public class InputHandler : Photon.MonoBehaviour {
     /// <summary>
     /// True when the hit lands on a roughly horizontal face of a tile object, meaning the local
     /// normal is within about 25 degrees of the tile's up or down axis. Non-tile objects and tiles
-    /// of type Null and above always return false.
+    /// of type Tile_Other and above always return false.
     /// </summary>
     public static bool IsWallTopHit(GameObject obj, RaycastHit hit) {
         TileMetadata tLink = Utilities.GetCachedComponent<TileMetadata>(obj);
-        // Relies on TileType ordering: only values declared before Null count as tiles.
-        if(tLink != null && tLink.tileType < TileType.Null) {
+        // Relies on TileType ordering: only values declared before Tile_Other count as tiles.
+        if(tLink != null && tLink.tileType < TileType.Tile_Other) {
             Vector3 localDirection = hit.transform.InverseTransformDirection(hit.normal).normalized;
             if(Mathf.Abs(localDirection.y) > 0.9f) {
                 return true;
@@ -817,7 +817,7 @@ public class InputHandler : Photon.MonoBehaviour {
                 bool shouldSneak = allSneaking ? false : true;
                 foreach (UnitController unitController in selectedUnits) {
                     if(unitController.IsSneaking() != shouldSneak) {
-                        unitController.UseSkill((int)Skill.Sneak, 0, 0, Vector3.zero);
+                        unitController.UseSkill((int)Skill.Stealth, 0, 0, Vector3.zero);
                     }
                 }
             }
@@ -1727,7 +1727,7 @@ public class InputHandler : Photon.MonoBehaviour {
                 if((unitController.statusMask & (byte)StatusMask.TargetTooClose) > 0) {
                     statusMessages.Add(new ChatMessage(Texts.GetText("UI.InGame.SystemEvent." + SystemEvent.TargetTooClose), 0f, OverHeadMessageType.RedText, false));
                 }
-                if((unitController.statusMask & (byte)StatusMask.NoHitChance) > 0) {
+                if((unitController.statusMask & (byte)StatusMask.NotEnoughHitChance) > 0) {
                     statusMessages.Add(new ChatMessage(Texts.GetText("UI.InGame.SystemEvent." + SystemEvent.NoHitChance), 0f, OverHeadMessageType.RedText, false));
                 }
                 if((unitController.statusMask & (byte)StatusMask.OutOfAmmo) > 0) {

@@ -112,7 +112,7 @@ public class IsoCameraMovement : MonoBehaviour {
 		//can't edge scroll in editor
 		if (!Application.isEditor || edgeScrollInEditor) {
 			//do not move if player isn't active, isn't doing edgescrolling, or is in windowed and not fullscreen
-			if (playerActive && edgeScrollMode != EdgeScrollMode.Never) {
+			if (playerActive && edgeScrollMode != EdgeScrollMode.Off) {
 				if (edgeScrollMode == EdgeScrollMode.Always || Screen.fullScreen) {
 					if (GameManager.GetInstance() != null && GameManager.GetInstance().currentState != GameState.Starting && 
 						!GameManager.lateJoining && !GameUI.showDialogue){

@@ -796,7 +796,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
             Entity otherEntity =  other.GetComponent<Entity>();
             if (otherEntity != null && otherEntity.gameObject != null && otherEntity is VisibleEntity && GameManager.GetInstance().IsEnemy(this, otherEntity))
             {
-                if(otherEntity.entityType == EntityType.Player)
+                if(otherEntity.entityType == EntityType.Unit)
                 {
                     UnitController unit = (UnitController)(otherEntity);
                     if (!unit.enableAI && GameManager.GetInstance().gameMechanics.Roll(GameManager.GetInstance().gameMechanics.GetDisarmChance(this, unit)))
@@ -822,7 +822,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
             Entity otherEntity = other.GetComponent<Entity>();
             if (otherEntity != null && otherEntity.gameObject != null && otherEntity is VisibleEntity && GameManager.GetInstance().IsEnemy(this, otherEntity))
             {
-                if (otherEntity.entityType == EntityType.Player)
+                if (otherEntity.entityType == EntityType.Unit)
                 {
                     UnitController unit = (UnitController)(otherEntity);
                     if (unit.charInfo.HasPerk(PerkID.Mine_Kicker) && GameManager.GetInstance().gameMechanics.Roll(50.0f))

@@ -382,7 +382,7 @@ public class ItemInfoWindow: MonoBehaviour{
 	/// The overload without a format defaults to "0.##", which drops trailing zeros. For example,
 	/// 3.50 shows as "3.5" and 4.0 shows as "4".
 	/// </summary>
-	void FillAndCompare( Text label, string propertyReference, int compareBetterValue, Item item1, Item item2 ){
+	void FillAndCompare( Text label, string propertyReference, int compareBetterValue, Item item1, Item item2 = null ){
 		FillAndCompare( label, propertyReference, compareBetterValue, item1, item2, "0.##" );
 	}
 

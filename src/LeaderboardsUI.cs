@@ -85,7 +85,7 @@ public class LeaderboardsUI : AbstractUIScreen
 
         // globalRanks fills asynchronously when the Steam call result arrives, so the rows are
         // refreshed every frame.
-        UpdateDynamicList(leaderboardListPrfab, activeListItems, globalRanks, null);
+        UpdateDynamicList(leaderboardListPrfab, activeListItems, globalRanks);
 
         // The own row appears only beyond the top ten, where the player is not already listed.
         // Rank 0 (unknown or failed) also lands here.

@@ -341,11 +341,11 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.Label("Door Properties:", GetScaledTextStyle("LabelDarkLeft", 40));
         GUILayout.BeginVertical(workingSkin.box);
 
-        door.currentProperties.requiredLockPickSkill = DrawIntRangeSettingsEditor(door.currentProperties.requiredLockPickSkill, ref isGUIChanged, "Required lockpick skill:", 0, 200, 0.1f, 1, 10, leftLabel: false, angleLabel: false, zeroIsNone: false, useLongText: false, zeroIsNoneText: string.Empty, forceWidth: 300);
+        door.currentProperties.requiredLockPickSkill = DrawIntRangeSettingsEditor(door.currentProperties.requiredLockPickSkill, ref isGUIChanged, "Required lockpick skill:", 0, 200, 0.1f, 1, 10, false, false, false, false, string.Empty, 300);
         // Current HP is capped by the max HP from the previous frame, because max HP is edited on
         // the line below. Lowering max HP can leave current HP above it until the next frame.
-        door.currentProperties.currentHP = DrawIntRangeSettingsEditor((int)door.currentProperties.currentHP, ref isGUIChanged, "Current HP:", 0, (int)door.currentProperties.maxHP, 0.1f, 1, 10, leftLabel: false, angleLabel: false, zeroIsNone: false, useLongText: false, zeroIsNoneText: string.Empty, forceWidth: 300);
-        door.currentProperties.maxHP = DrawIntRangeSettingsEditor((int)door.currentProperties.maxHP, ref isGUIChanged, "Maximum HP:", 0, 99999999, 0.1f, 1, 10, leftLabel: false, angleLabel: false, zeroIsNone: false, useLongText: false, zeroIsNoneText: string.Empty, forceWidth: 300);
+        door.currentProperties.currentHP = DrawIntRangeSettingsEditor((int)door.currentProperties.currentHP, ref isGUIChanged, "Current HP:", 0, (int)door.currentProperties.maxHP, 0.1f, 1, 10, false, false, false, false, string.Empty, 300);
+        door.currentProperties.maxHP = DrawIntRangeSettingsEditor((int)door.currentProperties.maxHP, ref isGUIChanged, "Maximum HP:", 0, 99999999, 0.1f, 1, 10, false, false, false, false, string.Empty, 300);
         GUILayout.EndVertical();
 
         DrawArmorPropertiesEditor(door, ref isGUIChanged);
@@ -401,7 +401,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         if (spawn.type == SpawnPoint.SpawnType.Territory)
         {
-            spawn.territoryIndex = DrawIntRangeSettingsEditor(spawn.territoryIndex, ref isGUIChanged, "Territory index:", 0, 10, 0.1f, 1, 1, leftLabel: false, angleLabel: false, zeroIsNone: true, useLongText: false, zeroIsNoneText: "None", forceWidth: 300);
+            spawn.territoryIndex = DrawIntRangeSettingsEditor(spawn.territoryIndex, ref isGUIChanged, "Territory index:", 0, 10, 0.1f, 1, 1, false, false, true, false, "None", 300);
         }
 
         if (spawn.type == SpawnPoint.SpawnType.TeamRole)

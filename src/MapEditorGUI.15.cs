@@ -30,7 +30,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 
-		itemHolderInstance.itemRef.amount = DrawIntRangeSettingsEditor((int)itemHolderInstance.itemRef.amount, ref changed, "Amount:", 1, 99999, 300);
+		itemHolderInstance.itemRef.amount = DrawIntRangeSettingsEditor((int)itemHolderInstance.itemRef.amount, ref changed, "Amount:", 1, 99999, width: 300);
 		itemHolderInstance.enablePhysics = DrawBoolSettingEditor(itemHolderInstance.enablePhysics, ref changed, "Physics:", 300);
 
 		if (AssetDB.GetInstance().FindItemData(itemHolderInstance.itemRef.itemID).itemType == ItemType.Trap) {
@@ -39,7 +39,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			// A trap's role is always reset to -1 here; only the team is chosen.
 			itemHolderInstance.role = -1;
 			if (itemHolderInstance.trapActive) {
-				itemHolderInstance.trapSkillLevel = this.DrawIntRangeSettingsEditor(itemHolderInstance.trapSkillLevel, ref changed, "Trap sneak level:", 0, 200, 300);
+				itemHolderInstance.trapSkillLevel = this.DrawIntRangeSettingsEditor(itemHolderInstance.trapSkillLevel, ref changed, "Trap sneak level:", 0, 200, width: 300);
 			}
 		}
 
@@ -100,7 +100,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		GUILayout.Label("Vehicle properties:", GetScaledTextStyle("LabelDarkLeft", 40));
 
 		GUILayout.BeginVertical(workingSkin.box);
-		vehicleInstance.currentHP = DrawIntRangeSettingsEditor((int)vehicleInstance.currentHP, ref changed, "Current HP:", 0, (int)vehicleInstance.GetMaxHP(), 300);
+		vehicleInstance.currentHP = DrawIntRangeSettingsEditor((int)vehicleInstance.currentHP, ref changed, "Current HP:", 0, (int)vehicleInstance.GetMaxHP(), width: 300);
 		GUILayout.EndVertical();
 
 		GUILayout.BeginHorizontal();
@@ -137,12 +137,12 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 		GUILayout.Label("Custom properties:", GetScaledTextStyle("LabelDarkLeft", 40));
 		GUILayout.BeginVertical(workingSkin.box);
-		vehicleInstance.vehicleData.maxHP = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.maxHP, ref changed, "Max HP:", 1, 999999, 300);
-		vehicleInstance.vehicleData.collisionDamage = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.collisionDamage, ref changed, "Collision Dmg.:", 0, 999999, 300);
-		vehicleInstance.vehicleData.maxSpeed = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.maxSpeed, ref changed, "Max Speed:", 1, 100, 300);
-		vehicleInstance.vehicleData.acceleration = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.acceleration, ref changed, "Acceleration:", 1, 1000, 300);
-		vehicleInstance.vehicleData.turnRate = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.turnRate, ref changed, "Turn rate:", 0, 80, 300);
-		vehicleInstance.vehicleData.brakeStrength = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.brakeStrength, ref changed, "Brake strength:", 1, 360, 300);
+		vehicleInstance.vehicleData.maxHP = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.maxHP, ref changed, "Max HP:", 1, 999999, width: 300);
+		vehicleInstance.vehicleData.collisionDamage = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.collisionDamage, ref changed, "Collision Dmg.:", 0, 999999, width: 300);
+		vehicleInstance.vehicleData.maxSpeed = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.maxSpeed, ref changed, "Max Speed:", 1, 100, width: 300);
+		vehicleInstance.vehicleData.acceleration = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.acceleration, ref changed, "Acceleration:", 1, 1000, width: 300);
+		vehicleInstance.vehicleData.turnRate = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.turnRate, ref changed, "Turn rate:", 0, 80, width: 300);
+		vehicleInstance.vehicleData.brakeStrength = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.brakeStrength, ref changed, "Brake strength:", 1, 360, width: 300);
 		GUILayout.EndVertical();
 
 		GUILayout.Label("Seats:", GetScaledTextStyle("LabelDarkLeft", 40));

@@ -98,7 +98,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:", Utilities.GetEnumValues<ScriptResponseTargetType> ());
 					// A tag name field appears only when the target type selects units by tag
 					// name. Otherwise the old target ID is kept but hidden.
-					if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+					if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 						responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 					// Money may be negative, so the range spans the whole float range in steps of
 					// 0.1.
@@ -106,7 +106,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					break;
 				case ScriptResponseType.GivePlayerItem:
 					responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:",Utilities.GetEnumValues<ScriptResponseTargetType> ());
-					if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+					if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 						responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 					GUILayout.BeginHorizontal ();
 					GUILayout.Label ("Added Items: " + responses [i].responseItemRefs.Count, GetScaledTextStyle ("LabelDarkLeft"));
@@ -175,18 +175,18 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					break;
 				case ScriptResponseType.AddToSquad:
 					responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:", Utilities.GetEnumValues<ScriptResponseTargetType> ());
-					if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+					if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 						responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 					break;
 				case ScriptResponseType.RemoveFromSquad:
 					responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:", Utilities.GetEnumValues<ScriptResponseTargetType> ());
-					if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+					if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 						responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 					responses [i].responseTeam = DrawTeamSettingEditor (responses [i].responseTeam, ref needsCollider, "New team:");
 					break;
 				case ScriptResponseType.ChangeAI:
 					responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:", Utilities.GetEnumValues<ScriptResponseTargetType> ());
-					if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+					if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 						responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 					// The AI choice is a plain string taken from the behavior names defined on the
 					// edited map.
@@ -195,7 +195,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				case ScriptResponseType.OrderMoveUnit:
 					{
 						responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:",Utilities.GetEnumValues<ScriptResponseTargetType> ());
-						if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+						if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 							responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 						bool responseTargetID2HasDefinedTagName = false;
 						GUILayout.Label ("Target Position:", GetScaledTextStyle ("LabelDarkLeft"));
@@ -254,7 +254,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				case ScriptResponseType.GivePlayerXP:
 					{
 						responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:",Utilities.GetEnumValues<ScriptResponseTargetType> ());
-						if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+						if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 							responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 						// XP is stored in the float amount field. The value is truncated to int
 						// for editing and limited to 0 through int.MaxValue.
@@ -349,7 +349,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				case ScriptResponseType.TeleportUnit:
 					{
 						responses [i].responseTargetType = DrawEnumSettingEditor<ScriptResponseTargetType> ((object)responses [i].responseTargetType,ref needsCollider,"Target:",Utilities.GetEnumValues<ScriptResponseTargetType> ());
-						if (responses [i].responseTargetType == ScriptResponseTargetType.UnitTagName)
+						if (responses [i].responseTargetType == ScriptResponseTargetType.TagName)
 							responses [i].responseTargetID = DrawTagNameReferenceField (responses [i].responseTargetID);
 						bool teleportTargetHasDefinedTagName = false;
 						GUILayout.Label ("Target Position:", GetScaledTextStyle ("LabelDarkLeft"));

@@ -47,7 +47,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		branchName = string.Empty;
 		// Returns false when not on a beta branch, which is then treated as "stable". The editor
 		// always reports "bleeding".
-		if (!SteamApps.GetCurrentBetaName(ref branchName, 256))
+		if (!SteamApps.GetCurrentBetaName(out branchName, 256))
 			branchName = "stable";
         if (Application.isEditor)
             branchName = "bleeding";

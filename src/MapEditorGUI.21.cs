@@ -35,18 +35,18 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             GetScaledTextStyle("textarea", 40));
 
         // Dropped & equipped model.
-        DrawAssetRefPropertyEditor(editedItemData.displayProps.droppedModelID.GetAssetPath(), AssetRefType.ItemModel,
+        DrawAssetRefPropertyEditor(AssetDB.GetAssetPath(editedItemData.displayProps.droppedModelID), AssetRefType.ItemModel,
             "Dropped model:", res => {
-                editedItemData.displayProps.droppedModelID = res.FindAssetIDForPath();
+                editedItemData.displayProps.droppedModelID = AssetDB.FindAssetIDForPath(res);
                 dataChanged = true;
             });
 
         // Armor items have no equipped model picker; only the dropped model and image apply to
         // them.
         if (editedItemData.itemType != ItemType.Armor) {
-            DrawAssetRefPropertyEditor(editedItemData.displayProps.equippedModelID.GetAssetPath(), AssetRefType.ItemModel,
+            DrawAssetRefPropertyEditor(AssetDB.GetAssetPath(editedItemData.displayProps.equippedModelID), AssetRefType.ItemModel,
                 "Equiped model:", res => {
-                    editedItemData.displayProps.equippedModelID = res.FindAssetIDForPath();
+                    editedItemData.displayProps.equippedModelID = AssetDB.FindAssetIDForPath(res);
                     dataChanged = true;
                 });
         }
@@ -140,10 +140,10 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
             editedItemData.ammoProps.caliber = DrawEnumSettingEditor(editedItemData.ammoProps.caliber, ref dataChanged,
                 "Caliber:", Utilities.GetEnumValues<Caliber>(), 300);
-            DrawAssetRefPropertyEditor(editedItemData.ammoProps.projectileOverrideID.GetAssetPath(), AssetRefType.Projectile,
+            DrawAssetRefPropertyEditor(AssetDB.GetAssetPath(editedItemData.ammoProps.projectileOverrideID), AssetRefType.Projectile,
                 "Projectile Override:", res => {
                     editedItemData.ammoProps.projectileOverrideID =
-                        res.FindAssetIDForPath();
+                        AssetDB.FindAssetIDForPath(res);
                 });
 
             GUILayout.BeginHorizontal();
@@ -229,7 +229,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
     /// Draws the hand, armour and contents areas of editedInventory and returns true when a drop,
     /// an amount edit or a trader price change altered it; the trader toggle itself is not counted.
     /// </summary>
-    public bool DrawInventory(Inventory editedInventory, bool showHandSlots, bool showArmorSlots, bool showTraderFlag = true) {
+    public bool DrawInventory(Inventory editedInventory, bool showHandSlots = true, bool showArmorSlots = true, bool showTraderFlag = true) {
         bool result = false;
 
         GUILayout.Label("Inventory: ", GetScaledTextStyle("LabelDarkLeft", 40));

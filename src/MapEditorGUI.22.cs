@@ -305,7 +305,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
     }
 
-    private bool DrawPopupArmory(Inventory editedInventory)
+    private bool DrawPopupArmory(Inventory editedInventory = null)
     {
         bool leaveBrowser = false;
         DrawQuad(new Rect(ScaledSize(820), ScaledSize(150), ScaledSize(820), Screen.height),guiBackgroundColor);
@@ -441,7 +441,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		config.spectatorsEnabled = DrawBoolSettingEditor(config.spectatorsEnabled, ref toggled, "Spactators:");
 		config.competitiveObservers = DrawBoolSettingEditor(config.competitiveObservers, ref toggled, "Competitive Observers:");
 		// The free-for-all option is offered only for maps supporting the ranked game style.
-		if (editedMap.supportedGameStyle == GameStyle.Ranked)
+		if (editedMap.supportedGameStyle == GameStyleID.Custom_maps)
 		{
 			config.freeForAllMode = DrawBoolSettingEditor(config.freeForAllMode, ref toggled, "Free for all mode:");
 		}

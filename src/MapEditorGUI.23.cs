@@ -109,7 +109,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	/// Returns the edited value. When zeroIsSpecial or minusOneIsSpecial is set, specialValueLabel
 	/// is shown for that value and parses back to it.
 	/// </summary>
-	private int DrawIntRangeSettingsEditor(int input, ref bool dataChanged, string title, int minVal, int maxVal, float stepSpeed, int step, int largeStep, bool wrap, bool displayAsTime, bool zeroIsSpecial = false, bool minusOneIsSpecial = false, string specialValueLabel = "", float width = 300f) {
+	private int DrawIntRangeSettingsEditor(int input, ref bool dataChanged, string title, int minVal, int maxVal, float stepSpeed = 0.1f, int step = 1, int largeStep = 10, bool wrap = false, bool displayAsTime = false, bool zeroIsSpecial = false, bool minusOneIsSpecial = false, string specialValueLabel = "", float width = 300f) {
 		int result = input;
 		GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)) });
 
@@ -234,7 +234,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		return result;
 	}
 
-	private float DrawFloatRangeSettingsEditor(float input, int decimals, ref bool dataChanged, string title, float minVal, float maxVal, float stepSpeed, float step, float largeStep, bool zeroIsOFF, bool wrap, float width = 300f) {
+	private float DrawFloatRangeSettingsEditor(float input, int decimals, ref bool dataChanged, string title, float minVal, float maxVal, float stepSpeed = 0.1f, float step = 0.1f, float largeStep = 1f, bool zeroIsOFF = false, bool wrap = false, float width = 300f) {
 		float result = input;
 		GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)) });
 		bool beginRenameTF = false;
@@ -420,9 +420,9 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	
 	private void DrawAssetRefPropertyEditor(string input, AssetRefType type, string title, Action<string> callBack) {
 		GUILayout.BeginHorizontal(this.workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[0]);
-		GUILayout.Label(title, this.GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[] { GUILayout.Width(this.ScaledSize(250f)) });
+		GUILayout.Label(title, this.GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(250f)) });
 		bool hasInput = input != null && input.Length != 0;
-		if (GUILayout.Button((!hasInput) ? "Click to select..." : input, this.GetScaledTextStyle("button", 35, TextAnchor.MiddleLeft), new GUILayoutOption[] { GUILayout.Height(this.ScaledSize(35f)), GUILayout.ExpandWidth(true) })) {
+		if (GUILayout.Button((!hasInput) ? "Click to select..." : input, this.GetScaledTextStyle("button", 35, TextAnchor.MiddleLeft), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)), GUILayout.ExpandWidth(true) })) {
 			TogglePopup();
 			this.popupCallBack = callBack;
 			// Input.mousePosition counts y from the bottom of the screen, while GUI coordinates
@@ -456,7 +456,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 				}
 			}
 		}
-		if (GUILayout.Button("X", this.GetScaledTextStyle("button", 30), new GUILayoutOption[] { GUILayout.Height(this.ScaledSize(35f)), GUILayout.Width(this.ScaledSize(35f)) })) {
+		if (GUILayout.Button("X", this.GetScaledTextStyle("button", 30), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)), GUILayout.Width(ScaledSize(35f)) })) {
 			// Passing null clears the reference.
 			callBack.Invoke(null);
 		}
@@ -467,7 +467,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	/// Same stepping and parsing as the int range editor, but with no surrounding horizontal group,
 	/// so the caller supplies the layout. Zero is shown and typed as "OFF".
 	/// </summary>
-	private int DrawBrushSettingEditor(int input, ref bool dataChanged, string title, int minVal, int maxVal, float stepSpeed, int step, int largeStep, bool zeroIsOFF, bool wrap, bool displayAsTime) {
+	private int DrawBrushSettingEditor(int input, ref bool dataChanged, string title, int minVal, int maxVal, float stepSpeed, int step, int largeStep, bool zeroIsOFF = false, bool wrap = false, bool displayAsTime = false) {
 		int result = input;
 		bool beginRenameTF = false;
 		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(300f)) })) {

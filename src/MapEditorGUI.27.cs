@@ -89,7 +89,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					TileNodeState longLeftNeighbourTileState = GetArrayNodeState (longLeftPos);
 					TileNodeState longRightNeighbourTileState = GetArrayNodeState (longRightPos);
 
-					if (forwardNeighbourTileState != TileNodeState.Empty) {
+					if (forwardNeighbourTileState != TileNodeState.None) {
 						if (IsWall (forwardNeighbourTileState)) {
 							neighbourCount++;
 							// The forward bit is worth 1. Only sides where IsWall holds add to the
@@ -102,7 +102,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 						fw = forwardNeighbourTileState == TileNodeState.FreeWindow || forwardNeighbourTileState == TileNodeState.ConnectingWindow;
 					}
 
-					if (leftNeighbourTileState != TileNodeState.Empty) {
+					if (leftNeighbourTileState != TileNodeState.None) {
 						if (IsWall (leftNeighbourTileState)) {
 							neighbourCount++;
 							// The left bit is worth 2.
@@ -112,7 +112,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 						ld = leftNeighbourTileState == TileNodeState.FreeDoor || leftNeighbourTileState == TileNodeState.ConnectingDoor;
 						lw = leftNeighbourTileState == TileNodeState.FreeWindow || leftNeighbourTileState == TileNodeState.ConnectingWindow;
 					}
-					if (rightNeighbourTileState != TileNodeState.Empty) {
+					if (rightNeighbourTileState != TileNodeState.None) {
 						if (IsWall (rightNeighbourTileState)) {
 							neighbourCount++;
 							// The right bit is worth 4.
@@ -122,7 +122,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 						rd = rightNeighbourTileState == TileNodeState.FreeDoor || rightNeighbourTileState == TileNodeState.ConnectingDoor;
 						rw = rightNeighbourTileState == TileNodeState.FreeWindow || rightNeighbourTileState == TileNodeState.ConnectingWindow;
 					}
-					if (backNeighbourTileState != TileNodeState.Empty) {
+					if (backNeighbourTileState != TileNodeState.None) {
 						if (IsWall (backNeighbourTileState)) {
 							neighbourCount++;
 							// The back bit is worth 8. With forward 1, left 2 and right 4,
@@ -520,7 +520,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL | TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (topRightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDR) &&
-							GetArrayNodeState (topLeftPos) == TileNodeState.Empty && longForwardNeighbourTileState != TileNodeState.Empty && longLeftNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (topLeftPos) == TileNodeState.None && longForwardNeighbourTileState != TileNodeState.None && longLeftNeighbourTileState != TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedDR);
@@ -542,7 +542,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL | TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
-							GetArrayNodeState (topRightPos) == TileNodeState.Empty && longForwardNeighbourTileState != TileNodeState.Empty && longRightNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (topRightPos) == TileNodeState.None && longForwardNeighbourTileState != TileNodeState.None && longRightNeighbourTileState != TileNodeState.None) {
 
 							ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDL);
 							ConnectOrClaimFloor (topLeftPos, TileNodeState.FloorClaimedDR);
@@ -563,7 +563,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL | TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUR) &&
-							GetArrayNodeState (bottomLeftPos) == TileNodeState.Empty && longBackNeighbourTileState != TileNodeState.Empty && longLeftNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (bottomLeftPos) == TileNodeState.None && longBackNeighbourTileState != TileNodeState.None && longLeftNeighbourTileState != TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedUR);
@@ -584,7 +584,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedUR | TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (bottomLeftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (bottomRightPos) == TileNodeState.Empty && longBackNeighbourTileState != TileNodeState.Empty && longRightNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (bottomRightPos) == TileNodeState.None && longBackNeighbourTileState != TileNodeState.None && longRightNeighbourTileState != TileNodeState.None) {
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedUL);
 							ConnectOrClaimFloor (topRightPos, TileNodeState.FloorClaimedDL);
@@ -607,13 +607,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (topLeftPos) == TileNodeState.Empty) {
+							GetArrayNodeState (topLeftPos) == TileNodeState.None) {
 							// At least one two-step cell on the notch sides must be empty. That
 							// separates this piece from the large inside corner, which needs both
 							// of them filled.
-							if (GetArrayNodeState (longForwardPos) == TileNodeState.Empty || GetArrayNodeState (longLeftPos) == TileNodeState.Empty) {
+							if (GetArrayNodeState (longForwardPos) == TileNodeState.None || GetArrayNodeState (longLeftPos) == TileNodeState.None) {
 								// Both direct cells on the notch sides must be non-empty.
-								if (forwardNeighbourTileState != TileNodeState.Empty && leftNeighbourTileState != TileNodeState.Empty) {
+								if (forwardNeighbourTileState != TileNodeState.None && leftNeighbourTileState != TileNodeState.None) {
 									ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedDR);
 									ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedDL);
 									ConnectOrClaimFloor (backPos, TileNodeState.FloorClaimedUR);
@@ -630,9 +630,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (bottomLeftPos, TileNodeState.FloorClaimedUR) &&
-							GetArrayNodeState (topRightPos) == TileNodeState.Empty) {
-							if (GetArrayNodeState (longForwardPos) == TileNodeState.Empty || GetArrayNodeState (longRightPos) == TileNodeState.Empty) {
-								if (forwardNeighbourTileState != TileNodeState.Empty && rightNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (topRightPos) == TileNodeState.None) {
+							if (GetArrayNodeState (longForwardPos) == TileNodeState.None || GetArrayNodeState (longRightPos) == TileNodeState.None) {
+								if (forwardNeighbourTileState != TileNodeState.None && rightNeighbourTileState != TileNodeState.None) {
 									ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedDL);
 									ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedDR);
 									ConnectOrClaimFloor (backPos, TileNodeState.FloorClaimedUL);
@@ -648,9 +648,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (topRightPos, TileNodeState.FloorClaimedDL) &&
-							GetArrayNodeState (bottomLeftPos) == TileNodeState.Empty) {
-							if (GetArrayNodeState (longBackPos) == TileNodeState.Empty || GetArrayNodeState (longLeftPos) == TileNodeState.Empty) {
-								if (backNeighbourTileState != TileNodeState.Empty && leftNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (bottomLeftPos) == TileNodeState.None) {
+							if (GetArrayNodeState (longBackPos) == TileNodeState.None || GetArrayNodeState (longLeftPos) == TileNodeState.None) {
+								if (backNeighbourTileState != TileNodeState.None && leftNeighbourTileState != TileNodeState.None) {
 									ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedUR);
 									ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDR);
 									ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedUL);
@@ -666,9 +666,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (topLeftPos, TileNodeState.FloorClaimedDR) &&
-							GetArrayNodeState (bottomRightPos) == TileNodeState.Empty) {
-							if (GetArrayNodeState (longBackPos) == TileNodeState.Empty || GetArrayNodeState (longRightPos) == TileNodeState.Empty) {
-								if (backNeighbourTileState != TileNodeState.Empty && rightNeighbourTileState != TileNodeState.Empty) {
+							GetArrayNodeState (bottomRightPos) == TileNodeState.None) {
+							if (GetArrayNodeState (longBackPos) == TileNodeState.None || GetArrayNodeState (longRightPos) == TileNodeState.None) {
+								if (backNeighbourTileState != TileNodeState.None && rightNeighbourTileState != TileNodeState.None) {
 									ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedUL);
 									ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedUR);
 									ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDL);
@@ -691,8 +691,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (topLeftPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDL) &&
-							GetArrayNodeState (rightPos) == TileNodeState.Empty && 
-							GetArrayNodeState (backPos) == TileNodeState.Empty) {
+							GetArrayNodeState (rightPos) == TileNodeState.None && 
+							GetArrayNodeState (backPos) == TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedUR);
@@ -706,8 +706,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (topRightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDR) &&
-							GetArrayNodeState (backPos) == TileNodeState.Empty && 
-							GetArrayNodeState (leftPos) == TileNodeState.Empty) {
+							GetArrayNodeState (backPos) == TileNodeState.None && 
+							GetArrayNodeState (leftPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedUL);
@@ -721,8 +721,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (bottomLeftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (forwardPos) == TileNodeState.Empty && 
-							GetArrayNodeState (rightPos) == TileNodeState.Empty) {
+							GetArrayNodeState (forwardPos) == TileNodeState.None && 
+							GetArrayNodeState (rightPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos,TileNodeState.FloorClaimedDR);
@@ -736,8 +736,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUR) &&
-							GetArrayNodeState (forwardPos) == TileNodeState.Empty && 
-							GetArrayNodeState (leftPos) == TileNodeState.Empty) {
+							GetArrayNodeState (forwardPos) == TileNodeState.None && 
+							GetArrayNodeState (leftPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedDL);
@@ -760,7 +760,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDL | TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (topRightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (backPos) == TileNodeState.Empty) {
+							GetArrayNodeState (backPos) == TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedUR);
@@ -778,7 +778,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedUR | TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (bottomLeftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (rightPos) == TileNodeState.Empty) {
+							GetArrayNodeState (rightPos) == TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDL);
@@ -796,7 +796,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL | TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
-							GetArrayNodeState (forwardPos) == TileNodeState.Empty) {
+							GetArrayNodeState (forwardPos) == TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedDR);
@@ -814,7 +814,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL | TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUR) &&
-							GetArrayNodeState (leftPos) == TileNodeState.Empty) {
+							GetArrayNodeState (leftPos) == TileNodeState.None) {
 
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDR);
@@ -836,7 +836,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (topLeftPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDL) &&	
-							GetArrayNodeState (backPos) == TileNodeState.Empty) {
+							GetArrayNodeState (backPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedUR);
@@ -850,7 +850,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (topRightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (forwardPos, TileNodeState.FloorClaimedDR) &&
-							GetArrayNodeState (leftPos) == TileNodeState.Empty) {
+							GetArrayNodeState (leftPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedUL);
@@ -864,7 +864,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (leftPos, TileNodeState.FloorClaimedDR) &&
 							CanConnectFloor (bottomLeftPos, TileNodeState.FloorClaimedUR) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUL) &&
-							GetArrayNodeState (rightPos) == TileNodeState.Empty) {
+							GetArrayNodeState (rightPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (leftPos, TileNodeState.FloorClaimedDR);
@@ -878,7 +878,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
 							CanConnectFloor (bottomRightPos, TileNodeState.FloorClaimedUL) &&
 							CanConnectFloor (backPos, TileNodeState.FloorClaimedUR) &&
-							GetArrayNodeState (forwardPos) == TileNodeState.Empty) {
+							GetArrayNodeState (forwardPos) == TileNodeState.None) {
 							
 							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (rightPos, TileNodeState.FloorClaimedDL);

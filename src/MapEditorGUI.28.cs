@@ -14,7 +14,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         
         TileNodeState placedNode = GetArrayNodeState(pos);
 
-        if (placedNode == TileNodeState.Unknown)
+        if (placedNode == TileNodeState.None)
             return false;
 
         if (IsWall(placedNode))
@@ -121,28 +121,28 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     // Unknown and non-wall tiles both let the fill pass. Only wall, door and
                     // window states block it, so floors already placed inside a room still count
                     // as inside.
-                    if (state == TileNodeState.Unknown || !IsWall(state)) {
+                    if (state == TileNodeState.None || !IsWall(state)) {
                         processQueue.Add(posXD);
                     }
                 }
 
                 if (!processedSquares.Contains(posXU) && !processQueue.Contains(posXU) && IsPossiblePos(posXU, topLeft, bottomRight)) {
                     TileNodeState state = GetArrayNodeState(posXU);
-                    if (state == TileNodeState.Unknown || !IsWall(state)) {
+                    if (state == TileNodeState.None || !IsWall(state)) {
                         processQueue.Add(posXU);
                     }
                 }
 
                 if (!processedSquares.Contains(posZD) && !processQueue.Contains(posZD) && IsPossiblePos(posZD, topLeft, bottomRight)) {
                     TileNodeState state = GetArrayNodeState(posZD);
-                    if (state == TileNodeState.Unknown || !IsWall(state)) {
+                    if (state == TileNodeState.None || !IsWall(state)) {
                         processQueue.Add(posZD);
                     }
                 }
 
                 if (!processedSquares.Contains(posZU) && !processQueue.Contains(posZU) && IsPossiblePos(posZU, topLeft, bottomRight)) {
                     TileNodeState state = GetArrayNodeState(posZU);
-                    if (state == TileNodeState.Unknown || !IsWall(state)) {
+                    if (state == TileNodeState.None || !IsWall(state)) {
                         processQueue.Add(posZU);
                     }
                 }

@@ -166,7 +166,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     #region selection and highlighting
     // This is called by the GizmoController onBeginTransform, to
     // make sure that exactly one element is selected.
-    private void Select(GameObject obj, bool addToSelection, bool addOcclGroup)
+    private void Select(GameObject obj, bool addToSelection = false, bool addOcclGroup = false)
     {
         // The prior selection is stored before any change so that callers can compare the old
         // selection with the new one.

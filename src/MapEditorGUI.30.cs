@@ -280,7 +280,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
     }
 
-    void StartPlacingEntity(Entity data, PlacementMode snapMode, TilePlacementMode placementMode)
+    void StartPlacingEntity(Entity data, PlacementMode snapMode = PlacementMode.RayCast, TilePlacementMode placementMode = TilePlacementMode.Single)
     {
         StopPlacingObject();
 
@@ -722,7 +722,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 GameObject obj;
 
                 Ray r = new Ray(posCheck + (Vector3.up * 100), Vector3.down);
-                RayCast(r, false, out posCheck, out surfaceHit, out obj, false, ignoreTransparent: true);
+                RayCast(r, false, out posCheck, out surfaceHit, out obj, false);
                 if (!posCheck.IsInvalid())
                 {
                     // The result is limited by the size of the shared overlapColliderBuffer; any

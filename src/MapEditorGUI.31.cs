@@ -10,7 +10,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     /// </summary>
     private bool HandleTerrainEditing()
     {
-        if (!isMouseOverGUI && currentContent == EditorContent.WORLD)
+        if (!isMouseOverGUI && currentContent == EditorContent.terrain)
         {
             if (selectedTerrainTool == TerrainTool.SampleTexture)
             {

@@ -255,7 +255,7 @@ public partial class MapEditorGUI: AbstractGUIScreen {
         }
     }
 
-    public Texture2D GetUnitImage(CharacterData charData, int texWidth, int texHeight, float cameraZoom) {
+    public Texture2D GetUnitImage(CharacterData charData, int texWidth, int texHeight, float cameraZoom = 1.1f) {
 
         // The key is the guid, not the CharacterData instance, so different objects with the same
         // guid share one image.

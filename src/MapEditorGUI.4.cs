@@ -342,7 +342,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // surfaces well behind the projector.
                 p.ignoreLayers = p.ignoreLayers | tileLayerMask;
                 p.nearClipPlane = -100;
-                UpdateBrushTexture(textureBrush:true);
+                UpdateBrushTexture(terrainSettings:true);
             }
         }
         else if (newContent == EditorContent.detailBrush)
@@ -363,7 +363,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // The near plane is set to -1.5, a much shallower reach than the -100 used in
                 // terrain mode.
                 p.nearClipPlane = -1.5f;
-                UpdateBrushTexture(textureBrush: false);
+                UpdateBrushTexture(terrainSettings: false);
             }
         }
         else if (terrainBrushProjectorInstance != null)

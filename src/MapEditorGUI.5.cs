@@ -359,7 +359,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // The tool in use before shift was pressed is remembered so it can be restored
                 // when shift is released.
                 previousTerrainTool = selectedTerrainTool;
-                selectedTerrainTool = selectedTerrainTool == TerrainTool.PaintTexture ? TerrainTool.SmoothTextures : TerrainTool.SmoothHeight;
+                selectedTerrainTool = selectedTerrainTool == TerrainTool.PaintTexture ? TerrainTool.SmoothTexture : TerrainTool.SmoothHeight;
                 UpdateBrushTexture(true);
                 Debug.Log("Shift down res: " + selectedTerrainTool);
             }

@@ -171,7 +171,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 cam.rect = new Rect(0, 0, 1, 1);
                 // Uses sun.hourOfDay directly, so this button expects a sun object; the slider
                 // above tolerates a missing sun but this line does not.
-                editedMap.image = MapEditorGUI.TakeSnapshot(cam, MAPIMAGEWIDTH, MAPIMAGEHEIGHT, sun.hourOfDay);
+                editedMap.image = TakeSnapshot(cam, MAPIMAGEWIDTH, MAPIMAGEHEIGHT, sun.hourOfDay);
                 cam.rect = oldRect;
                 cam.cullingMask = oldMask;
                 Utilities.SetRendererVisibilityMode(DayLightCycle.GetInstance().activeWeatherParticles.gameObject, true);

@@ -111,7 +111,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				case ScriptConditionType.UnitHasItem:
 				{
 					conditions[i].conditionTargetType = DrawEnumSettingEditor(conditions[i].conditionTargetType, ref changed, "Target:", Utilities.GetEnumValues<ScriptResponseTargetType>(), 300);
-					if (conditions[i].conditionTargetType == ScriptResponseTargetType.TARGET)
+					if (conditions[i].conditionTargetType == ScriptResponseTargetType.TagName)
 					{
 						conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					}

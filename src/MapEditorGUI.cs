@@ -218,8 +218,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private string scriptConditionSelectResult = null;
     private Action<MapData> importDialogCallback;
 
-    private TerrainTool selectedTerrainTool = TerrainTool.None;
-    private TerrainTool previousTerrainTool = TerrainTool.None;
+    private TerrainTool selectedTerrainTool = TerrainTool.RaiseLower;
+    private TerrainTool previousTerrainTool = TerrainTool.RaiseLower;
     public Texture2D[] terrainToolIcons;
     private int selectedTerrainTextureIndex;
     /// <summary>
@@ -389,7 +389,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     public Color blueprintFloorColor;
     public Color blueprintSelectedSetColor;
     private BPTileSet selectedBPTileSet;
-    private BluePrintTools activeBPTool = BluePrintTools.None;
+    private BluePrintTools activeBPTool = BluePrintTools.Rect_Wall;
     private bool forceBPReMatch = false;
     private bool forceBPFullFloorRecalc = false;
     private OcclusionDataSet bpOcclSet;

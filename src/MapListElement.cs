@@ -19,7 +19,7 @@ public class MapListElement : MonoBehaviour
 		{
 			// Difficulty only shows for the four mission-style game styles; other styles hide it
 			// but still set its text.
-			this.difficulty.gameObject.SetActive(mapData.supportedGameStyle == GameStyleID.Standard || mapData.supportedGameStyle == GameStyleID.Cooperative || mapData.supportedGameStyle == GameStyleID.SoloMission || mapData.supportedGameStyle == GameStyleID.CampaignMission);
+			this.difficulty.gameObject.SetActive(mapData.supportedGameStyle == GameStyleID.Custom_maps || mapData.supportedGameStyle == GameStyleID.Cooperative || mapData.supportedGameStyle == GameStyleID.SoloMission || mapData.supportedGameStyle == GameStyleID.CampaignMission);
 			this.difficulty.text = Texts.GetText("UI.Generic.Difficulty." + mapData.difficulty).ToUpper();
 			// The difficulty enum value indexes difficultyColors, so the array needs one entry per
 			// difficulty.

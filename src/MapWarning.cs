@@ -4,7 +4,7 @@ using UnityEngine;
 
 public struct MapWarning
 {
-	public MapWarning(MapWarningType type, GameObject gameobject)
+	public MapWarning(MapWarningType type, GameObject gameobject = null)
 	{
 		this.type = type;
 		this.gameobject = gameobject;

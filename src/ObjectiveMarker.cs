@@ -66,7 +66,7 @@ public class ObjectiveMarker : MonoBehaviour
             // player's team; an objective missing from the list gives index -1 and count 0.
             for (int i = 0; i < ourIndex; i++)
             {
-                if (allObjectivesInMission[i].state != ObjectiveState.Inactive && (allObjectivesInMission[i].team == -1 || allObjectivesInMission[i].team == GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team)) //Count all active objectives that appear before this one
+                if (allObjectivesInMission[i].state != ObjectiveState.Disabled && (allObjectivesInMission[i].team == -1 || allObjectivesInMission[i].team == GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team)) //Count all active objectives that appear before this one
                 {
                     objCount++;
                 }

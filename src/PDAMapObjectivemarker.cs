@@ -42,7 +42,7 @@ public class PDAMapObjectivemarker : MonoBehaviour, IDynamicListElement<Objectiv
 			// or the local player's team, e.g. two such objectives before this one gives "3".
 			for (int i = 0; i < currentIndex; i++)
 			{
-				if(mos[i].state != ObjectiveState.NotStarted)
+				if(mos[i].state != ObjectiveState.Disabled)
 				{
 					if(mos[i].team == -1 || mos[i].team == GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team)
 						number++;
@@ -56,7 +56,7 @@ public class PDAMapObjectivemarker : MonoBehaviour, IDynamicListElement<Objectiv
 			{
 				gameObject.SetActive(false);
 			}
-			if (data.state == ObjectiveState.NotStarted)
+			if (data.state == ObjectiveState.Disabled)
 			{
 				gameObject.SetActive(false);
 			}

@@ -268,7 +268,7 @@ public class RecruitMasterUI : MonoBehaviour
             // Only the armour slot is checked for null; both hand slots are assumed to exist.
             selectedCharArmor.texture = inventory.slots[(int)InventorySlot.Armor] == null || inventory.slots[(int)InventorySlot.Armor].GetImage() == null ? emptySlotImage : inventory.slots[(int)InventorySlot.Armor].GetImage();
             AbstractUIScreen.UpdateDynamicList<InventoryListElement, Item>(invItemPrefab, activeInventoryList,
-                inventory.items, null);
+                inventory.items);
         }
         else
         {

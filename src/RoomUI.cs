@@ -266,7 +266,7 @@ public class RoomUI : AbstractUIScreen {
                 authorName.text = null;
             }
             
-            bool isCoop = map.supportedGameStyle == GameStyleID.None || map.supportedGameStyle == GameStyleID.Cooperative;
+            bool isCoop = map.supportedGameStyle == GameStyleID.Custom_maps || map.supportedGameStyle == GameStyleID.Cooperative;
             difficulty.text = Texts.GetText("UI.Generic.Difficulty."+map.difficulty).ToUpper(); 
             // This index assumes difficultyColors has one entry for each difficulty value.
             difficulty.color = difficultyColors[(int)map.difficulty];
@@ -358,7 +358,7 @@ public class RoomUI : AbstractUIScreen {
             fullTeamList.Add( spectatorTeam );
         }
 
-        UpdateDynamicList( teamPrefab, activeTeamList, fullTeamList, null);
+        UpdateDynamicList( teamPrefab, activeTeamList, fullTeamList);
     }
 
     private void UpdateReadyBUtton() {

@@ -66,7 +66,7 @@ public class SPMenu : AbstractUIScreen
         localGameManager.curentCampaignMission = string.Empty;
 
         // Campaign maps load from Resources in the editor and from persistent data in builds.
-        localGameManager.currentMapLocation = Application.isEditor ? MapDataLocation.Resources : MapDataLocation.PersistentData;
+        localGameManager.currentMapLocation = Application.isEditor ? MapDataLocation.OfficialCampaigns : MapDataLocation.MyCampaigns;
         localGameManager.currentMapData = null;
 
         // The game style is set again after taking the defaults, so the map loader sees the

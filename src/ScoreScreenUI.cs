@@ -490,7 +490,7 @@ public class ScoreScreenUI : AbstractUIScreen
         // UpdateLeaderBoardStats.
         if (GameManager.GetInstance().serverConfig.gameStyle != GameStyleID.SoloMission &&
             GameManager.GetInstance().serverConfig.gameStyle != GameStyleID.Cooperative &&
-            GameManager.GetInstance().serverConfig.gameStyle != GameStyleID.EMPTY) {
+            GameManager.GetInstance().serverConfig.gameStyle != GameStyleID.Custom_maps) {
             yield return new WaitForSecondsRealtime(2f);
             Debug.Log("Animate rank");
 

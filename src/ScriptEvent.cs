@@ -38,7 +38,7 @@ public class ScriptEvent : Entity
         // check for trigger events
         if (PhotonNetwork.isMasterClient)
         {
-            if (this.triggerType == ScriptTriggerType.UnitDied || this.triggerType == ScriptTriggerType.AllTargetsDead || this.triggerType == ScriptTriggerType.TeamDied || this.triggerType == ScriptTriggerType.CountAliveOnTeam)
+            if (this.triggerType == ScriptTriggerType.DeathEvent || this.triggerType == ScriptTriggerType.AllTargetsDead || this.triggerType == ScriptTriggerType.TeamDied || this.triggerType == ScriptTriggerType.CountAliveOnTeam)
             {
                 ScriptEngine.GetInstance().SubscribeToEvents(ScriptEventType.UnitDeathEvent, this);
             }
@@ -172,7 +172,7 @@ public class ScriptEvent : Entity
         Entity sourceEntity = eventData.sourceEntity;
 
         // check if a unit with specific if has died
-        if (this.triggerType == ScriptTriggerType.UnitDied && targetUnit != null && !targetUnit.IsAlive())
+        if (this.triggerType == ScriptTriggerType.DeathEvent && targetUnit != null && !targetUnit.IsAlive())
         {
             if (this.triggerTagName.Length == 0 || targetUnit.tagName == this.triggerTagName)
             {
@@ -792,7 +792,7 @@ public class ScriptEvent : Entity
             case ScriptConditionType.UnitHasItem:
 
                 List<Entity> unitsWithItem = new List<Entity>();
-                if (condition.conditionTargetType == ScriptResponseTargetType.Self)
+                if (condition.conditionTargetType == ScriptResponseTargetType.TagName)
                 {
                     if (condition.conditionTagName.Length > 0)
                     {
@@ -1092,7 +1092,7 @@ public class ScriptEvent : Entity
 
                 case ScriptResponseType.GivePlayerMoney:
                     UnitController playerUnit = null;
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         playerUnit = ScriptEngine.GetInstance().FindFirstEntityWithTagName(response.responseTargetID) as UnitController;
                     }
@@ -1114,7 +1114,7 @@ public class ScriptEvent : Entity
 
                     case ScriptResponseType.GivePlayerItem:
                     UnitController playerUnit2 = null;
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         playerUnit2 = ScriptEngine.GetInstance().FindFirstEntityWithTagName(response.responseTargetID) as UnitController;
                     }
@@ -1184,7 +1184,7 @@ public class ScriptEvent : Entity
                     PlayerInfo playerInfo2 = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
 
                     List<Entity> units1 = new List<Entity>();
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         units1.AddRange(ScriptEngine.GetInstance().FindAllEntitiesWithTagName(response.responseTargetID));
                     }
@@ -1229,7 +1229,7 @@ public class ScriptEvent : Entity
                     PlayerInfo playerInfo3 = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
 
                     List<Entity> units2 = new List<Entity>();
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         units2.AddRange(ScriptEngine.GetInstance().FindAllEntitiesWithTagName(response.responseTargetID));
                     }
@@ -1278,7 +1278,7 @@ public class ScriptEvent : Entity
                 case ScriptResponseType.ChangeAI:
 
                     List<Entity> units3 = new List<Entity>();
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         units3.AddRange(ScriptEngine.GetInstance().FindAllEntitiesWithTagName(response.responseTargetID));
                     }
@@ -1302,7 +1302,7 @@ public class ScriptEvent : Entity
                     break;
                 case ScriptResponseType.OrderMoveUnit:
                     List<Entity> units4 = new List<Entity>();
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         units4.AddRange(ScriptEngine.GetInstance().FindAllEntitiesWithTagName(response.responseTargetID));
                     }
@@ -1352,7 +1352,7 @@ public class ScriptEvent : Entity
                     break;
                 case ScriptResponseType.GivePlayerXP:
                     UnitController responseUnit = null;
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         responseUnit = ScriptEngine.GetInstance().FindFirstEntityWithTagName(response.responseTargetID) as UnitController;
                     }
@@ -1491,7 +1491,7 @@ public class ScriptEvent : Entity
                     }
                     
                     UnitController teleportedUnit = null;
-                    if (response.responseTargetType == ScriptResponseTargetType.Self)
+                    if (response.responseTargetType == ScriptResponseTargetType.TagName)
                     {
                         teleportedUnit = ScriptEngine.GetInstance().FindFirstEntityWithTagName(response.responseTargetID) as UnitController;
                     }

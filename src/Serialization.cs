@@ -2243,7 +2243,7 @@ public static class Serialization {
         outputStream.Write((int)data.type);
         outputStream.Write(data.ownerPlayer);
         outputStream.Write(data.charGMIndex);
-        if (data.type == EntityType.Character) {
+        if (data.type == EntityType.Unit) {
             Serialize(data.charInfo, outputStream);
         }
         Serialize(data.position, outputStream);
@@ -2445,7 +2445,7 @@ public static class Serialization {
         result_data.type = (EntityType)inputStream.ReadInt32();
         result_data.ownerPlayer = inputStream.ReadInt32();
         result_data.charGMIndex = inputStream.ReadInt32();
-        if (result_data.type == EntityType.Character) {
+        if (result_data.type == EntityType.Unit) {
             DeSerialize(inputStream, out result_data.charInfo);
         }
         DeSerialize(inputStream, out result_data.position);

@@ -429,7 +429,7 @@ public class SoloMissionUI : AbstractUIScreen
         for (int i = 0; i < pCallback.m_unNumResultsReturned; i++)
         {
             SteamUGCDetails_t result = new SteamUGCDetails_t();
-            bool success = SteamUGC.GetQueryUGCResult(lastQueryHandle, (uint)i, ref result);
+            bool success = SteamUGC.GetQueryUGCResult(lastQueryHandle, (uint)i, out result);
             // Items that failed individually are skipped, so fewer maps than returned results may
             // be listed.
             if (success && result.m_eResult == EResult.k_EResultOK)
@@ -528,7 +528,7 @@ public class SoloMissionUI : AbstractUIScreen
     /// Every other button is cleared first, so only one sort column is active; Off and Descending
     /// both step to Ascending.
     /// </summary>
-    protected SortState RollSortState(SortState state, Action clearSortingButtons)
+    protected SortState RollSortState(SortState state, System.Action clearSortingButtons)
     {
         clearSortingButtons();
         switch (state)

@@ -132,7 +132,7 @@ public class SteamAchievements : MonoBehaviour
 			{
 
 				// Counts a cripple only when the shot hit a leg.
-				if (shot_data.Cripple && (shot_data.limbMask & Limb.AnyLeg) > (Limb)0)
+				if (shot_data.Cripple && (shot_data.limbMask & (Limb.leftLeg | Limb.rightLeg | Limb.leftFoot | Limb.rightFoot)) > (Limb)0)
 				{
 
 					QueueStatUpdate(shooter.GetOwner(), SteamStatID.Cripples_Leg, 1);
@@ -162,7 +162,7 @@ public class SteamAchievements : MonoBehaviour
 					if (shot_data.weaponItemID == plunger.itemData.assetID) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_Plunger, 1); }
 					if (shot_data.weaponItemID == axe.itemData.assetID) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_Axe, 1); }
 					if (shot_data.damageType == GameDamageType.Explosion) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_explosion, 1); }
-					if((shot_data.limbMask & Limb.AnyHead) > 0) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_headshots, 1); }
+					if((shot_data.limbMask & (Limb.eyes | Limb.head)) > 0) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_headshots, 1); }
 					if (shot_data.damageType == GameDamageType.Fire) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_fire, 1); }
 					if (shooter is VehicleEntity) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_by_car, 1); }
 					if (shooter is UnitController unit && unit.charInfo.race == RaceID.Humanoid_Robot) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_as_robot, 1); }
@@ -176,10 +176,10 @@ public class SteamAchievements : MonoBehaviour
 						if (limbFX != null && limbFX.swapLimbMesh) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_crotch_gib, 1); }
 					}
 					if(shot_data.weaponItemID == bow.itemData.assetID && shot_data.ammoItemID == plunger.itemData.assetID) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kills_bow_plunger, 1); }
-					if (shot_data.Cripple && (shot_data.limbMask & Limb.AnyLeg) > (Limb)0) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Cripples_Leg, 1); }
+					if (shot_data.Cripple && (shot_data.limbMask & (Limb.leftLeg | Limb.rightLeg | Limb.leftFoot | Limb.rightFoot)) > (Limb)0) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Cripples_Leg, 1); }
 					if (shooter is UnitController unitController && unitController.inventory.pushKick.itemData.assetID == shot_data.weaponItemID) { QueueStatUpdate(shooter.GetOwner(), SteamStatID.Kicks, 1); }
 					// Headshot kills on robot-race targets grant the Compute_THIS achievement.
-					if ((shot_data.limbMask & Limb.AnyHead) > (Limb)0 && shot_data.target is UnitController target_unit && target_unit.charInfo.race == RaceID.Humanoid_Robot) {
+					if ((shot_data.limbMask & (Limb.eyes | Limb.head)) > (Limb)0 && shot_data.target is UnitController target_unit && target_unit.charInfo.race == RaceID.Humanoid_Robot) {
 						QueueAchievementUpdate(shooter.GetOwner(), SteamAchievementID.Compute_THIS); }
 
 					if(shot_data.weaponItemID == quadraboom.itemData.assetID)
@@ -250,7 +250,7 @@ public class SteamAchievements : MonoBehaviour
 		{
 			if (unit.GetOwner() != null)
 			{
-				QueueStatUpdate(unit.GetOwner(), unit == target ? SteamStatID.Points_healed_self : SteamStatID.Points_healed_other, pointsHealed);
+				QueueStatUpdate(unit.GetOwner(), unit == target ? SteamStatID.Points_healed_self : SteamStatID.Points_healed_others, pointsHealed);
 			}
 			// Healing an enemy counts toward both the other-heal stat and the enemy-heal stat.
 			if (unit.GetOwner() != null && unit != target)

@@ -894,7 +894,7 @@ public class Turret : DestructibleEntity
 		// A turret saved as destroyed is broken up again without effects, pushed backward.
 		if (data.currentHP <= 0)
 		{
-			Die(-transform.forward * 3000f, false, 0, false, (int)VisualDamageType.Mechanical);
+			Die(-transform.forward * 3000f, false, 0, false, (int)VisualDamageType.Piercing);
 		}
 	}
 

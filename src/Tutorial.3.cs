@@ -21,7 +21,7 @@ public partial class Tutorial : AbstractGUIScreen
 		{
 		case TutorialPageID.Chapter_controls:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("camera").transform.position);
 			}
@@ -37,7 +37,7 @@ public partial class Tutorial : AbstractGUIScreen
 		break;
 		case TutorialPageID.Camera_controls:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"camera"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("camera").transform.position);
@@ -118,7 +118,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.Camera_controls_2:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				pannedLeft = false;
 				pannedRight = false;
@@ -191,7 +191,7 @@ public partial class Tutorial : AbstractGUIScreen
 		break;
 		case TutorialPageID.Camera_controls_3:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"camera"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("camera").transform.position);
@@ -229,7 +229,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.Line_of_sight_move:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"attack_w_guns", "mutant", "door 0"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("attack_w_guns").transform.position);
@@ -304,7 +304,7 @@ public partial class Tutorial : AbstractGUIScreen
 		break;
 		case TutorialPageID.Attack_Melee_Info:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"melee", "melee_suxsniper", "door 0", "door 0b"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("melee").transform.position);
@@ -349,7 +349,7 @@ public partial class Tutorial : AbstractGUIScreen
 		break;
 		case TutorialPageID.Attack_Stealth_Info:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"sneak", "sneak_good_sniper", "door 0", "door 0b"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("melee").transform.position);
@@ -422,7 +422,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.pushKick_Door:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"kick","kicktarget","pushkickdoor"});
 				IsoCameraMovement.GetInstance().SetPosition(GetEntityByTagName("kick").transform.position);
@@ -569,7 +569,7 @@ public partial class Tutorial : AbstractGUIScreen
 				
 		case TutorialPageID.Highlight_Intro:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"ctrl_highlight", "teammate_ctrl", "ctrl_deadguy", "item_hunt"});
 				mainCharacter = GetEntityByTagName("ctrl_highlight") as UnitController;
@@ -605,7 +605,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.Item_hunt:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				drawOverlays = true;
 				Time.timeScale = 1;
@@ -637,7 +637,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.switch_mode_loot:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"switch_firemodes", "burst_deadguy", "raider 1", "attack_raider_window"});
 				mainCharacter = GetEntityByTagName("switch_firemodes") as UnitController;
@@ -689,7 +689,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.switch_mode_equip:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				HideObjectiveMarker();
 			}
@@ -963,7 +963,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.injury_heal:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"healing", "teammate_healing", "objDoor3", "pitDoor", "attack_raider_window"});
 				mainCharacter = GetEntityByTagName("healing") as UnitController;
@@ -1042,7 +1042,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.pit_kick:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"bonus_execution", "raider 2", "pitDoor"});
 				mainCharacter = GetEntityByTagName("bonus_execution") as UnitController;
@@ -1166,7 +1166,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.torch_scout:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"flamer_fun","scout","torchme1","torchme2","torchme3","sneakDoor","pitDoor"});
 				mainCharacter = GetEntityByTagName("flamer_fun") as UnitController;
@@ -1353,7 +1353,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.lockpicks_open:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"lockpicks","sneakDoor","objDoor4"});
 				mainCharacter = GetEntityByTagName("lockpicks") as UnitController;
@@ -1434,7 +1434,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.nade1:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"nades_frag","nade_me_frag"});
 				mainCharacter = GetEntityByTagName("nades_frag") as UnitController;
@@ -1499,7 +1499,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.nade_swap:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"nades_fire","nade_me_fire"});
 				mainCharacter = GetEntityByTagName("nades_fire") as UnitController;
@@ -1634,7 +1634,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.stop:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"stopmovement"});
 				mainCharacter = GetEntityByTagName("stopmovement") as UnitController;
@@ -1664,7 +1664,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.stopAndAttack_Kill:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"stopkill","stop_kill_me"});
 				mainCharacter = GetEntityByTagName("stopkill") as UnitController;
@@ -1724,7 +1724,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.stopAndChop:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"stopChop","stop_chop_me"});
 				mainCharacter = GetEntityByTagName("stopChop") as UnitController;
@@ -1780,7 +1780,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.freePlay1_Intro:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{//clean up
 				EnableListedEntities(new string[]{"kick_raider_ass","objDoor5", "raider_ass", "freeplay_item", "freeplayDoor"});
 				mainCharacter = GetEntityByTagName("kick_raider_ass") as UnitController;
@@ -1825,7 +1825,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.forcefire_demo:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"guessing_target", "target_raider"});
 				mainCharacter = GetEntityByTagName("guessing_target") as UnitController;
@@ -1939,7 +1939,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.bazooka:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"ground_fire","ground_fire_raider"});
 				mainCharacter = GetEntityByTagName("ground_fire") as UnitController;
@@ -1979,7 +1979,7 @@ public partial class Tutorial : AbstractGUIScreen
 			
 		case TutorialPageID.forcefire3_A:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"target_prio","melee_prio","sux_rifle_prio","sux_sniper_piro"});
 				mainCharacter = GetEntityByTagName("target_prio") as UnitController;
@@ -2154,7 +2154,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.pick_up_repair_kit:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"car_stuff_1_ash", "car", "car_stuff_1_repairkit", "garageDoor"});
 				mainCharacter = GetEntityByTagName("car_stuff_1_ash") as UnitController;
@@ -2396,7 +2396,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.gunner_seat_loot_ammo:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"car_stuff_1_ash", "car_stuff_1_dog", "car", "car_stuff_1_repairkit", "garageDoor"});
 				mainCharacter = GetEntityByTagName("car_stuff_1_ash") as UnitController;
@@ -2606,7 +2606,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.plant_minesA:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"setting_mines","mines_door1","mines_door2", "mines_door3"});
 				mainCharacter = GetEntityByTagName("setting_mines") as UnitController;
@@ -2735,7 +2735,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.plant_C4_switch:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"setting_C4","mines_door1","mines_door2", "mines_door3",
 					""});
@@ -2987,7 +2987,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.megaboom:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"megaboom","mega_bomb","megaboom_Raider"});
 				mainCharacter = GetEntityByTagName("megaboom") as UnitController;
@@ -3062,7 +3062,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.disarm_trap_skill:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"mines_disarm_LMB","mine"});
 				mainCharacter = GetEntityByTagName("mines_disarm_LMB") as UnitController;
@@ -3180,7 +3180,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.disarm_trap_axe:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"mines_disarm_axe","mine2"});
 				mainCharacter = GetEntityByTagName("mines_disarm_axe") as UnitController;
@@ -3237,7 +3237,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.disarm_trap_shoot:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"mines_disarm_gun","mine3"});
 				mainCharacter = GetEntityByTagName("mines_disarm_gun") as UnitController;
@@ -3294,7 +3294,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.freePlay2_Intro:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"car_carnage","car_carnage_snout","car","optionalRaider"});
 				mainCharacter = GetEntityByTagName("car_carnage") as UnitController;
@@ -3382,7 +3382,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.roofpopping_A:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"look_inside_buildings"});
 				mainCharacter = GetEntityByTagName("look_inside_buildings") as UnitController;
@@ -3443,7 +3443,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.roofpopping_move_basement:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"moving_to_basement"});
 				mainCharacter = GetEntityByTagName("moving_to_basement") as UnitController;
@@ -3528,7 +3528,7 @@ public partial class Tutorial : AbstractGUIScreen
 			
 		case TutorialPageID.ladders:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"using_ladders","sniperRifle","outpostDoor1"});
 				mainCharacter = GetEntityByTagName("using_ladders") as UnitController;
@@ -3555,7 +3555,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.hover:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"crouching","raiderScout"});
 				mainCharacter = GetEntityByTagName("crouching") as UnitController;
@@ -3612,7 +3612,7 @@ public partial class Tutorial : AbstractGUIScreen
 
 		case TutorialPageID.repair_turret:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"turets_barricades","hurt_turret","hurt_barricade","outpostDoor1",""});
 				mainCharacter = GetEntityByTagName("turets_barricades") as UnitController;
@@ -3918,7 +3918,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.prepare_defend:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				EnableListedEntities(new string[]{"final_showdown","hurt_turret","hurt_barricade","outpostDoor1","teammaet_finalshowdown","DroppedTurret","droppedBarricade"});
 				mainCharacter = GetEntityByTagName("final_showdown") as UnitController;
@@ -4007,7 +4007,7 @@ public partial class Tutorial : AbstractGUIScreen
 		
 		case TutorialPageID.exit:
 		{
-			if(currentPass == TutorialPass.Enter)
+			if(currentPass == TutorialPass.Init)
 			{
 				Exit();
 			}

@@ -106,7 +106,7 @@ public partial class Tutorial : AbstractGUIScreen
 	public void SetPreviousChapter()
 	{
 		// Going back is refused on the intro page and while a fade is running.
-		if (!chapterFading && currentpageId > TutorialPageID.intro)
+		if (!chapterFading && currentpageId > TutorialPageID.Chapter_controls)
 		{
 			Debug.Log("SetPreviousChapter");
 			chapterComplete = false;
@@ -234,13 +234,13 @@ public partial class Tutorial : AbstractGUIScreen
 		Utilities.EveryUnscaledXSeconds("TutorialNextPageCondition", 2f, true);
 		ResetInputBlock();
 		// Behaviour changes are blocked in every chapter except defend_outpost, and force fire in
-		// chapters before intro2. The flags are only set here, so ResetInputBlock is expected to
+		// chapters before forcefire_demo. The flags are only set here, so ResetInputBlock is expected to
 		// clear them.
 		if (currentChapterId != TutorialPageID.defend_outpost)
 		{
 			blockBehaviorChange = true;
 		}
-		if (currentChapterId < TutorialPageID.intro2)
+		if (currentChapterId < TutorialPageID.forcefire_demo)
 		{
 			blockForceFire = true;
 		}
@@ -556,7 +556,7 @@ public partial class Tutorial : AbstractGUIScreen
 		}
 		// This check is separate from the else-if chain above, so it also runs on the nade and
 		// ladder pages.
-		if (currentpageId >= TutorialPageID.waypoints_on_minimap_A && currentpageId <= TutorialPageID.defend_outpost && zoneTagName.Equals("outpostZoneLarge") && target.Equals(mainCharacter))
+		if (currentpageId >= TutorialPageID.ladders && currentpageId <= TutorialPageID.defend_outpost && zoneTagName.Equals("outpostZoneLarge") && target.Equals(mainCharacter))
 		{
 			mainCharacter.Die(Vector3.up * 3000f, true, 128, true, 16);
 			StartCoroutine("ChapterFailedBoom");

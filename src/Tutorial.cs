@@ -362,7 +362,7 @@ public partial class Tutorial : AbstractGUIScreen
         foreach (UnitController unit in me2.units)
         {
             //player may not access the car during chapter 1 and 2
-            if (currentpageId <= TutorialPageID.Chapter_enter_vehicle && unit.currentVehicle != null)
+            if (currentpageId <= TutorialPageID.repair_car && unit.currentVehicle != null)
             {
                 GameManager.GetInstance().RemoveOverHeadMessages(car.photonView.viewID);
                 unit.ExitVehicle();

@@ -836,7 +836,7 @@ public partial class UnitController : DestructibleEntity
 				{
 					unit.PlayAnimation(AnimationSlot.Take_Item,unit.currentStance, WeaponType.None, AttackType.None, 0.0f);
 				}
-				else if (inventoryParent.entityType == EntityType.Corpse)
+				else if (inventoryParent.entityType == EntityType.Unit)
 				{
 					unit.PlayAnimation(AnimationSlot.Pick_Up_Item,unit.currentStance, WeaponType.None, AttackType.None, 0.0f);
 				}
@@ -909,7 +909,7 @@ public partial class UnitController : DestructibleEntity
 							cont.photonView.RPC("PlayLockedSound", PhotonTargets.All);
 						}
 					}
-					else if (lootedEntity.entityType == EntityType.Corpse || lootedEntity.entityType == EntityType.Turret || lootedEntity.entityType == EntityType.Vehicle)
+					else if (lootedEntity.entityType == EntityType.Unit || lootedEntity.entityType == EntityType.Turret || lootedEntity.entityType == EntityType.Vehicle)
 					{
 						if (unit.IsOwnedBy(PhotonNetwork.player))
 						{

@@ -342,7 +342,7 @@ public partial class UnitController : DestructibleEntity
             if (unit.IsEntityInReach(vehicle))
             {
                 var entering = vehicle.ValidateEnter(unit);
-                if (entering == VehicleEnterValidation.OK)
+                if (entering == VehicleEnterValidation.Valid)
                 {
                     int seatNo = vehicle.UnitEnter(unit);
                     // The seat number from UnitEnter is sent to all clients, so it must match the
@@ -352,7 +352,7 @@ public partial class UnitController : DestructibleEntity
                     if (unit.ownerPlayer != null)
                     {
                         // The seat type is sent only to the owning player, as a numeric string.
-                        GameManager.GetInstance().photonView.RPC("ReceiveSystemEvent", unit.ownerPlayer, unit.photonView.viewID, (int)SystemEvent.SelfAssumePosition, ((int)vehicle.vehicleData.seats[seatNo].type).ToString());
+                        GameManager.GetInstance().photonView.RPC("ReceiveSystemEvent", unit.ownerPlayer, unit.photonView.viewID, (int)SystemEvent.SeatChanged, ((int)vehicle.vehicleData.seats[seatNo].type).ToString());
                     }
                 }
                 else if (entering == VehicleEnterValidation.VehicleFull)

@@ -229,7 +229,7 @@ public partial class UnitController:DestructibleEntity {
             if(activeWeaponController.GetWeaponItem().itemData.itemType == ItemType.Weapon || activeWeaponController.GetWeaponItem().itemData.itemType == ItemType.MeleeAttack) {
                 WeaponUseValidation reason = activeWeaponController.GetWeaponItem().weaponController.CanUnitUseWeapon(this, inventory);
 
-                if(reason == WeaponUseValidation.Valid) {
+                if(reason == WeaponUseValidation.CanUse) {
                     if(activeWeaponController.GetWeaponItem().weaponController.HasAmmoToShoot(inventory) || 
                     activeWeaponController.GetWeaponItem().weaponController.CanReload(inventory)) {
                         taskQueue.Add(AimAction.CreateTask(target));
@@ -310,7 +310,7 @@ public partial class UnitController:DestructibleEntity {
                 if(activeWeaponController.GetWeaponItem().itemData.itemType == ItemType.Weapon || activeWeaponController.GetWeaponItem().itemData.itemType == ItemType.MeleeAttack) {
                     WeaponUseValidation reason = activeWeaponController.GetWeaponItem().weaponController.CanUnitUseWeapon(this, inventory);
 
-                    if(reason == WeaponUseValidation.Valid) {
+                    if(reason == WeaponUseValidation.CanUse) {
                         if(activeWeaponController.HasAmmoToShoot(inventory) || activeWeaponController.CanReload(inventory)) {
                             if(needToMove) {
                                 Vector3 targetPoint = Utilities.GetAttackReachPosition(targetEntity, this, activeWeaponController.GetCurrentMode());

@@ -229,7 +229,7 @@ public partial class UnitController : DestructibleEntity
     {
         if (shownEquipedArmor != null
             && shownEquipedArmor.GetActiveInstance() != null
-            && (HitType)hitType != HitType.none)
+            && (HitType)hitType != HitType.Deflected)
         {
             AudioClip[] clips = shownEquipedArmor.GetActiveInstance().armorModelProperties.GetImpactVocals((HitType)hitType);
             if (clips != null && clips.Length > 0 && !vocalAudioSource.isPlaying)
@@ -288,7 +288,7 @@ public partial class UnitController : DestructibleEntity
             ClearTaskQueue(Action.Stop);
         }
 
-        GameManager.GetInstance().photonView.RPC("ReceiveSystemEvent", ownerPlayer, photonView.viewID, (int)SystemEvent.SetBehavior, newBehavior.ToString());
+        GameManager.GetInstance().photonView.RPC("ReceiveSystemEvent", ownerPlayer, photonView.viewID, (int)SystemEvent.BehaviorChanged, newBehavior.ToString());
     }
 
     [PunRPC]
@@ -375,7 +375,7 @@ public partial class UnitController : DestructibleEntity
         if (item != null && (item.itemData.itemType == ItemType.Weapon || item.itemData.itemType == ItemType.Armor))
         { //equiping
             ItemUseValidation useResult = charInfo.CanUseItem(item.itemData);
-            if (useResult == ItemUseValidation.ok)
+            if (useResult == ItemUseValidation.CanUse)
             { //Equip item
                 slot = (int)InventorySlot.Hand1;
                 if (inventory.GetEquipedItem(InventorySlot.Hand1) != null && inventory.GetEquipedItem(InventorySlot.Hand2) == null) //second hand free
@@ -384,7 +384,7 @@ public partial class UnitController : DestructibleEntity
                 }
                 if (item.itemData.itemType == ItemType.Armor)
                 {
-                    slot = (int)InventorySlot.Body;
+                    slot = (int)InventorySlot.Armor;
                 }
                 EquipItem(slot, itemId, inventory.photonView.viewID);
             }
@@ -518,7 +518,7 @@ public partial class UnitController : DestructibleEntity
         }
         Entity target = Utilities.FindEntityById(targetID);
 
-        if (skillOrdinal == (int)Skill.Sneak)
+        if (skillOrdinal == (int)Skill.Stealth)
         {
             taskQueue.Insert(0, ToggleSneakAction.CreateTask());
         }
@@ -548,7 +548,7 @@ public partial class UnitController : DestructibleEntity
             if (item != null && item.itemData.itemType == ItemType.Grenade)
             {
                 WeaponUseValidation isUsable = item.weaponController.CanUnitUseWeapon(this, inventory);
-                if (isUsable != WeaponUseValidation.ok)
+                if (isUsable != WeaponUseValidation.CanUse)
                 {
                     GameManager.GetInstance().SendSystemEvent(photonView.viewID, SystemEvent.CannotUseWeapon, string.Empty + (int)isUsable);
                     return;

@@ -327,7 +327,7 @@ public partial class UnitController : DestructibleEntity
                 ClearTaskQueue(Action.Switch_Hands);
                 // Going back from the vehicle gun falls back to Primary when the stored hand is
                 // the vehicle slot itself.
-                taskQueue.Add(SwitchHandsAction.CreateTask(oldActiveHand == InventorySlot.VehicleItem ? InventorySlot.Primary : oldActiveHand));
+                taskQueue.Add(SwitchHandsAction.CreateTask(oldActiveHand == InventorySlot.VehicleItem ? InventorySlot.Hand1 : oldActiveHand));
             }
             else
             {

@@ -96,7 +96,7 @@ public partial class UnitController : DestructibleEntity
 		sneakIndicator.SetActive(false);
 		targetIndicator.SetActive(false);
 		heightLevelIndicator.SetActive(false);
-		PlayAnimationRPC((int)AnimationSlot.Ride_Idle, (int)currentStance, (int)GetCurrentWeaponType(), (int)AttackType.none,0, 1, false);
+		PlayAnimationRPC((int)AnimationSlot.Idle, (int)currentStance, (int)GetCurrentWeaponType(), (int)AttackType.None,0, 1, false);
 	}
    
 	public void RemakeNormalBody(Vector3 clampedExitPos)
@@ -125,7 +125,7 @@ public partial class UnitController : DestructibleEntity
 		// After leaving the vehicle the transform is synchronised globally again.
 		synchTypes[0] = SynchType.Global;
 		Teleport(clampedExitPos, Quaternion.identity);
-		PlayAnimationRPC((int)AnimationSlot.Ride_Idle, (int)currentStance, (int)GetCurrentWeaponType(), (int)AttackType.none, 0, 1, false);
+		PlayAnimationRPC((int)AnimationSlot.Idle, (int)currentStance, (int)GetCurrentWeaponType(), (int)AttackType.None, 0, 1, false);
 	}
 
 	[PunRPC]
@@ -194,7 +194,7 @@ public partial class UnitController : DestructibleEntity
 		if (animData == null || animData.clip == null)
 		{
 			Debug.LogWarning("Missing animation data " + slot + " " + stance + " " + weaponType + " " + attackSlot + " :" + shownEquipedItem);
-			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.Died, String.Empty);
+			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.MissingAnim, String.Empty);
 			InterruptActiveStates(Action.KnockedOut);
 			ClearTaskQueue(Action.KnockedOut);
 			return;
@@ -257,7 +257,7 @@ public partial class UnitController : DestructibleEntity
 		if (animData == null)
 		{
 			Debug.LogWarning("Missing animation data " + slot1 + " stance " + stance + " " + weaponType + " " + attackSlot + " :" + shownEquipedItem);
-			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.Died, String.Empty);
+			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.MissingAnim, String.Empty);
 			InterruptActiveStates(Action.KnockedOut);
 			ClearTaskQueue(Action.KnockedOut);
 		}
@@ -282,8 +282,8 @@ public partial class UnitController : DestructibleEntity
 	{
 		var animData = animControl.GetCurrentAnimationData();
 		slot = animData == null ? AnimationSlot.Idle : animData.slot;
-		weaponType = animData == null ? WeaponType.Unarmed : animData.weaponType;
-		attackSlot = animData == null ? AttackType.none : animData.attackSlot;
+		weaponType = animData == null ? WeaponType.None : animData.weaponType;
+		attackSlot = animData == null ? AttackType.None : animData.attackSlot;
 		speed = animControl.GetSpeed();
 		normalizedTime = animControl.GetCurrentClipPosition();
 	}

@@ -12,7 +12,7 @@ public partial class UnitController : DestructibleEntity
 
         if (shownEquipedItem != null && shownEquipedItem.GetActiveInstance() != null)
         {
-            if (shownEquipedItem.itemData.itemType == ItemType.Gun ||
+            if (shownEquipedItem.itemData.itemType == ItemType.Weapon ||
                 shownEquipedItem.itemData.itemType == ItemType.MeleeAttack ||
                 shownEquipedItem.itemData.itemType == ItemType.Grenade)
             {
@@ -524,7 +524,7 @@ public partial class UnitController : DestructibleEntity
                     return true;
                 }
 
-                if (navLinkType != null && navLinkType.linkType == NavLinkTypeEnum.Crouching)
+                if (navLinkType != null && navLinkType.linkType == NavLinkTypeEnum.CrouchHole)
                 {
                     // This check is always true, because the slot cannot be both Run and Walk. In
                     // practice the stance test below is what decides.

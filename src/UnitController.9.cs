@@ -358,7 +358,7 @@ public partial class UnitController : DestructibleEntity
                     }
                     // veichles can be trapped only when they are non existing
                     if (targetEntity != null 
-                        && (targetEntity.entityType == EntityType.Building || targetEntity.entityType == EntityType.Vehicle)) 
+                        && (targetEntity.entityType == EntityType.Barricade || targetEntity.entityType == EntityType.Turret || targetEntity.entityType == EntityType.Vehicle)) 
                     {
 						// Buildings and vehicles can only be trapped once they are no longer
 						// alive.

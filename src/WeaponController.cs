@@ -360,7 +360,7 @@ public class WeaponController : Photon.MonoBehaviour
         {
             return;
         }
-        AnimationData animationData = animControl.GetAnimationData(slot, Stance.Idle, weaponItem.GetActiveInstance().weaponModelProperties.weaponType, attackSlot);
+        AnimationData animationData = animControl.GetAnimationData(slot, Stance.Stand, weaponItem.GetActiveInstance().weaponModelProperties.weaponType, attackSlot);
         if (animationData == null)
         {
             return;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using TMPro;
 
 /// <summary>
@@ -116,8 +115,7 @@ public class WorldMapUI : AbstractUIScreen
         UpdateDynamicList<WorldMapLocationListElement, CampaignLocation>(
             worldMapLocationListElementPrefab,
             aciveWorldMapLocationListElements,
-            GameManager.GetInstance().currentMapData.campaignData.locations,
-            null);
+            GameManager.GetInstance().currentMapData.campaignData.locations);
 
 
         // Only the map markers get the suggested location as the selected item; the list passes

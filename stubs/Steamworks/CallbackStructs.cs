@@ -30,6 +30,7 @@ namespace Steamworks
         public string m_rgchTitle;
         public string m_rgchDescription;
         public ulong m_ulSteamIDOwner;
+        public uint m_rtimeUpdated;
         public ERemoteStoragePublishedFileVisibility m_eVisibility;
         public string m_rgchTags;
         public float m_flScore;

@@ -9,6 +9,7 @@ namespace Steamworks
         public static readonly CSteamID Nil = new CSteamID();
         public ulong m_SteamID;
         public CSteamID(ulong id) { m_SteamID = id; }
+        public bool IsLobby() { return ((m_SteamID >> 52) & 0xF) == 8 && ((m_SteamID >> 32) & 0x40000) != 0; }
         public static explicit operator CSteamID(ulong value) { return new CSteamID(value); }
         public static explicit operator ulong(CSteamID id) { return id.m_SteamID; }
         public static bool operator ==(CSteamID a, CSteamID b) { return a.m_SteamID == b.m_SteamID; }

@@ -25,7 +25,11 @@ namespace UnityEngine.EventSystems
 
 		public static EventSystem current
 		{
-			get { return s_systems.Count > 0 ? s_systems[0] : null; }
+			get
+			{
+				while (s_systems.Count > 0 && s_systems[0] == null) s_systems.RemoveAt(0);
+				return s_systems.Count > 0 ? s_systems[0] : null;
+			}
 			set { int i = s_systems.IndexOf(value); if (i > 0) { s_systems.RemoveAt(i); s_systems.Insert(0, value); } }
 		}
 

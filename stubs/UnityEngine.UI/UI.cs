@@ -34,6 +34,11 @@ namespace UnityEngine.UI
 		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
 		public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
 		public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; } }
+
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
+		{
+			return new TextGenerationSettings { fontSize = m_FontSize, lineSpacing = 1f, scaleFactor = 1f, generationExtents = extents };
+		}
 	}
 
 	public partial class Image : MaskableGraphic

@@ -2,6 +2,7 @@
 // A stand-in, not the engine: there is no baked mesh, so every point is on it and every path is the straight
 // line from start to end.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
@@ -62,7 +63,13 @@ namespace UnityEngine.AI
 		}
 	}
 
-	public sealed partial class NavMeshObstacle : Behaviour { }
+	public sealed partial class NavMeshObstacle : Behaviour
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
+	}
 
 	public sealed partial class OffMeshLink : Behaviour
 	{
@@ -71,5 +78,54 @@ namespace UnityEngine.AI
 		public Transform endTransform { get; set; }
 		public float costOverride { get; set; } = -1f;
 		public void UpdatePositions() { }
+	}
+
+	public partial struct NavMeshBuildSettings
+	{
+		public float minRegionArea { get; set; }
+	}
+
+	public partial struct NavMeshBuildSource
+	{
+		public Matrix4x4 transform { get; set; }
+		public Vector3 size { get; set; }
+		public int area { get; set; }
+	}
+
+	public sealed partial class NavMeshData : Object
+	{
+	}
+
+	public static partial class NavMeshBuilder
+	{
+		// Nothing is baked: the data is empty.
+		public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation)
+		{
+			return new NavMeshData();
+		}
+	}
+
+	// Stand-in for the NavMeshComponents package's NavMeshSurface and NavMeshModifierVolume: they hold their values.
+	public partial class NavMeshSurface : Behaviour
+	{
+		public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
+		public Vector3 center { get; set; } = new Vector3(0f, 2f, 0f);
+		public NavMeshData navMeshData { get; set; }
+		public NavMeshBuildSettings GetBuildSettings() { return new NavMeshBuildSettings(); }
+		public void AddData() { }
+		public void RemoveData() { }
+		public AsyncOperation UpdateNavMesh(NavMeshData data)
+		{
+			AsyncOperation op = new AsyncOperation();
+			op.Complete();
+			return op;
+		}
+	}
+
+	public partial class NavMeshModifierVolume : Behaviour
+	{
+		public Vector3 size { get; set; } = new Vector3(4f, 3f, 4f);
+		public Vector3 center { get; set; } = new Vector3(0f, 1f, 0f);
+		public int area { get; set; }
 	}
 }

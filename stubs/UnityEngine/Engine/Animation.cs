@@ -1,6 +1,6 @@
 // Stand-in for Unity's animation (Animator, legacy Animation and AnimationState, AnimationClip, AnimationCurve,
 // Keyframe). A stand-in, not the engine: nothing is posed; states hold their values and their time runs while
-// playing; AnimationCurve.Evaluate is computed for real (Hermite between keys, as Unity does).
+// playing; AnimationCurve.Evaluate is computed for real (Hermite between keys, clamped outside them, as Unity's default).
 using System;
 using System.Collections.Generic;
 
@@ -11,8 +11,14 @@ namespace UnityEngine
 	public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
 	public enum HumanBodyBones { Hips = 0, LeftHand = 17, RightHand = 18 }
 
+	public partial class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+	}
+
 	public partial class Animator : Behaviour
 	{
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public bool applyRootMotion { get; set; }
 		public AnimatorCullingMode cullingMode { get; set; }
 		public Vector3 deltaPosition { get { return Vector3.zero; } }
@@ -145,26 +151,15 @@ namespace UnityEngine
 			}
 		}
 
-		public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-		public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
+		public int length { get { return m_keys.Length; } }
+		public Keyframe this[int index] { get { return m_keys[index]; } }
 
 		public float Evaluate(float time)
 		{
 			int n = m_keys.Length;
 			if (n == 0) return 0f;
 			if (n == 1) return m_keys[0].value;
-			float start = m_keys[0].time, end = m_keys[n - 1].time, span = end - start;
-			if (span > 0f && (time < start || time > end))
-			{
-				WrapMode mode = time < start ? preWrapMode : postWrapMode;
-				if (mode == WrapMode.Loop)
-					time = start + Repeat(time - start, span);
-				else if (mode == WrapMode.PingPong)
-				{
-					float t = Repeat(time - start, span * 2f);
-					time = start + (t > span ? span * 2f - t : t);
-				}
-			}
+			float start = m_keys[0].time, end = m_keys[n - 1].time;
 			if (time <= start) return m_keys[0].value;
 			if (time >= end) return m_keys[n - 1].value;
 			int i = 1;
@@ -177,7 +172,5 @@ namespace UnityEngine
 			float m0 = k0.outTangent * dt, m1 = k1.inTangent * dt;
 			return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * m1;
 		}
-
-		private static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
 	}
 }

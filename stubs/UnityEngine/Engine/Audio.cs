@@ -89,14 +89,13 @@ namespace UnityEngine.Video
 		public ushort audioTrackCount { get { return 0; } }
 		public long frame { get; set; } = -1;
 		public ulong frameCount { get { return 0; } }
-		public bool isPrepared { get; private set; }
-		public bool isPlaying { get; private set; }
+		private bool isPlaying;
 
 		// Preparing finishes on the next frame: an external file that is missing raises errorReceived,
 		// anything else raises prepareCompleted. The prepared video has no frames.
 		public void Prepare() { preparing = true; }
 		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; isPrepared = false; preparing = false; frame = -1; }
+		public void Stop() { isPlaying = false; preparing = false; frame = -1; }
 		public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
 		public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
 
@@ -115,7 +114,6 @@ namespace UnityEngine.Video
 				if (errorReceived != null) errorReceived(this, "No video clip set");
 				return;
 			}
-			isPrepared = true;
 			if (prepareCompleted != null) prepareCompleted(this);
 		}
 	}

@@ -4,8 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public sealed partial class Camera : Behaviour
 	{
 		public float fieldOfView { get; set; } = 60f;
@@ -16,7 +14,6 @@ namespace UnityEngine
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture { get; set; }
 
@@ -56,7 +53,7 @@ namespace UnityEngine
 			return new Vector3((nx + 1f) * 0.5f, (ny + 1f) * 0.5f, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
+		private Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			float hh = HalfHeight, hw = hh * aspect;
 			float nx = position.x * 2f - 1f, ny = position.y * 2f - 1f;
@@ -70,17 +67,12 @@ namespace UnityEngine
 			return ViewportToScreenPoint(WorldToViewportPoint(position));
 		}
 
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		private Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			return new Vector3(rect.x * TargetWidth + position.x * pixelWidth, rect.y * TargetHeight + position.y * pixelHeight, position.z);
 		}
 
-		public Vector3 ScreenToViewportPoint(Vector3 position)
+		private Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			return new Vector3((position.x - rect.x * TargetWidth) / pixelWidth, (position.y - rect.y * TargetHeight) / pixelHeight, position.z);
 		}
@@ -90,7 +82,7 @@ namespace UnityEngine
 			return ViewportPointToRay(ScreenToViewportPoint(position));
 		}
 
-		public Ray ViewportPointToRay(Vector3 position)
+		private Ray ViewportPointToRay(Vector3 position)
 		{
 			if (orthographic)
 			{

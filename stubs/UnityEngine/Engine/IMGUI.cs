@@ -78,9 +78,6 @@ namespace UnityEngine
 		public GUIStyleState active { get; set; } = new GUIStyleState();
 		public GUIStyleState focused { get; set; } = new GUIStyleState();
 		public GUIStyleState onNormal { get; set; } = new GUIStyleState();
-		public GUIStyleState onHover { get; set; } = new GUIStyleState();
-		public GUIStyleState onActive { get; set; } = new GUIStyleState();
-		public GUIStyleState onFocused { get; set; } = new GUIStyleState();
 		public RectOffset padding { get; set; } = new RectOffset();
 		public RectOffset margin { get; set; } = new RectOffset();
 		public RectOffset border { get; set; } = new RectOffset();
@@ -91,7 +88,6 @@ namespace UnityEngine
 		public bool wordWrap { get; set; }
 		public bool richText { get; set; }
 		public float fixedWidth { get; set; }
-		public float fixedHeight { get; set; }
 
 		public GUIStyle() { }
 		public GUIStyle(GUIStyle other)
@@ -99,10 +95,10 @@ namespace UnityEngine
 			if (other == null) return;
 			name = other.name;
 			normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy(); focused = other.focused.Copy();
-			onNormal = other.onNormal.Copy(); onHover = other.onHover.Copy(); onActive = other.onActive.Copy(); onFocused = other.onFocused.Copy();
+			onNormal = other.onNormal.Copy();
 			padding = other.padding.Copy(); margin = other.margin.Copy(); border = other.border.Copy(); overflow = other.overflow.Copy();
 			fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText;
-			fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
+			fixedWidth = other.fixedWidth;
 		}
 
 		// As in Unity, a style name can stand for the style of that name in the current skin.
@@ -120,6 +116,8 @@ namespace UnityEngine
 			return text.Split('\n');
 		}
 
+		public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
+
 		public Vector2 CalcSize(GUIContent content)
 		{
 			float w = 0f;
@@ -127,12 +125,11 @@ namespace UnityEngine
 			foreach (string l in lines) w = Math.Max(w, (float)Math.Ceiling(l.Length * Size * 0.5f));
 			float h = lines.Length * LineHeight;
 			if (content != null && content.image != null) { w += content.image.width; h = Math.Max(h, content.image.height); }
-			return new Vector2(fixedWidth > 0f ? fixedWidth : w + padding.horizontal, fixedHeight > 0f ? fixedHeight : h + padding.vertical);
+			return new Vector2(fixedWidth > 0f ? fixedWidth : w + padding.horizontal, h + padding.vertical);
 		}
 
 		public float CalcHeight(GUIContent content, float width)
 		{
-			if (fixedHeight > 0f) return fixedHeight;
 			float inner = Math.Max(1f, width - padding.horizontal);
 			float charW = Size * 0.5f;
 			int lines = 0;
@@ -167,22 +164,17 @@ namespace UnityEngine
 		public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
 		public GUIStyle button { get; set; } = new GUIStyle { name = "button" };
 		public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
-		public GUIStyle textField { get; set; } = new GUIStyle { name = "textfield" };
 		public GUIStyle textArea { get; set; } = new GUIStyle { name = "textarea" };
 		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
 		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
-		public GUIStyle horizontalSlider { get; set; } = new GUIStyle { name = "horizontalslider" };
-		public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle { name = "horizontalsliderthumb" };
 		public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
-		public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle { name = "horizontalscrollbar" };
 		public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
 		public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
 
 		private IEnumerable<GUIStyle> All()
 		{
-			yield return box; yield return button; yield return label; yield return textField; yield return textArea; yield return toggle;
-			yield return window; yield return horizontalSlider; yield return horizontalSliderThumb; yield return verticalScrollbar;
-			yield return horizontalScrollbar; yield return scrollView;
+			yield return box; yield return button; yield return label; yield return textArea; yield return toggle;
+			yield return window; yield return verticalScrollbar; yield return scrollView;
 			foreach (GUIStyle s in customStyles) yield return s;
 		}
 
@@ -212,6 +204,31 @@ namespace UnityEngine
 		internal readonly int kind;
 		internal readonly object value;
 		internal GUILayoutOption(int kind, object value) { this.kind = kind; this.value = value; }
+	}
+
+	public partial struct TextGenerationSettings
+	{
+		public int fontSize;
+		public float lineSpacing;
+		public float scaleFactor;
+		public bool generateOutOfBounds;
+		public Vector2 generationExtents;
+	}
+
+	// No font is loaded: text is measured as GUIStyle measures it (characters half the font size wide, lines
+	// 1.2 font sizes high), wrapped to the width of generationExtents.
+	public partial class TextGenerator
+	{
+		public float GetPreferredHeight(string str, TextGenerationSettings settings)
+		{
+			float size = settings.fontSize > 0 ? settings.fontSize : 14f;
+			float charW = size * 0.5f, width = settings.generationExtents.x;
+			int lines = 0;
+			foreach (string l in (str ?? "").Split('\n'))
+				lines += width > 0f ? Math.Max(1, (int)Math.Ceiling(l.Length * charW / width)) : 1;
+			float spacing = settings.lineSpacing > 0f ? settings.lineSpacing : 1f;
+			return lines * size * 1.2f * spacing;
+		}
 	}
 
 	public partial class TextEditor

@@ -18,7 +18,7 @@ namespace UnityEngine
 
 	public static partial class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
+		internal const int DefaultRaycastLayers = -5;
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -50,6 +50,67 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
+		// A ray against this one collider is plain geometry, so it is answered for real for boxes and
+		// spheres (in the collider's own space, scale included); a disabled collider is never hit.
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = new RaycastHit();
+			if (!enabled || !gameObject.activeInHierarchy) return false;
+			Vector3 o = transform.InverseTransformPoint(ray.origin);
+			Vector3 d = transform.InverseTransformDirection(ray.direction);
+			Vector3 s = transform.lossyScale;
+			d = new Vector3(s.x != 0f ? d.x / s.x : 0f, s.y != 0f ? d.y / s.y : 0f, s.z != 0f ? d.z / s.z : 0f);
+			float t;
+			Vector3 localNormal;
+			if (!LocalRaycast(o, d, out t, out localNormal)) return false;
+			Vector3 point = transform.TransformPoint(o + d * t);
+			float dist = Vector3.Distance(ray.origin, point);
+			if (dist > maxDistance) return false;
+			Vector3 n = transform.TransformDirection(new Vector3(s.x != 0f ? localNormal.x / s.x : 0f, s.y != 0f ? localNormal.y / s.y : 0f, s.z != 0f ? localNormal.z / s.z : 0f)).normalized;
+			hitInfo = new RaycastHit { point = point, normal = n, distance = dist, collider = this };
+			return true;
+		}
+
+		// t is along the unnormalised local direction d; the ray starts at t = 0.
+		internal virtual bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+		{
+			t = 0f; normal = Vector3.zero;
+			return false;
+		}
+
+		internal static bool RayBox(Vector3 o, Vector3 d, Vector3 min, Vector3 max, out float t, out Vector3 normal)
+		{
+			float tmin = 0f, tmax = float.PositiveInfinity;
+			normal = Vector3.zero;
+			t = 0f;
+			Vector3 enterNormal = Vector3.zero;
+			for (int a = 0; a < 3; a++)
+			{
+				float oa = a == 0 ? o.x : a == 1 ? o.y : o.z, da = a == 0 ? d.x : a == 1 ? d.y : d.z;
+				float lo = a == 0 ? min.x : a == 1 ? min.y : min.z, hi = a == 0 ? max.x : a == 1 ? max.y : max.z;
+				if (Math.Abs(da) < 1e-12f)
+				{
+					if (oa < lo || oa > hi) return false;
+					continue;
+				}
+				float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
+				float sign = -1f;
+				if (t1 > t2) { float x = t1; t1 = t2; t2 = x; sign = 1f; }
+				if (t1 > tmin)
+				{
+					tmin = t1;
+					enterNormal = new Vector3(a == 0 ? sign : 0f, a == 1 ? sign : 0f, a == 2 ? sign : 0f);
+				}
+				tmax = Math.Min(tmax, t2);
+				if (tmin > tmax) return false;
+			}
+			// A ray that starts inside the shape does not hit it, as in Unity.
+			if (enterNormal == Vector3.zero) return false;
+			t = tmin;
+			normal = enterNormal;
+			return true;
+		}
+
 		// The world box of the shape, from the transform's position, rotation and scale.
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
@@ -72,6 +133,12 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 		public override Bounds bounds { get { return BoxBounds(center, size); } }
+
+		internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+		{
+			Vector3 h = size * 0.5f;
+			return RayBox(o, d, center - h, center + h, out t, out normal);
+		}
 	}
 
 	public sealed partial class SphereCollider : Collider
@@ -79,6 +146,19 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public override Bounds bounds { get { return BoxBounds(center, Vector3.one * (radius * 2f)); } }
+
+		internal override bool LocalRaycast(Vector3 o, Vector3 d, out float t, out Vector3 normal)
+		{
+			t = 0f; normal = Vector3.zero;
+			Vector3 m = o - center;
+			float a = Vector3.Dot(d, d), b = Vector3.Dot(m, d), c = Vector3.Dot(m, m) - radius * radius;
+			if (a <= 0f || c <= 0f) return false;
+			float disc = b * b - a * c;
+			if (disc < 0f || b > 0f) return false;
+			t = (-b - (float)Math.Sqrt(disc)) / a;
+			normal = (m + d * t).normalized;
+			return true;
+		}
 	}
 
 	public sealed partial class CapsuleCollider : Collider
@@ -102,13 +182,18 @@ namespace UnityEngine
 	public sealed partial class MeshCollider : Collider
 	{
 		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
 
 		public override Bounds bounds { get { return sharedMesh != null ? BoxBounds(sharedMesh.bounds.center, sharedMesh.bounds.size) : base.bounds; } }
 	}
 
+	public partial struct WheelFrictionCurve
+	{
+		public float stiffness { get; set; }
+	}
+
 	public sealed partial class WheelCollider : Collider
 	{
+		public WheelFrictionCurve sidewaysFriction { get; set; } = new WheelFrictionCurve { stiffness = 1f };
 		public float radius { get; set; } = 0.5f;
 		public float motorTorque { get; set; }
 		public float brakeTorque { get; set; }
@@ -133,7 +218,6 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
@@ -141,9 +225,13 @@ namespace UnityEngine
 		public RigidbodyInterpolation interpolation { get; set; }
 		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public Vector3 centerOfMass { get; set; }
+		public float maxDepenetrationVelocity { get; set; } = 1e32f;
+		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
 		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
+		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
 		public void MovePosition(Vector3 position) { transform.position = position; }
 		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }

@@ -10,11 +10,9 @@ namespace UnityEngine
 	{
 		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 		private readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-		private readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
 		private readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 		private readonly Dictionary<int, Vector2> offsets = new Dictionary<int, Vector2>();
-		private readonly HashSet<string> keywords = new HashSet<string>();
-		private int queue = -1;
+		private readonly Dictionary<string, bool> keywords = new Dictionary<string, bool>();
 
 		public Shader shader { get; set; }
 
@@ -25,47 +23,34 @@ namespace UnityEngine
 			CopyPropertiesFromMaterial(source);
 		}
 
-		public void CopyPropertiesFromMaterial(Material mat)
+		private void CopyPropertiesFromMaterial(Material mat)
 		{
 			shader = mat.shader;
-			queue = mat.queue;
 			foreach (var kv in mat.floats) floats[kv.Key] = kv.Value;
 			foreach (var kv in mat.colors) colors[kv.Key] = kv.Value;
-			foreach (var kv in mat.vectors) vectors[kv.Key] = kv.Value;
 			foreach (var kv in mat.textures) textures[kv.Key] = kv.Value;
 			foreach (var kv in mat.offsets) offsets[kv.Key] = kv.Value;
-			foreach (string k in mat.keywords) keywords.Add(k);
+			foreach (var kv in mat.keywords) keywords[kv.Key] = kv.Value;
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public int renderQueue { get { return queue >= 0 ? queue : (shader != null ? shader.renderQueue : 2000); } set { queue = value; } }
 
 		// The shaders are not loaded, so every property that the game asks about is taken to exist.
 		public bool HasProperty(string name) { return true; }
 
 		public void SetFloat(string name, float value) { floats[Shader.PropertyToID(name)] = value; }
-		public void SetFloat(int nameID, float value) { floats[nameID] = value; }
-		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
-		public float GetFloat(int nameID) { float v; return floats.TryGetValue(nameID, out v) ? v : 0f; }
+		public float GetFloat(string name) { float v; return floats.TryGetValue(Shader.PropertyToID(name), out v) ? v : 0f; }
 		public void SetInt(string name, int value) { SetFloat(name, value); }
 		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetColor(string name, Color value) { colors[Shader.PropertyToID(name)] = value; }
-		public void SetColor(int nameID, Color value) { colors[nameID] = value; }
-		public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-		public Color GetColor(int nameID) { Color v; return colors.TryGetValue(nameID, out v) ? v : new Color(0f, 0f, 0f, 0f); }
-		public void SetVector(string name, Vector4 value) { vectors[Shader.PropertyToID(name)] = value; }
-		public Vector4 GetVector(string name) { Vector4 v; return vectors.TryGetValue(Shader.PropertyToID(name), out v) ? v : new Vector4(0f, 0f, 0f, 0f); }
+		public Color GetColor(string name) { Color v; return colors.TryGetValue(Shader.PropertyToID(name), out v) ? v : new Color(0f, 0f, 0f, 0f); }
 		public void SetTexture(string name, Texture value) { textures[Shader.PropertyToID(name)] = value; }
-		public void SetTexture(int nameID, Texture value) { textures[nameID] = value; }
-		public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-		public Texture GetTexture(int nameID) { Texture v; return textures.TryGetValue(nameID, out v) ? v : null; }
+		public Texture GetTexture(string name) { Texture v; return textures.TryGetValue(Shader.PropertyToID(name), out v) ? v : null; }
 		public void SetTextureOffset(string name, Vector2 value) { offsets[Shader.PropertyToID(name)] = value; }
 		public Vector2 GetTextureOffset(string name) { Vector2 v; return offsets.TryGetValue(Shader.PropertyToID(name), out v) ? v : new Vector2(0f, 0f); }
-		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
+		public void EnableKeyword(string keyword) { keywords[keyword] = true; }
 	}
 
 	public sealed partial class Shader : Object
@@ -73,8 +58,6 @@ namespace UnityEngine
 		private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
 		private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 		private static readonly Dictionary<int, float> globalFloats = new Dictionary<int, float>();
-
-		public int renderQueue { get { return 2000; } }
 
 		public static Shader Find(string name)
 		{
@@ -88,7 +71,7 @@ namespace UnityEngine
 			return s;
 		}
 
-		public static int PropertyToID(string name)
+		internal static int PropertyToID(string name)
 		{
 			int id;
 			lock (ids)
@@ -103,7 +86,6 @@ namespace UnityEngine
 		}
 
 		public static void SetGlobalFloat(string name, float value) { globalFloats[PropertyToID(name)] = value; }
-		public static float GetGlobalFloat(string name) { float v; return globalFloats.TryGetValue(PropertyToID(name), out v) ? v : 0f; }
 		public static void WarmupAllShaders() { }
 	}
 
@@ -115,6 +97,7 @@ namespace UnityEngine
 		public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = value == null ? new Vector3[0] : (Vector3[])value.Clone(); } }
 		public int[] triangles { get { return (int[])tris.Clone(); } set { tris = value == null ? new int[0] : (int[])value.Clone(); } }
 		public Vector3[] normals { get; set; } = new Vector3[0];
+		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
 		public Vector2[] uv2 { get; set; } = new Vector2[0];
 		public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
@@ -127,7 +110,7 @@ namespace UnityEngine
 		{
 			return new Mesh
 			{
-				name = name + " Instance", verts = verts, tris = tris, normals = (Vector3[])normals.Clone(), uv = (Vector2[])uv.Clone(), uv2 = (Vector2[])uv2.Clone(),
+				name = name + " Instance", verts = verts, tris = tris, normals = (Vector3[])normals.Clone(), tangents = (Vector4[])tangents.Clone(), uv = (Vector2[])uv.Clone(), uv2 = (Vector2[])uv2.Clone(),
 				boneWeights = (BoneWeight[])boneWeights.Clone(), bindposes = (Matrix4x4[])bindposes.Clone(), subMeshCount = subMeshCount, bounds = bounds
 			};
 		}
@@ -187,7 +170,6 @@ namespace UnityEngine
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-		public int sortingOrder { get; set; }
 		public bool isVisible { get { return false; } }
 
 		public Material sharedMaterial
@@ -254,17 +236,6 @@ namespace UnityEngine
 
 		public Vector3 GetPosition(int index) { return index >= 0 && index < points.Length ? points[index] : Vector3.zero; }
 
-		public void SetPositions(Vector3[] positions)
-		{
-			for (int i = 0; i < positions.Length && i < points.Length; i++) points[i] = positions[i];
-		}
-
-		public float startWidth { get; set; } = 1f;
-		public float endWidth { get; set; } = 1f;
-		public Color startColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-		public Color endColor { get; set; } = new Color(1f, 1f, 1f, 1f);
-		public bool useWorldSpace { get; set; } = true;
-		public bool loop { get; set; }
 	}
 
 	public sealed partial class MeshFilter : Component
@@ -306,7 +277,6 @@ namespace UnityEngine
 		public Material material { get; set; }
 		public float nearClipPlane { get; set; } = 0.1f;
 		public float farClipPlane { get; set; } = 100f;
-		public float fieldOfView { get; set; } = 60f;
 		public float aspectRatio { get; set; } = 1f;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 10f;
@@ -354,11 +324,9 @@ namespace UnityEngine
 
 	public static partial class QualitySettings
 	{
-		private static int level = 0;
-		public static string[] names { get; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-		public static int GetQualityLevel() { return level; }
-		public static void SetQualityLevel(int index) { level = Math.Max(0, Math.Min(names.Length - 1, index)); }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
+		private static int level;
+		public static void SetQualityLevel(int index) { level = index; }
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
 		public static float shadowDistance { get; set; } = 150f;
 		public static int masterTextureLimit { get; set; }
 		public static BlendWeights blendWeights { get; set; } = BlendWeights.FourBones;

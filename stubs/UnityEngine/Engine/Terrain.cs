@@ -12,6 +12,17 @@ namespace UnityEngine
 		public TerrainData terrainData { get; set; }
 		public Material materialTemplate { get; set; }
 
+		public Vector3 GetPosition() { return transform.position; }
+
+		// The height of the surface under a world position, above the terrain's own position.
+		public float SampleHeight(Vector3 worldPosition)
+		{
+			if (terrainData == null) return 0f;
+			Vector3 local = worldPosition - transform.position;
+			Vector3 size = terrainData.size;
+			return terrainData.GetInterpolatedHeight(size.x != 0f ? local.x / size.x : 0f, size.z != 0f ? local.z / size.z : 0f);
+		}
+
 		public void Flush() { }
 		public void ApplyDelayedHeightmapModification() { }
 	}
@@ -19,9 +30,6 @@ namespace UnityEngine
 	public sealed partial class SplatPrototype
 	{
 		public Texture2D texture { get; set; }
-		public Texture2D normalMap { get; set; }
-		public Vector2 tileSize { get; set; } = new Vector2(15f, 15f);
-		public Vector2 tileOffset { get; set; }
 	}
 
 	public sealed partial class TerrainData : Object
@@ -83,12 +91,10 @@ namespace UnityEngine
 
 		public int baseMapResolution { get; set; } = 1024;
 		public int detailResolution { get; private set; } = 1024;
-		public int detailResolutionPerPatch { get; private set; } = 8;
 
 		public void SetDetailResolution(int detailResolution, int resolutionPerPatch)
 		{
 			this.detailResolution = Math.Max(0, Math.Min(4048, detailResolution));
-			detailResolutionPerPatch = Math.Max(8, Math.Min(128, resolutionPerPatch));
 		}
 
 		// Replacing the prototypes keeps the paint of the layers that remain; new layers start empty.
@@ -146,6 +152,29 @@ namespace UnityEngine
 					float v = heights[y, x];
 					this.heights[yBase + y, xBase + x] = v < 0f ? 0f : (v > 1f ? 1f : v);
 				}
+		}
+
+		// Bilinear height at normalised coordinates (0..1 across the terrain), in world units.
+		internal float GetInterpolatedHeight(float x, float y)
+		{
+			x = x < 0f ? 0f : (x > 1f ? 1f : x);
+			y = y < 0f ? 0f : (y > 1f ? 1f : y);
+			float fx = x * (hres - 1), fy = y * (hres - 1);
+			int x0 = Math.Min((int)fx, hres - 2), y0 = Math.Min((int)fy, hres - 2);
+			float tx = fx - x0, ty = fy - y0;
+			float a = heights[y0, x0] + (heights[y0, x0 + 1] - heights[y0, x0]) * tx;
+			float b = heights[y0 + 1, x0] + (heights[y0 + 1, x0 + 1] - heights[y0 + 1, x0]) * tx;
+			return (a + (b - a) * ty) * scale.y;
+		}
+
+		// The surface normal at normalised coordinates, from the slope of the height map.
+		public Vector3 GetInterpolatedNormal(float x, float y)
+		{
+			float e = 1f / (hres - 1);
+			Vector3 s = size;
+			float dx = (GetInterpolatedHeight(x + e, y) - GetInterpolatedHeight(x - e, y)) / (2f * e * (s.x != 0f ? s.x : 1f));
+			float dz = (GetInterpolatedHeight(x, y + e) - GetInterpolatedHeight(x, y - e)) / (2f * e * (s.z != 0f ? s.z : 1f));
+			return new Vector3(-dx, 1f, -dz).normalized;
 		}
 
 		public void SetHeightsDelayLOD(int xBase, int yBase, float[,] heights) { SetHeights(xBase, yBase, heights); }

@@ -384,11 +384,10 @@ namespace UnityEngine
 		public Rect rect { get; private set; }
 		public Rect textureRect { get { return rect; } }
 		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+			return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
 		}
 	}
 }

@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace UnityEngine
 {
-	public partial class WWW : IEnumerator, IDisposable
+	public partial class WWW : IEnumerator
 	{
 		public WWW(string url)
 		{
@@ -21,8 +21,6 @@ namespace UnityEngine
 
 		// There is no downloaded picture, so the texture is left as it is.
 		public void LoadImageIntoTexture(Texture2D texture) { }
-
-		public void Dispose() { }
 
 		object IEnumerator.Current { get { return null; } }
 		bool IEnumerator.MoveNext() { return false; }
