@@ -355,7 +355,7 @@ public class CharacterData : System.ICloneable
     /// Rebuilds the live inventory from the saved refs plus the race's built-in melee attacks and
     /// push kick.
     /// </summary>
-    public void LoadInventory(Inventory inventory, bool isLiveGame)
+    public void LoadInventory(Inventory inventory, bool isLiveGame = false)
     {
         Race race = AssetDB.GetInstance().balanceData.GetRaceData(this.race);
         inventory.LoadInventory(itemRefs, hand1Ref, hand2Ref, hand1AmmoRef, hand2AmmoRef, armorRef, race.meleeAttack1Ref, race.meleeAttack2Ref, race.pushKickRef, isLiveGame);

@@ -336,7 +336,7 @@ public class DevConsole : MonoBehaviour
                 text += ai.beingHealed ? "Getting healed": ai.currentBehavior.ToString();
 
                 // Only the first action in the active mask is shown.
-                Action activeAction = (Action) Utilities.GetFirstEnumValueFromMask(unit.activeActionMask);
+                Action activeAction = (Action) Utilities.GetFirstEnumValueFromMask<Action>(unit.activeActionMask);
                 text += "\n" + activeAction;
                 AbstractGUIScreen.DrawTextWithOutline(new Rect(screenPos.x - 25, Screen.height - screenPos.y, 50, 30), text, skin.label, Color.black, 1);
             }

@@ -116,7 +116,8 @@ public enum GameStyleID
     SoloMission,
     Territory,
     LastTeamStanding,
-    CampaignMission
+    CampaignMission,
+    Quickmatch
 }
 /// <summary>
 /// Only two shading workflows are listed.

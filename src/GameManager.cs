@@ -6,7 +6,6 @@ using Steamworks;
 using Photon;
 using System;
 using System.Linq;
-using System.ComponentModel;
 
 /// <summary>
 /// Game manager that handles the entire level instance state.
@@ -406,7 +405,7 @@ public partial class GameManager : Photon.MonoBehaviour
 
 				if(currentMapData == null)
 				{ // If in menu - Unset the selected map ID
-					if(GUIManager.GetInstance().GetCurrentScreen() == GUIManager.GUIScreen.MAINMENU)
+					if(GUIManager.GetInstance().GetCurrentScreen() == GUIManager.GUIScreen.MainMenu)
 						currentMapId = 0;
 
 					return;
@@ -1662,7 +1661,7 @@ public partial class GameManager : Photon.MonoBehaviour
 	}
 
 	[PunRPC]
-	public void ReceiveOverheadMessage(int entityID, string message, int type)
+	public void ReceiveOverheadMessage(int entityID, string message, int type = 0)
 	{
 		Entity entity = Utilities.FindEntityById(entityID);
 		// messages of passengers are shown above their vehicle
@@ -1680,7 +1679,7 @@ public partial class GameManager : Photon.MonoBehaviour
 		}
 	}
 
-	public void SendSystemEvent(int entityId, SystemEvent eventType, string data, int team = -1)
+	public void SendSystemEvent(int entityId, SystemEvent eventType, string data = "", int team = -1)
 	{
 		switch(eventType)
 		{
@@ -2646,7 +2645,7 @@ public partial class GameManager : Photon.MonoBehaviour
 
 	private RoundEndReason IsRoundOver()
 	{
-		if(this.serverConfig.gameStyle == GameStyleID.None || this.serverConfig.gameStyle == GameStyleID.CampaignMission)
+		if(this.serverConfig.gameStyle == GameStyleID.Custom_maps || this.serverConfig.gameStyle == GameStyleID.CampaignMission)
 		{
 			return RoundEndReason.None;
 		}
@@ -4844,7 +4843,7 @@ public partial class GameManager : Photon.MonoBehaviour
 			int timeLeftRounded = (int)this.roundTimeLeftCounter;
 			stream.Serialize(ref timeLeftRounded);
 			long rawMapId = (long)this.currentMapId;
-			stream.Serialize(ref rawMapId);
+			stream.SendNext(rawMapId);
 			string rawMapCRC = serverMapCrc + string.Empty;
 			stream.Serialize(ref rawMapCRC);
 			int rawMapLocation = (int)this.currentMapLocation;
@@ -4896,7 +4895,7 @@ public partial class GameManager : Photon.MonoBehaviour
 			stream.Serialize(ref rawTimeLeft);
 			this.roundTimeLeftCounter = rawTimeLeft;
 			long rawMapId = 0;
-			stream.Serialize(ref rawMapId);
+			rawMapId = (long)stream.ReceiveNext();
 			this.serverMapCrc = 0;
 			string rawMapCRC = "0";
 			stream.Serialize(ref rawMapCRC);

@@ -659,7 +659,7 @@ public class InputHandler : Photon.MonoBehaviour {
             }
         }
 
-        if (!hasAliveUnits && Utilities.EveryUnscaledXSeconds("SelectNextAliveUnit")) {
+        if (!hasAliveUnits && Utilities.EveryUnscaledXSeconds("SelectNextAliveUnit", 3f)) {
             foreach(UnitController unitController in GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units) {
                 if(unitController.IsAlive()) {
                     SelectUnit(unitController);                    

@@ -223,7 +223,7 @@ public class Inventory : Photon.MonoBehaviour
         return null;
     }
 
-    public Item Remove(Item item, int amount)
+    public Item Remove(Item item, int amount = int.MaxValue)
     {
         if (item != null && items.Contains(item))
         {
@@ -321,7 +321,7 @@ public class Inventory : Photon.MonoBehaviour
         return count;
     }
 
-    public void LoadInventory(List<ItemRef> itemRefs, ItemRef hand1Ref, ItemRef hand2Ref, ItemRef hand1AmmoRef, ItemRef hand2AmmoRef, ItemRef armorRef, int melee1Ref, int melee2Ref, int pushKickRef, bool isLiveGame)
+    public void LoadInventory(List<ItemRef> itemRefs, ItemRef hand1Ref = null, ItemRef hand2Ref = null, ItemRef hand1AmmoRef = null, ItemRef hand2AmmoRef = null, ItemRef armorRef = null, int melee1Ref = 0, int melee2Ref = 0, int pushKickRef = 0, bool isLiveGame = false)
     {
         if (itemRefs != null)
         {
@@ -410,7 +410,7 @@ public class Inventory : Photon.MonoBehaviour
         }
     }
 
-    public List<Item> GetItemsOfType(ItemType type, bool includeEquiped)
+    public List<Item> GetItemsOfType(ItemType type, bool includeEquiped = false)
     {
         List<Item> all = new List<Item>();
         foreach (Item tmp in items)

@@ -144,7 +144,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
         return dropped;
     }
 
-    public void Drop(Vector3 position, Quaternion rotation, bool enablePhysics, Vector3 force, int lastOwner, int team, bool showIndicator)
+    public void Drop(Vector3 position, Quaternion rotation, bool enablePhysics, Vector3 force, int lastOwner, int team = -1, bool showIndicator = false)
     {
         photonView.RPC("DropRPC", PhotonTargets.All, position, rotation, enablePhysics, force, lastOwner, team, showIndicator);
     }
@@ -576,7 +576,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
         }
     }
 
-    public static Item LoadItemRef(ItemRef itemRef, bool isLiveGame)
+    public static Item LoadItemRef(ItemRef itemRef, bool isLiveGame = true)
     {
         if (AssetDB.GetInstance().FindItemData(itemRef.itemID) != null) // This should prevent items which didn't load correctly from coming across (causing  huge number of errors)
         {

@@ -18,7 +18,7 @@ public class LOSManager : Photon.MonoBehaviour {
     public bool debug;
     RaycastHit currentHit = new RaycastHit();
     internal bool continueFromLast;
-    private List<Entity> allEntities = new List<Entity>();
+    public List<Entity> allEntities = new List<Entity>();
     internal int revalCount;
 
     Ray ray;
@@ -371,7 +371,7 @@ public class LOSManager : Photon.MonoBehaviour {
 
     //Returns true if there's a blocker in between, plus the object that's blocking the raycast in the param hit.
     //Can ignore up to two objects. If findNearestHit == true, will return the first nearest hit instead of any hit.
-    public bool RayCast(Vector3 source, Vector3 target, out RaycastHit hit, GameObject ignoredObject1, GameObject ignoredObject2, bool findNearestHit = false, bool ignoreSmoke = true) {
+    public bool RayCast(Vector3 source, Vector3 target, out RaycastHit hit, GameObject ignoredObject1, GameObject ignoredObject2, bool findNearestHit = false, bool ignoreIgnoredTargetForLOS = true) {
         bool result = false;
 
         // If nothing blocks the ray, hit keeps the last hit stored from an earlier call, not an
@@ -399,7 +399,7 @@ public class LOSManager : Photon.MonoBehaviour {
         //Layer mask to block against
         int finalRayCastLayerMask = rayCastLayerMask;
 
-        if (!ignoreSmoke)
+        if (!ignoreIgnoredTargetForLOS)
             finalRayCastLayerMask |= (1 << LayerMask.NameToLayer("VisionBlocker"));
 
         //Main hit count

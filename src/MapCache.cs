@@ -225,7 +225,7 @@ public class MapCache : MonoBehaviour {
             case MapDataLocation.MyMaps:
                 map = Serialization.DeSerializeMapDataFromFile(MAPDATAFOLDER + mapName + ".map");
                 break;
-            case MapDataLocation.MyCampaigns:
+            case MapDataLocation.MyCampaigns: {
                 map = Serialization.DeSerializeMapDataFromFile(MAPDATAFOLDER + campaignName + Path.DirectorySeparatorChar + mapName + ".map");
 
                 CampaignData cdata = Serialization.DeSerializeCampaignDataFromFile(MAPDATAFOLDER + campaignName + Path.DirectorySeparatorChar + campaignName + ".campaign");
@@ -235,6 +235,7 @@ public class MapCache : MonoBehaviour {
                 map.publishedFileID = cdata.publishedFileID;
                 map.author = cdata.author;
                 break;
+            }
             case MapDataLocation.UGC: {
                 ulong punSizeOnDisk;
                 string pchFolder;
@@ -403,7 +404,7 @@ public class MapCache : MonoBehaviour {
         return mapsInCurrentAssembly.ToArray();
     }
 
-    public MapData[] GetAvailableOwnedMaps(GameStyleID? styleFilter, String nameFilter) {
+    public MapData[] GetAvailableOwnedMaps(GameStyleID? styleFilter = null, String nameFilter = null) {
         List<MapData> mapsInCurrentAssembly = new List<MapData>();
 
         DirectoryInfo di = new DirectoryInfo(MAPDATAFOLDER);
@@ -531,7 +532,7 @@ public class MapCache : MonoBehaviour {
         return mapsInCurrentAssembly.ToArray();
     }
 
-    public void OpenMap(MapData map, bool isLiveGame, Action MapLoadedCallBack) {
+    public void OpenMap(MapData map, bool isLiveGame, System.Action MapLoadedCallBack) {
         // On failure this leaves the network session, goes back to the Menu scene unless scene
         // index 1 is already active, and reopens the lobby with the error text.
         currentMapLoadingRoutine = CoroutineUtils.StartThrowingCoroutine(this, DoOpenMap(map, isLiveGame, MapLoadedCallBack), (e) => {
@@ -552,7 +553,7 @@ public class MapCache : MonoBehaviour {
         });
     }
 
-    public void OpenMap(MapData map, bool isLiveGame, Action MapLoadedCallBack, Action<Exception> errorHandler)
+    public void OpenMap(MapData map, bool isLiveGame, System.Action MapLoadedCallBack, Action<Exception> errorHandler)
     {
         // The caller's errorHandler replaces the default recovery; currentMapLoadingRoutine is not
         // cleared on error here.
@@ -571,7 +572,7 @@ public class MapCache : MonoBehaviour {
         }
     }
 
-    public IEnumerator DoOpenMap(MapData map, bool isLiveGame, Action MapLoadedCallBack) {
+    public IEnumerator DoOpenMap(MapData map, bool isLiveGame, System.Action MapLoadedCallBack) {
         Debug.Log("Loading level " + map.name);
         Exception thrownError = null;
         
@@ -1090,7 +1091,7 @@ public class MapCache : MonoBehaviour {
     //=========================================
     // Serialization
 
-    public IEnumerator SaveMapAsynch(MapData map, Action<List<Exception>> MapSavedCallBack) {
+    public IEnumerator SaveMapAsynch(MapData map, Action<List<Exception>> MapSavedCallBack = null) {
         Debug.Log("Saving level " + map.name);
         List<Exception> errors = new List<Exception>();
         LoadingScreenUI.progress = 0;

@@ -36,7 +36,7 @@ public class QuickPlay : Photon.MonoBehaviour
 		gameManager.SetCurrentMapData(mapData);
 		gameManager.serverConfig = serverConfig;
 		gameManager.SetTeam(teamToSpawn, PhotonNetwork.player);
-		List<CharacterData> allCharactersOnDisk = CharacterData.GetAllCharactersOnDisk(fullInvOnly: false);
+		List<CharacterData> allCharactersOnDisk = CharacterData.GetAllCharactersOnDisk(loadPremades: false);
 		List<CharacterData> charactersToSpawn = new List<CharacterData>();
 		List<string> characterNames = new List<string>();
 		characterNames.AddRange(JaysCharactersToSpawnByName);

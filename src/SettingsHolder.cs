@@ -407,8 +407,8 @@ public class SettingsHolder
                 case ShadowQuality.Off: QualitySettings.SetQualityLevel(3, true); break;
 			}
 			
-			QualitySettings.anisotropicFiltering = settings.anisotropicFiltering;
-			QualitySettings.blendWeights = settings.animationQuality;
+			QualitySettings.anisotropicFiltering = (AnisotropicFiltering) settings.anisotropicFiltering;
+			QualitySettings.blendWeights = (BlendWeights) settings.animationQuality;
 			QualitySettings.masterTextureLimit = (int) settings.textureQuality;
 
 
@@ -419,7 +419,7 @@ public class SettingsHolder
 			// Casts rely on the enum values lining up with the preset values; for example, preset
 			// 2 gives shadow, SSAO and decal level 2.
 			settings.shadowQuality = (ShadowQuality) settings.qualityPreset;
-			settings.anisotropicFiltering = QualitySettings.anisotropicFiltering;
+			settings.anisotropicFiltering = (AnisoQuality) QualitySettings.anisotropicFiltering;
 
 			if ((int)settings.qualityPreset == 0)
 			{
@@ -431,7 +431,7 @@ public class SettingsHolder
 			
 			settings.SSAOQuality = (SSAOQuality) settings.qualityPreset;
 			
-			settings.animationQuality = QualitySettings.blendWeights;
+			settings.animationQuality = (AnimationQuality) QualitySettings.blendWeights;
 			settings.textureQuality = (TextureQuality) QualitySettings.masterTextureLimit;
 			settings.decalQuality = (DecalQuality) settings.qualityPreset;
 			

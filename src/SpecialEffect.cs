@@ -168,7 +168,7 @@ public class SpecialEffect : MonoBehaviour
     /// relevant only changes the volume of footstep, reload and impact sounds, which play quieter
     /// when it is false.
     /// </summary>
-    public void Play(bool relevant)
+    public void Play(bool relevant = false)
     {
         enabled = true;
         startTime = Time.time;

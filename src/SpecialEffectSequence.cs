@@ -45,7 +45,7 @@ public class SpecialEffectSequence : MonoBehaviour
 	}
 	
 	//Plays the sequence from its start
-	public void Play(bool relevant)
+	public void Play(bool relevant = false)
 	{
 		enabled = true; // so update is called
 			

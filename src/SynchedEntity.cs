@@ -31,7 +31,7 @@ public abstract class SynchedEntity : Entity
 		photonView.ObservedComponents = new List<Component>(new Component[] { this });
 	}
 
-	public void InitSynchronization(Transform[] synchedTransforms)
+	public void InitSynchronization(params Transform[] synchedTransforms)
 	{
 		this.synchedTransforms = synchedTransforms;
 		this.synchTypes = synchedTransforms == null ? null : new SynchType[synchedTransforms.Length];

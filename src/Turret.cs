@@ -166,7 +166,7 @@ public class Turret : DestructibleEntity
 
 			// Scene turrets that have a team are active at once and have no owner; all others wait
 			// for InitTurret.
-			if(sceneEntity && team != Team.NoTeam)
+			if(sceneEntity && team != -1)
 			{
 				initialised = true;
 
@@ -802,7 +802,7 @@ public class Turret : DestructibleEntity
 
 		if (serializedState.ContainsKey("TurretTeamValue"))
 		{
-			team = (Team)((int)serializedState["TurretTeamValue"]);
+			team = (int)serializedState["TurretTeamValue"];
 			originalTeam = team;
 		}
 	}

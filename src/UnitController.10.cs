@@ -11,7 +11,7 @@ public partial class UnitController : DestructibleEntity
 	
 	public partial class UseSkillAction : AbstractAction
 	{
-		public static Task CreateTask(int itemId, int entityId, Skill skill, Vector3 position)
+		public static Task CreateTask(int itemId, int entityId, Skill skill, Vector3 position = default(Vector3))
 		{
 			Task result = new Task(Action.Use_Skill, itemId, entityId, skill, position);
 			
@@ -179,7 +179,7 @@ public partial class UnitController : DestructibleEntity
 			unit.activeWeaponController.Reset();
 		}
 
-		public static Task CreateTask(int itemId) {
+		public static Task CreateTask(int itemId = 0) {
 			Task reloadTask = new Task(Action.Reload, itemId);
 			return reloadTask;
 		}

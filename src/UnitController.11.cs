@@ -427,7 +427,7 @@ public partial class UnitController : DestructibleEntity
             return true;
         }
 
-        public static Task CreateTask(Vector3 location, bool walk)
+        public static Task CreateTask(Vector3 location, bool walk = false)
         {
             return new Task(Action.Exit_Vehicle, location, walk);
         }

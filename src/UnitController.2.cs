@@ -310,8 +310,8 @@ public partial class UnitController : DestructibleEntity
             stream.Serialize(ref activeHand);
             stream.Serialize(ref currentBehavior);
             stream.Serialize(ref currentStance);
-            stream.Serialize(ref this.activeActionMask);
-            stream.Serialize(ref this.pendingActionMask);
+            stream.SendNext(this.activeActionMask);
+            stream.SendNext(this.pendingActionMask);
             stream.Serialize(ref this.statusMask);
             stream.Serialize(ref percentDetected);
             stream.Serialize(ref this.targetEntity);
@@ -339,8 +339,8 @@ public partial class UnitController : DestructibleEntity
             stream.Serialize(ref activeHand);
             stream.Serialize(ref currentBehavior);
             stream.Serialize(ref currentStance);
-            stream.Serialize(ref this.activeActionMask);
-            stream.Serialize(ref this.pendingActionMask);
+            this.activeActionMask = (long)stream.ReceiveNext();
+            this.pendingActionMask = (long)stream.ReceiveNext();
             stream.Serialize(ref this.statusMask);
             stream.Serialize(ref this.percentDetected);
             // The target goes through SetTarget so the owner's target indicators follow server

@@ -487,7 +487,7 @@ public partial class UnitController : DestructibleEntity
 
 
     [PunRPC]
-    public void SynchCharData(byte[] data)
+    public void SynchCharData(byte[] data = null)
     {
         if (PhotonNetwork.isMasterClient)
         {

@@ -169,7 +169,7 @@ public partial class UnitController : DestructibleEntity
 
 	// ANIMATION
 	#region Animation
-	public void PlayAnimation(AnimationSlot slot, Stance stance, WeaponType weaponType, AttackType attackSlot, float startTime, float speed)
+	public void PlayAnimation(AnimationSlot slot, Stance stance, WeaponType weaponType = WeaponType.None, AttackType attackSlot = AttackType.None, float startTime = 0f, float speed = 1f)
 	{
 		photonView.RPC("PlayAnimationRPC", PhotonTargets.All, (int) slot, (int) stance, (int) weaponType, (int) attackSlot, startTime, speed, true);
 	}
@@ -180,7 +180,7 @@ public partial class UnitController : DestructibleEntity
 	}
 
 	[PunRPC]
-	public void PlayAnimationRPC(int slotIndex, int stanceIndex, int weaponTypeIndex, int attackSlotIndex, float startTime, float speed, bool fade)
+	public void PlayAnimationRPC(int slotIndex, int stanceIndex, int weaponTypeIndex = 0, int attackSlotIndex = 0, float startTime = 0f, float speed = 1f, bool fade = true)
 	{
 		AnimationSlot slot = (AnimationSlot) slotIndex;
 		Stance stance = (Stance) stanceIndex;
@@ -194,7 +194,7 @@ public partial class UnitController : DestructibleEntity
 		if (animData == null || animData.clip == null)
 		{
 			Debug.LogWarning("Missing animation data " + slot + " " + stance + " " + weaponType + " " + attackSlot + " :" + shownEquipedItem);
-			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.MissingAnim, String.Empty);
+			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, (int)SystemEvent.MissingAnim, String.Empty);
 			InterruptActiveStates(Action.KnockedOut);
 			ClearTaskQueue(Action.KnockedOut);
 			return;
@@ -257,7 +257,7 @@ public partial class UnitController : DestructibleEntity
 		if (animData == null)
 		{
 			Debug.LogWarning("Missing animation data " + slot1 + " stance " + stance + " " + weaponType + " " + attackSlot + " :" + shownEquipedItem);
-			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, SystemEvent.MissingAnim, String.Empty);
+			GameManager.GetInstance().ReceiveSystemEvent(photonView.viewID, (int)SystemEvent.MissingAnim, String.Empty);
 			InterruptActiveStates(Action.KnockedOut);
 			ClearTaskQueue(Action.KnockedOut);
 		}

@@ -538,7 +538,7 @@ public partial class UnitController : DestructibleEntity
                             unit.charInfo.CalculateMove(Stance.Crouch, walk, out slot, out blend, out animSpeed,
                                                         ref unit.maxSpeed);
                             unit.BlendAnimations(slot, Stance.Crouch, unit.GetCurrentWeaponType(),
-                                                 AttackType.None, blend, animationSpeed: animSpeed);
+                                                 AttackType.None, blend, 0, animSpeed);
                         }
                     }
 
@@ -756,7 +756,7 @@ public partial class UnitController : DestructibleEntity
             return Vector3.Angle(unit.transform.forward, targetDir);
         }
 
-        public void PlayAnimation(float startTime)
+        public void PlayAnimation(float startTime = 0f)
         {
             AnimationSlot currentSlot;
             float animSpeed = 1.0f;

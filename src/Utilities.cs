@@ -85,7 +85,7 @@ public class Utilities : Photon.MonoBehaviour
         return null;
     }
 
-    public static K GetEnumAttribute<T, K>(T value) where K:Attribute
+    public static K GetEnumAttribute<T, K>(T value, bool inherit = true) where K:Attribute
     {
         Type type = value.GetType();
         String name = Enum.GetName(type, value);
@@ -94,7 +94,7 @@ public class Utilities : Photon.MonoBehaviour
             FieldInfo field = type.GetField(name);
             if (field != null)
             {
-                K attr = Attribute.GetCustomAttribute(field, typeof(K)) as K;
+                K attr = Attribute.GetCustomAttribute(field, typeof(K), inherit) as K;
                 if (attr != null)
                 {
                     return attr;
@@ -209,7 +209,7 @@ public class Utilities : Photon.MonoBehaviour
     /// <summary>
     /// This function instantiates a item
     /// </summary>
-    public static Item LoadItem(int assetID, bool isLiveGame)
+    public static Item LoadItem(int assetID, bool isLiveGame = false)
     {
         if (assetID == 0)
         {
@@ -521,7 +521,7 @@ public class Utilities : Photon.MonoBehaviour
     /// <summary>
     /// This function gets a time lapse and returns a every x seconds statement
     /// </summary>
-    public static bool EveryXSeconds(String key, float x, bool resetCounter)
+    public static bool EveryXSeconds(String key, float x, bool resetCounter = false)
     {
 
         if (!resetCounter && everyXSecondsData.ContainsKey(key))
@@ -1715,7 +1715,7 @@ public class Utilities : Photon.MonoBehaviour
         return INVALID_POSITON;
     }
 
-    public static Vector3 GetReachableApproachPointNearPosition(Vector3 targetPos, UnitController source, float reachDistance, GameObject ignoredTargetObject = null)
+    public static Vector3 GetReachableApproachPointNearPosition(Vector3 targetPos, UnitController source, float reachDistance = 1f, GameObject ignoredTargetObject = null)
     {
         RaycastHit hitInfoVerify;
         // Rear
@@ -1789,7 +1789,7 @@ public class Utilities : Photon.MonoBehaviour
         return INVALID_POSITON;
     }
 
-    public static Vector3 GetRandomReachableApproachPointNearPosition(Vector3 targetPos, UnitController source, float radius, GameObject ignoredTargetObject = null)
+    public static Vector3 GetRandomReachableApproachPointNearPosition(Vector3 targetPos, UnitController source, float radius = 1f, GameObject ignoredTargetObject = null)
     {
         RaycastHit hitInfoVerify;
         int numberOfTries = 0;

@@ -572,7 +572,7 @@ public abstract class VisibleEntity : SynchedEntity
         }
     }
 
-    public override void SetHightlight(Color? highlightColor)
+    public override void SetHightlight(Color? highlightColor = null)
     {
         Renderer[] rendererList = GetFadingRenderers();
         foreach (Renderer childRenderer in rendererList)

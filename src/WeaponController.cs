@@ -436,7 +436,7 @@ public class WeaponController : Photon.MonoBehaviour
     /// compatible stack if the magazine is empty, and never while the magazine still holds rounds
     /// with no spare of that stack.
     /// </summary>
-    public bool CanReload(Inventory inventory, Item newAmmo)
+    public bool CanReload(Inventory inventory, Item newAmmo = null)
     {
         if (newAmmo != null)
         {

@@ -13,6 +13,8 @@ public class NetworkingPeer
 	public bool TrafficStatsEnabled { get; set; }
 	public TrafficStatsGameLevel TrafficStatsGameLevel { get { return trafficStatsGameLevel; } }
 	public void TrafficStatsReset() { }
+	// The game's PUN resets one view's delta-compression state; OnSerialize never runs here, so there is none.
+	public void ResetPhotonViewsOnSerialize(int viewID) { }
 
 	public PhotonView GetPhotonView(int viewID)
 	{

@@ -40,6 +40,9 @@ public class PhotonStream
 		else if (readData.Length > currentItem) { value = (T)readData[currentItem]; currentItem++; }
 	}
 
+	public void SendNext(object obj) { if (write) writeData.Add(obj); }
+	public object ReceiveNext() { if (write || currentItem >= readData.Length) return null; return readData[currentItem++]; }
+
 	public void Serialize(ref bool myBool) { Pass(ref myBool); }
 	public void Serialize(ref int myInt) { Pass(ref myInt); }
 	public void Serialize(ref string value) { Pass(ref value); }
@@ -66,4 +69,13 @@ public struct PhotonMessageInfo
 	}
 
 	public double timestamp { get { return ((uint)timeInt) / 1000.0; } }
+}
+
+public static class Extensions
+{
+	// PUN's helper: true when the two positions are closer than the precision (compared as squared length).
+	public static bool AlmostEquals(this Vector3 target, Vector3 second, float sqrMagnitudePrecision)
+	{
+		return (target - second).sqrMagnitude < sqrMagnitudePrecision;
+	}
 }

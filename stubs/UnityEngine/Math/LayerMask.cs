@@ -22,14 +22,6 @@ namespace UnityEngine
 
 		public int value { get { return m_Mask; } set { m_Mask = value; } }
 
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer > 31) return "";
-			lock (sync) return names[layer] ?? "";
-		}
 
 		public static int NameToLayer(string layerName)
 		{
@@ -45,16 +37,5 @@ namespace UnityEngine
 			}
 		}
 
-		public static int GetMask(params string[] layerNames)
-		{
-			if (layerNames == null) throw new ArgumentNullException("layerNames");
-			int mask = 0;
-			foreach (string name in layerNames)
-			{
-				int layer = NameToLayer(name);
-				if (layer != -1) mask |= 1 << layer;
-			}
-			return mask;
-		}
 	}
 }
