@@ -1,5 +1,5 @@
 // Stand-in for Unity's rendering objects (Material, Shader, Mesh, renderers, Light, Projector, ParticleSystem,
-// Graphics, QualitySettings, RenderSettings). A stand-in, not the engine: they hold their values and draw nothing.
+// StaticBatchingUtility, Graphics, QualitySettings, RenderSettings). A stand-in, not the engine: they hold their values and draw nothing.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -311,6 +311,11 @@ namespace UnityEngine
 		public void Clear(bool withChildren) { }
 
 		private ParticleSystem[] Children() { return GetComponentsInChildren<ParticleSystem>(); }
+	}
+
+	public static partial class StaticBatchingUtility
+	{
+		public static void Combine(GameObject[] gos, GameObject staticBatchRoot) { }
 	}
 
 	public static partial class Graphics
