@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
 using Xunit;
 
 public class MapFileTests
@@ -7,11 +8,7 @@ public class MapFileTests
 	[Fact]
 	public void MapWithWaveSystemSurvivesSaveAndLoad()
 	{
-		MapData map = new MapData();
-		map.name = "Outpost";
-		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
-		map.terrainData = new TerrainDataHolder();
-		map.terrainData.SaveData(new UnityEngine.TerrainData());
+		MapData map = NewMap("Outpost");
 		WaveSystem waves = new WaveSystem { name = "North", team = 1, role = 2, autoStart = true };
 		Wave wave = new Wave { delayBeforeWave = 5, spawnRate = 2.5f, burstCount = 3, spawnTagNameFilter = "gate" };
 		wave.entities.Add(new WaveEntityRef { entityID = "grunt", count = 4, extraPerPlayer = 0.5f, AIBehaviorName = "Rush" });
@@ -29,5 +26,30 @@ public class MapFileTests
 		Assert.Equal((5, 2.5f, 3, "gate"), (loadedWave.delayBeforeWave, loadedWave.spawnRate, loadedWave.burstCount, loadedWave.spawnTagNameFilter));
 		WaveEntityRef entity = Assert.Single(loadedWave.entities);
 		Assert.Equal(("grunt", 4, 0.5f, "Rush"), (entity.entityID, entity.count, entity.extraPerPlayer, entity.AIBehaviorName));
+	}
+
+	[Fact]
+	public void MapPreviewImageSurvivesSaveAndLoad()
+	{
+		MapData map = NewMap("Preview");
+		map.image = new Texture2D(2, 2);
+		map.image.SetPixel(1, 0, new Color(1f, 0f, 0f, 1f));
+		map.image.Apply();
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
+
+		Serialization.SerializeMapDataToFile(map, path);
+		MapData loaded = Serialization.DeSerializeMapDataFromFile(path);
+
+		Assert.Equal(new Color32(255, 0, 0, 255), (Color32)loaded.image.GetPixel(1, 0));
+	}
+
+	static MapData NewMap(string name)
+	{
+		MapData map = new MapData();
+		map.name = name;
+		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
+		map.terrainData = new TerrainDataHolder();
+		map.terrainData.SaveData(new TerrainData());
+		return map;
 	}
 }
