@@ -223,7 +223,7 @@ public class Inventory : Photon.MonoBehaviour
         return null;
     }
 
-    public Item Remove(Item item, int amount = int.MaxValue)
+    public Item Remove(Item item, int amount = 1)
     {
         if (item != null && items.Contains(item))
         {

@@ -74,7 +74,9 @@ public class LobbyUI : AbstractUIScreen
 	{
 		foreach (RoomInfo room in PhotonNetwork.GetRoomList())
 		{
-			if ((long)room.CustomProperties["SteamLobbyID"] == (long)id.m_SteamID)
+			// Rooms whose host has not set up its Steam lobby yet carry no ID.
+			object lobbyID = room.CustomProperties["SteamLobbyID"];
+			if (lobbyID != null && (long)lobbyID == (long)id.m_SteamID)
 			{
 				PhotonNetwork.JoinRoom(room.Name);
 				return;

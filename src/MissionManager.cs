@@ -145,7 +145,7 @@ public class MissionManager : MonoBehaviour
 			{
 				// Head and groin counts need the target to be a UnitController; cripples count on
 				// any target.
-				if ((shot_data.limbMask & Limb.head) > Limb.none && shot_data.target is UnitController)
+				if ((shot_data.limbMask & (Limb.head | Limb.eyes)) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.HeadShots, 1);
 				}
@@ -200,7 +200,7 @@ public class MissionManager : MonoBehaviour
 						this.QueueUpdate(shooter.GetOwner(), MissionType.Weapon_kills_traps, 1);
 					}
 				}
-				if ((shot_data.limbMask & Limb.head) > Limb.none && shot_data.target is UnitController)
+				if ((shot_data.limbMask & (Limb.head | Limb.eyes)) > Limb.none && shot_data.target is UnitController)
 				{
 					this.QueueUpdate(shooter.GetOwner(), MissionType.HeadShots, 1);
 				}

@@ -14,5 +14,6 @@ public enum SoundType
 	AmbientEffect,
 	AmbientMusic,
 	MenuMusic,
-	MenuAmbient
+	MenuAmbient,
+	Footsteps
 }

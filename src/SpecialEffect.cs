@@ -183,7 +183,7 @@ public class SpecialEffect : MonoBehaviour
         gameObject.SetActive(true);
         if (soundEffects != null && soundEffects.Length > 0 && audioSrc != null)
         {
-            if (soundType == SoundType.Weapon_attack || soundType == SoundType.Weapon_reload || soundType == SoundType.Impact)
+            if (soundType == SoundType.Footsteps || soundType == SoundType.Weapon_reload || soundType == SoundType.Impact)
             {
                 if (relevant)
                 {

@@ -556,7 +556,7 @@ public partial class Tutorial : AbstractGUIScreen
 		}
 		// This check is separate from the else-if chain above, so it also runs on the nade and
 		// ladder pages.
-		if (currentpageId >= TutorialPageID.ladders && currentpageId <= TutorialPageID.defend_outpost && zoneTagName.Equals("outpostZoneLarge") && target.Equals(mainCharacter))
+		if (currentpageId >= TutorialPageID.nade1 && currentpageId <= TutorialPageID.defend_outpost && zoneTagName.Equals("outpostZoneLarge") && target.Equals(mainCharacter))
 		{
 			mainCharacter.Die(Vector3.up * 3000f, true, 128, true, 16);
 			StartCoroutine("ChapterFailedBoom");
