@@ -211,10 +211,6 @@ public class GUIManager : Photon.MonoBehaviour
 
     popupMessageUI.gameObject.SetActive (false);
 
-    // Every screen is deactivated first so only the main menu is open at start.
-    currentScreen = mainMenu;
-    currentScreen.Open (GUIScreen.MainMenu);
-
     // The first-run flag is cleared and saved right away, so the tutorial prompt and default
     // server config appear only once even if the game quits during the prompt.
     if (PlayerPrefs.GetInt ("Firstrun", 1) > 0) {
@@ -236,6 +232,11 @@ public class GUIManager : Photon.MonoBehaviour
     } else {
       firstRunPopup.gameObject.SetActive (false);
     }
+
+    // Every screen is deactivated first so only the main menu is open at start. It opens after the
+    // first-run prompt, so the main menu's blocking Steam dialog is the one left showing.
+    currentScreen = mainMenu;
+    currentScreen.Open (GUIScreen.MainMenu);
 
     string[] args = System.Environment.GetCommandLineArgs ();
     // A lobby ID passed on the command line is joined once the lobby screen is active and Photon

@@ -1,0 +1,70 @@
+// Start: plays Unity's part at launch. It hands in the data files and prefabs that Unity would find under
+// Resources, registers the scenes of the build (built from the game's own classes), loads scene 0 and runs
+// the frame loop until the game quits or the frame limit (first argument, default 36000) is reached.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			int frames = args.Length > 0 ? int.Parse(args[0]) : 36000;
+			ShipData(Path.Combine(AppContext.BaseDirectory, "Resources"));
+			Resources.Register("AudioMixer", Builder.Placeholder(typeof(UnityEngine.Audio.AudioMixer), "AudioMixer"));
+
+			GameObject gui = Builder.Prefab("Prefabs/GUIManager", "GUIManager", true,
+				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory));
+			GUIManager manager = gui.GetComponent<GUIManager>();
+			int cursors = Enum.GetValues(typeof(GameCursor)).Length;
+			manager.cursorTextures = Builder.Placeholders<Texture2D>(cursors, "cursor");
+			manager.cursorHotSpots = new Vector2[cursors];
+			manager.rankImagesSmall = Builder.Placeholders<Sprite>(20, "rank");
+			foreach (Component resting in new Component[] { manager.videoPlayer, manager.playerPopupMenu, manager.playerDetails_Popup })
+				resting.gameObject.SetActive(false);
+			Builder.Prefab("GameManager", "GameManager", false,
+				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
+			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
+
+			SceneManager.RegisterScene("Splash", delegate
+			{
+				new GameObject("MenuAmbientSound", typeof(AudioSource));
+				Builder.SceneObject("SplashScene", typeof(SplashScene));
+			});
+			SceneManager.RegisterScene("Menu", delegate
+			{
+				new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+				new GameObject("EventSystem", typeof(EventSystem));
+				GameObject db = Builder.SceneObject("AssetDB", typeof(AssetDB));
+				new GameObject("PooledInstances").transform.SetParent(db.transform, false);
+				new GameObject("GUIBootstrap", typeof(GUIBootstrap)).GetComponent<GUIBootstrap>().guiManagetPrefab = gui;
+			});
+			SceneManager.RegisterScene("EmptyScene", null);
+
+			SceneManager.LoadScene(0);
+			EngineLoop.Run(frames);
+			Debug.Log("Start: " + (EngineLoop.IsQuitting ? "the game quit" : "frame limit reached") + " after " + Time.frameCount + " frames");
+			return 0;
+		}
+
+		private static void ShipData(string root)
+		{
+			if (!Directory.Exists(root)) return;
+			foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+			{
+				string rel = Path.GetRelativePath(root, file).Replace('\\', '/');
+				if (rel.StartsWith("Languages/", StringComparison.Ordinal))
+				{
+					string dest = Path.Combine(Application.dataPath, rel);
+					Directory.CreateDirectory(Path.GetDirectoryName(dest));
+					File.Copy(file, dest, true);
+				}
+				else Resources.Register(rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), new TextAsset(File.ReadAllBytes(file)));
+			}
+		}
+	}
+}

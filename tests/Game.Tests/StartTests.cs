@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one process-wide frame loop, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests
+{
+	// Runs the start past the splash scene's five-second fade, into the menu scene.
+	static GUIManager StartGame()
+	{
+		EngineLoop.Reset();
+		Start.Program.Main(new[] { "400" });
+		return GUIManager.GetInstance();
+	}
+
+	[Fact]
+	public void MainMenuKeepsTheBlockingSteamDialogOnFirstRun()
+	{
+		PlayerPrefs.SetInt("Firstrun", 1);
+
+		PopupMessage popup = StartGame().popupMessageUI;
+
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Equal(Texts.GetText("UI.Generic.SteamMissing"), popup.genericTextMessageLabel.text);
+		Assert.True(popup.inputBlocker.activeSelf);
+		Assert.True(popup.OK_Button.gameObject.activeSelf);
+		Assert.False(popup.Cancel_Button.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void SavedSettingsSurviveTheNextLoad()
+	{
+		SettingsUI screen = StartGame().settings;
+		screen.LoadSettings();
+		screen.editedSettings.masterVolume = 40;
+
+		screen.SaveSettings();
+		screen.LoadSettings();
+
+		Assert.Equal(40, screen.currentSettings.masterVolume);
+	}
+}
