@@ -26,6 +26,8 @@ namespace Start
 			manager.rankImagesSmall = Builder.Placeholders<Sprite>(20, "rank");
 			foreach (Component resting in new Component[] { manager.videoPlayer, manager.playerPopupMenu, manager.playerDetails_Popup })
 				resting.gameObject.SetActive(false);
+			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
+				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
 			Builder.Prefab("GameManager", "GameManager", false,
 				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +11,10 @@ public class StartTests
 	static GUIManager StartGame()
 	{
 		EngineLoop.Reset();
+		// A new process starts with empty avatar caches; GUIManager.Awake adds the computer player's.
+		Utilities.cachedSmallAvatarImages.Clear();
+		Utilities.cachedMediumAvatarImages.Clear();
+		Utilities.cachedLargeAvatarImages.Clear();
 		Start.Program.Main(new[] { "400" });
 		return GUIManager.GetInstance();
 	}
@@ -26,6 +31,22 @@ public class StartTests
 		Assert.True(popup.inputBlocker.activeSelf);
 		Assert.True(popup.OK_Button.gameObject.activeSelf);
 		Assert.False(popup.Cancel_Button.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void SettingsScreenListsTheLanguages()
+	{
+		GUIManager gui = StartGame();
+
+		gui.SetCurrentScreen(GUIManager.GUIScreen.settings);
+
+		// One row is cloned from the hidden template for each language of languages.txt.
+		GameObject template = gui.settings.languageListItemPrefab;
+		List<string> rows = new List<string>();
+		foreach (Transform row in template.transform.parent)
+			if (row.gameObject != template && row.name.StartsWith(template.name))
+				rows.Add(row.GetComponentInChildren<UnityEngine.UI.Text>().text);
+		Assert.Equal(new[] { "English" }, rows);
 	}
 
 	[Fact]
