@@ -26,6 +26,9 @@ namespace Start
 			manager.rankImagesSmall = Builder.Placeholders<Sprite>(20, "rank");
 			foreach (Component resting in new Component[] { manager.videoPlayer, manager.playerPopupMenu, manager.playerDetails_Popup })
 				resting.gameObject.SetActive(false);
+			// The frame's region picker offers every Photon cloud region.
+			FrameUI frame = manager.lobby.frameUI;
+			frame.availableRegions = Array.FindAll((CloudRegionCode[])Enum.GetValues(typeof(CloudRegionCode)), r => r != CloudRegionCode.none);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
 			Builder.Prefab("GameManager", "GameManager", false,

@@ -50,6 +50,21 @@ public class StartTests
 	}
 
 	[Fact]
+	public void ChoosingARegionConnectsToIt()
+	{
+		GUIManager gui = StartGame();
+		PhotonNetwork.offlineMode = false;
+		PhotonNetwork.Disconnect();
+		FrameUI frame = gui.lobby.frameUI;
+
+		frame.ChangePhotonRegion(2);
+
+		Assert.True(PhotonNetwork.connected);
+		Assert.Equal(frame.availableRegions[2], gui.currentPhotonRegion);
+		Assert.Equal(2, PlayerPrefs.GetInt("PhotonRegion"));
+	}
+
+	[Fact]
 	public void SavedSettingsSurviveTheNextLoad()
 	{
 		SettingsUI screen = StartGame().settings;
