@@ -1,4 +1,5 @@
-// Stand-in for Unity's navigation (UnityEngine.AI: NavMesh, NavMeshPath, NavMeshHit, NavMeshObstacle, OffMeshLink).
+// Stand-in for Unity's navigation (UnityEngine.AI: NavMesh, NavMeshPath, NavMeshHit, NavMeshObstacle, OffMeshLink,
+// NavMeshBuilder, and the NavMeshComponents package's NavMeshSurface and NavMeshModifierVolume).
 // A stand-in, not the engine: there is no baked mesh, so every point is on it and every path is the straight
 // line from start to end.
 using System;
@@ -6,7 +7,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.AI
 {
-	public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+	public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 
 	public sealed partial class NavMeshPath
 	{
@@ -85,16 +86,9 @@ namespace UnityEngine.AI
 		public float minRegionArea { get; set; }
 	}
 
-	public partial struct NavMeshBuildSource
-	{
-		public Matrix4x4 transform { get; set; }
-		public Vector3 size { get; set; }
-		public int area { get; set; }
-	}
+	public partial struct NavMeshBuildSource { }
 
-	public sealed partial class NavMeshData : Object
-	{
-	}
+	public sealed partial class NavMeshData : Object { }
 
 	public static partial class NavMeshBuilder
 	{

@@ -6,10 +6,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
-	public enum AnimationCullingType { AlwaysAnimate = 0, BasedOnRenderers = 1 }
-	public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
-	public enum HumanBodyBones { Hips = 0, LeftHand = 17, RightHand = 18 }
+	public enum AnimatorCullingMode { CullUpdateTransforms = 1 }
+	public enum AnimationCullingType { AlwaysAnimate = 0 }
+	public enum AvatarIKGoal { LeftHand = 2 }
+	public enum HumanBodyBones { LeftHand = 17 }
 
 	public partial class RuntimeAnimatorController : Object
 	{
@@ -138,7 +138,6 @@ namespace UnityEngine
 	{
 		private Keyframe[] m_keys;
 
-		public AnimationCurve() { m_keys = new Keyframe[0]; }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		public Keyframe[] keys

@@ -9,7 +9,8 @@ namespace UnityEngine
 {
 	public sealed partial class AudioClip : Object
 	{
-		public float length { get; private set; }
+		// No sound data is loaded, so every clip is empty.
+		public float length { get { return 0f; } }
 	}
 
 	public sealed partial class AudioSource : Behaviour
@@ -53,15 +54,14 @@ namespace UnityEngine.Audio
 		private readonly Dictionary<string, float> values = new Dictionary<string, float>();
 
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
-		public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
 	}
 }
 
 namespace UnityEngine.Video
 {
 	public enum VideoSource { VideoClip = 0, Url = 1 }
-	public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
-	public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
+	public enum VideoRenderMode { RenderTexture = 2 }
+	public enum VideoAudioOutputMode { AudioSource = 1 }
 
 	public sealed partial class VideoClip : Object
 	{

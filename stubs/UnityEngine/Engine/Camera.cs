@@ -11,7 +11,6 @@ namespace UnityEngine
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
-		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
@@ -28,9 +27,6 @@ namespace UnityEngine
 				return null;
 			}
 		}
-
-		// Set only while a camera renders, which never happens here.
-		public static Camera current { get { return null; } }
 
 		public int pixelWidth { get { return Math.Max(1, (int)Math.Round(TargetWidth * rect.width)); } }
 		public int pixelHeight { get { return Math.Max(1, (int)Math.Round(TargetHeight * rect.height)); } }

@@ -6,14 +6,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
-	public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-	public enum FocusType { Keyboard = 1, Passive = 2 }
+	public enum ScaleMode { ScaleToFit = 2 }
+	public enum FontStyle { Normal = 0, Bold = 1 }
+	public enum FocusType { Passive = 2 }
 
 	public enum EventType
 	{
-		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8,
-		Used = 12,
+		MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12,
 		[Obsolete] keyDown = 4,
 		[Obsolete] repaint = 7
 	}
@@ -28,7 +27,6 @@ namespace UnityEngine
 		public Vector2 mousePosition { get; set; }
 		public Vector2 delta { get; set; }
 		public int button { get; set; }
-		public int clickCount { get; set; }
 		public char character { get; set; }
 		public bool shift { get; set; }
 		public bool control { get; set; }
@@ -101,9 +99,6 @@ namespace UnityEngine
 			fixedWidth = other.fixedWidth;
 		}
 
-		// As in Unity, a style name can stand for the style of that name in the current skin.
-		public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
-
 		// No font is loaded: text is measured as if each character were half the font size wide and each line
 		// 1.2 font sizes high (font size 0 counts as 13, Unity's default).
 		private float Size { get { return fontSize > 0 ? fontSize : 13f; } }
@@ -149,14 +144,10 @@ namespace UnityEngine
 		public Texture image { get; set; }
 		public string tooltip { get; set; } = "";
 
-		public GUIContent() { }
 		public GUIContent(string text) : this(text, null, "") { }
 		public GUIContent(Texture image) : this("", image, "") { }
 		public GUIContent(string text, Texture image) : this(text, image, "") { }
-		public GUIContent(string text, string tooltip) : this(text, null, tooltip) { }
-		public GUIContent(Texture image, string tooltip) : this("", image, tooltip) { }
 		public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
-		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
 	}
 
 	public sealed partial class GUISkin : ScriptableObject
@@ -287,70 +278,39 @@ namespace UnityEngine
 		public static int depth { get; set; }
 
 		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, Texture image) { }
-		public static void Label(Rect position, GUIContent content) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
 		public static void Label(Rect position, Texture image, GUIStyle style) { }
 		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
 
-		public static void Box(Rect position, string text) { }
 		public static void Box(Rect position, GUIContent content) { }
 		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
 
 		public static bool Button(Rect position, string text) { return false; }
-		public static bool Button(Rect position, Texture image) { return false; }
-		public static bool Button(Rect position, GUIContent content) { return false; }
 		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return false; }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
 
-		public static bool RepeatButton(Rect position, string text) { return false; }
-		public static bool RepeatButton(Rect position, GUIContent content) { return false; }
-		public static bool RepeatButton(Rect position, string text, GUIStyle style) { return false; }
 		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return false; }
 
-		public static bool Toggle(Rect position, bool value, string text) { return value; }
-		public static bool Toggle(Rect position, bool value, Texture image) { return value; }
-		public static bool Toggle(Rect position, bool value, GUIContent content) { return value; }
-		public static bool Toggle(Rect position, bool value, string text, GUIStyle style) { return value; }
-		public static bool Toggle(Rect position, bool value, Texture image, GUIStyle style) { return value; }
 		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return value; }
 
-		public static string TextField(Rect position, string text) { return text; }
-		public static string TextField(Rect position, string text, int maxLength) { return text; }
 		public static string TextField(Rect position, string text, GUIStyle style) { return text; }
-		public static string TextField(Rect position, string text, int maxLength, GUIStyle style) { return text; }
 
-		public static string PasswordField(Rect position, string password, char maskChar) { return password; }
-		public static string PasswordField(Rect position, string password, char maskChar, int maxLength) { return password; }
 		public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return password; }
-		public static string PasswordField(Rect position, string password, char maskChar, int maxLength, GUIStyle style) { return password; }
 
-		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount) { return selected; }
-		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount) { return selected; }
 		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return selected; }
-		public static int SelectionGrid(Rect position, int selected, GUIContent[] content, int xCount, GUIStyle style) { return selected; }
 
 		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
 
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) { return scrollPosition; }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) { return scrollPosition; }
 		public static void EndScrollView() { }
-		public static void EndScrollView(bool handleScrollWheel) { }
 
 		public static void BeginGroup(Rect position) { }
 		public static void EndGroup() { }
 
 		// As in Unity, the window's function is called to lay out its contents (nothing is drawn).
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { func(id); return clientRect; }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { func(id); return clientRect; }
-		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) { func(id); return clientRect; }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) { func(id); return clientRect; }
 		public static void BringWindowToFront(int windowID) { }
 
@@ -370,80 +330,49 @@ namespace UnityEngine
 		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(5, expand); }
 
 		public static void Label(string text, params GUILayoutOption[] options) { }
-		public static void Label(Texture image, params GUILayoutOption[] options) { }
-		public static void Label(GUIContent content, params GUILayoutOption[] options) { }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
 		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(Texture image, params GUILayoutOption[] options) { return false; }
-		public static bool Button(GUIContent content, params GUILayoutOption[] options) { return false; }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
 
-		public static bool RepeatButton(string text, params GUILayoutOption[] options) { return false; }
-		public static bool RepeatButton(GUIContent content, params GUILayoutOption[] options) { return false; }
-		public static bool RepeatButton(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static bool RepeatButton(Texture image, GUIStyle style, params GUILayoutOption[] options) { return false; }
 		public static bool RepeatButton(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
 
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, Texture image, params GUILayoutOption[] options) { return value; }
 		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return value; }
 		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return value; }
 		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return value; }
 
-		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
-		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return text; }
 		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
-		public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return text; }
 
-		public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
-		public static string TextArea(string text, int maxLength, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return text; }
 
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
-		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, params GUILayoutOption[] options) { return selected; }
-		public static int SelectionGrid(int selected, Texture[] images, int xCount, params GUILayoutOption[] options) { return selected; }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
-		public static int SelectionGrid(int selected, GUIContent[] content, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
-		public static int SelectionGrid(int selected, Texture[] images, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
-		public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) { return value; }
 
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
 
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
-		public static void BeginHorizontal(string text, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void BeginHorizontal(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
 
 		public static void BeginVertical(params GUILayoutOption[] options) { }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
-		public static void BeginVertical(string text, GUIStyle style, params GUILayoutOption[] options) { }
-		public static void BeginVertical(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
 
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return scrollPosition; }
-		public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) { return scrollPosition; }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, params GUILayoutOption[] options) { return scrollPosition; }
 		public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar, GUIStyle background, params GUILayoutOption[] options) { return scrollPosition; }
 		public static void EndScrollView() { }
 
 		public static void BeginArea(Rect screenRect) { }
-		public static void BeginArea(Rect screenRect, string text) { }
-		public static void BeginArea(Rect screenRect, GUIContent content) { }
-		public static void BeginArea(Rect screenRect, GUIStyle style) { }
-		public static void BeginArea(Rect screenRect, string text, GUIStyle style) { }
 		public static void BeginArea(Rect screenRect, GUIContent content, GUIStyle style) { }
 		public static void EndArea() { }
 	}

@@ -51,7 +51,6 @@ namespace UnityEngine
 		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
 
 		// The chosen size is held: width and height report it from then on.
-		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			w = width; h = height; fullScreen = fullscreen;
@@ -60,7 +59,7 @@ namespace UnityEngine
 	}
 
 	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+	public enum CursorMode { Auto = 0 }
 
 	public static partial class Cursor
 	{

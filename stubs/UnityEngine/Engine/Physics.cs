@@ -5,16 +5,12 @@ using System;
 namespace UnityEngine
 {
 	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-	public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-	public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+	public enum ForceMode { Force = 0 }
+	public enum RigidbodyInterpolation { None = 0, Extrapolate = 2 }
+	public enum CollisionDetectionMode { Discrete = 0, ContinuousDynamic = 2 }
 
 	[Flags]
-	public enum RigidbodyConstraints
-	{
-		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-	}
+	public enum RigidbodyConstraints { FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
 	public static partial class Physics
 	{
@@ -194,7 +190,6 @@ namespace UnityEngine
 	public sealed partial class WheelCollider : Collider
 	{
 		public WheelFrictionCurve sidewaysFriction { get; set; } = new WheelFrictionCurve { stiffness = 1f };
-		public float radius { get; set; } = 0.5f;
 		public float motorTorque { get; set; }
 		public float brakeTorque { get; set; }
 		public float steerAngle { get; set; }
@@ -258,8 +253,6 @@ namespace UnityEngine
 		public Vector3 relativeVelocity { get; internal set; }
 		public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 	}
 

@@ -42,8 +42,6 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value) { floats[Shader.PropertyToID(name)] = value; }
 		public float GetFloat(string name) { float v; return floats.TryGetValue(Shader.PropertyToID(name), out v) ? v : 0f; }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
 		public void SetColor(string name, Color value) { colors[Shader.PropertyToID(name)] = value; }
 		public Color GetColor(string name) { Color v; return colors.TryGetValue(Shader.PropertyToID(name), out v) ? v : new Color(0f, 0f, 0f, 0f); }
 		public void SetTexture(string name, Texture value) { textures[Shader.PropertyToID(name)] = value; }
@@ -104,7 +102,6 @@ namespace UnityEngine
 		public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
 		public int subMeshCount { get; set; } = 1;
 		public Bounds bounds { get; set; }
-		public int vertexCount { get { return verts.Length; } }
 
 		internal Mesh Copy()
 		{
@@ -113,15 +110,6 @@ namespace UnityEngine
 				name = name + " Instance", verts = verts, tris = tris, normals = (Vector3[])normals.Clone(), tangents = (Vector4[])tangents.Clone(), uv = (Vector2[])uv.Clone(), uv2 = (Vector2[])uv2.Clone(),
 				boneWeights = (BoneWeight[])boneWeights.Clone(), bindposes = (Matrix4x4[])bindposes.Clone(), subMeshCount = subMeshCount, bounds = bounds
 			};
-		}
-
-		public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); }
-
-		public void Clear()
-		{
-			verts = new Vector3[0]; tris = new int[0];
-			normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0];
-			boneWeights = new BoneWeight[0]; bounds = new Bounds();
 		}
 
 		public void RecalculateBounds()
@@ -170,7 +158,6 @@ namespace UnityEngine
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
 		public bool receiveShadows { get; set; } = true;
 		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-		public bool isVisible { get { return false; } }
 
 		public Material sharedMaterial
 		{
@@ -215,7 +202,6 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
 	}
 
 	public partial class LineRenderer : Renderer
@@ -258,18 +244,14 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-	public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
+	public enum LightShadows { None = 0, Soft = 2 }
 
 	public sealed partial class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
 		public LightShadows shadows { get; set; }
-		public LightRenderMode renderMode { get; set; }
 	}
 
 	public sealed partial class Projector : Behaviour
@@ -278,39 +260,20 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.1f;
 		public float farClipPlane { get; set; } = 100f;
 		public float aspectRatio { get; set; } = 1f;
-		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 10f;
 		public int ignoreLayers { get; set; }
 	}
 
 	public sealed partial class ParticleSystem : Component
 	{
-		private bool playing;
-
 		public bool playOnAwake { get; set; } = true;
 		public float time { get; set; }
-		public bool isPlaying { get { return playing; } }
-		public float duration { get; set; } = 5f;
-		public bool loop { get; set; }
 
-		public void Play() { Play(true); }
-		public void Play(bool withChildren)
-		{
-			playing = true;
-			if (withChildren) foreach (ParticleSystem p in Children()) p.playing = true;
-		}
-
-		public void Stop() { Stop(true); }
-		public void Stop(bool withChildren)
-		{
-			playing = false;
-			if (withChildren) foreach (ParticleSystem p in Children()) p.playing = false;
-		}
-
-		public void Clear() { Clear(true); }
+		public void Play() { }
+		public void Play(bool withChildren) { }
+		public void Stop() { }
+		public void Stop(bool withChildren) { }
 		public void Clear(bool withChildren) { }
-
-		private ParticleSystem[] Children() { return GetComponentsInChildren<ParticleSystem>(); }
 	}
 
 	public static partial class StaticBatchingUtility
@@ -324,13 +287,12 @@ namespace UnityEngine
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
 	}
 
-	public enum AnisotropicFiltering { Disable = 0, Enable = 1, ForceEnable = 2 }
-	public enum BlendWeights { OneBone = 1, TwoBones = 2, FourBones = 4 }
+	public enum AnisotropicFiltering { Enable = 1 }
+	public enum BlendWeights { FourBones = 4 }
 
 	public static partial class QualitySettings
 	{
 		private static int level;
-		public static void SetQualityLevel(int index) { level = index; }
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
 		public static float shadowDistance { get; set; } = 150f;
 		public static int masterTextureLimit { get; set; }
@@ -348,5 +310,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
+	public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 }

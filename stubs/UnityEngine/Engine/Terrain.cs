@@ -38,10 +38,8 @@ namespace UnityEngine
 		private float[,] heights = new float[33, 33];
 		private Vector3 scale = new Vector3(1f, 1f, 1f);
 		private int ares = 512;
-		private float[,,] alphas;
+		private float[,,] alphas = new float[512, 512, 0];
 		private SplatPrototype[] splats = new SplatPrototype[0];
-
-		public TerrainData() { ResetAlphamaps(); }
 
 		private static int ClosestPowerOfTwo(int v)
 		{

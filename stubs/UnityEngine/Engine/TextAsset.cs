@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		private readonly byte[] data;
 
-		public TextAsset() : this("") { }
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
 		public TextAsset(ReadOnlySpan<byte> bytes) { data = bytes.ToArray(); }
 

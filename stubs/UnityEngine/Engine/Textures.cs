@@ -7,10 +7,10 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+	public enum FilterMode { Bilinear = 1, Trilinear = 2 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7, DefaultHDR = 9 }
 
 	public partial class Texture : Object
 	{
@@ -121,8 +121,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
 		// Nothing is rendered, so the active render target holds no picture: the read area becomes transparent black.
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -142,7 +140,6 @@ namespace UnityEngine
 				int o = i * bpp;
 				if (format == TextureFormat.RGB24) pixels[i] = Px(data[o], data[o + 1], data[o + 2], 255);
 				else if (format == TextureFormat.ARGB32) pixels[i] = Px(data[o + 1], data[o + 2], data[o + 3], data[o]);
-				else if (format == TextureFormat.BGRA32) pixels[i] = Px(data[o + 2], data[o + 1], data[o], data[o + 3]);
 				else pixels[i] = Px(data[o], data[o + 1], data[o + 2], data[o + 3]);
 			}
 		}
@@ -152,7 +149,7 @@ namespace UnityEngine
 
 		public byte[] EncodeToPNG()
 		{
-			bool alpha = format != TextureFormat.RGB24 && format != TextureFormat.RGB565;
+			bool alpha = format != TextureFormat.RGB24;
 			int bpp = alpha ? 4 : 3;
 			byte[] raw = new byte[(w * bpp + 1) * h];
 			int p = 0;
@@ -349,13 +346,11 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width; this.height = height; this.depth = depth; this.format = format;
 		}
 
-		public bool Create() { return true; }
 		public void Release() { }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)

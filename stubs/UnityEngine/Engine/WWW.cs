@@ -15,9 +15,6 @@ namespace UnityEngine
 
 		public string url { get; private set; }
 		public string error { get; private set; }
-		public bool isDone { get { return true; } }
-		public byte[] bytes { get { return new byte[0]; } }
-		public string text { get { return ""; } }
 
 		// There is no downloaded picture, so the texture is left as it is.
 		public void LoadImageIntoTexture(Texture2D texture) { }
