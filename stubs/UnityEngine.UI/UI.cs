@@ -73,7 +73,6 @@ namespace UnityEngine.UI
 				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
 				{
 					if (g.enabled && !g.interactable) return false;
-					if (g.ignoreParentGroups) return true;
 				}
 			return true;
 		}
@@ -139,20 +138,17 @@ namespace UnityEngine.UI
 
 		[SerializeField] private float m_MinValue;
 		[SerializeField] private float m_MaxValue = 1f;
-		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] protected float m_Value;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
-		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
+		public virtual float value { get { return m_Value; } set { Set(value, true); } }
 
 		protected virtual void Set(float input, bool sendCallback)
 		{
 			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			if (m_WholeNumbers) v = Mathf.Round(v);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (sendCallback) m_OnValueChanged.Invoke(v);
@@ -307,10 +303,8 @@ namespace UnityEngine
 	{
 		[SerializeField] private float m_Alpha = 1f;
 		[SerializeField] private bool m_Interactable = true;
-		[SerializeField] private bool m_IgnoreParentGroups;
 
 		public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-		public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } set { m_IgnoreParentGroups = value; } }
 	}
 }
