@@ -2,6 +2,7 @@
 // Resources, registers the scenes of the build (built from the game's own classes), loads scene 0 and runs
 // the frame loop until the game quits or the frame limit (first argument, default 36000) is reached.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -34,6 +35,7 @@ namespace Start
 			Builder.Prefab("GameManager", "GameManager", false,
 				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
+			DefaultBody();
 
 			SceneManager.RegisterScene("Splash", delegate
 			{
@@ -45,6 +47,7 @@ namespace Start
 				new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
 				new GameObject("EventSystem", typeof(EventSystem));
 				GameObject db = Builder.SceneObject("AssetDB", typeof(AssetDB));
+				Balance.Fill(db.GetComponent<AssetDB>().balanceData);
 				new GameObject("PooledInstances").transform.SetParent(db.transform, false);
 				new GameObject("GUIBootstrap", typeof(GUIBootstrap)).GetComponent<GUIBootstrap>().guiManagetPrefab = gui;
 			});
@@ -54,6 +57,31 @@ namespace Start
 			EngineLoop.Run(frames);
 			Debug.Log("Start: " + (EngineLoop.IsQuitting ? "the game quit" : "frame limit reached") + " after " + Time.frameCount + " frames");
 			return 0;
+		}
+
+		// The one item that ships: the default body that every race wears, with a blank model whose animator holds a
+		// clip for each animation state name.
+		private static void DefaultBody()
+		{
+			GameObject model = Builder.Prefab("ItemModels/DefaultBody", "DefaultBody", false, typeof(ItemModel), typeof(Animator));
+			model.GetComponent<ItemModel>().assetID = 0x00020001;
+			HashSet<string> states = new HashSet<string>();
+			foreach (Stance stance in Enum.GetValues(typeof(Stance)))
+				foreach (AnimationSlot slot in Enum.GetValues(typeof(AnimationSlot)))
+					foreach (WeaponType weapon in Enum.GetValues(typeof(WeaponType)))
+						foreach (AttackType attack in Enum.GetValues(typeof(AttackType)))
+							states.Add(AnimationData.GetCachedStateName(stance, slot, weapon, attack) ?? "");
+			states.Remove("");
+			List<AnimationClip> clips = new List<AnimationClip>();
+			foreach (string state in states) clips.Add(new AnimationClip { name = state, length = 1f });
+			model.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
+
+			ItemData body = Builder.Prefab("Items_MP/DefaultBody", "DefaultBody", false, typeof(ItemHolder)).GetComponent<ItemHolder>().itemData;
+			body.assetID = Balance.DefaultBodyID;
+			body.itemType = ItemType.DefaultBody;
+			body.displayProps.displayName = "Default body";
+			body.displayProps.droppedModelID = body.displayProps.equippedModelID = body.displayProps.equippedMaleModelID
+				= body.displayProps.equippedFemaleModelID = body.displayProps.deadBodyID = 0x00020001;
 		}
 
 		private static void ShipData(string root)

@@ -32,7 +32,7 @@ public class MecanimControl : MonoBehaviour
         replacements = newReplacements ?? new List<AnimationData>();
     }
 
-    // Replacements first, then the explicit list, then one AnimationData per state of the animator, named as AnimationData names it.
+    // Replacements first, then the explicit list, then one AnimationData per state of the animator, named by the state name cache.
     public AnimationData GetAnimationData(AnimationSlot slot, Stance stance, WeaponType weaponType, AttackType attackSlot)
     {
         AnimationData key = new AnimationData { slot = slot, stance = stance, weaponType = weaponType, attackSlot = attackSlot };
@@ -42,7 +42,7 @@ public class MecanimControl : MonoBehaviour
         AnimationData data;
         if (!generated.TryGetValue(id, out data))
         {
-            string stateName = AnimationData.GetStateName(stance, slot, weaponType, attackSlot);
+            string stateName = AnimationData.GetCachedStateName(stance, slot, weaponType, attackSlot);
             if (stateName == null) return null;
             data = key;
             data.clipName = stateName;

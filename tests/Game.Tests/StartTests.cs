@@ -8,7 +8,7 @@ using Xunit;
 public class StartTests
 {
 	// Runs the start past the splash scene's five-second fade, into the menu scene.
-	static GUIManager StartGame()
+	internal static GUIManager StartGame()
 	{
 		EngineLoop.Reset();
 		// A new process starts with empty avatar caches; GUIManager.Awake adds the computer player's.
