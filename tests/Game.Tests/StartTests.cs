@@ -50,6 +50,30 @@ public class StartTests
 	}
 
 	[Fact]
+	public void AKeyPressedWhileBindingIsSavedForTheControl()
+	{
+		GUIManager gui = StartGame();
+		gui.SetCurrentScreen(GUIManager.GUIScreen.settings);
+		SettingsUI screen = gui.settings;
+		ControlsListElement row = System.Array.Find(screen.GetComponentsInChildren<ControlsListElement>(), r => r.control == Controls.Open_CharacterSheet);
+
+		// The screen's reset button: in the default bindings, Open_CharacterSheet has no key.
+		screen.ResetDefaults();
+
+		// The row's primary key button; the screen's key capture then waits for the next key.
+		screen.StartEditingPrimaryKey(row);
+		Input.Press(KeyCode.O);
+		EngineLoop.Step();
+		Input.Release(KeyCode.O);
+		EngineLoop.Step();
+		// The Apply button saves; loading reads the saved settings back.
+		screen.ApplySettings();
+		screen.LoadSettings();
+
+		Assert.Equal(KeyCode.O, screen.currentSettings.keyBindings[Controls.Open_CharacterSheet.ToString()][0]);
+	}
+
+	[Fact]
 	public void ChoosingARegionConnectsToIt()
 	{
 		GUIManager gui = StartGame();

@@ -522,6 +522,7 @@ namespace UnityEngine
 		{
 			if (IsQuitting) return;
 			Time.Advance();
+			List<KeyValuePair<KeyCode, bool>> edges = Input.NextFrame();
 			s_phase = 0;
 			SceneManagement.SceneManager.ProcessPending();
 
@@ -549,6 +550,9 @@ namespace UnityEngine
 			CallAll("Update");
 			RunCoroutines(Coroutine.WaitFrame);
 			CallAll("LateUpdate");
+			// One OnGUI pass for each key or mouse button that went down or up this frame, then the Repaint pass.
+			foreach (KeyValuePair<KeyCode, bool> e in edges) { Event.Begin(e.Key, e.Value); CallAll("OnGUI"); }
+			Event.Begin(KeyCode.None, false);
 			CallAll("OnGUI");
 			s_phase = PhaseEndOfFrame;
 			RunCoroutines(Coroutine.WaitEndOfFrame);
@@ -605,6 +609,8 @@ namespace UnityEngine
 			s_phase = 0;
 			s_objects.RemoveAll(g => g.m_destroyed);
 			Time.ResetClock();
+			Input.Clear();
+			GUI.ClearPresses();
 			SceneManagement.SceneManager.ResetState();
 		}
 	}

@@ -1,6 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIContent, GUIUtility, Event ...).
-// A stand-in, not the engine: nothing is drawn, no button is ever pressed, and fields return the value passed in.
-// The current event is always a Repaint event with no key and the mouse at zero.
+// A stand-in, not the engine: nothing is drawn, and fields return the value passed in. A button, toggle or grid
+// cell is clicked only where a test pressed its label (GUI.Press). The current event is a Repaint event with the
+// mouse at zero, except in the OnGUI passes that the frame loop makes for the keys and mouse buttons that a test
+// pressed or released (Input.Press, Input.Release).
 using System;
 using System.Collections.Generic;
 
@@ -19,8 +21,23 @@ namespace UnityEngine
 
 	public sealed partial class Event
 	{
-		private static readonly Event s_current = new Event { type = EventType.Repaint };
+		private static Event s_current = new Event { type = EventType.Repaint };
 		public static Event current { get { return s_current; } }
+
+		// The frame loop makes each key or mouse button that went down or up this frame the current event of
+		// one OnGUI pass; key None makes the Repaint event of the last pass. Modifiers follow the held keys.
+		internal static void Begin(KeyCode key, bool down)
+		{
+			bool mouse = key >= KeyCode.Mouse0 && key <= KeyCode.Mouse0 + 6;
+			EventType type = key == KeyCode.None ? EventType.Repaint : mouse ? (down ? EventType.MouseDown : EventType.MouseUp) : (down ? EventType.KeyDown : EventType.KeyUp);
+			s_current = new Event
+			{
+				type = type, keyCode = mouse ? KeyCode.None : key, button = mouse ? key - KeyCode.Mouse0 : 0,
+				shift = Input.Held(KeyCode.LeftShift, KeyCode.RightShift),
+				control = Input.Held(KeyCode.LeftControl, KeyCode.RightControl),
+				alt = Input.Held(KeyCode.LeftAlt, KeyCode.RightAlt)
+			};
+		}
 
 		public EventType type { get; set; }
 		public KeyCode keyCode { get; set; }
@@ -264,6 +281,21 @@ namespace UnityEngine
 
 		private static GUISkin s_skin;
 		private static string focusedControl = "";
+		private static readonly List<string> s_pressed = new List<string>();
+
+		// What a test does in a user's place: the next enabled button, toggle or grid cell drawn with this label
+		// (text or GUIContent text) is clicked, once.
+		public static void Press(string label) { s_pressed.Add(label); }
+
+		internal static bool Pressed(string label) { return enabled && s_pressed.Remove(label); }
+		internal static bool Pressed(GUIContent content) { return content != null && Pressed(content.text); }
+		internal static void ClearPresses() { s_pressed.Clear(); }
+
+		internal static int Pick(int selected, string[] texts)
+		{
+			for (int i = 0; i < texts.Length; i++) if (Pressed(texts[i])) return i;
+			return selected;
+		}
 
 		public static GUISkin skin
 		{
@@ -286,19 +318,19 @@ namespace UnityEngine
 		public static void Box(Rect position, string text, GUIStyle style) { }
 		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
 
-		public static bool Button(Rect position, string text) { return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { return false; }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return false; }
+		public static bool Button(Rect position, string text) { return Pressed(text); }
+		public static bool Button(Rect position, string text, GUIStyle style) { return Pressed(text); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Pressed(content); }
 
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return false; }
+		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return Pressed(content); }
 
-		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return Pressed(content) != value; }
 
 		public static string TextField(Rect position, string text, GUIStyle style) { return text; }
 
 		public static string PasswordField(Rect position, string password, char maskChar, GUIStyle style) { return password; }
 
-		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return selected; }
+		public static int SelectionGrid(Rect position, int selected, string[] texts, int xCount, GUIStyle style) { return Pick(selected, texts); }
 
 		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
@@ -334,25 +366,25 @@ namespace UnityEngine
 		public static void Label(Texture image, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { }
 
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
-		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(content); }
 
-		public static bool RepeatButton(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool RepeatButton(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(content); }
 
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Pressed(text) != value; }
+		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUI.Pressed(content) != value; }
+		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text) != value; }
 		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return value; }
-		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(content) != value; }
 
 		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
 
 		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
 		public static string TextArea(string text, int maxLength, GUIStyle style, params GUILayoutOption[] options) { return text; }
 
-		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return selected; }
-		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return selected; }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options) { return GUI.Pick(selected, texts); }
+		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pick(selected, texts); }
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
 

@@ -1,22 +1,67 @@
 // Stand-in for Unity's devices: Input, KeyCode, Screen, Resolution, Cursor and Display. A stand-in, not the
-// engine: no key, button or axis is ever reported, and the screen is one fixed 1920x1080 display.
+// engine: no device is read, so a key or mouse button is down only where a test pressed it (Press, Release),
+// no axis moves, and the screen is one fixed 1920x1080 display.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public static partial class Input
 	{
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		// Mouse button n is the key KeyCode.Mouse0 + n, as in Unity's GetKey.
+		private static readonly List<KeyValuePair<KeyCode, bool>> s_pending = new List<KeyValuePair<KeyCode, bool>>();
+		private static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+		private static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
+		private static bool s_reset;
+
+		// What a test does in a user's place: the key goes down on the next frame and is held until Release,
+		// and goes up on the frame after Release.
+		public static void Press(KeyCode key) { s_pending.Add(new KeyValuePair<KeyCode, bool>(key, true)); }
+		public static void Release(KeyCode key) { s_pending.Add(new KeyValuePair<KeyCode, bool>(key, false)); }
+
+		// The frame loop calls this as a frame begins: the presses and releases since the last frame take effect
+		// and are returned in order (true for down), for OnGUI's events.
+		internal static List<KeyValuePair<KeyCode, bool>> NextFrame()
+		{
+			s_down.Clear();
+			s_up.Clear();
+			s_reset = false;
+			List<KeyValuePair<KeyCode, bool>> edges = new List<KeyValuePair<KeyCode, bool>>();
+			foreach (KeyValuePair<KeyCode, bool> p in s_pending)
+				if (p.Value ? s_held.Add(p.Key) : s_held.Remove(p.Key))
+				{
+					(p.Value ? s_down : s_up).Add(p.Key);
+					edges.Add(p);
+				}
+			s_pending.Clear();
+			return edges;
+		}
+
+		internal static void Clear()
+		{
+			s_pending.Clear();
+			s_held.Clear();
+			s_down.Clear();
+			s_up.Clear();
+			s_reset = false;
+		}
+
+		internal static bool Held(KeyCode a, KeyCode b) { return s_held.Contains(a) || s_held.Contains(b); }
+
+		public static bool GetKey(KeyCode key) { return !s_reset && s_held.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return !s_reset && s_down.Contains(key); }
+		public static bool GetKeyUp(KeyCode key) { return !s_reset && s_up.Contains(key); }
+		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 		public static float GetAxis(string axisName) { return 0f; }
-		public static bool anyKey { get { return false; } }
-		public static bool anyKeyDown { get { return false; } }
+		public static bool anyKey { get { return !s_reset && s_held.Count > 0; } }
+		public static bool anyKeyDown { get { return !s_reset && s_down.Count > 0; } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static void ResetInputAxes() { }
+
+		// As in Unity, every key and button reads as up for the rest of the frame.
+		public static void ResetInputAxes() { s_reset = true; }
 	}
 
 	public enum KeyCode
