@@ -99,7 +99,8 @@ namespace Start
 			Component c;
 			if (t.Assembly != Engine && built.TryGetValue(t, out c) && used.Add(c)) return c;
 			bool ui = t.Namespace != null && (t.Namespace.StartsWith("UnityEngine.UI", StringComparison.Ordinal) || t.Namespace == "TMPro");
-			GameObject go = Child(owner, name, ui);
+			// Each widget sits in a row of its own, so code that hides a widget's parent hides that row only.
+			GameObject go = Child(ui ? Child(owner, name + "Row", true) : owner, name, ui);
 			c = go.GetComponent(t) ?? go.AddComponent(t);
 			if ((object)c == null) return null;
 			Type[] more;

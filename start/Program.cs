@@ -19,7 +19,8 @@ namespace Start
 			Resources.Register("AudioMixer", Builder.Placeholder(typeof(UnityEngine.Audio.AudioMixer), "AudioMixer"));
 
 			GameObject gui = Builder.Prefab("Prefabs/GUIManager", "GUIManager", true,
-				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory));
+				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory),
+				typeof(SteamAchievements), typeof(MissionManager), typeof(HUDFPS), typeof(DevConsole));
 			GUIManager manager = gui.GetComponent<GUIManager>();
 			int cursors = Enum.GetValues(typeof(GameCursor)).Length;
 			manager.cursorTextures = Builder.Placeholders<Texture2D>(cursors, "cursor");
@@ -29,6 +30,8 @@ namespace Start
 				resting.gameObject.SetActive(false);
 			// The frame's region picker offers every Photon cloud region.
 			FrameUI frame = manager.lobby.frameUI;
+			// One frame, shared by the screens that show it, beside them rather than inside the in-game screen.
+			frame.transform.SetParent(gui.transform, false);
 			frame.availableRegions = Array.FindAll((CloudRegionCode[])Enum.GetValues(typeof(CloudRegionCode)), r => r != CloudRegionCode.none);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
@@ -36,6 +39,10 @@ namespace Start
 				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			DefaultBody();
+			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.
+			GameObject item = Builder.Prefab("Entities/Item", "Item", false, typeof(PhotonView), typeof(Item));
+			new GameObject("TrapTrigger").transform.SetParent(item.transform, false);
+			Resources.Register("Entities/EmptyController", new RuntimeAnimatorController { name = "EmptyController" });
 
 			SceneManager.RegisterScene("Splash", delegate
 			{

@@ -176,13 +176,14 @@ namespace UnityEngine
 		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
 		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
 		public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
+		public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle { name = "verticalscrollbarthumb" };
 		public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
 		public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
 
 		private IEnumerable<GUIStyle> All()
 		{
 			yield return box; yield return button; yield return label; yield return textArea; yield return toggle;
-			yield return window; yield return verticalScrollbar; yield return scrollView;
+			yield return window; yield return verticalScrollbar; yield return verticalScrollbarThumb; yield return scrollView;
 			foreach (GUIStyle s in customStyles) yield return s;
 		}
 
