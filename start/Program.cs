@@ -17,8 +17,11 @@ namespace Start
 			ShipData(Path.Combine(AppContext.BaseDirectory, "Resources"));
 			Resources.Register("AudioMixer", Builder.Placeholder(typeof(UnityEngine.Audio.AudioMixer), "AudioMixer"));
 
+			// The Steam stats and the missions are singletons that the menu and the matches both reach, so they
+			// live on the manager that outlives the scenes.
 			GameObject gui = Builder.Prefab("Prefabs/GUIManager", "GUIManager", true,
-				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory));
+				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory),
+				typeof(SteamAchievements), typeof(MissionManager));
 			GUIManager manager = gui.GetComponent<GUIManager>();
 			int cursors = Enum.GetValues(typeof(GameCursor)).Length;
 			manager.cursorTextures = Builder.Placeholders<Texture2D>(cursors, "cursor");

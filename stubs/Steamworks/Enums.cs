@@ -65,6 +65,7 @@ namespace Steamworks
 
     public enum ESteamAPICallFailure
     {
+        k_ESteamAPICallFailureNone = -1,
         k_ESteamAPICallFailureSteamGone = 0
     }
 }

@@ -1,7 +1,15 @@
-// Stand-in for Steamworks.NET's SteamManager component: no Steam client runs here, so Initialized stays false and nothing sets it true.
+// Stand-in for Steamworks.NET's SteamManager component: no Steam client runs here, so Initialized is false
+// until a test signs a local user in with SignInForTests; the game itself never calls it.
+using Steamworks;
 using UnityEngine;
 
 public class SteamManager : MonoBehaviour
 {
-    public static bool Initialized { get { return false; } }
+    public static bool Initialized { get { return SteamSession.signedIn; } }
+
+    // Tests only: a local user signs in to the in-process client of the app appID; EngineLoop.Reset signs out.
+    public static void SignInForTests(uint appID, ulong steamID, string personaName)
+    {
+        SteamSession.SignIn(appID, steamID, personaName);
+    }
 }

@@ -7,10 +7,12 @@ using Xunit;
 
 public class StartTests
 {
-	// Runs the start past the splash scene's five-second fade, into the menu scene.
-	static GUIManager StartGame()
+	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
+	// user of that name signs in first (the reset signs the last one out).
+	internal static GUIManager StartGame(string steamUser = null)
 	{
 		EngineLoop.Reset();
+		if (steamUser != null) SteamManager.SignInForTests(1, 76561197960265729, steamUser);
 		// A new process starts with empty avatar caches; GUIManager.Awake adds the computer player's.
 		Utilities.cachedSmallAvatarImages.Clear();
 		Utilities.cachedMediumAvatarImages.Clear();

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's player loop: a stand-in that drives the MonoBehaviour life cycle
 // (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines and
-// end-of-frame destruction, one fixed 1/60 s frame per Step.
+// end-of-frame destruction, one fixed 1/60 s frame per Step. Stand-ins of outside libraries that answer on a
+// later frame (Steamworks) run their queued answers on FrameStarting and forget their state on Resetting.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,6 +25,8 @@ namespace UnityEngine
 		private const int PhaseUpdate = 1, PhaseEndOfFrame = 2, PhaseDone = 3;
 
 		public static bool IsQuitting { get; private set; }
+		internal static event Action FrameStarting;
+		internal static event Action Resetting;
 
 		// ---- registries
 
@@ -531,6 +534,7 @@ namespace UnityEngine
 				foreach (MonoBehaviour mb in ReadyBehaviours(null)) if (!mb.m_destroyed && mb.m_onEnableCalled) CallWithArg(mb, "OnApplicationFocus", true);
 			}
 
+			if (FrameStarting != null) FrameStarting();
 			RunStarts();
 			while (Time.NextFixedStep())
 			{
@@ -606,6 +610,7 @@ namespace UnityEngine
 			s_objects.RemoveAll(g => g.m_destroyed);
 			Time.ResetClock();
 			SceneManagement.SceneManager.ResetState();
+			if (Resetting != null) Resetting();
 		}
 	}
 }
