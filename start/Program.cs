@@ -18,6 +18,8 @@ namespace Start
 			ShipData(Path.Combine(AppContext.BaseDirectory, "Resources"));
 			Resources.Register("AudioMixer", Builder.Placeholder(typeof(UnityEngine.Audio.AudioMixer), "AudioMixer"));
 
+			// The Steam stats, the missions and the dev console are singletons that the menu and the matches both reach, so they
+			// live on the manager that outlives the scenes.
 			GameObject gui = Builder.Prefab("Prefabs/GUIManager", "GUIManager", true,
 				typeof(GUIManager), typeof(AudioSource), typeof(FaceCache), typeof(MapCache), typeof(MapEditorGUI), typeof(Inventory),
 				typeof(SteamAchievements), typeof(MissionManager), typeof(HUDFPS), typeof(DevConsole));
