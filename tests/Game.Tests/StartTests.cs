@@ -7,6 +7,13 @@ using Xunit;
 
 public class StartTests
 {
+	// Each run of the tests starts with an empty data folder, as a new machine does.
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void NewDataFolder()
+	{
+		System.Environment.SetEnvironmentVariable("GAME_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N")));
+	}
+
 	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
 	// user of that name signs in first (the reset signs the last one out).
 	internal static GUIManager StartGame(string steamUser = null)
