@@ -43,7 +43,7 @@ namespace Start
 
 		private void Build(GameObject go, Type[] components)
 		{
-			foreach (Type t in components) go.AddComponent(t);
+			foreach (Type t in components) if ((object)go.GetComponent(t) == null) go.AddComponent(t);
 			foreach (Component c in go.GetComponents<Component>()) { Note(c); pending.Enqueue(new KeyValuePair<Component, int>(c, 0)); }
 			while (pending.Count > 0)
 			{
@@ -78,8 +78,8 @@ namespace Start
 			if (t == typeof(string)) return "";
 			if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
-			if (t == typeof(GameObject)) return depth < MaxDepth ? Child(owner, name, false) : null;
-			if (typeof(Transform).IsAssignableFrom(t)) return depth < MaxDepth ? Child(owner, name, t == typeof(RectTransform)).transform : null;
+			if (t == typeof(GameObject)) return depth < MaxDepth ? Child(Holder(owner, name), name, false) : null;
+			if (typeof(Transform).IsAssignableFrom(t)) return depth < MaxDepth ? Child(Holder(owner, name), name, t == typeof(RectTransform)).transform : null;
 			if (typeof(Component).IsAssignableFrom(t)) return depth < MaxDepth ? Part(t, name, owner, depth, used) : null;
 			if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, name);
 			if (t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false)
@@ -97,10 +97,10 @@ namespace Start
 		{
 			if (t.IsAbstract || Networked(t)) return null;
 			Component c;
-			if (t.Assembly != Engine && built.TryGetValue(t, out c) && used.Add(c)) return c;
+			if (t.Assembly != Engine && !Template(name) && built.TryGetValue(t, out c) && used.Add(c)) return c;
 			bool ui = t.Namespace != null && (t.Namespace.StartsWith("UnityEngine.UI", StringComparison.Ordinal) || t.Namespace == "TMPro");
 			// Each widget sits in a row of its own, so code that hides a widget's parent hides that row only.
-			GameObject go = Child(ui ? Child(owner, name + "Row", true) : owner, name, ui);
+			GameObject go = Child(ui && !Template(name) ? Child(owner, name + "Row", true) : Holder(owner, name), name, ui);
 			c = go.GetComponent(t) ?? go.AddComponent(t);
 			if ((object)c == null) return null;
 			Type[] more;
@@ -116,11 +116,43 @@ namespace Start
 			return false;
 		}
 
+		// A list row's template (a field named ...Prefab) is its own object, the first child of a list of its own, where
+		// the code clones it.
+		private static bool Template(string name)
+		{
+			return name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) || name.EndsWith("Prfab", StringComparison.OrdinalIgnoreCase);
+		}
+
+		private static GameObject Holder(GameObject owner, string name)
+		{
+			return Template(name) ? Child(owner, name + "List", false) : owner;
+		}
+
 		private static GameObject Child(GameObject owner, string name, bool ui)
 		{
 			if (name.StartsWith("m_", StringComparison.Ordinal)) name = name.Substring(2);
 			GameObject go = ui || owner.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
 			go.transform.SetParent(owner.transform, false);
+			return go;
+		}
+
+		// Array entries that Unity's scene data would hold: each a component in a row of its own, its fields filled.
+		public static T[] Parts<T>(GameObject owner, string name, int count) where T : Component
+		{
+			T[] parts = new T[count];
+			for (int i = 0; i < count; i++) parts[i] = (T)Add(Row(Row(owner, name + i + "Row"), name + i), typeof(T)).GetComponent(typeof(T));
+			return parts;
+		}
+
+		public static GameObject Row(GameObject owner, string name)
+		{
+			return Child(owner, name, owner.transform is RectTransform);
+		}
+
+		// Adds the components to an object of the start's and fills their fields, as for a prefab.
+		public static GameObject Add(GameObject go, params Type[] components)
+		{
+			new Builder().Build(go, components);
 			return go;
 		}
 

@@ -35,6 +35,7 @@ namespace Start
 			// One frame, shared by the screens that show it, beside them rather than inside the in-game screen.
 			frame.transform.SetParent(gui.transform, false);
 			frame.availableRegions = Array.FindAll((CloudRegionCode[])Enum.GetValues(typeof(CloudRegionCode)), r => r != CloudRegionCode.none);
+			Menu.Fill(manager);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
 			Builder.Prefab("GameManager", "GameManager", false,
@@ -42,7 +43,11 @@ namespace Start
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			DefaultBody();
 			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.
-			GameObject item = Builder.Prefab("Entities/Item", "Item", false, typeof(PhotonView), typeof(Item));
+			// Built by hand: the item's other fields are set while the game runs.
+			GameObject item = new GameObject("Item");
+			Resources.Register("Entities/Item", item);
+			item.AddComponent<PhotonView>();
+			item.AddComponent<Item>();
 			new GameObject("TrapTrigger").transform.SetParent(item.transform, false);
 			Resources.Register("Entities/EmptyController", new RuntimeAnimatorController { name = "EmptyController" });
 
@@ -54,6 +59,9 @@ namespace Start
 			SceneManager.RegisterScene("Menu", delegate
 			{
 				new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+				// The character editor's preview stand and its camera.
+				new GameObject("CharPreviewCamera", typeof(Camera));
+				new GameObject("CharPreviewCharPos");
 				new GameObject("EventSystem", typeof(EventSystem));
 				GameObject db = Builder.SceneObject("AssetDB", typeof(AssetDB));
 				Balance.Fill(db.GetComponent<AssetDB>().balanceData);
