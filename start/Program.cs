@@ -26,6 +26,7 @@ namespace Start
 			manager.cursorTextures = Builder.Placeholders<Texture2D>(cursors, "cursor");
 			manager.cursorHotSpots = new Vector2[cursors];
 			manager.rankImagesSmall = Builder.Placeholders<Sprite>(20, "rank");
+			Lobby.Build(manager);
 			foreach (Component resting in new Component[] { manager.videoPlayer, manager.playerPopupMenu, manager.playerDetails_Popup })
 				resting.gameObject.SetActive(false);
 			// The frame's region picker offers every Photon cloud region.
@@ -35,8 +36,9 @@ namespace Start
 			frame.availableRegions = Array.FindAll((CloudRegionCode[])Enum.GetValues(typeof(CloudRegionCode)), r => r != CloudRegionCode.none);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
+			// The map cache wakes first: the game manager's Awake picks the default map from its official maps.
 			Builder.Prefab("GameManager", "GameManager", false,
-				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
+				typeof(MapCache), typeof(GameManager), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			DefaultBody();
 			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.

@@ -115,11 +115,14 @@ public static class PhotonNetwork
 		SendMonoMessage("OnReceivedRoomListUpdate");
 	}
 
+	// As in PUN, the room list is given only in the lobby, and a listed room carries only the custom properties that its
+	// creator named for the lobby. This process is in the lobby only while it is in none of its rooms, so the in-process
+	// master lists none of them.
 	public static RoomInfo[] GetRoomList()
 	{
-		if (isOfflineMode) return new RoomInfo[0];
+		if (isOfflineMode || !onMaster || currentRoom != null) return new RoomInfo[0];
 		List<RoomInfo> list = new List<RoomInfo>();
-		foreach (Room r in masterRooms.Values) if (r.visible) list.Add(r);
+		foreach (Room r in masterRooms.Values) if (r.visible) list.Add(r.ForLobby());
 		return list.ToArray();
 	}
 
@@ -133,15 +136,22 @@ public static class PhotonNetwork
 
 	public static bool CreateRoom(string roomName)
 	{
+		return CreateRoom(roomName, null, null);
+	}
+
+	// The lobby is the default one whatever typedLobby names: there is only the one lobby here.
+	public static bool CreateRoom(string roomName, RoomOptions roomOptions, TypedLobby typedLobby)
+	{
 		if (!Ready("CreateRoom")) return false;
-		if (isOfflineMode) { EnterRoom(new Room(roomName), true); return true; }
+		if (roomOptions == null) roomOptions = new RoomOptions();
+		if (isOfflineMode) { EnterRoom(new Room(roomName, roomOptions), true); return true; }
 		if (string.IsNullOrEmpty(roomName)) roomName = Guid.NewGuid().ToString();
 		if (masterRooms.ContainsKey(roomName))
 		{
 			SendMonoMessage("OnPhotonCreateRoomFailed", (short)32766, "A game with the specified id already exist.");
 			return true;
 		}
-		Room created = new Room(roomName);
+		Room created = new Room(roomName, roomOptions);
 		masterRooms[roomName] = created;
 		EnterRoom(created, true);
 		return true;
@@ -150,7 +160,7 @@ public static class PhotonNetwork
 	public static bool JoinRoom(string roomName)
 	{
 		if (!Ready("JoinRoom")) return false;
-		if (isOfflineMode) { EnterRoom(new Room(roomName), false); return true; }
+		if (isOfflineMode) { EnterRoom(new Room(roomName, new RoomOptions()), false); return true; }
 		if (string.IsNullOrEmpty(roomName))
 		{
 			Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?");
@@ -164,7 +174,7 @@ public static class PhotonNetwork
 	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
 	{
 		if (!Ready("JoinRandomRoom")) return false;
-		if (isOfflineMode) { EnterRoom(new Room("offline room"), false); return true; }
+		if (isOfflineMode) { EnterRoom(new Room("offline room", new RoomOptions()), false); return true; }
 		SendMonoMessage("OnPhotonRandomJoinFailed", (short)32760, "No match found");
 		return true;
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo and Room; custom properties are kept in this process.
+// Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo, Room, RoomOptions and TypedLobby; custom properties are kept in this process.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -71,6 +71,19 @@ public class RoomInfo
 		CustomProperties = new Hashtable();
 	}
 
+	// What a client in the lobby sees of a room: its name, counts and the custom properties named for the lobby.
+	internal RoomInfo ForLobby(string[] propertiesListedInLobby)
+	{
+		RoomInfo listed = new RoomInfo(nameField);
+		listed.openField = openField;
+		listed.visibleField = visibleField;
+		listed.maxPlayersField = maxPlayersField;
+		listed.players.AddRange(players);
+		foreach (string key in propertiesListedInLobby)
+			if (CustomProperties.ContainsKey(key)) listed.CustomProperties[key] = CustomProperties[key];
+		return listed;
+	}
+
 	public Hashtable CustomProperties { get; private set; }
 	public string Name { get { return nameField; } }
 	public int PlayerCount { get { return players.Count; } }
@@ -79,7 +92,16 @@ public class RoomInfo
 
 public class Room : RoomInfo
 {
-	internal Room(string roomName) : base(roomName) { }
+	private readonly string[] propertiesListedInLobby;
+
+	internal Room(string roomName, RoomOptions options) : base(roomName)
+	{
+		maxPlayersField = options.MaxPlayers;
+		visibleField = options.IsVisible;
+		propertiesListedInLobby = options.CustomRoomPropertiesForLobby ?? new string[0];
+	}
+
+	internal RoomInfo ForLobby() { return ForLobby(propertiesListedInLobby); }
 
 	public bool open { get { return openField; } set { openField = value; } }
 	public bool visible { get { return visibleField; } set { visibleField = value; } }
@@ -90,4 +112,20 @@ public class Room : RoomInfo
 		Hashtable changed = PhotonNetwork.MergeProperties(CustomProperties, propertiesToSet, expectedValues);
 		if (changed != null) PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changed);
 	}
+}
+
+public class RoomOptions
+{
+	private bool isVisibleField = true;
+
+	// 0 means no limit.
+	public byte MaxPlayers;
+	public string[] CustomRoomPropertiesForLobby = new string[0];
+
+	public bool IsVisible { get { return isVisibleField; } set { isVisibleField = value; } }
+}
+
+// A lobby by name and type; here there is only the default lobby, which a null TypedLobby also means.
+public class TypedLobby
+{
 }

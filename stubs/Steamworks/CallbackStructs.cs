@@ -88,4 +88,9 @@ namespace Steamworks
         public int m_nGlobalRankNew;
         public int m_nGlobalRankPrevious;
     }
+
+    public struct LobbyMatchList_t
+    {
+        public uint m_nLobbiesMatching;
+    }
 }

@@ -71,6 +71,10 @@ namespace Steamworks
         public static bool SetLobbyData(CSteamID steamIDLobby, string pchKey, string pchValue) { return false; }
 
         public static void LeaveLobby(CSteamID steamIDLobby) { }
+
+        public static SteamAPICall_t RequestLobbyList() { return SteamAPICall_t.Invalid; }
+
+        public static CSteamID GetLobbyByIndex(int iLobby) { return CSteamID.Nil; }
     }
 
     public static class SteamUserStats

@@ -15,6 +15,9 @@ public class StartTests
 		Utilities.cachedSmallAvatarImages.Clear();
 		Utilities.cachedMediumAvatarImages.Clear();
 		Utilities.cachedLargeAvatarImages.Clear();
+		// ... and with Photon online and not connected.
+		PhotonNetwork.offlineMode = false;
+		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
 		Start.Program.Main(new[] { "400" });
 		return GUIManager.GetInstance();
 	}
