@@ -55,6 +55,21 @@ public class LobbyTests
 		Assert.True(screen.playerReady.activeSelf);
 	}
 
+	[Fact]
+	public void MatchmakingWithNoOpenRoomHostsOne()
+	{
+		GUIManager gui = StartTests.StartGame();
+		Content.OfficialCoopMap();
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+
+		// What the score screen's Done button calls after a match-made game.
+		gui.lobby.StartMatchmaking(10);
+
+		Assert.Equal(GUIManager.GUIScreen.room, gui.GetCurrentScreen());
+		Assert.Equal((10, true), (PhotonNetwork.room.MaxPlayers, PhotonNetwork.room.visible));
+		Assert.True(GameManager.matchMadeRoom);
+	}
+
 	// The lobby's host button opens the dialog, whose host button hosts; the new game manager starts, then reads its map.
 	static void Host(GUIManager gui, string name, string comment, string maxPlayers, bool hidden)
 	{
