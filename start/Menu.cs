@@ -72,6 +72,9 @@ namespace Start
 			manager.scoreGUI.ratingStars = Builder.Parts<Image>(manager.scoreGUI.gameObject, "ratingStar", 3);
 			manager.scoreGUI.rankImagesLarge = Builder.Placeholders<Sprite>(20, "rank");
 
+			// The room list row's state icons: joinable, running with late join, running without.
+			manager.lobby.serverListPrefab.stateIcons = Builder.Placeholders<Sprite>(3, "roomState");
+
 			SettingsUI settings = manager.settings;
 			foreach (Slider volume in new[] { settings.masterVolume, settings.effectsVolume, settings.musicVolume, settings.ambientVolume, settings.menuMusicVolume, settings.menuAmbientVolume })
 			{

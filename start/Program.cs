@@ -28,7 +28,6 @@ namespace Start
 			manager.cursorTextures = Builder.Placeholders<Texture2D>(cursors, "cursor");
 			manager.cursorHotSpots = new Vector2[cursors];
 			manager.rankImagesSmall = Builder.Placeholders<Sprite>(20, "rank");
-			Lobby.Build(manager);
 			foreach (Component resting in new Component[] { manager.videoPlayer, manager.playerPopupMenu, manager.playerDetails_Popup })
 				resting.gameObject.SetActive(false);
 			// The frame's region picker offers every Photon cloud region.
