@@ -38,6 +38,8 @@ namespace Start
 			Builder.Prefab("GameManager", "GameManager", false,
 				typeof(GameManager), typeof(MapCache), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
+			Level.Prefabs();
+			Level.Editor(gui.GetComponent<MapEditorGUI>());
 			DefaultBody();
 			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.
 			GameObject item = Builder.Prefab("Entities/Item", "Item", false, typeof(PhotonView), typeof(Item));
@@ -58,7 +60,7 @@ namespace Start
 				new GameObject("PooledInstances").transform.SetParent(db.transform, false);
 				new GameObject("GUIBootstrap", typeof(GUIBootstrap)).GetComponent<GUIBootstrap>().guiManagetPrefab = gui;
 			});
-			SceneManager.RegisterScene("EmptyScene", null);
+			SceneManager.RegisterScene("EmptyScene", Level.Scene);
 
 			SceneManager.LoadScene(0);
 			EngineLoop.Run(frames);

@@ -46,11 +46,15 @@ namespace UnityEngine
 			return 0;
 		}
 
+		// The one object (firstOnly) is the newest match, as Unity finds it: a clone made to replace an object
+		// that Destroy removes at the end of the frame is found before it.
 		internal static List<Object> FindActive(Type type, bool firstOnly)
 		{
 			List<Object> found = new List<Object>();
 			bool wantGo = type.IsAssignableFrom(typeof(GameObject));
-			foreach (GameObject go in AllGameObjects())
+			List<GameObject> all = new List<GameObject>(AllGameObjects());
+			if (firstOnly) all.Reverse();
+			foreach (GameObject go in all)
 			{
 				if (!go.activeInHierarchy) continue;
 				if (wantGo) found.Add(go);
