@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityStandardAssets.ImageEffects;
+using Object = UnityEngine.Object;
 
 namespace Start
 {
@@ -31,8 +32,13 @@ namespace Start
 			sun.GetComponent<DayLightCycle>().weatherEffectRefs = new[] { 0x00050001, 0x00050002, 0x00050003 };
 
 			GameObject iso = Builder.SceneObject("IsoCamera", typeof(IsoCameraMovement), typeof(InputHandler));
-			Camera camera = iso.GetComponent<IsoCameraMovement>().isoCamera;
+			IsoCameraMovement movement = iso.GetComponent<IsoCameraMovement>();
+			Camera camera = movement.isoCamera;
 			camera.tag = "MainCamera";
+			// The rig turned as by default, its camera looking down on it from the default zoom.
+			iso.transform.rotation = movement.defaultRotation;
+			camera.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
+			camera.transform.position = iso.transform.position - movement.defaultZoom * camera.transform.forward;
 			foreach (Type effect in new[] { typeof(Antialiasing), typeof(CC_Sharpen), typeof(ScreenSpaceAmbientObscurance), typeof(SSAOPro), typeof(SeeThroughSystem) })
 				camera.gameObject.AddComponent(effect);
 
@@ -54,6 +60,47 @@ namespace Start
 			for (int i = 0; i < weather.Length; i++)
 				Builder.Prefab(weather[i], weather[i].Substring(weather[i].LastIndexOf('/') + 1), false, typeof(SpecialEffect))
 					.GetComponent<SpecialEffect>().assetID = 0x00050001 + i;
+
+			// The editor's own entities, each with its entity type and its id in the shipped Entities listing.
+			Entity("Entities/Misc/PositionMarker", 0x00030001, EntityType.Marker, typeof(Marker));
+			GenericZone zone = (GenericZone)Entity("Entities/Misc/GenericZone", 0x00030002, EntityType.Zone, typeof(GenericZone), typeof(BoxCollider));
+			// The zone's trigger is the collider on its root, which the zone saves the size of.
+			Own(ref zone.triggerBox, zone.GetComponent<BoxCollider>());
+			Show(zone.body);
+			Show(((ScriptEvent)Entity("Entities/Misc/ScriptEvent", 0x00030003, EntityType.Script_Event, typeof(ScriptEvent))).body);
+			Show(((Timer)Entity("Entities/Misc/Timer", 0x00030004, EntityType.Timer, typeof(Timer))).body);
+			Show(Entity("Entities/Misc/SpawnPoint", 0x00030005, EntityType.Spawn, typeof(SpawnPoint), typeof(BoxCollider)).transform);
+			Show(((TerrainHole)Entity("Entities/Misc/TerrainHole", 0x00030006, EntityType.Non_Interactive_Misc, typeof(TerrainHole))).body);
+			Show(((NavMeshHole)Entity("Entities/Misc/NavmeshHole", 0x00030007, EntityType.Non_Interactive_Misc, typeof(NavMeshHole))).body);
+			Entity("Entities/DroppedItemHolder", 0x00030008, EntityType.Non_Interactive_Misc, typeof(DroppedItemHolder));
+
+			// The blueprint tool's brush, the objective marker, the unit shaders and the minimap's terrain material.
+			Builder.Prefab("WallBrush", "WallBrush", false);
+			Builder.Prefab("ObjectiveMarker", "ObjectiveMarker", false, typeof(ObjectiveMarker));
+			foreach (string shader in new[] { "Shaders/CharacterSneak", "Shaders/CharacterOverlayDiffuseSpecular" })
+				Resources.Register(shader, Shader.Find(shader.Substring(shader.IndexOf('/') + 1)));
+			Resources.Register("Materials/MinimapTerrain", new Material(Shader.Find("Standard")) { name = "MinimapTerrain" });
+		}
+
+		private static Entity Entity(string path, int assetID, EntityType type, params Type[] components)
+		{
+			Entity entity = Builder.Prefab(path, path.Substring(path.LastIndexOf('/') + 1), false, components).GetComponent<Entity>();
+			entity.entityType = type;
+			entity.assetID = assetID;
+			return entity;
+		}
+
+		// Points a field at a component the prefab already holds, in place of the child that the builder made for it.
+		private static void Own<T>(ref T field, T component) where T : Component
+		{
+			if (field != null && field.gameObject != component.gameObject) Object.DestroyImmediate(field.gameObject);
+			field = component;
+		}
+
+		// A part that the editor shows and colours.
+		private static void Show(Transform part)
+		{
+			part.gameObject.AddComponent<MeshRenderer>();
 		}
 
 		public static void Editor(MapEditorGUI editor)

@@ -1,12 +1,13 @@
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class MapEditorTests
 {
 	// Opens the map editor from the menu and runs frames until its new empty map is loaded.
-	static MapEditorGUI OpenEditor()
+	static MapEditorGUI OpenEditor(GUIManager gui)
 	{
-		GUIManager gui = StartTests.StartGame();
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
 		// The editor shows the loading screen while it loads the level scene, then comes back.
 		for (int i = 0; i < 120 && (i == 0 || gui.currentScreen != (AbstractUIScreen)gui.mapEditor); i++)
@@ -14,14 +15,96 @@ public class MapEditorTests
 		return gui.mapEditor;
 	}
 
+	// Where the scene's active objects of a kind stand, in order.
+	static Vector3[] Placed<T>() where T : Component
+	{
+		return Object.FindObjectsOfType<T>().Select(o => o.transform.position).OrderBy(p => p.x).ThenBy(p => p.z).ToArray();
+	}
+
 	[Fact]
 	public void ANewMapOpensInTheEditor()
 	{
-		MapEditorGUI editor = OpenEditor();
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
 
 		Assert.Same(editor, GUIManager.GetInstance().currentScreen);
+		EngineLoop.Step();
+		Assert.False(editor.isMouseOverGUI);
 		// The level's terrain is cloned and sized for the new 50 x 24 x 50 map: 2 x 50 height samples, rounded up to 128, plus one.
 		Assert.Equal(129, Terrain.activeTerrain.terrainData.heightmapResolution);
 		Assert.Equal(new Vector3(50f, 24f, 50f), Terrain.activeTerrain.terrainData.size);
+	}
+
+	[Fact]
+	public void TwoTilesAndAnEntityArePlacedUndoneAndRedone()
+	{
+		GUIManager gui = StartTests.StartGame();
+		TileMetadata floor = Content.Tile("Tiles/Test/Floor", 0x00040001, TileType.Floor_Middle);
+		TileMetadata wall = Content.Tile("Tiles/Test/Wall", 0x00040002, TileType.Wall_Straight);
+		TileSet set = Content.TileSet("Tiles/Test", new[] { floor, wall });
+		LightEmitter lamp = Content.Entity<LightEmitter>("Entities/Test/Lamp", 0x00030101, EntityType.Light);
+		new GameObject("Light", typeof(Light)).transform.SetParent(lamp.transform, false);
+		TileSet objects = Content.TileSet("Objects/Test", new TileMetadata[0], lamp);
+		MapEditorGUI editor = OpenEditor(gui);
+
+		// Each tile and the lamp go where the mouse points; the camera moves along between them.
+		EditorDriving.Press("Tiles");
+		foreach (TileData tile in set.tiles)
+		{
+			// The tile list's buttons show the tile's picture and no label, so the test calls what they call.
+			EditorDriving.Call(editor, "StartPlacingTile", tile);
+			EditorDriving.Click();
+			EditorDriving.Hold(KeyCode.RightArrow, 10);
+		}
+		EditorDriving.Press("Objects");
+		EditorDriving.Call(editor, "StartPlacingEntity", objects.entities[0], PlacementMode.RayCast, TilePlacementMode.Grid);
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		Vector3[] tiles = Placed<TileMetadata>(), lamps = Placed<LightEmitter>();
+
+		Assert.Equal(2, tiles.Distinct().Count());
+		Assert.Single(lamps);
+		for (int i = 0; i < 3; i++) EditorDriving.Press("Undo");
+		Assert.Empty(Placed<TileMetadata>());
+		Assert.Empty(Placed<LightEmitter>());
+		for (int i = 0; i < 3; i++) EditorDriving.Press("Redo");
+		Assert.Equal(tiles, Placed<TileMetadata>());
+		Assert.Equal(lamps, Placed<LightEmitter>());
+	}
+}
+
+static class EditorDriving
+{
+	// A few frames, as a user's click takes.
+	public static void Steps(int n = 2)
+	{
+		for (int i = 0; i < n; i++) EngineLoop.Step();
+	}
+
+	// Presses an IMGUI button or toggle of the editor by its label.
+	public static void Press(string label)
+	{
+		GUI.Press(label);
+		Steps();
+	}
+
+	// Holds a key down for some frames.
+	public static void Hold(KeyCode key, int frames)
+	{
+		Input.Press(key);
+		Steps(frames);
+		Input.Release(key);
+		Steps();
+	}
+
+	// A click of the left mouse button where the mouse is.
+	public static void Click()
+	{
+		Hold(KeyCode.Mouse0, 1);
+	}
+
+	// Calls the editor's own method that a button showing only a picture, which no label press reaches, calls.
+	public static void Call(MapEditorGUI editor, string method, params object[] args)
+	{
+		typeof(MapEditorGUI).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(editor, args);
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIContent, GUIUtility, Event ...).
 // A stand-in, not the engine: nothing is drawn, and fields return the value passed in. A button, toggle or grid
 // cell is clicked only where a test pressed its label (GUI.Press). The current event is a Repaint event with the
-// mouse at zero, except in the OnGUI passes that the frame loop makes for the keys and mouse buttons that a test
+// mouse where Input puts it (the bottom-left corner), except in the OnGUI passes that the frame loop makes for the keys and mouse buttons that a test
 // pressed or released (Input.Press, Input.Release).
 using System;
 using System.Collections.Generic;
@@ -21,7 +21,9 @@ namespace UnityEngine
 
 	public sealed partial class Event
 	{
-		private static Event s_current = new Event { type = EventType.Repaint };
+		// The mouse stays where Input.mousePosition puts it, the bottom-left corner of the screen: in GUI
+		// coordinates, which run down from the top, (0, Screen.height).
+		private static Event s_current = new Event { type = EventType.Repaint, mousePosition = new Vector2(0f, Screen.height) };
 		public static Event current { get { return s_current; } }
 
 		// The frame loop makes each key or mouse button that went down or up this frame the current event of
@@ -32,7 +34,7 @@ namespace UnityEngine
 			EventType type = key == KeyCode.None ? EventType.Repaint : mouse ? (down ? EventType.MouseDown : EventType.MouseUp) : (down ? EventType.KeyDown : EventType.KeyUp);
 			s_current = new Event
 			{
-				type = type, keyCode = mouse ? KeyCode.None : key, button = mouse ? key - KeyCode.Mouse0 : 0,
+				type = type, keyCode = mouse ? KeyCode.None : key, button = mouse ? key - KeyCode.Mouse0 : 0, mousePosition = new Vector2(0f, Screen.height),
 				shift = Input.Held(KeyCode.LeftShift, KeyCode.RightShift),
 				control = Input.Held(KeyCode.LeftControl, KeyCode.RightControl),
 				alt = Input.Held(KeyCode.LeftAlt, KeyCode.RightAlt)

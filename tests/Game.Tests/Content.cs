@@ -1,0 +1,57 @@
+using System;
+using UnityEngine;
+
+// Game content that Unity asset files would hold and the project does not ship (tiles, tile sets, entities,
+// items, maps ...): the tests hand it in, built from the game's own classes the way the start builds its
+// prefabs, and registered where the game loads it.
+public static class Content
+{
+	// A prefab at a Resources path.
+	public static GameObject Prefab(string path, params Type[] components)
+	{
+		return Start.Builder.Prefab(path, path.Substring(path.LastIndexOf('/') + 1), false, components);
+	}
+
+	// Lists an asset under its id in one of the asset listings ("Tiles", "Entities", ...); the asset database
+	// reads the listings again.
+	public static void List(string listing, int assetID, string path)
+	{
+		Resources.Register(listing, new TextAsset(Resources.Load<TextAsset>(listing).text + assetID.ToString("X8") + " " + path + "\n"));
+		AssetDB.LoadAssetDictionary();
+	}
+
+	// A tile with a box collider, listed in the Tiles listing.
+	public static TileMetadata Tile(string path, int assetID, TileType type)
+	{
+		GameObject go = Prefab(path, typeof(TileMetadata), typeof(BoxCollider), typeof(MeshRenderer));
+		go.layer = LayerMask.NameToLayer("EnvironmentOpaque");
+		TileMetadata tile = go.GetComponent<TileMetadata>();
+		tile.tileType = type;
+		tile.assetID = assetID;
+		List("Tiles", assetID, path);
+		return tile;
+	}
+
+	// An entity listed in the Entities listing.
+	public static T Entity<T>(string path, int assetID, EntityType type, params Type[] more) where T : Entity
+	{
+		Type[] components = new Type[more.Length + 1];
+		components[0] = typeof(T);
+		more.CopyTo(components, 1);
+		T entity = Prefab(path, components).GetComponent<T>();
+		entity.entityType = type;
+		entity.assetID = assetID;
+		List("Entities", assetID, path);
+		return entity;
+	}
+
+	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
+	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
+	{
+		TileSet set = Prefab(path, typeof(TileSet)).GetComponent<TileSet>();
+		set.tileSetName = set.name;
+		set.tiles = Array.ConvertAll(tiles, t => new TileData { name = t.name, variations = new[] { t } });
+		set.entities = entities;
+		return set;
+	}
+}
