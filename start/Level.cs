@@ -100,7 +100,7 @@ namespace Start
 		// A part that the editor shows and colours.
 		private static void Show(Transform part)
 		{
-			part.gameObject.AddComponent<MeshRenderer>();
+			part.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = part.name };
 		}
 
 		public static void Editor(MapEditorGUI editor)

@@ -9,10 +9,18 @@ public class MapEditorTests
 	static MapEditorGUI OpenEditor(GUIManager gui)
 	{
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
-		// The editor shows the loading screen while it loads the level scene, then comes back.
-		for (int i = 0; i < 120 && (i == 0 || gui.currentScreen != (AbstractUIScreen)gui.mapEditor); i++)
-			EngineLoop.Step();
+		Load();
+		EditorDriving.Press("Start a new map");
 		return gui.mapEditor;
+	}
+
+	// Runs frames while the editor shows the loading screen and until it comes back.
+	static void Load()
+	{
+		GUIManager gui = GUIManager.GetInstance();
+		for (int i = 0; i < 300 && (i == 0 || gui.currentScreen != (AbstractUIScreen)gui.mapEditor); i++)
+			EngineLoop.Step();
+		EngineLoop.Step();
 	}
 
 	// Where the scene's active objects of a kind stand, in order.
@@ -69,6 +77,53 @@ public class MapEditorTests
 		for (int i = 0; i < 3; i++) EditorDriving.Press("Redo");
 		Assert.Equal(tiles, Placed<TileMetadata>());
 		Assert.Equal(lamps, Placed<LightEmitter>());
+	}
+
+	[Fact]
+	public void AMapWithSpawnScriptTimerZoneAndWavesIsSavedAndReopened()
+	{
+		GUIManager gui = StartTests.StartGame();
+		TileSet set = Content.TileSet("Tiles/Test", new[] { Content.Tile("Tiles/Test/Floor", 0x00040001, TileType.Floor_Middle) });
+		MapEditorGUI editor = OpenEditor(gui);
+
+		EditorDriving.Press("Tiles");
+		// The tile list's buttons show the tile's picture and no label, so the test calls what they call.
+		EditorDriving.Call(editor, "StartPlacingTile", set.tiles[0]);
+		EditorDriving.Click();
+		foreach (string panel in new[] { "Spawn", "Scripts", "Zones" })
+		{
+			EditorDriving.Press(panel);
+			EditorDriving.Press("+");
+			EditorDriving.Click();
+			EditorDriving.Hold(KeyCode.Escape, 1);
+		}
+		// The script panel's second +, the timers': the first, the script events', is pressed on the way.
+		EditorDriving.Press("Scripts");
+		GUI.Press("+");
+		EditorDriving.Press("+");
+		EditorDriving.Click();
+		EditorDriving.Press("Waves");
+		EditorDriving.Press("+");
+		// The name that the Setup panel's name field would hold.
+		editor.editedMap.name = "Outpost";
+		EditorDriving.Press("Save");
+		Load();
+		EditorDriving.Press("New");
+		Load();
+		Assert.Empty(Object.FindObjectsOfType<SpawnPoint>());
+
+		EditorDriving.Press("Open");
+		EditorDriving.Press("Outpost");
+		EditorDriving.Press("OK");
+		Load();
+
+		Assert.Equal("Outpost", editor.editedMap.name);
+		Assert.Single(Object.FindObjectsOfType<TileMetadata>());
+		Assert.Single(Object.FindObjectsOfType<SpawnPoint>());
+		Assert.Single(Object.FindObjectsOfType<ScriptEvent>());
+		Assert.Single(Object.FindObjectsOfType<Timer>());
+		Assert.Single(Object.FindObjectsOfType<GenericZone>());
+		Assert.Single(editor.editedMap.wavesystems);
 	}
 }
 

@@ -1,8 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUIContent, GUIUtility, Event ...).
 // A stand-in, not the engine: nothing is drawn, and fields return the value passed in. A button, toggle or grid
 // cell is clicked only where a test pressed its label (GUI.Press). The current event is a Repaint event with the
-// mouse where Input puts it (the bottom-left corner), except in the OnGUI passes that the frame loop makes for the keys and mouse buttons that a test
-// pressed or released (Input.Press, Input.Release).
+// mouse where Input puts it (the bottom-left corner), except in the OnGUI passes that the frame loop makes for
+// the keys and mouse buttons that a test pressed or released (Input.Press, Input.Release).
 using System;
 using System.Collections.Generic;
 
