@@ -42,6 +42,8 @@ namespace Start
 			Builder.Prefab("GameManager", "GameManager", false,
 				typeof(MapCache), typeof(GameManager), typeof(GameMechanics), typeof(LOSManager));
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
+			Level.Prefabs();
+			Level.Editor(gui.GetComponent<MapEditorGUI>());
 			DefaultBody();
 			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.
 			// Built by hand: the item's other fields are set while the game runs.
@@ -69,7 +71,7 @@ namespace Start
 				new GameObject("PooledInstances").transform.SetParent(db.transform, false);
 				new GameObject("GUIBootstrap", typeof(GUIBootstrap)).GetComponent<GUIBootstrap>().guiManagetPrefab = gui;
 			});
-			SceneManager.RegisterScene("EmptyScene", null);
+			SceneManager.RegisterScene("EmptyScene", Level.Scene);
 
 			SceneManager.LoadScene(0);
 			EngineLoop.Run(frames);
