@@ -75,6 +75,8 @@ namespace Start
 
 		private object Make(Type t, string name, GameObject owner, int depth, HashSet<Component> used)
 		{
+			// The live objects of a match (entities, items, inventories, characters, players) are set while the game runs.
+			if (typeof(Entity).IsAssignableFrom(t) || t == typeof(Inventory) || t == typeof(CharacterData) || t == typeof(PhotonPlayer)) return null;
 			if (t == typeof(string)) return "";
 			if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);

@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Start
@@ -36,18 +38,29 @@ namespace Start
 			editor.decorationCategoryToggles = Builder.Parts<Toggle>(editor.gameObject, "decorationCategoryToggle", Enum.GetValues(typeof(DecorationCategory)).Length);
 			editor.previewImage.texture = new RenderTexture(512, 512, 24, RenderTextureFormat.ARGB32);
 			Builder.Add(editor.perkPrefab, typeof(PerkListElement));
-			editor.perkPrefab.GetComponent<PerkListElement>().tempChangeCallback.AddListener(editor.SetTempCostValue);
+			editor.perkPrefab.GetComponent<PerkListElement>().tempChangeCallback.AddPersistentListener((UnityAction<int>)editor.SetTempCostValue);
 			Builder.Add(Builder.Row(editor.categorySeparatorPrefab, "Label"), typeof(Text));
 			Builder.Add(Builder.Row(editor.firstCategory, "Label"), typeof(Text));
 			Builder.Add(editor.availableFacePrefab.gameObject, typeof(RawImage));
+			// The armory's and the inventory's rows pass their clicks to the editor.
+			editor.armoryPrefab.dragSource = DragLocation.Armory;
+			editor.inventoryPrefab.dragSource = DragLocation.Inventory;
+			foreach (InventoryListElement row in new[] { editor.armoryPrefab, editor.inventoryPrefab })
+			{
+				row.onClick.AddPersistentListener((UnityAction<BaseEventData>)editor.OnItemClick);
+				row.onMouseDown.AddPersistentListener((UnityAction<BaseEventData>)editor.OnItemMouseDown);
+			}
+			// One widget per stat that a character spends points on: not the unused slot, nor the stats that the
+			// barracks leaves out as well.
 			foreach (StatID stat in Enum.GetValues(typeof(StatID)))
 			{
+				if (stat == StatID.unused || stat == StatID.limbRegenRate || stat == StatID.knockDownResistance || stat == StatID.knockOutResistance) continue;
 				StatWidget widget = Builder.Parts<StatWidget>(editor.gameObject, "Stat" + stat, 1)[0];
 				widget.statID = stat;
 				widget.interactible = true;
 				Builder.Add(Builder.Row(widget.plusButtonPrefab, "Plus"), typeof(Image));
-				widget.statSetterCallback.AddListener(editor.SetStatValue);
-				widget.tempChangeCallback.AddListener(editor.SetTempCostValue);
+				widget.statSetterCallback.AddPersistentListener((UnityAction<StatID, int>)editor.SetStatValue);
+				widget.tempChangeCallback.AddPersistentListener((UnityAction<int>)editor.SetTempCostValue);
 			}
 
 			foreach (MapSelectorUI maps in new[] { manager.mapselection })

@@ -53,6 +53,10 @@ namespace Start
 			item.AddComponent<Item>();
 			new GameObject("TrapTrigger").transform.SetParent(item.transform, false);
 			Resources.Register("Entities/EmptyController", new RuntimeAnimatorController { name = "EmptyController" });
+			// A unit: it wears the default body, whose animator drives its animations.
+			UnitController unit = Builder.Prefab("Entities/Actor_Entity", "Actor_Entity", false, typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider),
+				typeof(Inventory), typeof(MecanimControl), typeof(RagdollHelper), typeof(AIBehavior), typeof(UnitController)).GetComponent<UnitController>();
+			Builder.Add(Builder.Row(unit.heightLevelIndicator, "Ring"), typeof(MeshRenderer));
 
 			SceneManager.RegisterScene("Splash", delegate
 			{
@@ -65,6 +69,9 @@ namespace Start
 				// The character editor's preview stand and its camera.
 				new GameObject("CharPreviewCamera", typeof(Camera));
 				new GameObject("CharPreviewCharPos");
+				// The barracks' portrait stand and its camera.
+				new GameObject("BarracksPreview");
+				new GameObject("BarracksCamera", typeof(Camera));
 				new GameObject("EventSystem", typeof(EventSystem));
 				GameObject db = Builder.SceneObject("AssetDB", typeof(AssetDB));
 				Balance.Fill(db.GetComponent<AssetDB>().balanceData);

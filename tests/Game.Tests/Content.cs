@@ -48,6 +48,20 @@ public static class Content
 		return entity;
 	}
 
+	// An item in the item listing, as a holder prefab under Items_MP; it wears the shipped blank model.
+	public static ItemData Item(string name, int assetID, ItemType type)
+	{
+		ItemData item = Prefab("Items_MP/" + name, typeof(ItemHolder)).GetComponent<ItemHolder>().itemData;
+		item.assetID = assetID;
+		item.itemType = type;
+		item.displayProps.displayName = name;
+		item.displayProps.droppedModelID = item.displayProps.equippedModelID = item.displayProps.equippedMaleModelID
+			= item.displayProps.equippedFemaleModelID = item.displayProps.deadBodyID = 0x00020001;
+		List("Items_MP", assetID, "Items_MP/" + name);
+		AssetDB.LoadItemPrefabs();
+		return item;
+	}
+
 	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
 	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
 	{

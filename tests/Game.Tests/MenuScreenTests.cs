@@ -61,4 +61,33 @@ public class MenuScreenTests
 		Assert.Equal(new[] { "Brook" }, barracks.charListParent.GetComponentsInChildren<CharListElement>().Select(r => r.characterData.name));
 		Assert.Equal(new[] { "Brook" }, CharacterData.GetAllCharactersOnDisk(false).Select(c => c.name));
 	}
+
+	[Fact]
+	public void CharacterMadeInTheEditorIsSavedWithItsPerkAndArmor()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.Item("Vest", 0x00040001, ItemType.Armor);
+		CharacterEditorUI editor = gui.charEditor;
+		gui.CreateNewChar();
+		EngineLoop.Step();
+
+		editor.SetName("Cole");
+		editor.TogglePerk(editor.GetComponentsInChildren<PerkListElement>().First(p => p.perkID == PerkID.FastReload));
+		// On the armory page, a double click on the armory row adds the vest; one on its inventory row puts it on.
+		editor.ToggleArmory();
+		DoubleClick(editor.GetComponentsInChildren<InventoryListElement>().First(r => r.dragSource == DragLocation.Armory && r.item.itemData.assetID == 0x00040001));
+		EngineLoop.Step();
+		DoubleClick(editor.GetComponentsInChildren<InventoryListElement>().First(r => r.dragSource == DragLocation.Inventory && r.item.itemData.assetID == 0x00040001));
+		editor.SaveCharacter();
+
+		Assert.Equal(GUIManager.GUIScreen.barracks, gui.currentScreen.getScreenEnum());
+		CharacterData saved = CharacterData.GetAllCharactersOnDisk(false).Single(c => c.name == "Cole");
+		Assert.Equal(new[] { PerkID.FastReload }, saved.perks);
+		Assert.Equal(0x00040001, saved.armorRef.itemID);
+	}
+
+	static void DoubleClick(InventoryListElement row)
+	{
+		row.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { clickCount = 2, pointerCurrentRaycast = new UnityEngine.EventSystems.RaycastResult { gameObject = row.gameObject } });
+	}
 }

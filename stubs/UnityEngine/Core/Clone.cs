@@ -172,7 +172,16 @@ namespace UnityEngine
 			Object uo = v as Object;
 			if ((object)uo != null) { object m; return map.TryGetValue(uo, out m) ? m : uo; }
 			if (v is Delegate) return null;
-			if (v is UnityEngine.Events.UnityEventBase) return Activator.CreateInstance(t, true);
+			if (v is UnityEngine.Events.UnityEventBase)
+			{
+				UnityEngine.Events.UnityEventBase e = (UnityEngine.Events.UnityEventBase)Activator.CreateInstance(t, true);
+				foreach (Delegate d in ((UnityEngine.Events.UnityEventBase)v).m_persistent)
+				{
+					object target;
+					e.m_persistent.Add(d.Target != null && map.TryGetValue(d.Target, out target) ? Delegate.CreateDelegate(d.GetType(), target, d.Method) : d);
+				}
+				return e;
+			}
 			if (depth >= MaxDepth) return engine ? v : null;
 			if (v is Array)
 			{
