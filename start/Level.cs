@@ -82,6 +82,11 @@ namespace Start
 			Resources.Register("Materials/MinimapTerrain", new Material(Shader.Find("Standard")) { name = "MinimapTerrain" });
 		}
 
+		private static Texture2D[] Icons(Type tools)
+		{
+			return Array.ConvertAll(Enum.GetNames(tools), n => (Texture2D)Builder.Placeholder(typeof(Texture2D), n));
+		}
+
 		private static Entity Entity(string path, int assetID, EntityType type, params Type[] components)
 		{
 			Entity entity = Builder.Prefab(path, path.Substring(path.LastIndexOf('/') + 1), false, components).GetComponent<Entity>();
@@ -106,8 +111,9 @@ namespace Start
 		public static void Editor(MapEditorGUI editor)
 		{
 			editor.menuButtons = Builder.Placeholders<Texture2D>(39, "menuButton");
-			editor.terrainToolIcons = Builder.Placeholders<Texture2D>(Enum.GetValues(typeof(TerrainTool)).Length, "terrainTool");
-			editor.blueprintToolIcons = Builder.Placeholders<Texture2D>(10, "blueprintTool");
+			// The tool icons, one per tool, named after their tool.
+			editor.terrainToolIcons = Icons(typeof(TerrainTool));
+			editor.blueprintToolIcons = Icons(typeof(BluePrintTools));
 			// One square brush at full weight: the editor reads a brush's weights from its red channel.
 			Texture2D brush = new Texture2D(32, 32) { name = "brush" };
 			Color[] white = new Color[32 * 32];

@@ -80,6 +80,31 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void TheTerrainIsRaisedAndPaintedAndTheStrokeUndone()
+	{
+		OpenEditor(StartTests.StartGame());
+		TerrainData terrain = Terrain.activeTerrain.terrainData;
+		// The middle of the 50 x 50 map: height sample 64 of 129, alphamap cell 64 of 128.
+		float ground = terrain.GetHeights(64, 64, 1, 1)[0, 0];
+
+		// Physics finds no terrain under the mouse, so the brush stays where the editor puts it, at the map's middle.
+		EditorDriving.Press("Terrain");
+		EditorDriving.Hold(KeyCode.Mouse0, 10);
+		float raised = terrain.GetHeights(64, 64, 1, 1)[0, 0];
+		EditorDriving.Press("PaintTexture");
+		EditorDriving.Hold(KeyCode.Mouse0, 10);
+		float[,,] painted = terrain.GetAlphamaps(64, 64, 1, 1);
+		EditorDriving.Press("Undo");
+
+		Assert.True(raised > ground);
+		// The texture picked by default, the first, is painted over the default ground, the second.
+		Assert.True(painted[0, 0, 0] > 0f && painted[0, 0, 1] < 1f);
+		float[,,] undone = terrain.GetAlphamaps(64, 64, 1, 1);
+		Assert.Equal((0f, 1f), (undone[0, 0, 0], undone[0, 0, 1]));
+		Assert.Equal(raised, terrain.GetHeights(64, 64, 1, 1)[0, 0]);
+	}
+
+	[Fact]
 	public void AMapWithSpawnScriptTimerZoneAndWavesIsSavedAndReopened()
 	{
 		GUIManager gui = StartTests.StartGame();

@@ -287,11 +287,12 @@ namespace UnityEngine
 		private static readonly List<string> s_pressed = new List<string>();
 
 		// What a test does in a user's place: the next enabled button, toggle or grid cell drawn with this label
-		// (text or GUIContent text) is clicked, once.
+		// (text or GUIContent text; for a control that shows only a picture, the picture's name) is clicked, once.
 		public static void Press(string label) { s_pressed.Add(label); }
 
 		internal static bool Pressed(string label) { return enabled && s_pressed.Remove(label); }
-		internal static bool Pressed(GUIContent content) { return content != null && Pressed(content.text); }
+		internal static bool Pressed(Texture image) { return image != null && image.name.Length > 0 && Pressed(image.name); }
+		internal static bool Pressed(GUIContent content) { return content != null && (string.IsNullOrEmpty(content.text) ? Pressed(content.image) : Pressed(content.text)); }
 		internal static void ClearPresses() { s_pressed.Clear(); }
 
 		internal static int Pick(int selected, string[] texts)
@@ -378,7 +379,7 @@ namespace UnityEngine
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Pressed(text) != value; }
 		public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options) { return GUI.Pressed(content) != value; }
 		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text) != value; }
-		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, Texture image, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(image) != value; }
 		public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(content) != value; }
 
 		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }

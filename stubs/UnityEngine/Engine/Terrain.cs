@@ -175,6 +175,10 @@ namespace UnityEngine
 			return new Vector3(-dx, 1f, -dz).normalized;
 		}
 
+		// Unity's own internal call that marks the distant base map for redrawing; the map editor reaches it by
+		// reflection after painting. Nothing is drawn here.
+		internal void SetBasemapDirty(bool dirty) { }
+
 		public void SetHeightsDelayLOD(int xBase, int yBase, float[,] heights) { SetHeights(xBase, yBase, heights); }
 
 		// Alpha maps are indexed [y, x, layer], as in Unity.
