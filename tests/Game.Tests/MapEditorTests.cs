@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -102,6 +103,27 @@ public class MapEditorTests
 		float[,,] undone = terrain.GetAlphamaps(64, 64, 1, 1);
 		Assert.Equal((0f, 1f), (undone[0, 0, 0], undone[0, 0, 1]));
 		Assert.Equal(raised, terrain.GetHeights(64, 64, 1, 1)[0, 0]);
+	}
+
+	[Fact]
+	public void TheWarningsListNamesWhatTheMapMisses()
+	{
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
+		EditorDriving.Press("Spawn");
+		EditorDriving.Press("+");
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		SpawnPoint spawn = Object.FindObjectOfType<SpawnPoint>();
+
+		// The Setup panel's warnings list, refreshed; its rows are buttons, read here from the list they show.
+		EditorDriving.Press("Setup");
+		EditorDriving.Press(" Refresh ");
+		List<MapWarning> warnings = (List<MapWarning>)typeof(MapEditorGUI).GetField("mapWarnings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+
+		Assert.Equal(new[] { MapWarningType.NoPreviewImage, MapWarningType.MissingTeamOnSpawn, MapWarningType.NoSpawnForTeam, MapWarningType.NoSpawnForTeam },
+			warnings.Select(w => w.type));
+		Assert.Same(spawn.gameObject, warnings[1].gameobject);
+		Assert.Equal(editor.editedMap.teams.Select(t => "Team " + t.teamName + " has no spawnPoints!"), warnings.Skip(2).Select(w => w.GetText()));
 	}
 
 	[Fact]
