@@ -45,6 +45,14 @@ public static class Content
 		return entity;
 	}
 
+	// A set of the map editor's blueprint brushes: one entry per tile.
+	public static BPTileSet BlueprintSet(string path, params TileMetadata[] tiles)
+	{
+		BPTileSet set = Prefab(path, typeof(BPTileSet)).GetComponent<BPTileSet>();
+		set.tiles = Array.ConvertAll(tiles, t => new BPTileData { name = t.name, variations = new[] { t } });
+		return set;
+	}
+
 	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
 	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
 	{

@@ -106,6 +106,37 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void ASelectionTakenIntoABlueprintIsPlaced()
+	{
+		GUIManager gui = StartTests.StartGame();
+		TileMetadata wall = Content.Tile("Tiles/Test/Wall", 0x00040002, TileType.Wall_Straight);
+		TileSet set = Content.TileSet("Tiles/Test", new[] { wall });
+		gui.mapEditor.blueprintDefinitions.wallSets = new[] { Content.BlueprintSet("Blueprints/Test", wall) };
+		MapEditorGUI editor = OpenEditor(gui);
+		EditorDriving.Press("Tiles");
+		EditorDriving.Call(editor, "StartPlacingTile", set.tiles[0]);
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.RightArrow, 10);
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		TileMetadata[] placed = Object.FindObjectsOfType<TileMetadata>();
+		Vector3[] walls = Placed<TileMetadata>();
+
+		// A click in the scene picks what it selects with a ray, so the test calls what the click calls with it.
+		EditorDriving.Call(editor, "Select", placed[0].gameObject, false, false);
+		EditorDriving.Call(editor, "Select", placed[1].gameObject, true, false);
+		EditorDriving.Steps();
+		// The selection panel's blueprint button shows neither a label nor a picture. The blueprint takes the
+		// selected walls in and places them anew as the blueprint set's walls when the session ends.
+		EditorDriving.Call(editor, "StartBPEdit", placed.Select(t => t.gameObject).ToList());
+		EditorDriving.Steps();
+		EditorDriving.Press("Tiles");
+
+		Assert.Equal(walls, Placed<TileMetadata>());
+		Assert.DoesNotContain(placed, t => t.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
 	public void TheWarningsListNamesWhatTheMapMisses()
 	{
 		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
@@ -204,9 +235,11 @@ static class EditorDriving
 		Hold(KeyCode.Mouse0, 1);
 	}
 
-	// Calls the editor's own method that a button showing only a picture, which no label press reaches, calls.
+	// Calls the editor's own method that a button or a scene click calls, where no label press reaches it.
 	public static void Call(MapEditorGUI editor, string method, params object[] args)
 	{
-		typeof(MapEditorGUI).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(editor, args);
+		typeof(MapEditorGUI).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+			.First(m => m.Name == method && m.GetParameters().Length == args.Length && m.GetParameters().All(p => p.ParameterType.IsInstanceOfType(args[p.Position])))
+			.Invoke(editor, args);
 	}
 }
