@@ -73,6 +73,11 @@ namespace Start
 			Show(((TerrainHole)Entity("Entities/Misc/TerrainHole", 0x00030006, EntityType.Non_Interactive_Misc, typeof(TerrainHole))).body);
 			Show(((NavMeshHole)Entity("Entities/Misc/NavmeshHole", 0x00030007, EntityType.Non_Interactive_Misc, typeof(NavMeshHole))).body);
 			Entity("Entities/DroppedItemHolder", 0x00030008, EntityType.Non_Interactive_Misc, typeof(DroppedItemHolder));
+			// A unit: it animates on the animator of the body it wears (the start's default body holds the clips).
+			UnitController unit = (UnitController)Entity("Entities/Actor_Entity", 0x00030009, EntityType.Unit,
+				typeof(UnitController), typeof(Rigidbody), typeof(CapsuleCollider), typeof(AIBehavior));
+			foreach (GameObject indicator in new[] { unit.indicator, unit.minimapIndicator, unit.targetIndicator, unit.sneakIndicator, unit.heightLevelIndicator })
+				Show(indicator.transform);
 
 			// The blueprint tool's brush, the objective marker, the unit shaders and the minimap's terrain material.
 			Builder.Prefab("WallBrush", "WallBrush", false);
