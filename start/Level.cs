@@ -1,6 +1,7 @@
 // Start: the level scene ("EmptyScene") that map loading and the map editor use, the fixed-path prefabs
 // that the level's code loads by name, and the map editor's scene fields, built from the game's classes.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
@@ -11,12 +12,19 @@ namespace Start
 {
 	public static class Level
 	{
+		// The ids of the three weather effects in the SpecialFX listing, in the order of WeatherEffects after Dynamic.
+		private static readonly int[] WeatherIDs = { 0x00050001, 0x00050002, 0x00050003 };
+
 		public static void Scene()
 		{
 			GameObject terrain = Builder.SceneObject("Terrain", typeof(Terrain), typeof(TerrainCollider));
 			TerrainData data = new TerrainData { name = "TerrainData" };
 			// Layer 0 is the transparent layer, layer 1 the default ground that new maps are painted with.
-			data.splatPrototypes = new[] { new SplatPrototype { texture = new Texture2D(4, 4) }, new SplatPrototype { texture = new Texture2D(4, 4) } };
+			data.splatPrototypes = new[]
+			{
+				new SplatPrototype { texture = new Texture2D(4, 4) { name = "Transparent" } },
+				new SplatPrototype { texture = new Texture2D(4, 4) { name = "Ground" } }
+			};
 			terrain.GetComponent<Terrain>().terrainData = data;
 			terrain.GetComponent<Terrain>().materialTemplate = new Material(Shader.Find("Standard")) { name = "Terrain" };
 			terrain.GetComponent<TerrainCollider>().terrainData = data;
@@ -25,11 +33,18 @@ namespace Start
 			GameObject level = Builder.SceneObject("Level", typeof(TerrainSurface), typeof(OcclusionData), typeof(SideCover),
 				typeof(AmbientSounds), typeof(DecalManager), typeof(ScriptEngine), typeof(NavMeshSurface));
 			level.GetComponent<TerrainSurface>().splatSoundMaterials = new SurfaceType[2];
-			level.GetComponent<AmbientSounds>().ambientSoundSets = new AmbientSoundSet[Enum.GetValues(typeof(AmbientSoundSetID)).Length - 1];
+			// One sound set per set id after None, by id: a blank sound outside and one underground.
+			List<AmbientSoundSet> sets = new List<AmbientSoundSet>();
+			foreach (AmbientSoundSetID id in Enum.GetValues(typeof(AmbientSoundSetID)))
+				if (id != AmbientSoundSetID.None)
+					sets.Add(new AmbientSoundSet { ID = id,
+						ambientSoundsOutside = new List<AudioClip> { (AudioClip)Builder.Placeholder(typeof(AudioClip), id + "Outside") },
+						ambientSoundsUnderground = new List<AudioClip> { (AudioClip)Builder.Placeholder(typeof(AudioClip), id + "Underground") } });
+			level.GetComponent<AmbientSounds>().ambientSoundSets = sets.ToArray();
 			Builder.SceneObject("Minimap", typeof(Camera), typeof(Minimap));
 
 			GameObject sun = Builder.SceneObject("DayLightCycle", typeof(DayLightCycle));
-			sun.GetComponent<DayLightCycle>().weatherEffectRefs = new[] { 0x00050001, 0x00050002, 0x00050003 };
+			sun.GetComponent<DayLightCycle>().weatherEffectRefs = (int[])WeatherIDs.Clone();
 
 			GameObject iso = Builder.SceneObject("IsoCamera", typeof(IsoCameraMovement), typeof(InputHandler));
 			IsoCameraMovement movement = iso.GetComponent<IsoCameraMovement>();
@@ -59,7 +74,7 @@ namespace Start
 			string[] weather = { "SpecialFX/Weather/Clear", "SpecialFX/Weather/DustStorm", "SpecialFX/Weather/LightRain" };
 			for (int i = 0; i < weather.Length; i++)
 				Builder.Prefab(weather[i], weather[i].Substring(weather[i].LastIndexOf('/') + 1), false, typeof(SpecialEffect))
-					.GetComponent<SpecialEffect>().assetID = 0x00050001 + i;
+					.GetComponent<SpecialEffect>().assetID = WeatherIDs[i];
 
 			// The editor's own entities, each with its entity type and its id in the shipped Entities listing.
 			Entity("Entities/Misc/PositionMarker", 0x00030001, EntityType.Marker, typeof(Marker));
@@ -87,6 +102,23 @@ namespace Start
 			Resources.Register("Materials/MinimapTerrain", new Material(Shader.Find("Standard")) { name = "MinimapTerrain" });
 		}
 
+		public static void Editor(MapEditorGUI editor)
+		{
+			editor.menuButtons = Builder.Placeholders<Texture2D>(39, "menuButton");
+			// The tool icons, one per tool, named after their tool.
+			editor.terrainToolIcons = Icons(typeof(TerrainTool));
+			editor.blueprintToolIcons = Icons(typeof(BluePrintTools));
+			// One square brush at full weight: the editor reads a brush's weights from its red channel.
+			Texture2D brush = new Texture2D(32, 32) { name = "brush" };
+			Color[] white = new Color[32 * 32];
+			for (int i = 0; i < white.Length; i++) white[i] = Color.white;
+			brush.SetPixels(white);
+			brush.Apply();
+			editor.terrainBrushes = new[] { brush };
+			editor.terrainBrushProjector.gameObject.AddComponent<Projector>().material = new Material(Shader.Find("Standard"));
+			new GameObject("YTextPos").transform.SetParent(editor.translateGadgetPrefab, false);
+		}
+
 		private static Texture2D[] Icons(Type tools)
 		{
 			return Array.ConvertAll(Enum.GetNames(tools), n => (Texture2D)Builder.Placeholder(typeof(Texture2D), n));
@@ -111,23 +143,6 @@ namespace Start
 		private static void Show(Transform part)
 		{
 			part.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = part.name };
-		}
-
-		public static void Editor(MapEditorGUI editor)
-		{
-			editor.menuButtons = Builder.Placeholders<Texture2D>(39, "menuButton");
-			// The tool icons, one per tool, named after their tool.
-			editor.terrainToolIcons = Icons(typeof(TerrainTool));
-			editor.blueprintToolIcons = Icons(typeof(BluePrintTools));
-			// One square brush at full weight: the editor reads a brush's weights from its red channel.
-			Texture2D brush = new Texture2D(32, 32) { name = "brush" };
-			Color[] white = new Color[32 * 32];
-			for (int i = 0; i < white.Length; i++) white[i] = Color.white;
-			brush.SetPixels(white);
-			brush.Apply();
-			editor.terrainBrushes = new[] { brush };
-			editor.terrainBrushProjector.gameObject.AddComponent<Projector>().material = new Material(Shader.Find("Standard"));
-			new GameObject("YTextPos").transform.SetParent(editor.translateGadgetPrefab, false);
 		}
 	}
 }
