@@ -36,8 +36,7 @@ public class MapEditorTests
 		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
 
 		Assert.Same(editor, GUIManager.GetInstance().currentScreen);
-		EngineLoop.Step();
-		Assert.False(editor.isMouseOverGUI);
+		Assert.True(editor.unsavedNewFile);
 		// The level's terrain is cloned and sized for the new 50 x 24 x 50 map: 2 x 50 height samples, rounded up to 128, plus one.
 		Assert.Equal(129, Terrain.activeTerrain.terrainData.heightmapResolution);
 		Assert.Equal(new Vector3(50f, 24f, 50f), Terrain.activeTerrain.terrainData.size);
@@ -182,6 +181,7 @@ public class MapEditorTests
 		EditorDriving.Click();
 		EditorDriving.Press("Waves");
 		EditorDriving.Press("+");
+		Vector3[] tiles = Placed<TileMetadata>(), entities = Placed<Entity>();
 		// The name that the Setup panel's name field would hold.
 		editor.editedMap.name = "Outpost";
 		EditorDriving.Press("Save");
@@ -196,7 +196,8 @@ public class MapEditorTests
 		Load();
 
 		Assert.Equal("Outpost", editor.editedMap.name);
-		Assert.Single(Object.FindObjectsOfType<TileMetadata>());
+		Assert.Equal(tiles, Placed<TileMetadata>());
+		Assert.Equal(entities, Placed<Entity>());
 		Assert.Single(Object.FindObjectsOfType<SpawnPoint>());
 		Assert.Single(Object.FindObjectsOfType<ScriptEvent>());
 		Assert.Single(Object.FindObjectsOfType<Timer>());
