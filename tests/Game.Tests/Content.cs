@@ -33,12 +33,9 @@ public static class Content
 	}
 
 	// An entity listed in the Entities listing.
-	public static T Entity<T>(string path, int assetID, EntityType type, params Type[] more) where T : Entity
+	public static T Entity<T>(string path, int assetID, EntityType type) where T : Entity
 	{
-		Type[] components = new Type[more.Length + 1];
-		components[0] = typeof(T);
-		more.CopyTo(components, 1);
-		T entity = Prefab(path, components).GetComponent<T>();
+		T entity = Prefab(path, typeof(T)).GetComponent<T>();
 		entity.entityType = type;
 		entity.assetID = assetID;
 		List("Entities", assetID, path);

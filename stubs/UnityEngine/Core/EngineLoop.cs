@@ -46,8 +46,8 @@ namespace UnityEngine
 			return 0;
 		}
 
-		// The one object (firstOnly) is the newest match, as Unity finds it: a clone made to replace an object
-		// that Destroy removes at the end of the frame is found before it.
+		// The one object (firstOnly) is the newest match: an object that Destroy removes at the end of the frame
+		// is still found, as in Unity, but a clone made this frame to replace it is found first.
 		internal static List<Object> FindActive(Type type, bool firstOnly)
 		{
 			List<Object> found = new List<Object>();

@@ -34,7 +34,8 @@ namespace UnityEngine
 			EventType type = key == KeyCode.None ? EventType.Repaint : mouse ? (down ? EventType.MouseDown : EventType.MouseUp) : (down ? EventType.KeyDown : EventType.KeyUp);
 			s_current = new Event
 			{
-				type = type, keyCode = mouse ? KeyCode.None : key, button = mouse ? key - KeyCode.Mouse0 : 0, mousePosition = new Vector2(0f, Screen.height),
+				type = type, keyCode = mouse ? KeyCode.None : key, button = mouse ? key - KeyCode.Mouse0 : 0,
+				mousePosition = new Vector2(0f, Screen.height),
 				shift = Input.Held(KeyCode.LeftShift, KeyCode.RightShift),
 				control = Input.Held(KeyCode.LeftControl, KeyCode.RightControl),
 				alt = Input.Held(KeyCode.LeftAlt, KeyCode.RightAlt)
