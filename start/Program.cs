@@ -53,10 +53,6 @@ namespace Start
 			item.AddComponent<Item>();
 			new GameObject("TrapTrigger").transform.SetParent(item.transform, false);
 			Resources.Register("Entities/EmptyController", new RuntimeAnimatorController { name = "EmptyController" });
-			// A unit: it wears the default body, whose animator drives its animations.
-			UnitController unit = Builder.Prefab("Entities/Actor_Entity", "Actor_Entity", false, typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider),
-				typeof(Inventory), typeof(MecanimControl), typeof(RagdollHelper), typeof(AIBehavior), typeof(UnitController)).GetComponent<UnitController>();
-			Builder.Add(Builder.Row(unit.heightLevelIndicator, "Ring"), typeof(MeshRenderer));
 
 			SceneManager.RegisterScene("Splash", delegate
 			{

@@ -36,12 +36,9 @@ public static class Content
 	}
 
 	// An entity listed in the Entities listing.
-	public static T Entity<T>(string path, int assetID, EntityType type, params Type[] more) where T : Entity
+	public static T Entity<T>(string path, int assetID, EntityType type) where T : Entity
 	{
-		Type[] components = new Type[more.Length + 1];
-		components[0] = typeof(T);
-		more.CopyTo(components, 1);
-		T entity = Prefab(path, components).GetComponent<T>();
+		T entity = Prefab(path, typeof(T)).GetComponent<T>();
 		entity.entityType = type;
 		entity.assetID = assetID;
 		List("Entities", assetID, path);
@@ -60,6 +57,14 @@ public static class Content
 		List("Items_MP", assetID, "Items_MP/" + name);
 		AssetDB.LoadItemPrefabs();
 		return item;
+	}
+
+	// A set of the map editor's blueprint brushes: one entry per tile.
+	public static BPTileSet BlueprintSet(string path, params TileMetadata[] tiles)
+	{
+		BPTileSet set = Prefab(path, typeof(BPTileSet)).GetComponent<BPTileSet>();
+		set.tiles = Array.ConvertAll(tiles, t => new BPTileData { name = t.name, variations = new[] { t } });
+		return set;
 	}
 
 	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -35,8 +36,7 @@ public class MapEditorTests
 		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
 
 		Assert.Same(editor, GUIManager.GetInstance().currentScreen);
-		EngineLoop.Step();
-		Assert.False(editor.isMouseOverGUI);
+		Assert.True(editor.unsavedNewFile);
 		// The level's terrain is cloned and sized for the new 50 x 24 x 50 map: 2 x 50 height samples, rounded up to 128, plus one.
 		Assert.Equal(129, Terrain.activeTerrain.terrainData.heightmapResolution);
 		Assert.Equal(new Vector3(50f, 24f, 50f), Terrain.activeTerrain.terrainData.size);
@@ -80,6 +80,83 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void TheTerrainIsRaisedAndPaintedAndTheStrokeUndone()
+	{
+		OpenEditor(StartTests.StartGame());
+		TerrainData terrain = Terrain.activeTerrain.terrainData;
+		// The middle of the 50 x 50 map: height sample 64 of 129, alphamap cell 64 of 128.
+		float ground = terrain.GetHeights(64, 64, 1, 1)[0, 0];
+
+		// Physics finds no terrain under the mouse, so the brush stays where the editor puts it, at the map's middle.
+		EditorDriving.Press("Terrain");
+		EditorDriving.Hold(KeyCode.Mouse0, 10);
+		float raised = terrain.GetHeights(64, 64, 1, 1)[0, 0];
+		EditorDriving.Press("PaintTexture");
+		EditorDriving.Hold(KeyCode.Mouse0, 10);
+		float[,,] painted = terrain.GetAlphamaps(64, 64, 1, 1);
+		EditorDriving.Press("Undo");
+
+		Assert.True(raised > ground);
+		// The texture picked by default, the first, is painted over the default ground, the second.
+		Assert.True(painted[0, 0, 0] > 0f && painted[0, 0, 1] < 1f);
+		float[,,] undone = terrain.GetAlphamaps(64, 64, 1, 1);
+		Assert.Equal((0f, 1f), (undone[0, 0, 0], undone[0, 0, 1]));
+		Assert.Equal(raised, terrain.GetHeights(64, 64, 1, 1)[0, 0]);
+	}
+
+	[Fact]
+	public void ASelectionTakenIntoABlueprintIsPlaced()
+	{
+		GUIManager gui = StartTests.StartGame();
+		TileMetadata wall = Content.Tile("Tiles/Test/Wall", 0x00040002, TileType.Wall_Straight);
+		TileSet set = Content.TileSet("Tiles/Test", new[] { wall });
+		gui.mapEditor.blueprintDefinitions.wallSets = new[] { Content.BlueprintSet("Blueprints/Test", wall) };
+		MapEditorGUI editor = OpenEditor(gui);
+		EditorDriving.Press("Tiles");
+		EditorDriving.Call(editor, "StartPlacingTile", set.tiles[0]);
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.RightArrow, 10);
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		TileMetadata[] placed = Object.FindObjectsOfType<TileMetadata>();
+		Vector3[] walls = Placed<TileMetadata>();
+
+		// A click in the scene picks what it selects with a ray, so the test calls what the click calls with it.
+		EditorDriving.Call(editor, "Select", placed[0].gameObject, false, false);
+		EditorDriving.Call(editor, "Select", placed[1].gameObject, true, false);
+		EditorDriving.Steps();
+		// The selection panel's blueprint button shows neither a label nor a picture. The blueprint takes the
+		// selected walls in and places them anew as the blueprint set's walls when the session ends.
+		EditorDriving.Call(editor, "StartBPEdit", placed.Select(t => t.gameObject).ToList());
+		EditorDriving.Steps();
+		EditorDriving.Press("Tiles");
+
+		Assert.Equal(walls, Placed<TileMetadata>());
+		Assert.DoesNotContain(placed, t => t.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void TheWarningsListNamesWhatTheMapMisses()
+	{
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
+		EditorDriving.Press("Spawn");
+		EditorDriving.Press("+");
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		SpawnPoint spawn = Object.FindObjectOfType<SpawnPoint>();
+
+		// The Setup panel's warnings list, refreshed; its rows are buttons, read here from the list they show.
+		EditorDriving.Press("Setup");
+		EditorDriving.Press(" Refresh ");
+		List<MapWarning> warnings = (List<MapWarning>)typeof(MapEditorGUI).GetField("mapWarnings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+
+		Assert.Equal(new[] { MapWarningType.NoPreviewImage, MapWarningType.MissingTeamOnSpawn, MapWarningType.NoSpawnForTeam, MapWarningType.NoSpawnForTeam },
+			warnings.Select(w => w.type));
+		Assert.Same(spawn.gameObject, warnings[1].gameobject);
+		Assert.Equal(editor.editedMap.teams.Select(t => "Team " + t.teamName + " has no spawnPoints!"), warnings.Skip(2).Select(w => w.GetText()));
+	}
+
+	[Fact]
 	public void AMapWithSpawnScriptTimerZoneAndWavesIsSavedAndReopened()
 	{
 		GUIManager gui = StartTests.StartGame();
@@ -104,6 +181,7 @@ public class MapEditorTests
 		EditorDriving.Click();
 		EditorDriving.Press("Waves");
 		EditorDriving.Press("+");
+		Vector3[] tiles = Placed<TileMetadata>(), entities = Placed<Entity>();
 		// The name that the Setup panel's name field would hold.
 		editor.editedMap.name = "Outpost";
 		EditorDriving.Press("Save");
@@ -118,7 +196,8 @@ public class MapEditorTests
 		Load();
 
 		Assert.Equal("Outpost", editor.editedMap.name);
-		Assert.Single(Object.FindObjectsOfType<TileMetadata>());
+		Assert.Equal(tiles, Placed<TileMetadata>());
+		Assert.Equal(entities, Placed<Entity>());
 		Assert.Single(Object.FindObjectsOfType<SpawnPoint>());
 		Assert.Single(Object.FindObjectsOfType<ScriptEvent>());
 		Assert.Single(Object.FindObjectsOfType<Timer>());
@@ -157,9 +236,11 @@ static class EditorDriving
 		Hold(KeyCode.Mouse0, 1);
 	}
 
-	// Calls the editor's own method that a button showing only a picture, which no label press reaches, calls.
+	// Calls the editor's own method that a button or a scene click calls, where no label press reaches it.
 	public static void Call(MapEditorGUI editor, string method, params object[] args)
 	{
-		typeof(MapEditorGUI).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(editor, args);
+		typeof(MapEditorGUI).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+			.First(m => m.Name == method && m.GetParameters().Length == args.Length && m.GetParameters().All(p => p.ParameterType.IsInstanceOfType(args[p.Position])))
+			.Invoke(editor, args);
 	}
 }
