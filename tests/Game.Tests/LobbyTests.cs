@@ -71,7 +71,7 @@ public class LobbyTests
 	}
 
 	// The lobby's host button opens the dialog, whose host button hosts; the new game manager starts, then reads its map.
-	static void Host(GUIManager gui, string name, string comment, string maxPlayers, bool hidden)
+	internal static void Host(GUIManager gui, string name, string comment, string maxPlayers, bool hidden)
 	{
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 		LobbyUI lobby = gui.lobby;

@@ -204,6 +204,43 @@ public class MapEditorTests
 		Assert.Single(Object.FindObjectsOfType<GenericZone>());
 		Assert.Single(editor.editedMap.wavesystems);
 	}
+
+	[Fact]
+	public void AMapUploadedFromTheEditorIsListedByTheWorkshopMapSelector()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		// Hosting a room reads the default map, an official one.
+		Content.OfficialCoopMap();
+		MapEditorGUI editor = OpenEditor(gui);
+		// The name that the Setup panel's name field would hold.
+		editor.editedMap.name = "Hilltop";
+
+		// The Setup panel: a preview picture (a map without one is refused), the map marked ready, then the upload, confirmed.
+		EditorDriving.Press("Setup");
+		EditorDriving.Press("Take snapshot");
+		EditorDriving.Press("Work in progress");
+		EditorDriving.Press("Upload to workshop");
+		EditorDriving.Press("Yes");
+		Load();
+		Assert.Same(editor, gui.currentScreen);
+		// Back to the menu (the menu's dialog, its OK button), into a room of one's own, and to its map selector.
+		EditorDriving.Press("Exit");
+		gui.popupMessageUI.Close(true);
+		EditorDriving.Steps();
+		LobbyTests.Host(gui, "Room", "", "4", false);
+		// What the room's change-map button opens; then its workshop tab and the map's mode.
+		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
+		MapSelectorUI selector = gui.mapselection;
+		selector.ShowUserGeneratedContent(true);
+		selector.SetModeFilter((int)GameStyleID.LastTeamStanding);
+		EditorDriving.Steps();
+
+		List<(string, string)> rows = new List<(string, string)>();
+		foreach (MapListElement row in selector.mapListParent.GetComponentsInChildren<MapListElement>())
+			if (row != selector.mapPrefab)
+				rows.Add((row.mapName.text, row.mapAuthor.text));
+		Assert.Equal(new[] { ("Hilltop", Texts.GetText("UI.MapPicker.Author").Replace("{NAME}", "Tester")) }, rows);
+	}
 }
 
 static class EditorDriving
