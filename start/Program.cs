@@ -57,6 +57,7 @@ namespace Start
 			UnitController unit = Builder.Prefab("Entities/Actor_Entity", "Actor_Entity", false, typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider),
 				typeof(Inventory), typeof(MecanimControl), typeof(RagdollHelper), typeof(AIBehavior), typeof(UnitController)).GetComponent<UnitController>();
 			Builder.Add(Builder.Row(unit.heightLevelIndicator, "Ring"), typeof(MeshRenderer));
+			InGame.Fill(manager, unit);
 
 			SceneManager.RegisterScene("Splash", delegate
 			{

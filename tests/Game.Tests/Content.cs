@@ -76,15 +76,23 @@ public static class Content
 	// game reads them. Map caches made after this call list it.
 	public static MapData OfficialCoopMap()
 	{
+		return OfficialMap("Outpost", 7, GameStyleID.Cooperative);
+	}
+
+	// One official map of a game style with the map editor's new-map teams and the given entities placed, in the
+	// official map listing and in Resources as the game reads them. Map caches made after this call list it.
+	public static MapData OfficialMap(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
+	{
 		MapData map = new MapData();
 		map.SetDefaultMapConfigs();
-		map.name = "Outpost";
-		map.publishedFileID = 7;
-		map.supportedGameStyle = GameStyleID.Cooperative;
-		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(GameStyleID.Cooperative);
+		map.name = name;
+		map.publishedFileID = fileID;
+		map.supportedGameStyle = style;
+		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
 		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
 		map.terrainData = new TerrainDataHolder();
 		map.terrainData.SaveData(new TerrainData());
+		foreach (Action<MapData> place in placed) place(map);
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
 		Serialization.SerializeMapDataToFile(map, path);
 		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
@@ -105,5 +113,25 @@ public static class Content
 		}
 		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
 		return map;
+	}
+
+	private static int placed;
+
+	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
+	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
+	{
+		return map =>
+		{
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, Quaternion.identity).GetComponent<Entity>();
+			entity.team = team;
+			if (setup != null) setup(entity);
+			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
+				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
+			entity.SerializeEntity(instance.serializedState);
+			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
+			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
+			listed.instances.Add(instance);
+			UnityEngine.Object.DestroyImmediate(entity.gameObject);
+		};
 	}
 }
