@@ -25,7 +25,7 @@ namespace Start
 			GameObject level = Builder.SceneObject("Level", typeof(TerrainSurface), typeof(OcclusionData), typeof(SideCover),
 				typeof(AmbientSounds), typeof(DecalManager), typeof(ScriptEngine), typeof(NavMeshSurface));
 			level.GetComponent<TerrainSurface>().splatSoundMaterials = new SurfaceType[2];
-			level.GetComponent<AmbientSounds>().ambientSoundSets = new AmbientSoundSet[Enum.GetValues(typeof(AmbientSoundSetID)).Length - 1];
+			level.GetComponent<AmbientSounds>().ambientSoundSets = InGame.AmbientSoundSets();
 			Builder.SceneObject("Minimap", typeof(Camera), typeof(Minimap));
 
 			GameObject sun = Builder.SceneObject("DayLightCycle", typeof(DayLightCycle));

@@ -1,7 +1,8 @@
 // Stand-in for the Mecanim Control animation package as this game changed it (it works on the game's AnimationData, AnimationSlot,
 // Stance, WeaponType and AttackType, so it must compile with src/, not in stubs/). No animation is sampled: it keeps the animator,
-// the animation lists and the current clip, advances the clip position with Time.deltaTime * speed / clip length, and raises
-// OnAnimationBegin / OnAnimationLoop / OnAnimationEnd as the position crosses the clip's end.
+// the animation lists and the current clip, advances the clip position with Time.deltaTime * speed / clip length, calls the
+// clip's events on the animator's object as the position passes them, and raises OnAnimationBegin / OnAnimationLoop /
+// OnAnimationEnd as the position crosses the clip's end.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -95,8 +96,17 @@ public class MecanimControl : MonoBehaviour
     {
         if (current == null || ended) return;
         float length = current.clip != null && current.clip.length > 0f ? current.clip.length : 1f;
+        float before = position;
         position += Time.deltaTime * current.currentSpeed / length;
-        if (position < 1f) return;
+        // As the animator does, the clip's events that the position passed call their function on the animator's object.
+        if (current.clip != null && animator != null)
+        {
+            AnimationData playing = current;
+            foreach (AnimationEvent e in current.clip.events)
+                if (e.time / length > before && e.time / length <= position && current == playing)
+                    animator.gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+        }
+        if (current == null || ended || position < 1f) return;
         if (current.wrapMode == WrapMode.Loop || current.wrapMode == WrapMode.PingPong)
         {
             position -= Mathf.Floor(position);

@@ -122,7 +122,10 @@ public static class Content
 	{
 		return map =>
 		{
-			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, Quaternion.identity).GetComponent<Entity>();
+			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
+			GameObject shelf = new GameObject("Shelf");
+			shelf.SetActive(false);
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
 			entity.team = team;
 			if (setup != null) setup(entity);
 			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
@@ -131,7 +134,46 @@ public static class Content
 			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
 			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
 			listed.instances.Add(instance);
-			UnityEngine.Object.DestroyImmediate(entity.gameObject);
+			UnityEngine.Object.DestroyImmediate(shelf);
 		};
+	}
+
+	// Places a unit of a character defined in the map, as the map editor's unit panel does.
+	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team)
+	{
+		// It stands, as a unit that the editor places does.
+		Action<MapData> place = Place("Entities/Actor_Entity", position, team, e =>
+		{
+			((UnitController)e).mapEntityDefinitionRef = character.guid;
+			((UnitController)e).currentStance = Stance.Stand;
+		});
+		return map =>
+		{
+			map.characterDefinitions.Add(character);
+			place(map);
+		};
+	}
+
+	// A rifle that fires a listed bullet, and its rounds, in the item listing.
+	public static ItemData Rifle(int assetID, int roundsID)
+	{
+		Projectile bullet = Prefab("Projectiles/Test/Bullet", typeof(Projectile)).GetComponent<Projectile>();
+		bullet.assetID = 0x00060101;
+		bullet.speed = 100f;
+		List("Projectiles", bullet.assetID, "Projectiles/Test/Bullet");
+		ItemData rounds = Item("Rounds", roundsID, ItemType.Ammo);
+		rounds.ammoProps.caliber = Caliber.type_556x45;
+		rounds.ammoProps.weaponModifier = new WeaponProperties();
+		ItemData rifle = Item("Rifle", assetID, ItemType.Weapon);
+		WeaponDefinition weapon = rifle.weaponDefinition;
+		weapon.category = WeaponCategory.Light;
+		weapon.usedSkill = Skill.LightWeapon;
+		weapon.caliber = Caliber.type_556x45;
+		weapon.defaultAmmoID = roundsID;
+		// It hits as often as any weapon can.
+		weapon.baseProperties = new WeaponProperties { magazineSize = 10, reloadAmount = 10, accuracyModifier = 100 };
+		weapon.fireModes = new List<FireMode> { new FireMode { displayName = "Single", attackAnimation = AttackType.Single, projectileID = bullet.assetID, baseDamage = 30f, maxRange = 40f,
+			caliber = Caliber.type_556x45, usedSkill = Skill.LightWeapon, canAim = true, weaponModifier = new WeaponProperties() } };
+		return rifle;
 	}
 }

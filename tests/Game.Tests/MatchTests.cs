@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,17 +15,24 @@ public class MatchTests
 	[Fact]
 	public void SoloMissionRunsFromTheMapListToTheScoreScreen()
 	{
+		// The raider stands beyond the squad's sight of its spawn point.
+		Vector3 spawn = new Vector3(10f, 0f, 10f), raiderPos = new Vector3(34f, 0f, 10f);
 		GUIManager gui = StartTests.StartGame("Tester", () =>
 		{
 			Content.OfficialMap("Outpost", 7, GameStyleID.Cooperative);
-			Content.OfficialMap("Farmstead", 8, GameStyleID.SoloMission,
-				Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-				Content.Place("Entities/Misc/SpawnPoint", new Vector3(30f, 0f, 30f), 1));
+			// The defenders are the computer's: an empty team that needs a controller gets an AI player.
+			Content.OfficialMap("Farmstead", 8, GameStyleID.SoloMission, map => map.teams[1].addAIWhenEmpty = true,
+				Content.Place("Entities/Misc/SpawnPoint", spawn, 0),
+				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1));
 		});
+		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
+		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
 		foreach (string name in new[] { "Ash", "Brook" })
 		{
 			CharacterData character = new CharacterData { name = name };
 			character.SetNewCharDefaults();
+			character.hand1Ref = new ItemRef(rifle.assetID, 1);
+			character.hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10);
 			CharacterData.SaveCharacterToDisk(character);
 		}
 		SoloMissionUI solo = gui.solo;
@@ -51,8 +59,51 @@ public class MatchTests
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		GameManager match = GameManager.GetInstance();
-		PlayerInfo me = match.FindPlayerInfo(PhotonNetwork.player);
-		Assert.Equal(new[] { "Ash", "Brook" }, me.units.Select(u => u.charInfo.name).OrderBy(n => n));
-		Assert.All(me.units, u => Assert.InRange(Vector3.Distance(u.transform.position, new Vector3(10f, 0f, 10f)), 0f, 3f));
+		List<UnitController> squad = match.FindPlayerInfo(PhotonNetwork.player).units;
+		Assert.Equal(new[] { "Ash", "Brook" }, squad.Select(u => u.charInfo.name).OrderBy(n => n));
+		Assert.All(squad, u => Assert.InRange(Vector3.Distance(u.transform.position, spawn), 0f, 3f));
+		UnitController ash = squad.Single(u => u.charInfo.name == "Ash");
+		UnitController raider = match.GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+		Assert.False(LOSManager.GetInstance().CanUnitSeeTarget(ash.photonView.viewID, raider.photonView.viewID));
+		Assert.False(raider.IsVisible());
+
+		// The squad is sent to where the mouse points (the handler finds the point with a ray): they walk there.
+		InputHandler.MoveSelectedUnits(new Vector3(24f, 0f, 10f), squad, false);
+		RunUntil(() => Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)) < 1.5f, 300);
+		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)), 0f, 1.5f);
+		// Near it, each side sees the other.
+		Assert.True(LOSManager.GetInstance().CanUnitSeeTarget(ash.photonView.viewID, raider.photonView.viewID));
+		Assert.True(LOSManager.GetInstance().CanUnitSeeTarget(raider.photonView.viewID, ash.photonView.viewID));
+		Assert.True(raider.IsVisible());
+
+		// The raider is fired at where the mouse points (the handler finds it with a ray): the shot is resolved.
+		ash.ShootEntity(raider.photonView.viewID);
+		RunUntil(() => ash.activeWeaponController.GetAmmoCount() < 10 && raider.charInfo.status.currentHealth < 100f, 600);
+		Assert.Equal(9, ash.activeWeaponController.GetAmmoCount());
+		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
+		// The computer's raider has turned to the squad.
+		Assert.InRange(Vector3.Angle(raider.transform.forward, ash.transform.position - raider.transform.position), 0f, 20f);
+
+		// The defenders are wiped out: the round is over, and the one round of the match with it.
+		RunUntil(() => match.currentState == GameState.RoundOver, 1200);
+		Assert.False(raider.IsAlive());
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.scoreScreen, 1200);
+		Assert.Equal(GUIManager.GUIScreen.scoreScreen, gui.GetCurrentScreen());
+		// Each team's rows: name, score, kills and deaths.
+		var board = gui.scoreGUI.GetComponentsInChildren<PostGameScoreListTeamElement>().Select(t => (t.teamNameLabel.text,
+			string.Join(", ", t.GetComponentsInChildren<PostGameScoreListPlayerElement>().Where(p => p.playerNameLabel.text != "")
+				.Select(p => p.playerNameLabel.text + " " + p.scoreLabel.text + "/" + p.killsLabel.text + "/" + p.deathsLabel.text))));
+		int score = ScoreScreenUI.GetPlayersInfoInTeamLastMatch(PhotonNetwork.player).score;
+		string me = Texts.GetText("UI.Room.HostLabel") + match.FindPlayerInfo(PhotonNetwork.player).Name;
+		Assert.Equal(new[] { ("Attackers", me + " " + score + "/1/"), ("Defenders", Texts.GetText("UI.Generic.ComputerPlayerName") + " //1") }, board);
+		Assert.True(score > 0);
+		// Signed in to Steam, the match's score is the player's progress towards the next rank.
+		EngineLoop.Step();
+		Assert.Equal(score, (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Progression));
+
+		// Done leaves the score screen for the solo mission screen.
+		gui.scoreGUI.DonePressed();
+		EngineLoop.Step();
+		Assert.Equal(GUIManager.GUIScreen.soloMission, gui.GetCurrentScreen());
 	}
 }

@@ -36,6 +36,15 @@ namespace UnityEngine
 	{
 		public float length { get; set; }
 		public WrapMode wrapMode { get; set; }
+		// The clip's events: a call by name on the animator's object when the clip's time passes the event's time.
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public sealed class AnimationEvent
+	{
+		public string functionName { get; set; }
+		public string stringParameter { get; set; }
+		public float time { get; set; }
 	}
 
 	public sealed partial class AnimationState
