@@ -33,14 +33,7 @@ namespace Start
 			GameObject level = Builder.SceneObject("Level", typeof(TerrainSurface), typeof(OcclusionData), typeof(SideCover),
 				typeof(AmbientSounds), typeof(DecalManager), typeof(ScriptEngine), typeof(NavMeshSurface));
 			level.GetComponent<TerrainSurface>().splatSoundMaterials = new SurfaceType[2];
-			// One sound set per set id after None, by id: a blank sound outside and one underground.
-			List<AmbientSoundSet> sets = new List<AmbientSoundSet>();
-			foreach (AmbientSoundSetID id in Enum.GetValues(typeof(AmbientSoundSetID)))
-				if (id != AmbientSoundSetID.None)
-					sets.Add(new AmbientSoundSet { ID = id,
-						ambientSoundsOutside = new List<AudioClip> { (AudioClip)Builder.Placeholder(typeof(AudioClip), id + "Outside") },
-						ambientSoundsUnderground = new List<AudioClip> { (AudioClip)Builder.Placeholder(typeof(AudioClip), id + "Underground") } });
-			level.GetComponent<AmbientSounds>().ambientSoundSets = sets.ToArray();
+			level.GetComponent<AmbientSounds>().ambientSoundSets = InGame.AmbientSoundSets();
 			Builder.SceneObject("Minimap", typeof(Camera), typeof(Minimap));
 
 			GameObject sun = Builder.SceneObject("DayLightCycle", typeof(DayLightCycle));
@@ -88,11 +81,6 @@ namespace Start
 			Show(((TerrainHole)Entity("Entities/Misc/TerrainHole", 0x00030006, EntityType.Non_Interactive_Misc, typeof(TerrainHole))).body);
 			Show(((NavMeshHole)Entity("Entities/Misc/NavmeshHole", 0x00030007, EntityType.Non_Interactive_Misc, typeof(NavMeshHole))).body);
 			Entity("Entities/DroppedItemHolder", 0x00030008, EntityType.Non_Interactive_Misc, typeof(DroppedItemHolder));
-			// A unit: it animates on the animator of the body it wears (the start's default body holds the clips).
-			UnitController unit = (UnitController)Entity("Entities/Actor_Entity", 0x00030009, EntityType.Unit,
-				typeof(UnitController), typeof(Rigidbody), typeof(CapsuleCollider), typeof(AIBehavior));
-			foreach (GameObject indicator in new[] { unit.indicator, unit.minimapIndicator, unit.targetIndicator, unit.sneakIndicator, unit.heightLevelIndicator })
-				Show(indicator.transform);
 
 			// The blueprint tool's brush, the objective marker, the unit shaders and the minimap's terrain material.
 			Builder.Prefab("WallBrush", "WallBrush", false);

@@ -81,15 +81,23 @@ public static class Content
 	// game reads them. Map caches made after this call list it.
 	public static MapData OfficialCoopMap()
 	{
+		return OfficialMap("Outpost", 7, GameStyleID.Cooperative);
+	}
+
+	// One official map of a game style with the map editor's new-map teams and the given entities placed, in the
+	// official map listing and in Resources as the game reads them. Map caches made after this call list it.
+	public static MapData OfficialMap(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
+	{
 		MapData map = new MapData();
 		map.SetDefaultMapConfigs();
-		map.name = "Outpost";
-		map.publishedFileID = 7;
-		map.supportedGameStyle = GameStyleID.Cooperative;
-		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(GameStyleID.Cooperative);
+		map.name = name;
+		map.publishedFileID = fileID;
+		map.supportedGameStyle = style;
+		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
 		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
 		map.terrainData = new TerrainDataHolder();
 		map.terrainData.SaveData(new TerrainData());
+		foreach (Action<MapData> place in placed) place(map);
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
 		Serialization.SerializeMapDataToFile(map, path);
 		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
@@ -110,5 +118,67 @@ public static class Content
 		}
 		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
 		return map;
+	}
+
+	private static int placed;
+
+	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
+	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
+	{
+		return map =>
+		{
+			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
+			GameObject shelf = new GameObject("Shelf");
+			shelf.SetActive(false);
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
+			entity.team = team;
+			if (setup != null) setup(entity);
+			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
+				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
+			entity.SerializeEntity(instance.serializedState);
+			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
+			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
+			listed.instances.Add(instance);
+			UnityEngine.Object.DestroyImmediate(shelf);
+		};
+	}
+
+	// Places a unit of a character defined in the map, as the map editor's unit panel does.
+	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team)
+	{
+		// It stands, as a unit that the editor places does.
+		Action<MapData> place = Place("Entities/Actor_Entity", position, team, e =>
+		{
+			((UnitController)e).mapEntityDefinitionRef = character.guid;
+			((UnitController)e).currentStance = Stance.Stand;
+		});
+		return map =>
+		{
+			map.characterDefinitions.Add(character);
+			place(map);
+		};
+	}
+
+	// A rifle that fires a listed bullet, and its rounds, in the item listing.
+	public static ItemData Rifle(int assetID, int roundsID)
+	{
+		Projectile bullet = Prefab("Projectiles/Test/Bullet", typeof(Projectile)).GetComponent<Projectile>();
+		bullet.assetID = 0x00060101;
+		bullet.speed = 100f;
+		List("Projectiles", bullet.assetID, "Projectiles/Test/Bullet");
+		ItemData rounds = Item("Rounds", roundsID, ItemType.Ammo);
+		rounds.ammoProps.caliber = Caliber.type_556x45;
+		rounds.ammoProps.weaponModifier = new WeaponProperties();
+		ItemData rifle = Item("Rifle", assetID, ItemType.Weapon);
+		WeaponDefinition weapon = rifle.weaponDefinition;
+		weapon.category = WeaponCategory.Light;
+		weapon.usedSkill = Skill.LightWeapon;
+		weapon.caliber = Caliber.type_556x45;
+		weapon.defaultAmmoID = roundsID;
+		// It hits as often as any weapon can.
+		weapon.baseProperties = new WeaponProperties { magazineSize = 10, reloadAmount = 10, accuracyModifier = 100 };
+		weapon.fireModes = new List<FireMode> { new FireMode { displayName = "Single", attackAnimation = AttackType.Single, projectileID = bullet.assetID, baseDamage = 30f, maxRange = 40f,
+			caliber = Caliber.type_556x45, usedSkill = Skill.LightWeapon, canAim = true, weaponModifier = new WeaponProperties() } };
+		return rifle;
 	}
 }
