@@ -81,34 +81,77 @@ public static class Content
 	// game reads them. Map caches made after this call list it.
 	public static MapData OfficialCoopMap()
 	{
+		MapData map = Map("Outpost", GameStyleID.Cooperative);
+		map.publishedFileID = 7;
+		Register("OfficialMaps/" + map.name, Written(path => Serialization.SerializeMapDataToFile(map, path)));
+		Listed(map);
+		return map;
+	}
+
+	// An official campaign as the game reads it from Resources: its definition, written by the game's campaign writer,
+	// with one location per mission, each mission a map of the campaign's folder; listed in the official map listing.
+	public static CampaignData OfficialCampaign(string name, ulong publishedFileID, params string[] missions)
+	{
+		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = publishedFileID, description = name + " campaign" };
+		campaign.playerCharacter.name = "Lead";
+		for (int i = 0; i < missions.Length; i++)
+		{
+			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
+			MapData mission = Map(missions[i], GameStyleID.CampaignMission);
+			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
+		}
+		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));
+		MapData listed = new MapData { name = name, publishedFileID = publishedFileID, supportedGameStyle = GameStyleID.CampaignMission, description = campaign.description };
+		Listed(listed);
+		return campaign;
+	}
+
+	// A map with the map editor's new-map teams and the mode's recommended settings.
+	static MapData Map(string name, GameStyleID style)
+	{
 		MapData map = new MapData();
 		map.SetDefaultMapConfigs();
-		map.name = "Outpost";
-		map.publishedFileID = 7;
-		map.supportedGameStyle = GameStyleID.Cooperative;
-		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(GameStyleID.Cooperative);
+		map.name = name;
+		map.supportedGameStyle = style;
+		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
 		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
 		map.terrainData = new TerrainDataHolder();
 		map.terrainData.SaveData(new TerrainData());
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
-		Serialization.SerializeMapDataToFile(map, path);
-		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
-		File.Delete(path);
+		return map;
+	}
 
-		// The listing's record, in the field order that MapCache reads.
+	// The bytes that a writer of the game's leaves in a file.
+	static byte[] Written(Action<string> write)
+	{
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		write(path);
+		byte[] bytes = File.ReadAllBytes(path);
+		File.Delete(path);
+		return bytes;
+	}
+
+	static void Register(string path, byte[] bytes)
+	{
+		Resources.Register(path, new TextAsset(bytes));
+	}
+
+	// Adds the map's record to the official map listing, in the field order that MapCache reads.
+	static void Listed(MapData map)
+	{
 		MemoryStream listing = new MemoryStream();
+		TextAsset old = Resources.Load<TextAsset>("OfficialMaps/mapDB");
+		if (old != null) listing.Write(old.bytes, 0, old.bytes.Length);
 		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
 		{
 			writer.Write(map.publishedFileID);
 			writer.Write(map.name);
 			writer.Write((int)map.supportedGameStyle);
 			writer.Write(string.Empty);
-			writer.Write(map.description);
+			writer.Write(map.description ?? string.Empty);
 			writer.Write(map.recommendedPlayersMin);
 			writer.Write(map.recommendedPlayersMax);
 			writer.Write((int)map.difficulty);
 		}
-		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
-		return map;
+		Register("OfficialMaps/mapDB", listing.ToArray());
 	}
 }

@@ -15,8 +15,9 @@ public class StartTests
 	}
 
 	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
-	// user of that name signs in first (the reset signs the last one out).
-	internal static GUIManager StartGame(string steamUser = null)
+	// user of that name signs in first (the reset signs the last one out). Content that the game would ship is handed in
+	// after the start registers its data, before the first frame.
+	internal static GUIManager StartGame(string steamUser = null, System.Action content = null)
 	{
 		EngineLoop.Reset();
 		if (steamUser != null) SteamManager.SignInForTests(1, 76561197960265729, steamUser);
@@ -27,7 +28,9 @@ public class StartTests
 		// ... and with Photon online and not connected.
 		PhotonNetwork.offlineMode = false;
 		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
-		Start.Program.Main(new[] { "400" });
+		Start.Program.Main(new[] { "0" });
+		if (content != null) content();
+		EngineLoop.Run(400);
 		return GUIManager.GetInstance();
 	}
 
