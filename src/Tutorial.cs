@@ -246,8 +246,8 @@ public partial class Tutorial : AbstractGUIScreen
             GameManager.Disconnect();
             Debug.Log("LoadScene");
             UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Menu");
-            GUIManager.GetInstance().SetCurrentScreen(GUIManager.GUIScreen.lobby, false);
         }  
+        GUIManager.GetInstance().SetCurrentScreen(GUIManager.GUIScreen.lobby, false);
 
         //temporarely recoverstate
         ResetInputBlock();

@@ -106,6 +106,37 @@ public static class Content
 		return campaign;
 	}
 
+	// The tutorial's map where the game reads it, Tutorial.map in the data folder, written by the game's map writer; with
+	// the wave system that the tutorial switches and the unit that its first chapters show ("camera").
+	public static MapData TutorialMap()
+	{
+		MapData map = Map("Tutorial", GameStyleID.Cooperative);
+		map.wavesystems.Add(new WaveSystem { name = "Outpost" });
+		map.tilesAndEntities.entities.Add(Unit(map, "camera", 0, new Vector3(20f, 0f, 20f)));
+		MapCache.WriteOwnedMapFile(map, Path.Combine(Application.dataPath, "Tutorial.map"));
+		return map;
+	}
+
+	// A unit of the level's unit prefab as a map holds it: the state that the unit writes, and a character of the map's.
+	static EntityInstances Unit(MapData map, string tagName, int team, Vector3 position)
+	{
+		CharacterData character = new CharacterData { name = tagName };
+		character.SetNewCharDefaults();
+		map.characterDefinitions.Add(character);
+		UnitController unit = UnityEngine.Object.Instantiate(Resources.Load<UnitController>("Entities/Actor_Entity"));
+		unit.tagName = tagName;
+		unit.team = team;
+		unit.mapEntityDefinitionRef = character.guid;
+		EntityInstance instance = new EntityInstance { serializedState = new Dictionary<string, object>() };
+		instance.position.Fill(position);
+		instance.rotation.Fill(Quaternion.identity);
+		unit.SerializeEntity(instance.serializedState);
+		UnityEngine.Object.DestroyImmediate(unit.gameObject);
+		EntityInstances units = new EntityInstances(unit.assetID);
+		units.instances.Add(instance);
+		return units;
+	}
+
 	// A map with the map editor's new-map teams and the mode's recommended settings.
 	static MapData Map(string name, GameStyleID style)
 	{
