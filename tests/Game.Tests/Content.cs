@@ -67,32 +67,12 @@ public static class Content
 		return set;
 	}
 
-	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
-	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
-	{
-		TileSet set = Prefab(path, typeof(TileSet)).GetComponent<TileSet>();
-		set.tileSetName = set.name;
-		set.tiles = Array.ConvertAll(tiles, t => new TileData { name = t.name, variations = new[] { t } });
-		set.entities = entities;
-		return set;
-	}
-
-	// One official co-op map with the map editor's new-map teams, in the official map listing and in Resources as the
-	// game reads them. Map caches made after this call list it.
-	public static MapData OfficialCoopMap()
-	{
-		MapData map = Map("Outpost", GameStyleID.Cooperative);
-		map.publishedFileID = 7;
-		Register("OfficialMaps/" + map.name, Written(path => Serialization.SerializeMapDataToFile(map, path)));
-		Listed(map);
-		return map;
-	}
-
 	// An official campaign as the game reads it from Resources: its definition, written by the game's campaign writer,
-	// with one location per mission, each mission a map of the campaign's folder; listed in the official map listing.
-	public static CampaignData OfficialCampaign(string name, ulong publishedFileID, params string[] missions)
+	// with one location per mission, each mission a map in the campaign's folder; listed in the official map listing,
+	// after what the listing holds. Map caches made after this call list it.
+	public static CampaignData OfficialCampaign(string name, ulong fileID, params string[] missions)
 	{
-		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = publishedFileID, description = name + " campaign" };
+		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign" };
 		campaign.playerCharacter.name = "Lead";
 		for (int i = 0; i < missions.Length; i++)
 		{
@@ -101,43 +81,62 @@ public static class Content
 			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
 		}
 		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));
-		MapData listed = new MapData { name = name, publishedFileID = publishedFileID, supportedGameStyle = GameStyleID.CampaignMission, description = campaign.description };
-		Listed(listed);
+
+		// The listing's record, in the field order that MapCache reads.
+		MemoryStream listing = new MemoryStream();
+		byte[] listed = Resources.Load<TextAsset>("OfficialMaps/mapDB").bytes;
+		listing.Write(listed, 0, listed.Length);
+		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
+		{
+			writer.Write(fileID);
+			writer.Write(name);
+			writer.Write((int)GameStyleID.CampaignMission);
+			writer.Write(string.Empty);
+			writer.Write(campaign.description);
+			writer.Write(0);
+			writer.Write(0);
+			writer.Write((int)MapDifficulty.Easy);
+		}
+		Register("OfficialMaps/mapDB", listing.ToArray());
 		return campaign;
 	}
 
 	// The tutorial's map where the game reads it, Tutorial.map in the data folder, written by the game's map writer; with
-	// the wave system that the tutorial switches and the unit that its first chapters show ("camera").
+	// the wave system that the tutorial switches and the unit that its first chapters show ("camera"), a character of the
+	// map's.
 	public static MapData TutorialMap()
 	{
 		MapData map = Map("Tutorial", GameStyleID.Cooperative);
 		map.wavesystems.Add(new WaveSystem { name = "Outpost" });
-		map.tilesAndEntities.entities.Add(Unit(map, "camera", 0, new Vector3(20f, 0f, 20f)));
+		CharacterData character = new CharacterData { name = "Scout" };
+		character.SetNewCharDefaults();
+		map.characterDefinitions.Add(character);
+		Place("Entities/Actor_Entity", new Vector3(20f, 0f, 20f), 0, e => { e.tagName = "camera"; ((UnitController)e).mapEntityDefinitionRef = character.guid; })(map);
 		MapCache.WriteOwnedMapFile(map, Path.Combine(Application.dataPath, "Tutorial.map"));
 		return map;
 	}
 
-	// A unit of the level's unit prefab as a map holds it: the state that the unit writes, and a character of the map's.
-	static EntityInstances Unit(MapData map, string tagName, int team, Vector3 position)
+	private static int placed;
+
+	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
+	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
 	{
-		CharacterData character = new CharacterData { name = tagName };
-		character.SetNewCharDefaults();
-		map.characterDefinitions.Add(character);
-		UnitController unit = UnityEngine.Object.Instantiate(Resources.Load<UnitController>("Entities/Actor_Entity"));
-		unit.tagName = tagName;
-		unit.team = team;
-		unit.mapEntityDefinitionRef = character.guid;
-		EntityInstance instance = new EntityInstance { serializedState = new Dictionary<string, object>() };
-		instance.position.Fill(position);
-		instance.rotation.Fill(Quaternion.identity);
-		unit.SerializeEntity(instance.serializedState);
-		UnityEngine.Object.DestroyImmediate(unit.gameObject);
-		EntityInstances units = new EntityInstances(unit.assetID);
-		units.instances.Add(instance);
-		return units;
+		return map =>
+		{
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, Quaternion.identity).GetComponent<Entity>();
+			entity.team = team;
+			if (setup != null) setup(entity);
+			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
+				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
+			entity.SerializeEntity(instance.serializedState);
+			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
+			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
+			listed.instances.Add(instance);
+			UnityEngine.Object.DestroyImmediate(entity.gameObject);
+		};
 	}
 
-	// A map with the map editor's new-map teams and the mode's recommended settings.
+	// An empty map of a game style with the map editor's new-map teams and the style's recommended settings.
 	static MapData Map(string name, GameStyleID style)
 	{
 		MapData map = new MapData();
@@ -151,7 +150,7 @@ public static class Content
 		return map;
 	}
 
-	// The bytes that a writer of the game's leaves in a file.
+	// The bytes that one of the game's writers leaves in a file.
 	static byte[] Written(Action<string> write)
 	{
 		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -166,23 +165,48 @@ public static class Content
 		Resources.Register(path, new TextAsset(bytes));
 	}
 
-	// Adds the map's record to the official map listing, in the field order that MapCache reads.
-	static void Listed(MapData map)
+	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
+	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
 	{
+		TileSet set = Prefab(path, typeof(TileSet)).GetComponent<TileSet>();
+		set.tileSetName = set.name;
+		set.tiles = Array.ConvertAll(tiles, t => new TileData { name = t.name, variations = new[] { t } });
+		set.entities = entities;
+		return set;
+	}
+
+	// One official co-op map with the map editor's new-map teams, in the official map listing and in Resources as the
+	// game reads them. Map caches made after this call list it.
+	public static MapData OfficialCoopMap()
+	{
+		MapData map = new MapData();
+		map.SetDefaultMapConfigs();
+		map.name = "Outpost";
+		map.publishedFileID = 7;
+		map.supportedGameStyle = GameStyleID.Cooperative;
+		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(GameStyleID.Cooperative);
+		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
+		map.terrainData = new TerrainDataHolder();
+		map.terrainData.SaveData(new TerrainData());
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
+		Serialization.SerializeMapDataToFile(map, path);
+		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
+		File.Delete(path);
+
+		// The listing's record, in the field order that MapCache reads.
 		MemoryStream listing = new MemoryStream();
-		TextAsset old = Resources.Load<TextAsset>("OfficialMaps/mapDB");
-		if (old != null) listing.Write(old.bytes, 0, old.bytes.Length);
 		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
 		{
 			writer.Write(map.publishedFileID);
 			writer.Write(map.name);
 			writer.Write((int)map.supportedGameStyle);
 			writer.Write(string.Empty);
-			writer.Write(map.description ?? string.Empty);
+			writer.Write(map.description);
 			writer.Write(map.recommendedPlayersMin);
 			writer.Write(map.recommendedPlayersMax);
 			writer.Write((int)map.difficulty);
 		}
-		Register("OfficialMaps/mapDB", listing.ToArray());
+		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
+		return map;
 	}
 }

@@ -15,8 +15,8 @@ public class StartTests
 	}
 
 	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
-	// user of that name signs in first (the reset signs the last one out). Content that the game would ship is handed in
-	// after the start registers its data, before the first frame.
+	// user of that name signs in first (the reset signs the last one out). Content is handed in on the first
+	// frame, after the start has shipped its data and before the menu's screens read it.
 	internal static GUIManager StartGame(string steamUser = null, System.Action content = null)
 	{
 		EngineLoop.Reset();
@@ -28,9 +28,9 @@ public class StartTests
 		// ... and with Photon online and not connected.
 		PhotonNetwork.offlineMode = false;
 		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
-		Start.Program.Main(new[] { "0" });
+		Start.Program.Main(new[] { "1" });
 		if (content != null) content();
-		EngineLoop.Run(400);
+		EngineLoop.Run(399);
 		return GUIManager.GetInstance();
 	}
 
