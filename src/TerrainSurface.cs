@@ -32,6 +32,8 @@ public class TerrainSurface : MonoBehaviour
 	private void Awake()
 	{
 		instance = this;
+		// The scene's own terrain answers until a map's terrain replaces it.
+		terrain = Terrain.activeTerrain;
 	}
 
 	/// <summary>

@@ -116,6 +116,15 @@ public static class Content
 		return map;
 	}
 
+	// A map of the player's own, saved in MyMaps by the game's map writer, with the given entities placed.
+	public static MapData MyMap(string name, params Action<MapData>[] placed)
+	{
+		MapData map = Map(name, GameStyleID.LastTeamStanding);
+		foreach (Action<MapData> place in placed) place(map);
+		MapCache.WriteOwnedMapFile(map, MapCache.MAPDATAFOLDER + name + ".map");
+		return map;
+	}
+
 	private static int placed;
 
 	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
