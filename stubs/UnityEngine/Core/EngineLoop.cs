@@ -201,6 +201,17 @@ namespace UnityEngine
 			if (was) ActiveInHierarchyChanged(r, false);
 		}
 
+		// An asset that Resources no longer holds (its path registered anew) leaves the loop's lists, so that the start's
+		// prefabs, built again on each run, don't pile up; the asset itself stays as it was for whoever still holds it.
+		internal static void ForgetAsset(GameObject root)
+		{
+			if (!root.m_isAsset) return;
+			List<GameObject> all = Subtree(root);
+			HashSet<GameObject> gone = new HashSet<GameObject>(all);
+			s_objects.RemoveAll(gone.Contains);
+			s_behaviours.RemoveAll(b => gone.Contains(b.m_gameObject));
+		}
+
 		internal static void EnabledChanged(MonoBehaviour mb)
 		{
 			GameObject go = mb.m_gameObject;

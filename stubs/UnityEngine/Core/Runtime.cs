@@ -288,7 +288,19 @@ namespace UnityEngine
 			GameObject go = asset as GameObject;
 			if ((object)go == null && asset is Component) go = ((Component)asset).m_gameObject;
 			if ((object)go != null) EngineLoop.MakeAsset(go);
+			Object old;
+			s_assets.TryGetValue(path, out old);
 			s_assets[path] = asset;
+			GameObject oldGo = old as GameObject;
+			if ((object)oldGo == null && old is Component) oldGo = ((Component)old).m_gameObject;
+			if ((object)oldGo != null && (object)oldGo != go && !Holds(oldGo)) EngineLoop.ForgetAsset(oldGo);
+		}
+
+		private static bool Holds(GameObject go)
+		{
+			foreach (Object a in s_assets.Values)
+				if ((object)a == go || (a is Component && (object)((Component)a).m_gameObject == go)) return true;
+			return false;
 		}
 
 		private static string Normalize(string path) { return (path ?? "").Replace('\\', '/').Trim('/'); }
