@@ -1533,6 +1533,9 @@ public class MapCache : MonoBehaviour {
 
     private IEnumerator DoLoadSave(SaveData save) {
         Debug.Log("DoLoadSave");
+        // Yields once first, as DoOpenMap does, so that LoadSave has stored this routine before
+        // anything below can throw and its error handler's guard lets the recovery run.
+        yield return null;
         Exception thrownError = null;
 
         LoadingScreenUI.isSP = true;
