@@ -99,11 +99,6 @@ namespace Start
 			List<AnimationClip> clips = new List<AnimationClip>();
 			foreach (string state in states) clips.Add(new AnimationClip { name = state, length = 1f });
 			model.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
-			// Its skeleton: a bone for each limb that shots aim at, a rigid body of the ragdoll.
-			object bones = new LimbBones();
-			foreach (System.Reflection.FieldInfo bone in typeof(LimbBones).GetFields())
-				bone.SetValue(bones, Builder.Add(Builder.Row(model, bone.Name), typeof(Rigidbody)).transform);
-			model.GetComponent<ItemModel>().armorModelProperties.limbBones = (LimbBones)bones;
 
 			ItemData body = Builder.Prefab("Items_MP/DefaultBody", "DefaultBody", false, typeof(ItemHolder)).GetComponent<ItemHolder>().itemData;
 			body.assetID = Balance.DefaultBodyID;

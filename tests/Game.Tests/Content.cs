@@ -132,7 +132,10 @@ public static class Content
 	{
 		return map =>
 		{
-			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), position, Quaternion.identity).GetComponent<Entity>();
+			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
+			GameObject shelf = new GameObject("Shelf");
+			shelf.SetActive(false);
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
 			entity.team = team;
 			if (setup != null) setup(entity);
 			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
@@ -141,7 +144,7 @@ public static class Content
 			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
 			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
 			listed.instances.Add(instance);
-			UnityEngine.Object.DestroyImmediate(entity.gameObject);
+			UnityEngine.Object.DestroyImmediate(shelf);
 		};
 	}
 
