@@ -80,6 +80,7 @@ namespace Start
 				new GameObject("GUIBootstrap", typeof(GUIBootstrap)).GetComponent<GUIBootstrap>().guiManagetPrefab = gui;
 			});
 			SceneManager.RegisterScene("EmptyScene", Level.Scene);
+			DevScenes.Register();
 
 			SceneManager.LoadScene(0);
 			EngineLoop.Run(frames);

@@ -67,6 +67,116 @@ public static class Content
 		return set;
 	}
 
+	// An official campaign as the game reads it from Resources: its definition, written by the game's campaign writer,
+	// with one location per mission, each mission a map in the campaign's folder; listed in the official map listing,
+	// after what the listing holds. Map caches made after this call list it.
+	public static CampaignData OfficialCampaign(string name, ulong fileID, params string[] missions)
+	{
+		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign" };
+		campaign.playerCharacter.name = "Lead";
+		for (int i = 0; i < missions.Length; i++)
+		{
+			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
+			MapData mission = Map(missions[i], GameStyleID.CampaignMission);
+			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
+		}
+		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));
+
+		// The listing's record, in the field order that MapCache reads.
+		MemoryStream listing = new MemoryStream();
+		byte[] listed = Resources.Load<TextAsset>("OfficialMaps/mapDB").bytes;
+		listing.Write(listed, 0, listed.Length);
+		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
+		{
+			writer.Write(fileID);
+			writer.Write(name);
+			writer.Write((int)GameStyleID.CampaignMission);
+			writer.Write(string.Empty);
+			writer.Write(campaign.description);
+			writer.Write(0);
+			writer.Write(0);
+			writer.Write((int)MapDifficulty.Easy);
+		}
+		Register("OfficialMaps/mapDB", listing.ToArray());
+		return campaign;
+	}
+
+	// The tutorial's map where the game reads it, Tutorial.map in the data folder, written by the game's map writer; with
+	// the wave system that the tutorial switches and the unit that its first chapters show ("camera"), a character of the
+	// map's.
+	public static MapData TutorialMap()
+	{
+		MapData map = Map("Tutorial", GameStyleID.Cooperative);
+		map.wavesystems.Add(new WaveSystem { name = "Outpost" });
+		CharacterData character = new CharacterData { name = "Scout" };
+		character.SetNewCharDefaults();
+		map.characterDefinitions.Add(character);
+		Place("Entities/Actor_Entity", new Vector3(20f, 0f, 20f), 0, e => { e.tagName = "camera"; ((UnitController)e).mapEntityDefinitionRef = character.guid; })(map);
+		MapCache.WriteOwnedMapFile(map, Path.Combine(Application.dataPath, "Tutorial.map"));
+		return map;
+	}
+
+	// A map of the player's own, saved in MyMaps by the game's map writer, with the given entities placed.
+	public static MapData MyMap(string name, params Action<MapData>[] placed)
+	{
+		MapData map = Map(name, GameStyleID.LastTeamStanding);
+		foreach (Action<MapData> place in placed) place(map);
+		MapCache.WriteOwnedMapFile(map, MapCache.MAPDATAFOLDER + name + ".map");
+		return map;
+	}
+
+	private static int placed;
+
+	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
+	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
+	{
+		return map =>
+		{
+			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
+			GameObject shelf = new GameObject("Shelf");
+			shelf.SetActive(false);
+			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
+			entity.team = team;
+			if (setup != null) setup(entity);
+			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
+				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
+			entity.SerializeEntity(instance.serializedState);
+			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
+			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
+			listed.instances.Add(instance);
+			UnityEngine.Object.DestroyImmediate(shelf);
+		};
+	}
+
+	// An empty map of a game style with the map editor's new-map teams and the style's recommended settings.
+	static MapData Map(string name, GameStyleID style)
+	{
+		MapData map = new MapData();
+		map.SetDefaultMapConfigs();
+		map.name = name;
+		map.supportedGameStyle = style;
+		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
+		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
+		map.terrainData = new TerrainDataHolder();
+		map.terrainData.SaveData(new TerrainData());
+		return map;
+	}
+
+	// The bytes that one of the game's writers leaves in a file.
+	static byte[] Written(Action<string> write)
+	{
+		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		write(path);
+		byte[] bytes = File.ReadAllBytes(path);
+		File.Delete(path);
+		return bytes;
+	}
+
+	static void Register(string path, byte[] bytes)
+	{
+		Resources.Register(path, new TextAsset(bytes));
+	}
+
 	// A set of the map editor's tile lists ("Tiles/...", "Objects/...", "Entities/..."): one entry per tile.
 	public static TileSet TileSet(string path, TileMetadata[] tiles, params Entity[] entities)
 	{
