@@ -230,29 +230,6 @@ public static class Content
 		return map;
 	}
 
-	private static int placed;
-
-	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
-	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
-	{
-		return map =>
-		{
-			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
-			GameObject shelf = new GameObject("Shelf");
-			shelf.SetActive(false);
-			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
-			entity.team = team;
-			if (setup != null) setup(entity);
-			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
-				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
-			entity.SerializeEntity(instance.serializedState);
-			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
-			if (listed == null) map.tilesAndEntities.entities.Add(listed = new EntityInstances(entity.assetID));
-			listed.instances.Add(instance);
-			UnityEngine.Object.DestroyImmediate(shelf);
-		};
-	}
-
 	// Places a unit of a character defined in the map, as the map editor's unit panel does.
 	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team)
 	{
