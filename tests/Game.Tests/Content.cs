@@ -78,6 +78,8 @@ public static class Content
 		{
 			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
 			MapData mission = Map(missions[i], GameStyleID.CampaignMission);
+			// The player's team starts at a spawn point of its own.
+			Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0)(mission);
 			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
 		}
 		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));

@@ -1,0 +1,36 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CampaignMissionTests
+{
+	// Runs frames until the condition holds, at most the given number.
+	static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
+	}
+
+	[Fact]
+	public void StartingTheCampaignPlaysItsFirstMission()
+	{
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing", "Depot"));
+		gui.spMenu.OpenCampaignSelector();
+		EngineLoop.Step();
+		CampaignSelectorUI selector = gui.campaign;
+		selector.SelectMap(selector.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+		EngineLoop.Run(2);
+
+		// The selector's start button.
+		selector.StartGame();
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+
+		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
+		GameManager match = GameManager.GetInstance();
+		Assert.Equal("Landing", match.GetCurrentMapData().name);
+		UnitController lead = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		Assert.Equal("Lead", lead.charInfo.name);
+		Assert.InRange(Vector3.Distance(lead.transform.position, new Vector3(10f, 0f, 10f)), 0f, 3f);
+		Assert.Equal(GameState.Running, match.currentState);
+	}
+}
