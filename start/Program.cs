@@ -88,7 +88,7 @@ namespace Start
 			return 0;
 		}
 
-		// The one item that ships: the default body that every race wears, with a blank model whose animator holds a
+		// The one item that ships: the default body that every race wears, in both item sets, with a blank model whose animator holds a
 		// clip for each animation state name.
 		private static void DefaultBody()
 		{
@@ -105,7 +105,10 @@ namespace Start
 			foreach (string state in states) clips.Add(new AnimationClip { name = state, length = 1f });
 			model.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
 
-			ItemData body = Builder.Prefab("Items_MP/DefaultBody", "DefaultBody", false, typeof(ItemHolder)).GetComponent<ItemHolder>().itemData;
+			GameObject holder = Builder.Prefab("Items_MP/DefaultBody", "DefaultBody", false, typeof(ItemHolder));
+			// Campaign missions load the single player item set instead, which holds it too.
+			Resources.Register("Items_SP/DefaultBody", holder);
+			ItemData body = holder.GetComponent<ItemHolder>().itemData;
 			body.assetID = Balance.DefaultBodyID;
 			body.itemType = ItemType.DefaultBody;
 			body.displayProps.displayName = "Default body";

@@ -15,6 +15,8 @@ public class CampaignMissionTests
 	public void StartingTheCampaignPlaysItsFirstMission()
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing", "Depot"));
+		// The lead's rifle.
+		Content.Rifle(0x00040101, 0x00040102);
 		gui.spMenu.OpenCampaignSelector();
 		EngineLoop.Step();
 		CampaignSelectorUI selector = gui.campaign;

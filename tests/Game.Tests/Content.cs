@@ -45,10 +45,13 @@ public static class Content
 		return entity;
 	}
 
-	// An item in the item listing, as a holder prefab under Items_MP; it wears the shipped blank model.
+	// An item in the item listing, as a holder prefab under Items_MP, and in the single player set that campaign missions
+	// load; it wears the shipped blank model.
 	public static ItemData Item(string name, int assetID, ItemType type)
 	{
-		ItemData item = Prefab("Items_MP/" + name, typeof(ItemHolder)).GetComponent<ItemHolder>().itemData;
+		GameObject holder = Prefab("Items_MP/" + name, typeof(ItemHolder));
+		Resources.Register("Items_SP/" + name, holder);
+		ItemData item = holder.GetComponent<ItemHolder>().itemData;
 		item.assetID = assetID;
 		item.itemType = type;
 		item.displayProps.displayName = name;
@@ -74,12 +77,16 @@ public static class Content
 	{
 		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign" };
 		campaign.playerCharacter.name = "Lead";
+		// The lead holds a weapon in each hand (saving a unit reads both): the rifle that Rifle(0x00040101, 0x00040102) hands in.
+		campaign.playerCharacter.hand1Ref = campaign.playerCharacter.hand2Ref = new ItemRef(0x00040101, 1);
+		campaign.playerCharacter.hand1AmmoRef = campaign.playerCharacter.hand2AmmoRef = new ItemRef(0x00040102, 10);
 		for (int i = 0; i < missions.Length; i++)
 		{
 			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
 			MapData mission = Map(missions[i], GameStyleID.CampaignMission);
-			// The player's team starts at a spawn point of its own.
+			// The player's team starts at a spawn point of its own, in an exit zone to the world map.
 			Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0)(mission);
+			Place("Entities/Misc/GenericZone", new Vector3(10f, 0f, 10f), 0, e => ((GenericZone)e).zoneType = ZoneType.ExitZone)(mission);
 			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
 		}
 		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));
