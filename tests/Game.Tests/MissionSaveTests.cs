@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MissionSaveTests
+{
+	// Runs frames until the condition holds, at most the given number.
+	static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
+	}
+
+	[Fact]
+	public void AMissionSavedMidwayIsListedAndLoadsBackWithItsUnitsWhereTheyStood()
+	{
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing"));
+		Content.Rifle(0x00040101, 0x00040102);
+		gui.spMenu.StartMainCmpaign();
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		GameManager match = GameManager.GetInstance();
+		UnitController lead = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		Vector3 saved = lead.transform.position;
+		SaveLoadWindow window = gui.saveLoadWindow;
+
+		// The in-game menu's save button; a name typed in the new save slot, then its save button.
+		gui.OpenSaveLoadWindow();
+		Assert.True(window.newSaveSlot.activeSelf);
+		window.newSaveName.text = "Landing zone";
+		window.CreateNewSave();
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 60);
+		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(MapCache.SAVEDATAFOLDER, "Landing zone.save")));
+
+		// The lead walks on (the move handler finds the point with a ray).
+		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), match.FindPlayerInfo(PhotonNetwork.player).units, false);
+		RunUntil(() => Vector3.Distance(lead.transform.position, saved) > 5f, 300);
+
+		// Saving again under the same name asks first; no keeps the save.
+		gui.OpenSaveLoadWindow();
+		window.newSaveName.text = "Landing zone";
+		window.CreateNewSave();
+		Assert.True(gui.popupMessageUI.gameObject.activeSelf);
+		Assert.Equal(Texts.GetText("UI.SPMenu.OverwriteConfirmation"), gui.popupMessageUI.genericTextMessageLabel.text);
+		gui.popupMessageUI.Close(false);
+
+		// The save is listed with the others; its row's load button loads it back into the mission.
+		SaveListElement row = window.GetComponentsInChildren<SaveListElement>().Single(r => r.data.name == "Landing zone");
+		Assert.Equal("Landing / LastRessort", row.missionName.text);
+		window.LoadSave(row);
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.loadScreen, 5);
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+
+		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
+		Assert.Equal("Landing", GameManager.GetInstance().GetCurrentMapData().name);
+		UnitController back = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+		Assert.Equal("Lead", back.charInfo.name);
+		Assert.InRange(Vector3.Distance(back.transform.position, saved), 0f, 0.1f);
+		Assert.Equal(GameState.Running, GameManager.GetInstance().currentState);
+		Assert.Equal(1f, Time.timeScale);
+	}
+}
