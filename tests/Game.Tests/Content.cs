@@ -71,15 +71,20 @@ public static class Content
 	}
 
 	// An official campaign as the game reads it from Resources: its definition, written by the game's campaign writer,
-	// with one location per mission, each mission a map in the campaign's folder; listed in the official map listing,
-	// after what the listing holds. Map caches made after this call list it.
+	// with one location per mission, each mission a map in the campaign's folder, and a squad of up to four with two
+	// recruits in its barracks; the first mission holds the recruit master, armed as the lead, a unit of the defenders,
+	// who are the computer's and neutral. Listed in the official map listing, after what the listing holds. Map caches
+	// made after this call list it.
 	public static CampaignData OfficialCampaign(string name, ulong fileID, params string[] missions)
 	{
-		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign" };
-		campaign.playerCharacter.name = "Lead";
+		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign", squadSize = 4 };
+		CharacterData lead = campaign.playerCharacter;
+		lead.name = "Lead";
 		// The lead holds a weapon in each hand (saving a unit reads both): the rifle that Rifle(0x00040101, 0x00040102) hands in.
-		campaign.playerCharacter.hand1Ref = campaign.playerCharacter.hand2Ref = new ItemRef(0x00040101, 1);
-		campaign.playerCharacter.hand1AmmoRef = campaign.playerCharacter.hand2AmmoRef = new ItemRef(0x00040102, 10);
+		lead.hand1Ref = lead.hand2Ref = new ItemRef(0x00040101, 1);
+		lead.hand1AmmoRef = lead.hand2AmmoRef = new ItemRef(0x00040102, 10);
+		campaign.barracksRoster.Add(new CharacterData { name = "Fox" });
+		campaign.barracksRoster.Add(new CharacterData { name = "Wren" });
 		for (int i = 0; i < missions.Length; i++)
 		{
 			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
@@ -87,6 +92,13 @@ public static class Content
 			// The player's team starts at a spawn point of its own, in an exit zone to the world map.
 			Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0)(mission);
 			Place("Entities/Misc/GenericZone", new Vector3(10f, 0f, 10f), 0, e => ((GenericZone)e).zoneType = ZoneType.ExitZone)(mission);
+			if (i == 0)
+			{
+				mission.teams[1].addAIWhenEmpty = true;
+				mission.teams[0].teamRelations[1] = mission.teams[1].teamRelations[0] = 0;
+				CharacterData sergeant = new CharacterData { name = "Sergeant", hand1Ref = lead.hand1Ref, hand2Ref = lead.hand2Ref, hand1AmmoRef = lead.hand1AmmoRef, hand2AmmoRef = lead.hand2AmmoRef };
+				Unit(sergeant, new Vector3(14f, 0f, 10f), 1, e => ((UnitController)e).isRecruitMaster = true)(mission);
+			}
 			Register("OfficialMaps/" + name + "/" + mission.name, Written(path => Serialization.SerializeMapDataToFile(mission, path)));
 		}
 		Register("OfficialMaps/" + name + "/" + name, Written(path => Serialization.SerializeCampaignDataToFile(campaign, path)));
@@ -240,13 +252,14 @@ public static class Content
 	}
 
 	// Places a unit of a character defined in the map, as the map editor's unit panel does.
-	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team)
+	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team, Action<Entity> setup = null)
 	{
 		// It stands, as a unit that the editor places does.
 		Action<MapData> place = Place("Entities/Actor_Entity", position, team, e =>
 		{
 			((UnitController)e).mapEntityDefinitionRef = character.guid;
 			((UnitController)e).currentStance = Stance.Stand;
+			if (setup != null) setup(e);
 		});
 		return map =>
 		{

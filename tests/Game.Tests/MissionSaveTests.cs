@@ -55,6 +55,8 @@ public class MissionSaveTests
 		UnitController back = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
 		Assert.Equal("Lead", back.charInfo.name);
 		Assert.InRange(Vector3.Distance(back.transform.position, saved), 0f, 0.1f);
+		// The map's own units are restored too.
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<UnitController>(), u => u.isRecruitMaster && u.IsAlive());
 		Assert.Equal(GameState.Running, GameManager.GetInstance().currentState);
 		Assert.Equal(1f, Time.timeScale);
 	}
