@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DevConsoleTests
+{
+	// Runs frames until the condition holds, at most the given number.
+	static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
+	}
+
+	// Presses an IMGUI button or toggle by its label, a few frames as a click takes.
+	static void Press(string label)
+	{
+		GUI.Press(label);
+		EngineLoop.Run(2);
+	}
+
+	[Fact]
+	public void InAnEditorPlayTestTheDevConsoleSwitchesTheDebugViewsAndSetsTheRank()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		// A co-op map of the player's with a spawn point, a neutral computer guard and a wave system of guards, and a character
+		// on disk.
+		CharacterData guard = new CharacterData { name = "Guard" };
+		Content.MyMap("Range", map =>
+			{
+				map.supportedGameStyle = GameStyleID.Cooperative;
+				map.wavesystems.Add(new WaveSystem { name = "Patrol", waves = { new Wave { entities = { new WaveEntityRef { entityID = guard.guid } } } } });
+				map.teams[1].addAIWhenEmpty = true;
+				map.teams[0].teamRelations[1] = map.teams[1].teamRelations[0] = 0;
+			},
+			Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
+			Content.Unit(guard, new Vector3(30f, 0f, 30f), 1));
+		CharacterData tester = new CharacterData { name = "Scout" };
+		tester.SetNewCharDefaults();
+		CharacterData.SaveCharacterToDisk(tester);
+
+		// The map editor opens the map and play tests it.
+		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
+		RunUntil(() => gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		Press("Open");
+		Press("Range");
+		Press("OK");
+		RunUntil(() => gui.mapEditor.editedMap != null && gui.mapEditor.editedMap.name == "Range" && gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		Press("Play");
+		Press("PlayTest map");
+		BarracksUI picker = gui.barracks;
+		Func<CharListElement> scout = () => picker.charListParent.GetComponentsInChildren<CharListElement>().FirstOrDefault(r => r.characterData != null && r.characterData.name == "Scout");
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker && scout() != null, 600);
+		// A double click on the character's row adds it to the squad.
+		CharListElement row = scout();
+		picker.SetSelectedCharacter(row);
+		picker.SetSelectedCharacter(row);
+		picker.DonePressed();
+		RunUntil(() => GameManager.GetInstance().currentState == GameState.Running && gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
+		Assert.True(GameManager.editorPlayTest);
+
+		// F3 opens the console's panel; its switches turn the LOS and wave views on, which draw while the squad walks.
+		DevConsole console = gui.GetComponent<DevConsole>();
+		Input.Press(KeyCode.F3);
+		EngineLoop.Step();
+		Input.Release(KeyCode.F3);
+		EngineLoop.Step();
+		Assert.True(console.debugUI);
+		System.IO.TextWriter log = Console.Error;
+		System.IO.StringWriter errors = new System.IO.StringWriter();
+		Console.SetError(errors);
+		try
+		{
+			Press("Debug LOS");
+			Press("Debug Waves");
+			InputHandler.MoveSelectedUnits(new Vector3(16f, 0f, 10f), GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units, false);
+			EngineLoop.Run(30);
+		}
+		finally { Console.SetError(log); }
+		Assert.True(console.debugLOS);
+		Assert.True(console.debugWaves);
+		Assert.Equal("", errors.ToString());
+
+		// The rank buttons set the player's rank in the Steam stats and the player's Photon properties.
+		Press("Set rank 5");
+		Assert.Equal(4, (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Rank));
+		Assert.Equal(4, PhotonNetwork.player.CustomProperties["Rank"]);
+		Assert.Equal(GameState.Running, GameManager.GetInstance().currentState);
+	}
+}
