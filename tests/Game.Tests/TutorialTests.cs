@@ -32,7 +32,7 @@ public class TutorialTests
 		Assert.Equal(Texts.GetText("Tutorial.Camera_controls.Explanation"), game.tutorialMessageBoxText1.text);
 
 		// Skipped through the rest of the chapters (their entities are not on this map), the last one ends the tutorial
-		// and loads the menu scene.
+		// and loads the menu scene ...
 		for (int i = 0; i < 60 && Tutorial.GetInstance() != null; i++)
 		{
 			game.NextTutorialChapter();
@@ -40,5 +40,9 @@ public class TutorialTests
 		}
 		Assert.Null(Tutorial.GetInstance());
 		Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		// ... where the lobby shows, with the offer of the tutorial's video.
+		Assert.Equal(GUIManager.GUIScreen.lobby, gui.GetCurrentScreen());
+		Assert.True(gui.lobby.gameObject.activeSelf);
+		Assert.Equal(Texts.GetText("Tutorial.ShowVideoPopup"), gui.popupMessageUI.genericTextMessageLabel.text);
 	}
 }
