@@ -5,12 +5,6 @@ using Xunit;
 
 public class DevConsoleTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
 	// Presses an IMGUI button or toggle by its label, a few frames as a click takes.
 	static void Press(string label)
 	{
@@ -40,26 +34,27 @@ public class DevConsoleTests
 
 		// The map editor opens the map and play tests it.
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
-		RunUntil(() => gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		CampaignMissionTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
 		Press("Open");
 		Press("Range");
 		Press("OK");
-		RunUntil(() => gui.mapEditor.editedMap != null && gui.mapEditor.editedMap.name == "Range" && gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		CampaignMissionTests.RunUntil(() => gui.mapEditor.editedMap != null && gui.mapEditor.editedMap.name == "Range" && gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
 		Press("Play");
 		Press("PlayTest map");
 		BarracksUI picker = gui.barracks;
 		Func<CharListElement> scout = () => picker.charListParent.GetComponentsInChildren<CharListElement>().FirstOrDefault(r => r.characterData != null && r.characterData.name == "Scout");
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker && scout() != null, 600);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker && scout() != null, 600);
 		// A double click on the character's row adds it to the squad.
 		CharListElement row = scout();
 		picker.SetSelectedCharacter(row);
 		picker.SetSelectedCharacter(row);
 		picker.DonePressed();
-		RunUntil(() => GameManager.GetInstance().currentState == GameState.Running && gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		CampaignMissionTests.RunUntil(() => GameManager.GetInstance().currentState == GameState.Running && gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		Assert.True(GameManager.editorPlayTest);
 
-		// F3 opens the console's panel; its switches turn the LOS and wave views on, which draw while the squad walks.
+		// F3 opens the console's panel, whose full form a play test shows; its switches turn the LOS and wave views on, which
+		// draw while the squad walks, with no error logged.
 		DevConsole console = gui.GetComponent<DevConsole>();
 		Input.Press(KeyCode.F3);
 		EngineLoop.Step();
@@ -73,6 +68,7 @@ public class DevConsoleTests
 		{
 			Press("Debug LOS");
 			Press("Debug Waves");
+			// The squad is sent to where the mouse points (the handler finds the point with a ray).
 			InputHandler.MoveSelectedUnits(new Vector3(16f, 0f, 10f), GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units, false);
 			EngineLoop.Run(30);
 		}

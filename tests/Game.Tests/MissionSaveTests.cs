@@ -1,25 +1,15 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class MissionSaveTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
 	[Fact]
 	public void AMissionSavedMidwayIsListedAndLoadsBackWithItsUnitsWhereTheyStood()
 	{
-		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing"));
-		Content.Rifle(0x00040101, 0x00040102);
-		gui.spMenu.StartMainCmpaign();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
-		GameManager match = GameManager.GetInstance();
-		UnitController lead = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		UnitController lead = CampaignMissionTests.PlayFirstMission("Landing");
+		GUIManager gui = GUIManager.GetInstance();
 		Vector3 saved = lead.transform.position;
 		SaveLoadWindow window = gui.saveLoadWindow;
 
@@ -28,12 +18,12 @@ public class MissionSaveTests
 		Assert.True(window.newSaveSlot.activeSelf);
 		window.newSaveName.text = "Landing zone";
 		window.CreateNewSave();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 60);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 60);
 		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(MapCache.SAVEDATAFOLDER, "Landing zone.save")));
 
 		// The lead walks on (the move handler finds the point with a ray).
-		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), match.FindPlayerInfo(PhotonNetwork.player).units, false);
-		RunUntil(() => Vector3.Distance(lead.transform.position, saved) > 5f, 300);
+		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), new List<UnitController> { lead }, false);
+		CampaignMissionTests.RunUntil(() => Vector3.Distance(lead.transform.position, saved) > 5f, 300);
 
 		// Saving again under the same name asks first; no keeps the save.
 		gui.OpenSaveLoadWindow();
@@ -47,8 +37,8 @@ public class MissionSaveTests
 		SaveListElement row = window.GetComponentsInChildren<SaveListElement>().Single(r => r.data.name == "Landing zone");
 		Assert.Equal("Landing / LastRessort", row.missionName.text);
 		window.LoadSave(row);
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.loadScreen, 5);
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.loadScreen, 5);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		Assert.Equal("Landing", GameManager.GetInstance().GetCurrentMapData().name);

@@ -1,32 +1,21 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class RecruitMasterTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
 	[Fact]
 	public void TheRecruitMasterOffersTheBarracksAndARecruitJoinsTheSquad()
 	{
-		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing"));
-		Content.Rifle(0x00040101, 0x00040102);
-		gui.spMenu.StartMainCmpaign();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
-		GameManager match = GameManager.GetInstance();
-		PlayerInfo me = match.FindPlayerInfo(PhotonNetwork.player);
-		UnitController lead = me.units.Single();
+		UnitController lead = CampaignMissionTests.PlayFirstMission("Landing");
+		GUIManager gui = GUIManager.GetInstance();
+		PlayerInfo me = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
 		UnitController master = UnityEngine.Object.FindObjectsOfType<UnitController>().Single(u => u.isRecruitMaster);
 
 		// The lead is sent to talk to the recruit master (the click handler finds it with a ray): the window opens.
 		lead.InteractWithEntity(master.photonView.viewID, false);
 		RecruitMasterUI window = gui.gameGUI.recruitMasterWindow;
-		RunUntil(() => window.gameObject.activeSelf, 300);
+		CampaignMissionTests.RunUntil(() => window.gameObject.activeSelf, 300);
 		Assert.True(window.gameObject.activeSelf);
 		EngineLoop.Step();
 		RecruitListElement[] roster = window.charListParent.GetComponentsInChildren<RecruitListElement>();

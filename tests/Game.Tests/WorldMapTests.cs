@@ -1,37 +1,24 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class WorldMapTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
 	[Fact]
 	public void LeavingAMissionByItsExitZoneOpensTheWorldMapWhoseLocationsStartTheirMissions()
 	{
-		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing", "Depot"));
-		// The lead's rifle.
-		Content.Rifle(0x00040101, 0x00040102);
-		// The single player menu's campaign button.
-		gui.spMenu.StartMainCmpaign();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
-		GameManager match = GameManager.GetInstance();
-		UnitController lead = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		UnitController lead = CampaignMissionTests.PlayFirstMission("Landing", "Depot");
+		GUIManager gui = GUIManager.GetInstance();
 
 		// The lead stands in the mission's exit zone: physics is not simulated, so the test raises the trigger that the
 		// engine would raise for the lead's collider.
 		GenericZone exit = UnityEngine.Object.FindObjectsOfType<GenericZone>().Single(z => z.zoneType == ZoneType.ExitZone);
 		exit.gameObject.SendMessage("OnTriggerEnter", lead.GetComponent<Collider>(), SendMessageOptions.RequireReceiver);
-		RunUntil(() => gui.popupMessageUI.gameObject.activeSelf, 60);
+		CampaignMissionTests.RunUntil(() => gui.popupMessageUI.gameObject.activeSelf, 60);
 		Assert.Equal(Texts.GetText("UI.InGame.ExitToWorldMapDialog"), gui.popupMessageUI.genericTextMessageLabel.text);
 		// The dialog's Yes button.
 		gui.popupMessageUI.Close(true);
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.worldMap, 300);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.worldMap, 300);
 
 		Assert.Equal(GUIManager.GUIScreen.worldMap, gui.GetCurrentScreen());
 		// Leaving wrote the checkpoint.
@@ -41,9 +28,9 @@ public class WorldMapTests
 
 		// A click on the depot's row: the party travels there, and its mission starts.
 		rows[1].OnPointerClick(null);
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
-		match = GameManager.GetInstance();
+		GameManager match = GameManager.GetInstance();
 		Assert.Equal("Depot", match.GetCurrentMapData().name);
 		Assert.Equal(new[] { "Lead" }, match.FindPlayerInfo(PhotonNetwork.player).units.Select(u => u.charInfo.name));
 		Assert.Contains("Landing", match.visitedLocations);
