@@ -76,12 +76,11 @@ public static class Content
 	// game reads them. Map caches made after this call list it.
 	public static MapData OfficialCoopMap()
 	{
-		return OfficialMap("Outpost", 7, GameStyleID.Cooperative);
+		return OfficialMaps(Map("Outpost", 7, GameStyleID.Cooperative))[0];
 	}
 
-	// One official map of a game style with the map editor's new-map teams and the given entities placed, in the
-	// official map listing and in Resources as the game reads them. Map caches made after this call list it.
-	public static MapData OfficialMap(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
+	// A map of a game style with the map editor's new-map teams and the given entities placed.
+	public static MapData Map(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
 	{
 		MapData map = new MapData();
 		map.SetDefaultMapConfigs();
@@ -93,26 +92,34 @@ public static class Content
 		map.terrainData = new TerrainDataHolder();
 		map.terrainData.SaveData(new TerrainData());
 		foreach (Action<MapData> place in placed) place(map);
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
-		Serialization.SerializeMapDataToFile(map, path);
-		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
-		File.Delete(path);
+		return map;
+	}
 
-		// The listing's record, in the field order that MapCache reads.
+	// The official maps, in the official map listing and in Resources as the game reads them. Map caches made after
+	// this call list them.
+	public static MapData[] OfficialMaps(params MapData[] maps)
+	{
 		MemoryStream listing = new MemoryStream();
 		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
-		{
-			writer.Write(map.publishedFileID);
-			writer.Write(map.name);
-			writer.Write((int)map.supportedGameStyle);
-			writer.Write(string.Empty);
-			writer.Write(map.description);
-			writer.Write(map.recommendedPlayersMin);
-			writer.Write(map.recommendedPlayersMax);
-			writer.Write((int)map.difficulty);
-		}
+			foreach (MapData map in maps)
+			{
+				string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
+				Serialization.SerializeMapDataToFile(map, path);
+				Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
+				File.Delete(path);
+
+				// The listing's record, in the field order that MapCache reads.
+				writer.Write(map.publishedFileID);
+				writer.Write(map.name);
+				writer.Write((int)map.supportedGameStyle);
+				writer.Write(string.Empty);
+				writer.Write(map.description);
+				writer.Write(map.recommendedPlayersMin);
+				writer.Write(map.recommendedPlayersMax);
+				writer.Write((int)map.difficulty);
+			}
 		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
-		return map;
+		return maps;
 	}
 
 	private static int placed;
@@ -138,14 +145,16 @@ public static class Content
 		};
 	}
 
-	// Places a unit of a character defined in the map, as the map editor's unit panel does.
-	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team)
+	// Places a unit of a character defined in the map, with one of the map's AI behaviours, as the map editor's unit
+	// panel does.
+	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team, string behavior)
 	{
 		// It stands, as a unit that the editor places does.
 		Action<MapData> place = Place("Entities/Actor_Entity", position, team, e =>
 		{
 			((UnitController)e).mapEntityDefinitionRef = character.guid;
 			((UnitController)e).currentStance = Stance.Stand;
+			((UnitController)e).namedAIBehavior = behavior;
 		});
 		return map =>
 		{
@@ -175,5 +184,12 @@ public static class Content
 		weapon.fireModes = new List<FireMode> { new FireMode { displayName = "Single", attackAnimation = AttackType.Single, projectileID = bullet.assetID, baseDamage = 30f, maxRange = 40f,
 			caliber = Caliber.type_556x45, usedSkill = Skill.LightWeapon, canAim = true, weaponModifier = new WeaponProperties() } };
 		return rifle;
+	}
+
+	// A premade character, in the premade folder that bots pick their squads from.
+	public static void Premade(CharacterData character)
+	{
+		Directory.CreateDirectory(CharacterData.GetPremadeFolder());
+		Serialization.SerializeCharDataToFile(character, CharacterData.GetPremadeFolder() + character.name + ".chr");
 	}
 }

@@ -17,14 +17,13 @@ public class MatchTests
 	{
 		// The raider stands beyond the squad's sight of its spawn point.
 		Vector3 spawn = new Vector3(10f, 0f, 10f), raiderPos = new Vector3(34f, 0f, 10f);
-		GUIManager gui = StartTests.StartGame("Tester", () =>
-		{
-			Content.OfficialMap("Outpost", 7, GameStyleID.Cooperative);
-			// The defenders are the computer's: an empty team that needs a controller gets an AI player.
-			Content.OfficialMap("Farmstead", 8, GameStyleID.SoloMission, map => map.teams[1].addAIWhenEmpty = true,
+		// The defenders are the computer's: an empty team that needs a controller gets an AI player. Its raider holds
+		// its ground and engages who it sees.
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 7, GameStyleID.Cooperative),
+			Content.Map("Farmstead", 8, GameStyleID.SoloMission, map => map.teams[1].addAIWhenEmpty = true,
+				map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Guard", behaviors = { new AIBehaviorRef(AIBehaviorID.EngageEnemy) } }),
 				Content.Place("Entities/Misc/SpawnPoint", spawn, 0),
-				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1));
-		});
+				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1, "Guard"))));
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
 		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
 		foreach (string name in new[] { "Ash", "Brook" })
@@ -105,5 +104,134 @@ public class MatchTests
 		gui.scoreGUI.DonePressed();
 		EngineLoop.Step();
 		Assert.Equal(GUIManager.GUIScreen.soloMission, gui.GetCurrentScreen());
+	}
+
+	[Fact]
+	public void TheMapSelectorHandsTheChosenMapToTheRoom()
+	{
+		// The host's last map is remembered for the next room, in the player prefs that outlive a test: Crossing takes the
+		// id of the other tests' co-op map, so that their rooms find a map under it.
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative),
+			Content.Map("Crossing", 7, GameStyleID.LastTeamStanding)));
+		// The lobby's host button, then the dialog's.
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		gui.lobby.OpenHostDialog();
+		gui.lobby.HostRoom();
+		EngineLoop.Run(2);
+		MapSelectorUI selector = gui.mapselection;
+
+		// The room's map button opens the selector; its mode toggle lists that mode's maps.
+		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
+		selector.SetModeFilter((int)GameStyleID.LastTeamStanding);
+		EngineLoop.Step();
+		MapListElement[] rows = selector.mapListParent.GetComponentsInChildren<MapListElement>();
+		Assert.Equal(new[] { "Crossing" }, rows.Select(r => r.mapData.name));
+		selector.SelectMap(rows[0]);
+		selector.DonePressed();
+		EngineLoop.Run(2);
+
+		Assert.Equal(GUIManager.GUIScreen.room, gui.GetCurrentScreen());
+		GameManager game = GameManager.GetInstance();
+		Assert.Equal((7UL, "Crossing", GameStyleID.LastTeamStanding), (game.currentMapId, game.GetCurrentMapData().name, game.GetServerConfig().gameStyle));
+		Assert.Equal("Crossing", PhotonNetwork.room.CustomProperties["mapName"]);
+	}
+
+	[Fact]
+	public void BotsPlayARoundWithPremadeSquads()
+	{
+		Vector3 ours = new Vector3(10f, 0f, 10f), theirs = new Vector3(40f, 0f, 40f);
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 7, GameStyleID.Cooperative,
+			Content.Place("Entities/Misc/SpawnPoint", ours, 0), Content.Place("Entities/Misc/SpawnPoint", theirs, 1))));
+		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
+		CharacterData ash = new CharacterData { name = "Ash" }, rook = new CharacterData { name = "Rook" };
+		ash.SetNewCharDefaults();
+		rook.SetNewCharDefaults();
+		CharacterData.SaveCharacterToDisk(ash);
+		Content.Premade(rook);
+		// The lobby's host button, then the dialog's.
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		gui.lobby.OpenHostDialog();
+		gui.lobby.HostRoom();
+		EngineLoop.Run(2);
+		RoomUI room = gui.room;
+
+		// Two players, one of them a bot; ready starts the match, and the squad picker waits for the host's squad.
+		room.SetBotCount("2");
+		room.ToggleReady();
+		EngineLoop.Run(30);
+		BarracksUI picker = gui.barracks;
+		CharListElement row = picker.charListParent.GetComponentsInChildren<CharListElement>().Single(r => r.characterData.name == "Ash");
+		picker.SetSelectedCharacter(row);
+		picker.SetSelectedCharacter(row);
+		picker.DonePressed();
+		GameManager match = GameManager.GetInstance();
+		RunUntil(() => match.currentState == GameState.Running, 900);
+
+		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
+		PlayerInfo bot = match.GetAllPlayerInfo().Single(p => p.isBot);
+		Assert.All(bot.characters, c => Assert.Equal("Rook", c.name));
+		Assert.Equal(match.GetServerConfig().squadSize, bot.units.Count);
+		Assert.All(bot.units, u => Assert.InRange(Vector3.Distance(u.transform.position, theirs), 0f, 3f));
+		UnitController mine = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		Assert.Equal("Ash", mine.charInfo.name);
+		Assert.InRange(Vector3.Distance(mine.transform.position, ours), 0f, 3f);
+	}
+
+	[Fact]
+	public void TheEditorsPlayTestRunsTheEditedMapAndReturnsToIt()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
+		CharacterData ash = new CharacterData { name = "Ash" }, rook = new CharacterData { name = "Rook" };
+		ash.SetNewCharDefaults();
+		rook.SetNewCharDefaults();
+		CharacterData.SaveCharacterToDisk(ash);
+		// The play test brings bots, who pick premades.
+		Content.Premade(rook);
+		MapEditorGUI editor = gui.mapEditor;
+		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
+		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
+		EditorDriving.Press("Start a new map");
+		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
+
+		// A spawn point where the mouse points; selected (the handler finds it with a ray), it is given to the first team.
+		EditorDriving.Press("Spawn");
+		EditorDriving.Press("+");
+		EditorDriving.Click();
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		SpawnPoint spawn = UnityEngine.Object.FindObjectOfType<SpawnPoint>();
+		typeof(MapEditorGUI).GetMethod("Select", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(GameObject), typeof(bool), typeof(bool) }, null)
+			.Invoke(editor, new object[] { spawn.gameObject, false, false });
+		EditorDriving.Press("None");
+		EditorDriving.Hold(KeyCode.Escape, 1);
+		// The play test panel: the player joins the first team too.
+		EditorDriving.Press("Play");
+		EditorDriving.Press("None");
+		EditorDriving.Press("PlayTest map");
+		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker, 600);
+		EngineLoop.Run(30);
+		BarracksUI picker = gui.barracks;
+		CharListElement row = picker.charListParent.GetComponentsInChildren<CharListElement>().Single(r => r.characterData.name == "Ash");
+		picker.SetSelectedCharacter(row);
+		picker.SetSelectedCharacter(row);
+		picker.DonePressed();
+		RunUntil(() => GameManager.GetInstance().currentState == GameState.Running, 900);
+
+		Assert.True(GameManager.editorPlayTest);
+		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
+		UnitController mine = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+		Assert.Equal("Ash", mine.charInfo.name);
+		Assert.InRange(Vector3.Distance(mine.transform.position, spawn.transform.position), 0f, 3f);
+
+		// The in-game menu's return to the editor, confirmed: the edited map is open again.
+		gui.gameGUI.ReturnToEditor();
+		gui.popupMessageUI.Close(true);
+		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 600);
+		EngineLoop.Step();
+
+		Assert.Same(editor, gui.currentScreen);
+		Assert.False(GameManager.editorPlayTest);
+		Assert.Equal(0, UnityEngine.Object.FindObjectOfType<SpawnPoint>().team);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<UnitController>());
 	}
 }

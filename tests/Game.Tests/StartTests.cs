@@ -25,6 +25,8 @@ public class StartTests
 		Utilities.cachedSmallAvatarImages.Clear();
 		Utilities.cachedMediumAvatarImages.Clear();
 		Utilities.cachedLargeAvatarImages.Clear();
+		// ... outside the map editor ...
+		GUIManager.isEditingMap = false;
 		// ... and with Photon online and not connected.
 		PhotonNetwork.offlineMode = false;
 		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();

@@ -190,6 +190,16 @@ namespace UnityEngine
 			}
 		}
 
+		internal static void UnloadAsset(Object asset)
+		{
+			GameObject go = asset as GameObject;
+			if ((object)go == null && asset is Component) go = ((Component)asset).m_gameObject;
+			if ((object)go == null || !go.m_isAsset || (object)go.m_transform.m_parent != null) return;
+			DestroyNow(go);
+			s_objects.RemoveAll(g => g.m_destroyed);
+			s_behaviours.RemoveAll(b => b.m_destroyed);
+		}
+
 		internal static void MakeAsset(GameObject go)
 		{
 			Transform root = go.m_transform;
@@ -528,6 +538,8 @@ namespace UnityEngine
 		public static void Step()
 		{
 			if (IsQuitting) return;
+			// What a test destroyed between frames goes at the end of the frame it stands for, before the next one.
+			RunDestroyQueue(false);
 			Time.Advance();
 			List<KeyValuePair<KeyCode, bool>> edges = Input.NextFrame();
 			s_phase = 0;

@@ -284,7 +284,14 @@ namespace UnityEngine
 		public static void Register(string path, Object asset)
 		{
 			path = Normalize(path);
-			if (!asset) { s_assets.Remove(path); return; }
+			// An asset replaced at its path, and at no other, is unloaded (as a new build's assets replace the old).
+			Object old;
+			if (s_assets.TryGetValue(path, out old) && (object)old != (object)asset)
+			{
+				s_assets.Remove(path);
+				if (!s_assets.ContainsValue(old)) EngineLoop.UnloadAsset(old);
+			}
+			if (!asset) return;
 			GameObject go = asset as GameObject;
 			if ((object)go == null && asset is Component) go = ((Component)asset).m_gameObject;
 			if ((object)go != null) EngineLoop.MakeAsset(go);
