@@ -122,20 +122,20 @@ public static class Content
 		return maps;
 	}
 
-	private static int placed;
+	private static int lastInstanceID;
 
 	// Places a copy of a listed entity on a map, its state saved as the map editor saves it.
 	public static Action<MapData> Place(string path, Vector3 position, int team, Action<Entity> setup = null)
 	{
 		return map =>
 		{
-			// Kept inactive, as in the editor's file: the copy only holds the state that is saved.
+			// A copy under an inactive holder does not wake: it only holds the state that is saved.
 			GameObject shelf = new GameObject("Shelf");
 			shelf.SetActive(false);
 			Entity entity = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(path), shelf.transform).GetComponent<Entity>();
 			entity.team = team;
 			if (setup != null) setup(entity);
-			EntityInstance instance = new EntityInstance { instanceId = ++placed, position = new Vector3Serializer(position),
+			EntityInstance instance = new EntityInstance { instanceId = ++lastInstanceID, position = new Vector3Serializer(position),
 				rotation = new QuaternionSerializer(Quaternion.identity), serializedState = new Dictionary<string, object>() };
 			entity.SerializeEntity(instance.serializedState);
 			EntityInstances listed = map.tilesAndEntities.entities.Find(e => e.assetID == entity.assetID);
@@ -186,9 +186,10 @@ public static class Content
 		return rifle;
 	}
 
-	// A premade character, in the premade folder that bots pick their squads from.
+	// A new premade character, in the premade folder that bots pick their squads from.
 	public static void Premade(CharacterData character)
 	{
+		character.SetNewCharDefaults();
 		Directory.CreateDirectory(CharacterData.GetPremadeFolder());
 		Serialization.SerializeCharDataToFile(character, CharacterData.GetPremadeFolder() + character.name + ".chr");
 	}

@@ -12,6 +12,40 @@ public class MatchTests
 		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
 	}
 
+	// The player's barracks holds only these characters, each new and saved.
+	static void Barracks(params CharacterData[] characters)
+	{
+		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
+		foreach (CharacterData character in characters)
+		{
+			character.SetNewCharDefaults();
+			CharacterData.SaveCharacterToDisk(character);
+		}
+	}
+
+	// In the squad picker, a double click on a character's row adds it to the squad; then Done.
+	static void PickSquad(GUIManager gui, params string[] names)
+	{
+		EngineLoop.Run(30);
+		Assert.Equal(GUIManager.GUIScreen.squadPicker, gui.GetCurrentScreen());
+		BarracksUI picker = gui.barracks;
+		foreach (CharListElement row in picker.charListParent.GetComponentsInChildren<CharListElement>().Where(r => names.Contains(r.characterData.name)))
+		{
+			picker.SetSelectedCharacter(row);
+			picker.SetSelectedCharacter(row);
+		}
+		picker.DonePressed();
+	}
+
+	// The lobby's host button, then the dialog's.
+	static void Host(GUIManager gui)
+	{
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		gui.lobby.OpenHostDialog();
+		gui.lobby.HostRoom();
+		EngineLoop.Run(2);
+	}
+
 	[Fact]
 	public void SoloMissionRunsFromTheMapListToTheScoreScreen()
 	{
@@ -25,15 +59,8 @@ public class MatchTests
 				Content.Place("Entities/Misc/SpawnPoint", spawn, 0),
 				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1, "Guard"))));
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
-		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
-		foreach (string name in new[] { "Ash", "Brook" })
-		{
-			CharacterData character = new CharacterData { name = name };
-			character.SetNewCharDefaults();
-			character.hand1Ref = new ItemRef(rifle.assetID, 1);
-			character.hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10);
-			CharacterData.SaveCharacterToDisk(character);
-		}
+		Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name,
+			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) }));
 		SoloMissionUI solo = gui.solo;
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
@@ -44,16 +71,7 @@ public class MatchTests
 		solo.SelectMap(rows[0]);
 		EngineLoop.Step();
 		solo.StartGame();
-		EngineLoop.Run(30);
-		Assert.Equal(GUIManager.GUIScreen.squadPicker, gui.GetCurrentScreen());
-		BarracksUI picker = gui.barracks;
-		// A double click on a character's row adds it to the squad.
-		foreach (CharListElement row in picker.charListParent.GetComponentsInChildren<CharListElement>())
-		{
-			picker.SetSelectedCharacter(row);
-			picker.SetSelectedCharacter(row);
-		}
-		picker.DonePressed();
+		PickSquad(gui, "Ash", "Brook");
 		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
@@ -113,11 +131,7 @@ public class MatchTests
 		// id of the other tests' co-op map, so that their rooms find a map under it.
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative),
 			Content.Map("Crossing", 7, GameStyleID.LastTeamStanding)));
-		// The lobby's host button, then the dialog's.
-		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
-		gui.lobby.OpenHostDialog();
-		gui.lobby.HostRoom();
-		EngineLoop.Run(2);
+		Host(gui);
 		MapSelectorUI selector = gui.mapselection;
 
 		// The room's map button opens the selector; its mode toggle lists that mode's maps.
@@ -142,28 +156,15 @@ public class MatchTests
 		Vector3 ours = new Vector3(10f, 0f, 10f), theirs = new Vector3(40f, 0f, 40f);
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 7, GameStyleID.Cooperative,
 			Content.Place("Entities/Misc/SpawnPoint", ours, 0), Content.Place("Entities/Misc/SpawnPoint", theirs, 1))));
-		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
-		CharacterData ash = new CharacterData { name = "Ash" }, rook = new CharacterData { name = "Rook" };
-		ash.SetNewCharDefaults();
-		rook.SetNewCharDefaults();
-		CharacterData.SaveCharacterToDisk(ash);
-		Content.Premade(rook);
-		// The lobby's host button, then the dialog's.
-		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
-		gui.lobby.OpenHostDialog();
-		gui.lobby.HostRoom();
-		EngineLoop.Run(2);
+		Barracks(new CharacterData { name = "Ash" });
+		Content.Premade(new CharacterData { name = "Rook" });
+		Host(gui);
 		RoomUI room = gui.room;
 
 		// Two players, one of them a bot; ready starts the match, and the squad picker waits for the host's squad.
 		room.SetBotCount("2");
 		room.ToggleReady();
-		EngineLoop.Run(30);
-		BarracksUI picker = gui.barracks;
-		CharListElement row = picker.charListParent.GetComponentsInChildren<CharListElement>().Single(r => r.characterData.name == "Ash");
-		picker.SetSelectedCharacter(row);
-		picker.SetSelectedCharacter(row);
-		picker.DonePressed();
+		PickSquad(gui, "Ash");
 		GameManager match = GameManager.GetInstance();
 		RunUntil(() => match.currentState == GameState.Running, 900);
 
@@ -181,13 +182,9 @@ public class MatchTests
 	public void TheEditorsPlayTestRunsTheEditedMapAndReturnsToIt()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
-		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
-		CharacterData ash = new CharacterData { name = "Ash" }, rook = new CharacterData { name = "Rook" };
-		ash.SetNewCharDefaults();
-		rook.SetNewCharDefaults();
-		CharacterData.SaveCharacterToDisk(ash);
+		Barracks(new CharacterData { name = "Ash" });
 		// The play test brings bots, who pick premades.
-		Content.Premade(rook);
+		Content.Premade(new CharacterData { name = "Rook" });
 		MapEditorGUI editor = gui.mapEditor;
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
 		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
@@ -209,12 +206,7 @@ public class MatchTests
 		EditorDriving.Press("None");
 		EditorDriving.Press("PlayTest map");
 		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker, 600);
-		EngineLoop.Run(30);
-		BarracksUI picker = gui.barracks;
-		CharListElement row = picker.charListParent.GetComponentsInChildren<CharListElement>().Single(r => r.characterData.name == "Ash");
-		picker.SetSelectedCharacter(row);
-		picker.SetSelectedCharacter(row);
-		picker.DonePressed();
+		PickSquad(gui, "Ash");
 		RunUntil(() => GameManager.GetInstance().currentState == GameState.Running, 900);
 
 		Assert.True(GameManager.editorPlayTest);
