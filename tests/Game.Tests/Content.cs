@@ -88,7 +88,7 @@ public static class Content
 		for (int i = 0; i < missions.Length; i++)
 		{
 			campaign.locations.Add(new CampaignLocation { locationName = missions[i] + " site", missionName = missions[i], worldMapPosition = new Vector2(i, i) });
-			MapData mission = Map(missions[i], GameStyleID.CampaignMission);
+			MapData mission = Map(missions[i], 0, GameStyleID.CampaignMission);
 			// The player's team starts at a spawn point of its own, in an exit zone to the world map.
 			Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0)(mission);
 			Place("Entities/Misc/GenericZone", new Vector3(10f, 0f, 10f), 0, e => ((GenericZone)e).zoneType = ZoneType.ExitZone)(mission);
@@ -127,7 +127,7 @@ public static class Content
 	// map's.
 	public static MapData TutorialMap()
 	{
-		MapData map = Map("Tutorial", GameStyleID.Cooperative);
+		MapData map = Map("Tutorial", 0, GameStyleID.Cooperative);
 		map.wavesystems.Add(new WaveSystem { name = "Outpost" });
 		CharacterData character = new CharacterData { name = "Scout" };
 		character.SetNewCharDefaults();
@@ -140,8 +140,7 @@ public static class Content
 	// A map of the player's own, saved in MyMaps by the game's map writer, with the given entities placed.
 	public static MapData MyMap(string name, params Action<MapData>[] placed)
 	{
-		MapData map = Map(name, GameStyleID.LastTeamStanding);
-		foreach (Action<MapData> place in placed) place(map);
+		MapData map = Map(name, 0, GameStyleID.LastTeamStanding, placed);
 		MapCache.WriteOwnedMapFile(map, MapCache.MAPDATAFOLDER + name + ".map");
 		return map;
 	}
@@ -169,18 +168,47 @@ public static class Content
 		};
 	}
 
-	// An empty map of a game style with the map editor's new-map teams and the style's recommended settings.
-	static MapData Map(string name, GameStyleID style)
+	// A map of a game style with the map editor's new-map teams and the given entities placed.
+	public static MapData Map(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
 	{
 		MapData map = new MapData();
 		map.SetDefaultMapConfigs();
 		map.name = name;
+		map.publishedFileID = fileID;
 		map.supportedGameStyle = style;
 		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
 		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
 		map.terrainData = new TerrainDataHolder();
 		map.terrainData.SaveData(new TerrainData());
+		foreach (Action<MapData> place in placed) place(map);
 		return map;
+	}
+
+	// The official maps, in the official map listing and in Resources as the game reads them. Map caches made after
+	// this call list them.
+	public static MapData[] OfficialMaps(params MapData[] maps)
+	{
+		MemoryStream listing = new MemoryStream();
+		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
+			foreach (MapData map in maps)
+			{
+				string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
+				Serialization.SerializeMapDataToFile(map, path);
+				Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
+				File.Delete(path);
+
+				// The listing's record, in the field order that MapCache reads.
+				writer.Write(map.publishedFileID);
+				writer.Write(map.name);
+				writer.Write((int)map.supportedGameStyle);
+				writer.Write(string.Empty);
+				writer.Write(map.description);
+				writer.Write(map.recommendedPlayersMin);
+				writer.Write(map.recommendedPlayersMax);
+				writer.Write((int)map.difficulty);
+			}
+		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
+		return maps;
 	}
 
 	// The bytes that one of the game's writers leaves in a file.
@@ -219,36 +247,7 @@ public static class Content
 	// official map listing and in Resources as the game reads them. Map caches made after this call list it.
 	public static MapData OfficialMap(string name, ulong fileID, GameStyleID style, params Action<MapData>[] placed)
 	{
-		MapData map = new MapData();
-		map.SetDefaultMapConfigs();
-		map.name = name;
-		map.publishedFileID = fileID;
-		map.supportedGameStyle = style;
-		map.recommendedSettings = ServerConfig.GetDefaultSettingsForMode(style);
-		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
-		map.terrainData = new TerrainDataHolder();
-		map.terrainData.SaveData(new TerrainData());
-		foreach (Action<MapData> place in placed) place(map);
-		string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".map");
-		Serialization.SerializeMapDataToFile(map, path);
-		Resources.Register("OfficialMaps/" + map.name, new TextAsset(File.ReadAllBytes(path)));
-		File.Delete(path);
-
-		// The listing's record, in the field order that MapCache reads.
-		MemoryStream listing = new MemoryStream();
-		using (BinaryWriter writer = new BinaryWriter(listing, Encoding.UTF8))
-		{
-			writer.Write(map.publishedFileID);
-			writer.Write(map.name);
-			writer.Write((int)map.supportedGameStyle);
-			writer.Write(string.Empty);
-			writer.Write(map.description);
-			writer.Write(map.recommendedPlayersMin);
-			writer.Write(map.recommendedPlayersMax);
-			writer.Write((int)map.difficulty);
-		}
-		Resources.Register("OfficialMaps/mapDB", new TextAsset(listing.ToArray()));
-		return map;
+		return OfficialMaps(Map(name, fileID, style, placed))[0];
 	}
 
 	// Places a unit of a character defined in the map, as the map editor's unit panel does.
@@ -266,6 +265,12 @@ public static class Content
 			map.characterDefinitions.Add(character);
 			place(map);
 		};
+	}
+
+	// A unit with one of the map's AI behaviours.
+	public static Action<MapData> Unit(CharacterData character, Vector3 position, int team, string behavior)
+	{
+		return Unit(character, position, team, e => ((UnitController)e).namedAIBehavior = behavior);
 	}
 
 	// A rifle that fires a listed bullet, and its rounds, in the item listing.
@@ -289,5 +294,13 @@ public static class Content
 		weapon.fireModes = new List<FireMode> { new FireMode { displayName = "Single", attackAnimation = AttackType.Single, projectileID = bullet.assetID, baseDamage = 30f, maxRange = 40f,
 			caliber = Caliber.type_556x45, usedSkill = Skill.LightWeapon, canAim = true, weaponModifier = new WeaponProperties() } };
 		return rifle;
+	}
+
+	// A new premade character, in the premade folder that bots pick their squads from.
+	public static void Premade(CharacterData character)
+	{
+		character.SetNewCharDefaults();
+		Directory.CreateDirectory(CharacterData.GetPremadeFolder());
+		Serialization.SerializeCharDataToFile(character, CharacterData.GetPremadeFolder() + character.name + ".chr");
 	}
 }

@@ -539,6 +539,8 @@ namespace UnityEngine
 		public static void Step()
 		{
 			if (IsQuitting) return;
+			// What a test destroyed between frames goes at the end of the frame it stands for, before the next one.
+			RunDestroyQueue(false);
 			Time.Advance();
 			List<KeyValuePair<KeyCode, bool>> edges = Input.NextFrame();
 			s_phase = 0;
