@@ -153,9 +153,25 @@ public class MatchTests
 	[Fact]
 	public void BotsPlayARoundWithPremadeSquads()
 	{
-		Vector3 ours = new Vector3(10f, 0f, 10f), theirs = new Vector3(40f, 0f, 40f);
+		Vector3 ours = new Vector3(10f, 0f, 10f), theirs = new Vector3(40f, 0f, 40f), reinforcements = new Vector3(45f, 0f, 20f);
+		// The second team's wave system sends one raider, from its wave spawn point, as the round starts; a script event
+		// shows the objective to stop it when the wave starts.
+		CharacterData raider = new CharacterData { name = "Raider" };
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 7, GameStyleID.Cooperative,
-			Content.Place("Entities/Misc/SpawnPoint", ours, 0), Content.Place("Entities/Misc/SpawnPoint", theirs, 1))));
+			Content.Place("Entities/Misc/SpawnPoint", ours, 0), Content.Place("Entities/Misc/SpawnPoint", theirs, 1),
+			Content.Place("Entities/Misc/SpawnPoint", reinforcements, 1, e => ((SpawnPoint)e).type = SpawnPoint.SpawnType.Wave),
+			map => map.characterDefinitions.Add(raider),
+			map => map.objectives.Add(new Objective { objectiveID = "StopThem", state = ObjectiveState.Disabled }),
+			Content.Place("Entities/Misc/ScriptEvent", new Vector3(20f, 0f, 20f), -1, e =>
+			{
+				ScriptEvent script = (ScriptEvent)e;
+				script.triggerType = ScriptTriggerType.WaveStarted;
+				script.triggerTagName = "Reinforcements";
+				script.responses = new List<ScriptEventResponse> { new ScriptEventResponse { responseType = ScriptResponseType.UpdateObjective,
+					responseTargetID = "StopThem", responseObjectiveState = ObjectiveState.Enabled } };
+			}),
+			map => map.wavesystems.Add(new WaveSystem { name = "Reinforcements", team = 1, autoStart = true,
+				waves = { new Wave { entities = { new WaveEntityRef { entityID = raider.guid, AIBehaviorName = "Defender_AI" } } } } }))));
 		Barracks(new CharacterData { name = "Ash" });
 		Content.Premade(new CharacterData { name = "Rook" });
 		Host(gui);
@@ -171,11 +187,17 @@ public class MatchTests
 		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
 		PlayerInfo bot = match.GetAllPlayerInfo().Single(p => p.isBot);
 		Assert.All(bot.characters, c => Assert.Equal("Rook", c.name));
-		Assert.Equal(match.GetServerConfig().squadSize, bot.units.Count);
-		Assert.All(bot.units, u => Assert.InRange(Vector3.Distance(u.transform.position, theirs), 0f, 3f));
+		UnitController[] premades = bot.units.Where(u => u.charInfo.name == "Rook").ToArray();
+		Assert.Equal(match.GetServerConfig().squadSize, premades.Length);
+		Assert.All(premades, u => Assert.InRange(Vector3.Distance(u.transform.position, theirs), 0f, 3f));
 		UnitController mine = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
 		Assert.Equal("Ash", mine.charInfo.name);
 		Assert.InRange(Vector3.Distance(mine.transform.position, ours), 0f, 3f);
+
+		// The wave comes, from its spawn point, and the script event has shown the objective.
+		RunUntil(() => bot.units.Any(u => u.charInfo.name == "Raider"), 300);
+		Assert.Equal(ObjectiveState.Enabled, match.FindObjectiveByID("StopThem").state);
+		Assert.InRange(Vector3.Distance(bot.units.Single(u => u.charInfo.name == "Raider").transform.position, reinforcements), 0f, 3f);
 	}
 
 	[Fact]
