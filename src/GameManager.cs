@@ -3961,7 +3961,7 @@ public partial class GameManager : Photon.MonoBehaviour
 				}
 			}
 
-			LoadingScreenUI.progress = 90f + (((float)i) / sceneryUnits.Count) * 10f;
+			LoadingScreenUI.progress = 90f + (((float)i + 1) / sceneryUnits.Count) * 10f;
 			yield return new WaitForSeconds(0.1f);
 		}
 	}

@@ -74,7 +74,7 @@ public class MatchTests
 		PickSquad(gui, "Ash", "Brook");
 		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
-		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
+		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
 		GameManager match = GameManager.GetInstance();
 		List<UnitController> squad = match.FindPlayerInfo(PhotonNetwork.player).units;
 		Assert.Equal(new[] { "Ash", "Brook" }, squad.Select(u => u.charInfo.name).OrderBy(n => n));
