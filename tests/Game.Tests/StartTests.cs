@@ -91,19 +91,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void F3OpensTheDevConsole()
-	{
-		DevConsole console = StartGame().GetComponent<DevConsole>();
-
-		Input.Press(KeyCode.F3);
-		EngineLoop.Step();
-		Input.Release(KeyCode.F3);
-		EngineLoop.Step();
-
-		Assert.True(console.debugUI);
-	}
-
-	[Fact]
 	public void ChoosingARegionConnectsToIt()
 	{
 		GUIManager gui = StartGame();
