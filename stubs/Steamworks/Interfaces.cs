@@ -79,7 +79,11 @@ namespace Steamworks
 
         public static void LeaveLobby(CSteamID steamIDLobby) { }
 
-        public static SteamAPICall_t RequestLobbyList() { return SteamAPICall_t.Invalid; }
+        // Nothing in this process creates a lobby, so a signed-in list request finds none, on the next frame.
+        public static SteamAPICall_t RequestLobbyList()
+        {
+            return SteamSession.signedIn ? SteamSession.Answer(new LobbyMatchList_t { m_nLobbiesMatching = 0 }) : SteamAPICall_t.Invalid;
+        }
 
         public static CSteamID GetLobbyByIndex(int iLobby) { return CSteamID.Nil; }
     }

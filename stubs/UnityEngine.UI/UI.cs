@@ -252,7 +252,6 @@ namespace UnityEngine.UI
 		public float horizontalNormalizedPosition { get { return m_NormalizedPosition.x; } set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); } }
 		public float verticalNormalizedPosition { get { return m_NormalizedPosition.y; } set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); } }
 
-		public void StopMovement() { m_Velocity = Vector2.zero; }
 
 		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { m_Velocity = Vector2.zero; }
 		public virtual void OnBeginDrag(PointerEventData eventData) { }

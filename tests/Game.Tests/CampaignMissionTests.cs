@@ -5,12 +5,6 @@ using Xunit;
 
 public class CampaignMissionTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	internal static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
 	// Starts the game signed in with the official campaign "LastRessort" of these missions handed in, presses the single
 	// player menu's campaign button and runs frames until the first mission plays; returns the lead.
 	internal static UnitController PlayFirstMission(params string[] missions)
@@ -19,7 +13,7 @@ public class CampaignMissionTests
 		// The lead's rifle.
 		Content.Rifle(0x00040101, 0x00040102);
 		gui.spMenu.StartMainCmpaign();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
 	}
 
@@ -37,7 +31,7 @@ public class CampaignMissionTests
 
 		// The selector's start button.
 		selector.StartGame();
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		GameManager match = GameManager.GetInstance();

@@ -296,6 +296,17 @@ public static class Content
 		return rifle;
 	}
 
+	// The player's barracks holds only these characters, each new and saved.
+	public static void Barracks(params CharacterData[] characters)
+	{
+		if (Directory.Exists(CharacterData.GetCharDataFolder())) Directory.Delete(CharacterData.GetCharDataFolder(), true);
+		foreach (CharacterData character in characters)
+		{
+			character.SetNewCharDefaults();
+			CharacterData.SaveCharacterToDisk(character);
+		}
+	}
+
 	// A new premade character, in the premade folder that bots pick their squads from.
 	public static void Premade(CharacterData character)
 	{

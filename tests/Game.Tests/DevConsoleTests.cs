@@ -5,13 +5,6 @@ using Xunit;
 
 public class DevConsoleTests
 {
-	// Presses an IMGUI button or toggle by its label, a few frames as a click takes.
-	static void Press(string label)
-	{
-		GUI.Press(label);
-		EngineLoop.Run(2);
-	}
-
 	[Fact]
 	public void InAnEditorPlayTestTheDevConsoleSwitchesTheDebugViewsAndSetsTheRank()
 	{
@@ -34,22 +27,22 @@ public class DevConsoleTests
 
 		// The map editor opens the map and play tests it.
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
-		CampaignMissionTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
-		Press("Open");
-		Press("Range");
-		Press("OK");
-		CampaignMissionTests.RunUntil(() => gui.mapEditor.editedMap != null && gui.mapEditor.editedMap.name == "Range" && gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
-		Press("Play");
-		Press("PlayTest map");
+		StartTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		EditorDriving.Press("Open");
+		EditorDriving.Press("Range");
+		EditorDriving.Press("OK");
+		StartTests.RunUntil(() => gui.mapEditor.editedMap != null && gui.mapEditor.editedMap.name == "Range" && gui.currentScreen == (AbstractUIScreen)gui.mapEditor, 300);
+		EditorDriving.Press("Play");
+		EditorDriving.Press("PlayTest map");
 		BarracksUI picker = gui.barracks;
 		Func<CharListElement> scout = () => picker.charListParent.GetComponentsInChildren<CharListElement>().FirstOrDefault(r => r.characterData != null && r.characterData.name == "Scout");
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker && scout() != null, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker && scout() != null, 600);
 		// A double click on the character's row adds it to the squad.
 		CharListElement row = scout();
 		picker.SetSelectedCharacter(row);
 		picker.SetSelectedCharacter(row);
 		picker.DonePressed();
-		CampaignMissionTests.RunUntil(() => GameManager.GetInstance().currentState == GameState.Running && gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => GameManager.GetInstance().currentState == GameState.Running && gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		Assert.True(GameManager.editorPlayTest);
 
@@ -66,8 +59,8 @@ public class DevConsoleTests
 		Console.SetError(errors);
 		try
 		{
-			Press("Debug LOS");
-			Press("Debug Waves");
+			EditorDriving.Press("Debug LOS");
+			EditorDriving.Press("Debug Waves");
 			// The squad is sent to where the mouse points (the handler finds the point with a ray).
 			InputHandler.MoveSelectedUnits(new Vector3(16f, 0f, 10f), GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units, false);
 			EngineLoop.Run(30);
@@ -78,7 +71,7 @@ public class DevConsoleTests
 		Assert.Equal("", errors.ToString());
 
 		// The rank buttons set the player's rank in the Steam stats and the player's Photon properties.
-		Press("Set rank 5");
+		EditorDriving.Press("Set rank 5");
 		Assert.Equal(4, (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Rank));
 		Assert.Equal(4, PhotonNetwork.player.CustomProperties["Rank"]);
 		Assert.Equal(GameState.Running, GameManager.GetInstance().currentState);

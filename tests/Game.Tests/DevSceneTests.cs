@@ -15,13 +15,13 @@ public class DevSceneTests
 		UnitController unit = Object.FindObjectOfType<UnitController>();
 
 		// The range's IMGUI: the armor list's row, the Kill switch, then a damage type's fire button.
-		Press("Vest");
+		EditorDriving.Press("Vest");
 		Assert.Equal(0x00040001, unit.inventory.GetEquipedItem(InventorySlot.Armor).itemData.assetID);
-		Press("Kill");
-		Press(VisualDamageType.Piercing.ToString());
+		EditorDriving.Press("Kill");
+		EditorDriving.Press(VisualDamageType.Piercing.ToString());
 		Assert.False(unit.IsAlive());
 		Assert.True(unit.isRagdoll);
-		Press("Revive");
+		EditorDriving.Press("Revive");
 		Assert.True(unit.IsAlive());
 		Assert.False(unit.isRagdoll);
 	}
@@ -51,12 +51,5 @@ public class DevSceneTests
 
 		Assert.Equal(quick.mapToLoad, match.GetCurrentMapData().name);
 		Assert.Equal(named.OrderBy(n => n), match.FindPlayerInfo(PhotonNetwork.player).units.Select(u => u.charInfo.name).OrderBy(n => n));
-	}
-
-	// Presses an IMGUI control of the range by its label.
-	static void Press(string label)
-	{
-		GUI.Press(label);
-		EngineLoop.Step();
 	}
 }

@@ -8,7 +8,7 @@ public class MapFileTests
 	[Fact]
 	public void MapWithWaveSystemSurvivesSaveAndLoad()
 	{
-		MapData map = NewMap("Outpost");
+		MapData map = Content.Map("Outpost", 0, GameStyleID.Custom_maps);
 		WaveSystem waves = new WaveSystem { name = "North", team = 1, role = 2, autoStart = true };
 		Wave wave = new Wave { delayBeforeWave = 5, spawnRate = 2.5f, burstCount = 3, spawnTagNameFilter = "gate" };
 		wave.entities.Add(new WaveEntityRef { entityID = "grunt", count = 4, extraPerPlayer = 0.5f, AIBehaviorName = "Rush" });
@@ -31,7 +31,7 @@ public class MapFileTests
 	[Fact]
 	public void MapPreviewImageSurvivesSaveAndLoad()
 	{
-		MapData map = NewMap("Preview");
+		MapData map = Content.Map("Preview", 0, GameStyleID.Custom_maps);
 		map.image = new Texture2D(2, 2);
 		map.image.SetPixel(1, 0, new Color(1f, 0f, 0f, 1f));
 		map.image.Apply();
@@ -41,15 +41,5 @@ public class MapFileTests
 		MapData loaded = Serialization.DeSerializeMapDataFromFile(path);
 
 		Assert.Equal(new Color32(255, 0, 0, 255), (Color32)loaded.image.GetPixel(1, 0));
-	}
-
-	static MapData NewMap(string name)
-	{
-		MapData map = new MapData();
-		map.name = name;
-		map.tilesAndEntities = new MapObjects { tiles = new List<TileInstances>(), entities = new List<EntityInstances>() };
-		map.terrainData = new TerrainDataHolder();
-		map.terrainData.SaveData(new TerrainData());
-		return map;
 	}
 }

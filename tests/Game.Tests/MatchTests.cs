@@ -6,23 +6,6 @@ using Xunit;
 
 public class MatchTests
 {
-	// Runs frames until the condition holds, at most the given number.
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
-	}
-
-	// The player's barracks holds only these characters, each new and saved.
-	static void Barracks(params CharacterData[] characters)
-	{
-		if (System.IO.Directory.Exists(CharacterData.GetCharDataFolder())) System.IO.Directory.Delete(CharacterData.GetCharDataFolder(), true);
-		foreach (CharacterData character in characters)
-		{
-			character.SetNewCharDefaults();
-			CharacterData.SaveCharacterToDisk(character);
-		}
-	}
-
 	// In the squad picker, a double click on a character's row adds it to the squad; then Done.
 	static void PickSquad(GUIManager gui, params string[] names)
 	{
@@ -35,15 +18,6 @@ public class MatchTests
 			picker.SetSelectedCharacter(row);
 		}
 		picker.DonePressed();
-	}
-
-	// The lobby's host button, then the dialog's.
-	static void Host(GUIManager gui)
-	{
-		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
-		gui.lobby.OpenHostDialog();
-		gui.lobby.HostRoom();
-		EngineLoop.Run(2);
 	}
 
 	[Fact]
@@ -59,7 +33,7 @@ public class MatchTests
 				Content.Place("Entities/Misc/SpawnPoint", spawn, 0),
 				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1, "Guard"))));
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
-		Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name,
+		Content.Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name,
 			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) }));
 		SoloMissionUI solo = gui.solo;
 
@@ -72,7 +46,7 @@ public class MatchTests
 		EngineLoop.Step();
 		solo.StartGame();
 		PickSquad(gui, "Ash", "Brook");
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
 		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
 		GameManager match = GameManager.GetInstance();
@@ -86,7 +60,7 @@ public class MatchTests
 
 		// The squad is sent to where the mouse points (the handler finds the point with a ray): they walk there.
 		InputHandler.MoveSelectedUnits(new Vector3(24f, 0f, 10f), squad, false);
-		RunUntil(() => Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)) < 1.5f, 300);
+		StartTests.RunUntil(() => Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)) < 1.5f, 300);
 		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)), 0f, 1.5f);
 		// Near it, each side sees the other.
 		Assert.True(LOSManager.GetInstance().CanUnitSeeTarget(ash.photonView.viewID, raider.photonView.viewID));
@@ -95,16 +69,16 @@ public class MatchTests
 
 		// The raider is fired at where the mouse points (the handler finds it with a ray): the shot is resolved.
 		ash.ShootEntity(raider.photonView.viewID);
-		RunUntil(() => ash.activeWeaponController.GetAmmoCount() < 10 && raider.charInfo.status.currentHealth < 100f, 600);
+		StartTests.RunUntil(() => ash.activeWeaponController.GetAmmoCount() < 10 && raider.charInfo.status.currentHealth < 100f, 600);
 		Assert.Equal(9, ash.activeWeaponController.GetAmmoCount());
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
 		// The computer's raider has turned to the squad.
 		Assert.InRange(Vector3.Angle(raider.transform.forward, ash.transform.position - raider.transform.position), 0f, 20f);
 
 		// The defenders are wiped out: the round is over, and the one round of the match with it.
-		RunUntil(() => match.currentState == GameState.RoundOver, 1200);
+		StartTests.RunUntil(() => match.currentState == GameState.RoundOver, 1200);
 		Assert.False(raider.IsAlive());
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.scoreScreen, 1200);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.scoreScreen, 1200);
 		Assert.Equal(GUIManager.GUIScreen.scoreScreen, gui.GetCurrentScreen());
 		// Each team's rows: name, score, kills and deaths.
 		var board = gui.scoreGUI.GetComponentsInChildren<PostGameScoreListTeamElement>().Select(t => (t.teamNameLabel.text,
@@ -131,7 +105,7 @@ public class MatchTests
 		// id of the other tests' co-op map, so that their rooms find a map under it.
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative),
 			Content.Map("Crossing", 7, GameStyleID.LastTeamStanding)));
-		Host(gui);
+		LobbyTests.Host(gui, "Room", "", "4", false);
 		MapSelectorUI selector = gui.mapselection;
 
 		// The room's map button opens the selector; its mode toggle lists that mode's maps.
@@ -172,9 +146,9 @@ public class MatchTests
 			}),
 			map => map.wavesystems.Add(new WaveSystem { name = "Reinforcements", team = 1, autoStart = true,
 				waves = { new Wave { entities = { new WaveEntityRef { entityID = raider.guid, AIBehaviorName = "Defender_AI" } } } } }))));
-		Barracks(new CharacterData { name = "Ash" });
+		Content.Barracks(new CharacterData { name = "Ash" });
 		Content.Premade(new CharacterData { name = "Rook" });
-		Host(gui);
+		LobbyTests.Host(gui, "Room", "", "4", false);
 		RoomUI room = gui.room;
 
 		// Two players, one of them a bot; ready starts the match, and the squad picker waits for the host's squad.
@@ -182,7 +156,7 @@ public class MatchTests
 		room.ToggleReady();
 		PickSquad(gui, "Ash");
 		GameManager match = GameManager.GetInstance();
-		RunUntil(() => match.currentState == GameState.Running, 900);
+		StartTests.RunUntil(() => match.currentState == GameState.Running, 900);
 
 		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
 		PlayerInfo bot = match.GetAllPlayerInfo().Single(p => p.isBot);
@@ -195,7 +169,7 @@ public class MatchTests
 		Assert.InRange(Vector3.Distance(mine.transform.position, ours), 0f, 3f);
 
 		// The wave comes, from its spawn point, and the script event has shown the objective.
-		RunUntil(() => bot.units.Any(u => u.charInfo.name == "Raider"), 300);
+		StartTests.RunUntil(() => bot.units.Any(u => u.charInfo.name == "Raider"), 300);
 		Assert.Equal(ObjectiveState.Enabled, match.FindObjectiveByID("StopThem").state);
 		Assert.InRange(Vector3.Distance(bot.units.Single(u => u.charInfo.name == "Raider").transform.position, reinforcements), 0f, 3f);
 	}
@@ -204,14 +178,14 @@ public class MatchTests
 	public void TheEditorsPlayTestRunsTheEditedMapAndReturnsToIt()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
-		Barracks(new CharacterData { name = "Ash" });
+		Content.Barracks(new CharacterData { name = "Ash" });
 		// The play test brings bots, who pick premades.
 		Content.Premade(new CharacterData { name = "Rook" });
 		MapEditorGUI editor = gui.mapEditor;
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapEditor);
-		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
+		StartTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
 		EditorDriving.Press("Start a new map");
-		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
+		StartTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 300);
 
 		// A spawn point where the mouse points; selected (the handler finds it with a ray), it is given to the first team.
 		EditorDriving.Press("Spawn");
@@ -227,9 +201,9 @@ public class MatchTests
 		EditorDriving.Press("Play");
 		EditorDriving.Press("None");
 		EditorDriving.Press("PlayTest map");
-		RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.squadPicker, 600);
 		PickSquad(gui, "Ash");
-		RunUntil(() => GameManager.GetInstance().currentState == GameState.Running, 900);
+		StartTests.RunUntil(() => GameManager.GetInstance().currentState == GameState.Running, 900);
 
 		Assert.True(GameManager.editorPlayTest);
 		Assert.Equal((GUIManager.GUIScreen.ingame, 100f), (gui.GetCurrentScreen(), LoadingScreenUI.progress));
@@ -240,7 +214,7 @@ public class MatchTests
 		// The in-game menu's return to the editor, confirmed: the edited map is open again.
 		gui.gameGUI.ReturnToEditor();
 		gui.popupMessageUI.Close(true);
-		RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 600);
+		StartTests.RunUntil(() => gui.currentScreen == (AbstractUIScreen)editor, 600);
 		EngineLoop.Step();
 
 		Assert.Same(editor, gui.currentScreen);

@@ -39,13 +39,7 @@ public class MenuScreenTests
 	public void BarracksListsSavedCharactersAndDeletesOne()
 	{
 		GUIManager gui = StartTests.StartGame();
-		if (Directory.Exists(CharacterData.GetCharDataFolder())) Directory.Delete(CharacterData.GetCharDataFolder(), true);
-		foreach (string name in new[] { "Ash", "Brook" })
-		{
-			CharacterData character = new CharacterData { name = name };
-			character.SetNewCharDefaults();
-			CharacterData.SaveCharacterToDisk(character);
-		}
+		Content.Barracks(new CharacterData { name = "Ash" }, new CharacterData { name = "Brook" });
 		BarracksUI barracks = gui.barracks;
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.barracks);

@@ -18,12 +18,12 @@ public class MissionSaveTests
 		Assert.True(window.newSaveSlot.activeSelf);
 		window.newSaveName.text = "Landing zone";
 		window.CreateNewSave();
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 60);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 60);
 		Assert.True(System.IO.File.Exists(System.IO.Path.Combine(MapCache.SAVEDATAFOLDER, "Landing zone.save")));
 
 		// The lead walks on (the move handler finds the point with a ray).
 		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), new List<UnitController> { lead }, false);
-		CampaignMissionTests.RunUntil(() => Vector3.Distance(lead.transform.position, saved) > 5f, 300);
+		StartTests.RunUntil(() => Vector3.Distance(lead.transform.position, saved) > 5f, 300);
 
 		// Saving again under the same name asks first; no keeps the save.
 		gui.OpenSaveLoadWindow();
@@ -37,8 +37,8 @@ public class MissionSaveTests
 		SaveListElement row = window.GetComponentsInChildren<SaveListElement>().Single(r => r.data.name == "Landing zone");
 		Assert.Equal("Landing / LastRessort", row.missionName.text);
 		window.LoadSave(row);
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.loadScreen, 5);
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.loadScreen, 5);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		Assert.Equal("Landing", GameManager.GetInstance().GetCurrentMapData().name);

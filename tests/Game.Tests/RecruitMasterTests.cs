@@ -15,7 +15,7 @@ public class RecruitMasterTests
 		// The lead is sent to talk to the recruit master (the click handler finds it with a ray): the window opens.
 		lead.InteractWithEntity(master.photonView.viewID, false);
 		RecruitMasterUI window = gui.gameGUI.recruitMasterWindow;
-		CampaignMissionTests.RunUntil(() => window.gameObject.activeSelf, 300);
+		StartTests.RunUntil(() => window.gameObject.activeSelf, 300);
 		Assert.True(window.gameObject.activeSelf);
 		EngineLoop.Step();
 		RecruitListElement[] roster = window.charListParent.GetComponentsInChildren<RecruitListElement>();

@@ -14,6 +14,12 @@ public class StartTests
 		System.Environment.SetEnvironmentVariable("GAME_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N")));
 	}
 
+	// Runs frames until the condition holds, at most the given number.
+	internal static void RunUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
+	}
+
 	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
 	// user of that name signs in first (the reset signs the last one out). Content is handed in on the first
 	// frame, after the start has shipped its data and before the menu's screens read it.

@@ -14,11 +14,11 @@ public class WorldMapTests
 		// engine would raise for the lead's collider.
 		GenericZone exit = UnityEngine.Object.FindObjectsOfType<GenericZone>().Single(z => z.zoneType == ZoneType.ExitZone);
 		exit.gameObject.SendMessage("OnTriggerEnter", lead.GetComponent<Collider>(), SendMessageOptions.RequireReceiver);
-		CampaignMissionTests.RunUntil(() => gui.popupMessageUI.gameObject.activeSelf, 60);
+		StartTests.RunUntil(() => gui.popupMessageUI.gameObject.activeSelf, 60);
 		Assert.Equal(Texts.GetText("UI.InGame.ExitToWorldMapDialog"), gui.popupMessageUI.genericTextMessageLabel.text);
 		// The dialog's Yes button.
 		gui.popupMessageUI.Close(true);
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.worldMap, 300);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.worldMap, 300);
 
 		Assert.Equal(GUIManager.GUIScreen.worldMap, gui.GetCurrentScreen());
 		// Leaving wrote the checkpoint.
@@ -28,7 +28,7 @@ public class WorldMapTests
 
 		// A click on the depot's row: the party travels there, and its mission starts.
 		rows[1].OnPointerClick(null);
-		CampaignMissionTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		GameManager match = GameManager.GetInstance();
 		Assert.Equal("Depot", match.GetCurrentMapData().name);

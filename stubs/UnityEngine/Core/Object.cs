@@ -223,7 +223,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public bool CompareTag(string tag) { return m_tag == tag; }
 
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 

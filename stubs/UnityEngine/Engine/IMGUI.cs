@@ -179,7 +179,8 @@ namespace UnityEngine
 		public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
 		public GUIStyle window { get; set; } = new GUIStyle { name = "window" };
 		public GUIStyle verticalScrollbar { get; set; } = new GUIStyle { name = "verticalscrollbar" };
-		public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle { name = "verticalscrollbarthumb" };
+		// A built-in style that the code finds only by name.
+		private GUIStyle verticalScrollbarThumb = new GUIStyle { name = "verticalscrollbarthumb" };
 		public GUIStyle scrollView { get; set; } = new GUIStyle { name = "scrollview" };
 		public GUIStyle[] customStyles { get; set; } = new GUIStyle[0];
 
