@@ -1,5 +1,5 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster and outcome text; the unit prefab's id in the Entities listing and its marks;
+// minimap render target, raycaster and outcome text; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
 // the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace Start
 {
 	public static class InGame
 	{
-		public static void Fill(GUIManager manager, UnitController unit)
+		public static void Fill(GUIManager manager, UnitController unit, Item item)
 		{
 			GameUI game = manager.gameGUI;
 			game.minimapImage.texture = new RenderTexture(256, 256, 24, RenderTextureFormat.ARGB32);
@@ -20,8 +20,9 @@ namespace Start
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;
 			unit.assetID = 0x00030009;
-			// The unit's ground ring, textured by its selection state, its minimap and target marks, coloured by side, and its sneak mark.
-			foreach (GameObject part in new[] { unit.indicator, unit.minimapIndicator, unit.targetIndicator, unit.sneakIndicator })
+			// The unit's ground ring, textured by its selection state, its minimap and target marks, coloured by side, and its sneak mark;
+			// the item's ring and target mark.
+			foreach (GameObject part in new[] { unit.indicator, unit.minimapIndicator, unit.targetIndicator, unit.sneakIndicator, item.indicator, item.targetIndicator })
 				Show(part);
 			// The height level ring is coloured by side too.
 			Show(unit.heightLevelIndicator.transform.Find("Ring").gameObject);

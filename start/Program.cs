@@ -50,8 +50,11 @@ namespace Start
 			GameObject item = new GameObject("Item");
 			Resources.Register("Entities/Item", item);
 			item.AddComponent<PhotonView>();
-			item.AddComponent<Item>();
+			Item itemEntity = item.AddComponent<Item>();
 			new GameObject("TrapTrigger").transform.SetParent(item.transform, false);
+			// Its ground ring and target mark, which dropping and planting switch, coloured by side as the unit's are.
+			itemEntity.indicator = Builder.Row(item, "indicator");
+			itemEntity.targetIndicator = Builder.Row(item, "targetIndicator");
 			Resources.Register("Entities/EmptyController", new RuntimeAnimatorController { name = "EmptyController" });
 			// A unit: it wears the default body, whose animator drives its animations.
 			UnitController unit = Builder.Prefab("Entities/Actor_Entity", "Actor_Entity", false, typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider),
@@ -60,7 +63,7 @@ namespace Start
 			// Unity's prefab data never leaves a serializable field null: a unit that a save restores starts from the blank
 			// character that its prefab holds as the one it started with.
 			unit.originalCharData = new CharacterData();
-			InGame.Fill(manager, unit);
+			InGame.Fill(manager, unit, itemEntity);
 
 			SceneManager.RegisterScene("Splash", delegate
 			{
