@@ -82,8 +82,10 @@ namespace Start
 			Show(((NavMeshHole)Entity("Entities/Misc/NavmeshHole", 0x00030007, EntityType.Non_Interactive_Misc, typeof(NavMeshHole))).body);
 			Entity("Entities/DroppedItemHolder", 0x00030008, EntityType.Non_Interactive_Misc, typeof(DroppedItemHolder));
 
-			// The blueprint tool's brush, the objective marker, the unit shaders and the minimap's terrain material.
-			Builder.Prefab("WallBrush", "WallBrush", false);
+			// The blueprint tool's brush, build mode's rotate arrows, the objective marker, the unit shaders and the minimap's
+			// terrain material.
+			foreach (string gadget in new[] { "WallBrush", "RotateArrows", "TurretRotateArrows" })
+				Builder.Prefab(gadget, gadget, false);
 			Builder.Prefab("ObjectiveMarker", "ObjectiveMarker", false, typeof(ObjectiveMarker));
 			foreach (string shader in new[] { "Shaders/CharacterSneak", "Shaders/CharacterOverlayDiffuseSpecular" })
 				Resources.Register(shader, Shader.Find(shader.Substring(shader.IndexOf('/') + 1)));

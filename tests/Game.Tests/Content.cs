@@ -314,4 +314,13 @@ public static class Content
 		Directory.CreateDirectory(CharacterData.GetPremadeFolder());
 		Serialization.SerializeCharDataToFile(character, CharacterData.GetPremadeFolder() + character.name + ".chr");
 	}
+
+	// A medkit of ten uses, offered by the in-game medicine picker: the picker's slot, which the scene would name, comes with it.
+	public static ItemData Medkit(int assetID)
+	{
+		ItemData medkit = Item("Medkit", assetID, ItemType.SkillItem);
+		medkit.skillItemProperties = new SkillItemProperties { numberOfUses = 10, requiredSkill = Skill.Medicine, HPperUsePoint = 20f };
+		GUIManager.GetInstance().gameGUI.medicinePickerSlots.Add(Resources.Load<GameObject>("Items_MP/Medkit").GetComponent<ItemHolder>());
+		return medkit;
+	}
 }
