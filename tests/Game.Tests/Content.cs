@@ -323,4 +323,30 @@ public static class Content
 		GUIManager.GetInstance().gameGUI.medicinePickerSlots.Add(Resources.Load<GameObject>("Items_MP/Medkit").GetComponent<ItemHolder>());
 		return medkit;
 	}
+
+	// A turret kit, which builds in a second a turret listed in the Entities listing. The turret sees 30 m and holds a gun
+	// that needs no ammo and fires the bullets that Rifle hands in, spaced by its listed attack effect.
+	public static ItemData TurretKit(int assetID, int turretID, int gunID)
+	{
+		SpecialEffect burst = Prefab("SpecialFX/Test/Burst", typeof(SpecialEffect)).GetComponent<SpecialEffect>();
+		burst.assetID = 0x00050101;
+		List("SpecialFX", burst.assetID, "SpecialFX/Test/Burst");
+		ItemData gun = Item("TurretGun", gunID, ItemType.Weapon);
+		gun.weaponDefinition.usedSkill = Skill.LightWeapon;
+		gun.weaponDefinition.baseProperties = new WeaponProperties { accuracyModifier = 100 };
+		gun.weaponDefinition.fireModes = new List<FireMode> { new FireMode { displayName = "Burst", attackFxID = burst.assetID, projectileID = 0x00060101, baseDamage = 30f,
+			maxRange = 40f, ammoConsumptionPerShot = 0, usedSkill = Skill.LightWeapon, weaponModifier = new WeaponProperties() } };
+
+		Turret turret = Entity<Turret>("Entities/Test/Turret", turretID, EntityType.Turret);
+		turret.defaultWeapon1 = new ItemRef(gunID, 1);
+		turret.currentProperties = new TurretProperties { maxHP = 100f };
+		turret.canSee = true;
+		turret.visionDistance = 30f;
+		// Its ground ring and minimap and target marks, coloured by side.
+		foreach (GameObject mark in new[] { turret.indicator, turret.minimapIndicator, turret.targetIndicator })
+			mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		ItemData kit = Item("TurretKit", assetID, ItemType.Buildable);
+		kit.constructibleProperties = new ConstructibleProperties { constructibleType = ConstructibleType.Turret, builtEntityID = turretID, buildTime = 1f };
+		return kit;
+	}
 }

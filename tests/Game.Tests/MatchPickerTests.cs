@@ -6,16 +6,15 @@ using Xunit;
 // The in-game skill picker and build mode, in a solo mission.
 public class MatchPickerTests
 {
-	// Plays the solo mission "Farmstead" with Ash, who carries a rifle and these items, at the spawn point (10, 0, 10), and an
-	// enemy raider of the computer's at (22, 0, 10); returns Ash.
-	static UnitController PlaySolo(Func<ItemData[]> carried)
+	// Plays the solo mission "Farmstead" with Ash, who carries the item handed in and no weapon, at the spawn point (10, 0, 10),
+	// and an enemy raider of the computer's at (-4, 0, 12); returns Ash.
+	static UnitController PlaySolo(Func<ItemData> carried)
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
 			map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(22f, 0f, 10f), 1))));
-		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
-		CharacterData ash = new CharacterData { name = "Ash", hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) };
-		ash.itemRefs.AddRange(carried().Select(i => new ItemRef(i.assetID, 1)));
+			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 12f), 1))));
+		CharacterData ash = new CharacterData { name = "Ash" };
+		ash.itemRefs.Add(new ItemRef(carried().assetID, 1));
 		Content.Barracks(ash);
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
 		EngineLoop.Step();
@@ -30,7 +29,7 @@ public class MatchPickerTests
 	[Fact]
 	public void AMedkitPickedInTheQuickHealPickerHealsTheWoundedUnit()
 	{
-		UnitController ash = PlaySolo(() => new[] { Content.Medkit(0x00040201) });
+		UnitController ash = PlaySolo(() => Content.Medkit(0x00040201));
 		GameUI game = GUIManager.GetInstance().gameGUI;
 		ash.charInfo.status.currentHealth = 40f;
 
@@ -46,5 +45,30 @@ public class MatchPickerTests
 		StartTests.RunUntil(() => ash.charInfo.status.currentHealth >= 100f, 600);
 
 		Assert.Equal(100f, ash.charInfo.status.currentHealth);
+	}
+
+	[Fact]
+	public void ATurretBuiltInBuildModeFiresAtAnEnemyInSight()
+	{
+		// The turret's gun fires the rifle's bullets.
+		UnitController ash = PlaySolo(() => { Content.Rifle(0x00040101, 0x00040102); return Content.TurretKit(0x00040301, 0x00030101, 0x00040302); });
+		InputHandler input = GUIManager.GetInstance().GetInputHandler();
+		Item kit = ash.inventory.items.Single(i => i.itemData.itemType == ItemType.Buildable);
+
+		// The turret button of the build widget: build mode shows the turret's preview, with its rotate arrows.
+		input.StartBuildMode(kit);
+		EngineLoop.Step();
+		Turret preview = UnityEngine.Object.FindObjectOfType<Turret>();
+		Assert.NotNull(preview.transform.Find("TurretRotateArrows(Clone)"));
+		// A click on the ground builds the turret where the preview stands (the handler finds the ground with a ray, and
+		// the preview stays at the origin where it starts).
+		ash.ConstructItem(kit.photonView.viewID, preview.transform.position, preview.transform.rotation, Utilities.GetReachPosition(preview, ash));
+		StartTests.RunUntil(() => !ash.inventory.items.Contains(kit), 900);
+		Assert.Equal(0, UnityEngine.Object.FindObjectsOfType<Turret>().Single(t => t != preview).team);
+
+		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+		// Ash carries no weapon: the raider is hurt by the turret alone.
+		StartTests.RunUntil(() => raider.charInfo.status.currentHealth < 100f, 600);
+		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
 	}
 }
