@@ -324,7 +324,7 @@ public static class Content
 		return medkit;
 	}
 
-	// A turret kit, which builds in a second a turret listed in the Entities listing. The turret sees 30 m and holds a gun
+	// A turret kit, which builds in a second a turret listed in the Entities listing. The turret sees 40 m and holds a gun
 	// that needs no ammo and fires the bullets that Rifle hands in, spaced by its listed attack effect.
 	public static ItemData TurretKit(int assetID, int turretID, int gunID)
 	{
@@ -341,7 +341,7 @@ public static class Content
 		turret.defaultWeapon1 = new ItemRef(gunID, 1);
 		turret.currentProperties = new TurretProperties { maxHP = 100f };
 		turret.canSee = true;
-		turret.visionDistance = 30f;
+		turret.visionDistance = 40f;
 		// Its ground ring and minimap and target marks, coloured by side.
 		foreach (GameObject mark in new[] { turret.indicator, turret.minimapIndicator, turret.targetIndicator })
 			mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));

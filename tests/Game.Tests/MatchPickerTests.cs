@@ -7,12 +7,12 @@ using Xunit;
 public class MatchPickerTests
 {
 	// Plays the solo mission "Farmstead" with Ash, who carries the item handed in and no weapon, at the spawn point (10, 0, 10),
-	// and an enemy raider of the computer's at (-4, 0, 12); returns Ash.
+	// and an enemy raider of the computer's at (-4, 0, 30), beyond the sight of units; returns Ash.
 	static UnitController PlaySolo(Func<ItemData> carried)
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
 			map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 12f), 1))));
+			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 30f), 1))));
 		CharacterData ash = new CharacterData { name = "Ash" };
 		ash.itemRefs.Add(new ItemRef(carried().assetID, 1));
 		Content.Barracks(ash);
@@ -31,9 +31,10 @@ public class MatchPickerTests
 	{
 		UnitController ash = PlaySolo(() => Content.Medkit(0x00040201));
 		GameUI game = GUIManager.GetInstance().gameGUI;
+		// Ash is wounded.
 		ash.charInfo.status.currentHealth = 40f;
 
-		// Quick heal held past half a second opens the picker of the race's heal skill, on the unit itself.
+		// Quick heal (Q) held past half a second opens the picker of the race's heal skill, on the unit itself.
 		Input.Press(KeyCode.Q);
 		StartTests.RunUntil(() => game.activeSkillPickerList.Count > 0, 60);
 		Input.Release(KeyCode.Q);
