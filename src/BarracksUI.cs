@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Object = UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

@@ -241,7 +241,7 @@ public class KillingFloorUI : Photon.MonoBehaviour
 			projectileInstance.visualDamageType = damageType;
 			projectileInstance.shooter = unitInstance;
 			projectileInstance.relevant = true;
-			projectileInstance.shotHolder = new ShotHolder();
+			projectileInstance.shotHolder = new ShotHolder { shooter = unitInstance };
 			projectileInstance.attackData = default(AttackData);
 			projectileInstance.attackData.fireMode = new FireMode();
 			projectileInstance.attackData.weaponProps = new WeaponProperties();

@@ -13,6 +13,8 @@ using Debug = UnityEngine.Debug;
 
 using Steamworks;
 
+using uint64 = System.UInt64;
+using uint32 = System.UInt32;
 
 [Serializable]
 public class MapCache : MonoBehaviour {
@@ -1521,6 +1523,8 @@ public class MapCache : MonoBehaviour {
                 currentMapLoadingRoutine = null;
 
                 GameManager.Disconnect();
+                Time.timeScale = 1;
+                PhotonNetwork.offlineMode = false;
                 if(SceneManager.GetActiveScene().buildIndex != 1) {
                     SceneManager.LoadScene("Menu");
                 }
@@ -1543,8 +1547,8 @@ public class MapCache : MonoBehaviour {
         LoadingScreenUI.progress = 1;
         LoadingScreenUI.message = string.Empty;
         float storedTimeScale = Time.timeScale;
-        // Game time is frozen while the state is rebuilt. storedTimeScale is only put back if the
-        // routine reaches its end; when it throws, the error handler leaves the scale at 0.
+        // Game time is frozen while the state is rebuilt. storedTimeScale is put back if the
+        // routine reaches its end; when it throws, the error handler sets the scale to 1.
         Time.timeScale = 0;
 
         if (GameManager.GetInstance() == null) {

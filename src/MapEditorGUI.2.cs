@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Audio;
 using Debug = UnityEngine.Debug;
+using Random = UnityEngine.Random;
 
 public partial class MapEditorGUI : AbstractGUIScreen
 {

@@ -5,6 +5,8 @@ using System.Linq;
 using Photon;
 using UnityEngine;
 using Quaternion = UnityEngine.Quaternion;
+using Random = UnityEngine.Random;
+using Time = UnityEngine.Time;
 using Vector3 = UnityEngine.Vector3;
 using TMPro;
 

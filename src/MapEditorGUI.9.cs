@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 using UnityEngine;
 
 public partial class MapEditorGUI : AbstractGUIScreen

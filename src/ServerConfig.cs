@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Match rules for one game. Fields start with the initializer values, but

@@ -595,7 +595,7 @@ public partial class UnitController : DestructibleEntity
 		}
 
 		public static Task CreateTask(int itemId, int count) {
-			Task task = new Task(Action.Drop_Item, itemId, count);
+			Task task = new Task(Action.Drop_Item, itemId, (float)count);
 			return task;
 		}
 	}
@@ -636,7 +636,7 @@ public partial class UnitController : DestructibleEntity
 		}
 
 		public static Task CreateTask(int itemID, int modeIndex) {
-			Task sfmTask = new Task(Action.Switch_FireModeSlot1, itemID, modeIndex);
+			Task sfmTask = new Task(Action.Switch_FireModeSlot1, itemID, (float)modeIndex);
 			return sfmTask;
 		}
 	}
@@ -677,7 +677,7 @@ public partial class UnitController : DestructibleEntity
 		}
 		
 		public static Task CreateTask(int itemID, int modeIndex) {
-			Task sfmTask = new Task(Action.Switch_FireModeSlot2, itemID, modeIndex);
+			Task sfmTask = new Task(Action.Switch_FireModeSlot2, itemID, (float)modeIndex);
 			return sfmTask;
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
+using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 public partial class UnitController : DestructibleEntity

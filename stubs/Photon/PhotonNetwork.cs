@@ -350,7 +350,7 @@ public static class PhotonNetwork
 
 	private static void ExecuteRpc(PhotonView view, string methodName, object[] args)
 	{
-		PhotonMessageInfo info = new PhotonMessageInfo(localPlayer, (int)(time * 1000.0), view);
+		PhotonMessageInfo info = new PhotonMessageInfo(localPlayer, view);
 		int receivers = 0;
 		foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
 		{

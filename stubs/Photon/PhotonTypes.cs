@@ -57,18 +57,14 @@ public class PhotonStream
 
 public struct PhotonMessageInfo
 {
-	private readonly int timeInt;
 	public readonly PhotonPlayer sender;
 	public readonly PhotonView photonView;
 
-	public PhotonMessageInfo(PhotonPlayer player, int timestamp, PhotonView view)
+	public PhotonMessageInfo(PhotonPlayer player, PhotonView view)
 	{
 		sender = player;
-		timeInt = timestamp;
 		photonView = view;
 	}
-
-	public double timestamp { get { return ((uint)timeInt) / 1000.0; } }
 }
 
 public static class Extensions

@@ -12,7 +12,7 @@ namespace Photon
 		{
 			get
 			{
-				if (pvCache == null) pvCache = PhotonView.Get(this);
+				if (pvCache == null) pvCache = GetComponent<PhotonView>();
 				return pvCache;
 			}
 		}
@@ -68,8 +68,6 @@ public class PhotonView : Photon.MonoBehaviour
 		if (targetPlayer == null) { Debug.LogError("RPC can't be sent to target PhotonPlayer being null! Did not send \"" + methodName + "\" call."); return; }
 		PhotonNetwork.RPC(this, methodName, PhotonTargets.Others, targetPlayer, parameters);
 	}
-
-	public static PhotonView Get(Component component) { return component.GetComponent<PhotonView>(); }
 
 	public static PhotonView Find(int viewID) { return PhotonNetwork.networkingPeer.GetPhotonView(viewID); }
 

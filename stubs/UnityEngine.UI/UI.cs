@@ -201,7 +201,7 @@ namespace UnityEngine.UI
 			m_AllowInput = true;
 		}
 
-		public void DeactivateInputField()
+		internal void DeactivateInputField()
 		{
 			if (!m_AllowInput) return;
 			m_AllowInput = false;

@@ -51,21 +51,18 @@ namespace UnityEngine.Events
 	{
 		internal readonly List<Delegate> m_listeners = new List<Delegate>();
 		// The calls that scene data wires (the start adds them): Instantiate copies them, pointed at the copy where
-		// their target is part of it; RemoveAllListeners leaves them, as in Unity.
+		// their target is part of it.
 		internal readonly List<Delegate> m_persistent = new List<Delegate>();
 
 		public void AddPersistentListener(Delegate call) { if (call != null) m_persistent.Add(call); }
 		internal Delegate[] Calls() { List<Delegate> all = new List<Delegate>(m_persistent); all.AddRange(m_listeners); return all.ToArray(); }
 		internal void Add(Delegate d) { if (d != null) m_listeners.Add(d); }
-		internal void Remove(Delegate d) { int i = m_listeners.LastIndexOf(d); if (i >= 0) m_listeners.RemoveAt(i); }
-		public void RemoveAllListeners() { m_listeners.Clear(); }
 	}
 
 	[Serializable]
 	public partial class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { foreach (Delegate d in Calls()) ((UnityAction)d)(); }
 	}
 
@@ -73,7 +70,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { foreach (Delegate d in Calls()) ((UnityAction<T0>)d)(arg0); }
 	}
 
@@ -81,7 +77,6 @@ namespace UnityEngine.Events
 	public partial class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
 		public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Calls()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
 	}
 }
