@@ -16,6 +16,9 @@ namespace Start
 			// The screen's raycaster, which the input handler switches off while input is ignored.
 			game.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 			game.outcomeReasonText = Builder.Parts<TMPro.TextMeshProUGUI>(game.gameObject, "outcomeReasonText", 1)[0];
+			// The inventory window's rows are dragged from the inventory (to the floor, to drop).
+			game.inventoryPrefab.draggable = true;
+			game.inventoryPrefab.dragSource = DragLocation.Inventory;
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;

@@ -33,7 +33,9 @@ public class MatchTests
 				Content.Place("Entities/Misc/SpawnPoint", spawn, 0),
 				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1, "Guard"))));
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
-		Content.Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name,
+		// The rifle has a second fire mode; each of the squad carries spare rounds.
+		rifle.weaponDefinition.fireModes.Add(new FireMode { displayName = "Burst" });
+		Content.Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name, itemRefs = { new ItemRef(0x00040102, 10) },
 			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) }));
 		SoloMissionUI solo = gui.solo;
 
@@ -57,6 +59,29 @@ public class MatchTests
 		UnitController raider = match.GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
 		Assert.False(LOSManager.GetInstance().CanUnitSeeTarget(ash.photonView.viewID, raider.photonView.viewID));
 		Assert.False(raider.IsVisible());
+
+		// Ash, selected (the click handler finds him with a ray): D switches his rifle to its second fire mode, D again back.
+		UnityEngine.Object.FindObjectOfType<InputHandler>().SelectUnit(ash);
+		EditorDriving.Hold(KeyCode.D, 1);
+		Assert.Equal(1, ash.activeWeaponController.GetCurrentModeIndex());
+		EditorDriving.Hold(KeyCode.D, 1);
+		Assert.Equal(0, ash.activeWeaponController.GetCurrentModeIndex());
+		// I opens his inventory; his spare rounds' row is dragged off the windows, to the floor, and the amount dialog's OK
+		// drops all of them: they lie on the ground.
+		EditorDriving.Hold(KeyCode.I, 1);
+		Item spare = ash.inventory.items.Single();
+		InventoryListElement row = gui.gameGUI.GetComponentsInChildren<InventoryListElement>().Single(r => r.item == spare);
+		row.OnBeginDrag(new UnityEngine.EventSystems.PointerEventData(null));
+		row.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null));
+		gui.gameGUI.amountDialog.Done();
+		StartTests.RunUntil(() => spare.IsDropped(), 300);
+		Assert.Empty(ash.inventory.items);
+		Assert.True(spare.IsDropped());
+		// Brook is sent to them (the handler finds them with a ray) and picks them up onto his own.
+		UnitController brook = squad.Single(u => u != ash);
+		brook.InteractWithEntity(spare.photonView.viewID, false);
+		StartTests.RunUntil(() => brook.inventory.items.Single().GetAmount() == 20, 600);
+		Assert.Equal(20, brook.inventory.items.Single().GetAmount());
 
 		// The squad is sent to where the mouse points (the handler finds the point with a ray): they walk there.
 		InputHandler.MoveSelectedUnits(new Vector3(24f, 0f, 10f), squad, false);
