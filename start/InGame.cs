@@ -1,5 +1,5 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster and outcome text; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
+// minimap render target, raycaster, outcome text and inventory rows; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
 // the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
