@@ -7,21 +7,21 @@ public class LobbyTests
 	[Fact]
 	public void OpeningTheLobbyConnectsToTheSavedRegion()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		PlayerPrefs.SetInt("PhotonRegion", 3);
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 
 		Assert.True(PhotonNetwork.connected);
 		Assert.Equal(gui.lobby.frameUI.availableRegions[3], gui.currentPhotonRegion);
-		// Without a Steam client the player's Steam ID is the nil one.
-		Assert.Equal(0L, PhotonNetwork.player.CustomProperties["SteamID"]);
+		// The player's Steam ID is the signed-in user's.
+		Assert.Equal(76561197960265729L, PhotonNetwork.player.CustomProperties["SteamID"]);
 	}
 
 	[Fact]
 	public void HostingThroughTheDialogOpensTheRoomScreenWithTheDialogsValues()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		Content.OfficialCoopMap();
 
 		Host(gui, "Friday ops", "Slow and careful", "6", true);
@@ -35,7 +35,7 @@ public class LobbyTests
 	[Fact]
 	public void TheRoomScreenListsTheHostAndTakesChatTeamAndReady()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		Content.OfficialCoopMap();
 		Host(gui, "Room", "", "4", false);
 		RoomUI screen = gui.room;
@@ -58,7 +58,7 @@ public class LobbyTests
 	[Fact]
 	public void MatchmakingWithNoOpenRoomHostsOne()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		Content.OfficialCoopMap();
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 

@@ -33,7 +33,7 @@ public class MapEditorTests
 	[Fact]
 	public void ANewMapOpensInTheEditor()
 	{
-		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame("Tester"));
 
 		Assert.Same(editor, GUIManager.GetInstance().currentScreen);
 		Assert.True(editor.unsavedNewFile);
@@ -45,7 +45,7 @@ public class MapEditorTests
 	[Fact]
 	public void TwoTilesAndAnEntityArePlacedUndoneAndRedone()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		TileMetadata floor = Content.Tile("Tiles/Test/Floor", 0x00040001, TileType.Floor_Middle);
 		TileMetadata wall = Content.Tile("Tiles/Test/Wall", 0x00040002, TileType.Wall_Straight);
 		TileSet set = Content.TileSet("Tiles/Test", new[] { floor, wall });
@@ -82,7 +82,7 @@ public class MapEditorTests
 	[Fact]
 	public void TheTerrainIsRaisedAndPaintedAndTheStrokeUndone()
 	{
-		OpenEditor(StartTests.StartGame());
+		OpenEditor(StartTests.StartGame("Tester"));
 		TerrainData terrain = Terrain.activeTerrain.terrainData;
 		// The middle of the 50 x 50 map: height sample 64 of 129, alphamap cell 64 of 128.
 		float ground = terrain.GetHeights(64, 64, 1, 1)[0, 0];
@@ -107,7 +107,7 @@ public class MapEditorTests
 	[Fact]
 	public void ASelectionTakenIntoABlueprintIsPlaced()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		TileMetadata wall = Content.Tile("Tiles/Test/Wall", 0x00040002, TileType.Wall_Straight);
 		TileSet set = Content.TileSet("Tiles/Test", new[] { wall });
 		gui.mapEditor.blueprintDefinitions.wallSets = new[] { Content.BlueprintSet("Blueprints/Test", wall) };
@@ -138,7 +138,7 @@ public class MapEditorTests
 	[Fact]
 	public void TheWarningsListNamesWhatTheMapMisses()
 	{
-		MapEditorGUI editor = OpenEditor(StartTests.StartGame());
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame("Tester"));
 		EditorDriving.Press("Spawn");
 		EditorDriving.Press("+");
 		EditorDriving.Click();
@@ -159,7 +159,7 @@ public class MapEditorTests
 	[Fact]
 	public void AMapWithSpawnScriptTimerZoneAndWavesIsSavedAndReopened()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		TileSet set = Content.TileSet("Tiles/Test", new[] { Content.Tile("Tiles/Test/Floor", 0x00040001, TileType.Floor_Middle) });
 		MapEditorGUI editor = OpenEditor(gui);
 

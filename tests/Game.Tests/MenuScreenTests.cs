@@ -20,7 +20,7 @@ public class MenuScreenTests
 	[InlineData(GUIManager.GUIScreen.SPMenu)]
 	public void ScreenOpensAndStaysOpen(GUIManager.GUIScreen screen)
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		TextWriter console = Console.Error;
 		StringWriter log = new StringWriter();
 		Console.SetError(log);
@@ -31,6 +31,7 @@ public class MenuScreenTests
 		}
 		finally { Console.SetError(console); }
 
+		Assert.Equal(screen, gui.currentScreen.getScreenEnum());
 		Assert.True(gui.currentScreen.gameObject.activeInHierarchy, screen + " closed itself");
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
@@ -38,7 +39,7 @@ public class MenuScreenTests
 	[Fact]
 	public void BarracksListsSavedCharactersAndDeletesOne()
 	{
-		GUIManager gui = StartTests.StartGame();
+		GUIManager gui = StartTests.StartGame("Tester");
 		Content.Barracks(new CharacterData { name = "Ash" }, new CharacterData { name = "Brook" });
 		BarracksUI barracks = gui.barracks;
 

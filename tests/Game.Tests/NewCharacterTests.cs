@@ -6,7 +6,7 @@ public class NewCharacterTests
 	[Fact]
 	public void EveryRaceMakesAValidNewCharacterThatKeepsItsPerk()
 	{
-		StartTests.StartGame();
+		StartTests.StartGame("Tester");
 
 		foreach (RaceID race in Utilities.GetEnumValues<RaceID>())
 		{

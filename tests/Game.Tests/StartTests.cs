@@ -59,7 +59,7 @@ public class StartTests
 	[Fact]
 	public void SettingsScreenListsTheLanguages()
 	{
-		GUIManager gui = StartGame();
+		GUIManager gui = StartGame("Tester");
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.settings);
 
@@ -75,7 +75,7 @@ public class StartTests
 	[Fact]
 	public void AKeyPressedWhileBindingIsSavedForTheControl()
 	{
-		GUIManager gui = StartGame();
+		GUIManager gui = StartGame("Tester");
 		gui.SetCurrentScreen(GUIManager.GUIScreen.settings);
 		SettingsUI screen = gui.settings;
 		ControlsListElement row = System.Array.Find(screen.GetComponentsInChildren<ControlsListElement>(), r => r.control == Controls.Open_CharacterSheet);
@@ -99,7 +99,7 @@ public class StartTests
 	[Fact]
 	public void ChoosingARegionConnectsToIt()
 	{
-		GUIManager gui = StartGame();
+		GUIManager gui = StartGame("Tester");
 		PhotonNetwork.offlineMode = false;
 		PhotonNetwork.Disconnect();
 		FrameUI frame = gui.lobby.frameUI;
@@ -114,7 +114,7 @@ public class StartTests
 	[Fact]
 	public void SavedSettingsSurviveTheNextLoad()
 	{
-		SettingsUI screen = StartGame().settings;
+		SettingsUI screen = StartGame("Tester").settings;
 		screen.LoadSettings();
 		screen.editedSettings.masterVolume = 40;
 
