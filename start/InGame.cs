@@ -1,5 +1,5 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster and outcome text; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
+// minimap render target, raycaster, outcome text and inventory rows; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
 // the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,9 @@ namespace Start
 			// The screen's raycaster, which the input handler switches off while input is ignored.
 			game.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 			game.outcomeReasonText = Builder.Parts<TMPro.TextMeshProUGUI>(game.gameObject, "outcomeReasonText", 1)[0];
+			// The inventory window's rows are dragged from the inventory (to the floor, to drop).
+			game.inventoryPrefab.draggable = true;
+			game.inventoryPrefab.dragSource = DragLocation.Inventory;
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;
