@@ -1,6 +1,6 @@
 // Start: the balance data that the menu scene's AssetDB holds in Unity's scene data, in its plainest working form:
-// one race per RaceID (every race with hands, wearing the one shipped default body), one entry per perk, twenty
-// empty rank unlocks, one score modifier per game mode, and plain aim, crit and detection tables.
+// one race per RaceID (every race with hands, wearing the shipped default body, with the shipped unarmed attack and push kick),
+// one entry per perk, twenty empty rank unlocks, one score modifier per game mode, and plain aim, crit and detection tables.
 using System;
 using UnityEngine;
 
@@ -10,6 +10,8 @@ namespace Start
 	{
 		// The asset id of the one default body item that Items_MP.txt lists.
 		public const int DefaultBodyID = 0x00010001;
+		// The unarmed attack (both melee attacks) and the push kick that Items_MP.txt lists.
+		public const int UnarmedID = 0x00010002, PushKickID = 0x00010003;
 
 		public static void Fill(BalanceData data)
 		{
@@ -18,7 +20,7 @@ namespace Start
 			for (int i = 0; i < races.Length; i++)
 			{
 				RaceID id = races[i];
-				Race race = new Race(id, id == RaceID.Human, 1000, null, DefaultBodyID, 0, 0, 0,
+				Race race = new Race(id, id == RaceID.Human, 1000, null, DefaultBodyID, UnarmedID, UnarmedID, PushKickID,
 					id == RaceID.Humanoid_Robot ? Skill.Repair : Skill.Medicine,
 					new Color(0.8f, 0.6f, 0.5f), new Color(0.3f, 0.2f, 0.1f), new Color(0.2f, 0.4f, 0.8f),
 					4f, 6f, 1.5f, 2.5f);

@@ -1,6 +1,6 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster and outcome text; the unit prefab's id in the Entities listing and its marks, and the item prefab's;
-// the default body's effects, bones and animation events; the level's ambient sound sets.
+// minimap render target, raycaster, outcome text and seat icons; the unit prefab's id in the Entities listing, its marks and loot
+// sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -16,10 +16,14 @@ namespace Start
 			// The screen's raycaster, which the input handler switches off while input is ignored.
 			game.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
 			game.outcomeReasonText = Builder.Parts<TMPro.TextMeshProUGUI>(game.gameObject, "outcomeReasonText", 1)[0];
+			// The seat buttons' icons: the driver's, the passengers' and one that the gunners share.
+			game.seatButtonPrefab.seatIcons = Builder.Placeholders<Sprite>(3, "seat");
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;
 			unit.assetID = 0x00030009;
+			// A looting unit plays one of its loot sounds.
+			unit.lootSounds = Builder.Placeholders<AudioClip>(1, "loot");
 			// The unit's ground ring, textured by its selection state, its minimap and target marks, coloured by side, and its sneak mark;
 			// the item's ring and target mark.
 			foreach (GameObject part in new[] { unit.indicator, unit.minimapIndicator, unit.targetIndicator, unit.sneakIndicator, item.indicator, item.targetIndicator })

@@ -42,6 +42,13 @@ namespace Start
 			Builder.Add(Builder.Row(editor.categorySeparatorPrefab, "Label"), typeof(Text));
 			Builder.Add(Builder.Row(editor.firstCategory, "Label"), typeof(Text));
 			Builder.Add(editor.availableFacePrefab.gameObject, typeof(RawImage));
+			// A list whose rows are cloned beside their template sits inside the window that the screen opens and closes.
+			GameUI game = manager.gameGUI;
+			foreach (KeyValuePair<Component, Transform> list in new Dictionary<Component, Transform> { { editor.raceListPrefab, editor.racePanel },
+				{ manager.playerPopupMenu.teamPrefab, manager.playerPopupMenu.teamListWindow.transform }, { game.skillItemPickerItemPrefab, game.skillItemPickerWindow },
+				{ game.seatButtonPrefab, game.carWidget.transform }, { game.hand1.ammoPrefab, game.hand1.ammoPicker }, { game.hand2.ammoPrefab, game.hand2.ammoPicker },
+				{ game.carGun.ammoPrefab, game.carGun.ammoPicker } })
+				list.Key.transform.parent.SetParent(list.Value, false);
 			// The armory's and the inventory's rows pass their clicks to the editor.
 			editor.armoryPrefab.dragSource = DragLocation.Armory;
 			editor.inventoryPrefab.dragSource = DragLocation.Inventory;

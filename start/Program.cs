@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -35,6 +36,8 @@ namespace Start
 			// One frame, shared by the screens that show it, beside them rather than inside the in-game screen.
 			frame.transform.SetParent(gui.transform, false);
 			frame.availableRegions = Array.FindAll((CloudRegionCode[])Enum.GetValues(typeof(CloudRegionCode)), r => r != CloudRegionCode.none);
+			// It stays closed until ToggleRegionSelector opens it.
+			frame.regionSelector.SetActive(false);
 			Menu.Fill(manager);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
@@ -44,7 +47,7 @@ namespace Start
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			Level.Prefabs();
 			Level.Editor(gui.GetComponent<MapEditorGUI>());
-			DefaultBody();
+			ShippedItems();
 			// An item's live object: Item.Awake finds its trap trigger by name; weapons animate on the empty controller.
 			// Built by hand: the item's other fields are set while the game runs.
 			GameObject item = new GameObject("Item");
@@ -94,12 +97,11 @@ namespace Start
 			return 0;
 		}
 
-		// The one item that ships: the default body that every race wears, in both item sets, with a blank model whose animator holds a
-		// clip for each animation state name.
-		private static void DefaultBody()
+		// The items that ship, in both item sets, each with a blank model: the default body that every race wears, whose animator holds
+		// a clip for each animation state name, and the unarmed attack (both melee attacks) and the push kick that every race names.
+		private static void ShippedItems()
 		{
-			GameObject model = Builder.Prefab("ItemModels/DefaultBody", "DefaultBody", false, typeof(ItemModel), typeof(Animator));
-			model.GetComponent<ItemModel>().assetID = 0x00020001;
+			ShipItem("DefaultBody", Balance.DefaultBodyID, 0x00020001, ItemType.DefaultBody, "Default body", typeof(Animator));
 			HashSet<string> states = new HashSet<string>();
 			foreach (Stance stance in Enum.GetValues(typeof(Stance)))
 				foreach (AnimationSlot slot in Enum.GetValues(typeof(AnimationSlot)))
@@ -109,17 +111,34 @@ namespace Start
 			states.Remove("");
 			List<AnimationClip> clips = new List<AnimationClip>();
 			foreach (string state in states) clips.Add(new AnimationClip { name = state, length = 1f });
-			model.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
+			Resources.Load<GameObject>("ItemModels/DefaultBody").GetComponent<Animator>().runtimeAnimatorController
+				= new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
 
-			GameObject holder = Builder.Prefab("Items_MP/DefaultBody", "DefaultBody", false, typeof(ItemHolder));
-			// Campaign missions load the single player item set instead, which holds it too.
-			Resources.Register("Items_SP/DefaultBody", holder);
-			ItemData body = holder.GetComponent<ItemHolder>().itemData;
-			body.assetID = Balance.DefaultBodyID;
-			body.itemType = ItemType.DefaultBody;
-			body.displayProps.displayName = "Default body";
-			body.displayProps.droppedModelID = body.displayProps.equippedModelID = body.displayProps.equippedMaleModelID
-				= body.displayProps.equippedFemaleModelID = body.displayProps.deadBodyID = 0x00020001;
+			// A weapon starts in its first fire mode: here a blow at arm's length that uses no ammo.
+			foreach (ItemData melee in new[] { ShipItem("Unarmed", Balance.UnarmedID, 0x00020002, ItemType.MeleeAttack, "Unarmed"),
+				ShipItem("PushKick", Balance.PushKickID, 0x00020003, ItemType.MeleeAttack, "Push kick") })
+			{
+				bool kick = melee.assetID == Balance.PushKickID;
+				melee.weaponDefinition.usedSkill = Skill.Melee;
+				melee.weaponDefinition.baseProperties = new WeaponProperties();
+				melee.weaponDefinition.fireModes = new List<FireMode> { new FireMode { displayName = melee.displayProps.displayName, attackAnimation = kick ? AttackType.Kick : AttackType.Punch,
+					legAttack = kick, ammoConsumptionPerShot = 0, maxRange = 1.5f, baseDamage = 5f, usedSkill = Skill.Melee, weaponModifier = new WeaponProperties() } };
+			}
+		}
+
+		// A shipped item, as a holder prefab under Items_MP and Items_SP (which campaign missions load), wearing its blank model.
+		private static ItemData ShipItem(string name, int assetID, int modelID, ItemType type, string displayName, params Type[] model)
+		{
+			Builder.Prefab("ItemModels/" + name, name, false, new[] { typeof(ItemModel) }.Concat(model).ToArray()).GetComponent<ItemModel>().assetID = modelID;
+			GameObject holder = Builder.Prefab("Items_MP/" + name, name, false, typeof(ItemHolder));
+			Resources.Register("Items_SP/" + name, holder);
+			ItemData item = holder.GetComponent<ItemHolder>().itemData;
+			item.assetID = assetID;
+			item.itemType = type;
+			item.displayProps.displayName = displayName;
+			item.displayProps.droppedModelID = item.displayProps.equippedModelID = item.displayProps.equippedMaleModelID
+				= item.displayProps.equippedFemaleModelID = item.displayProps.deadBodyID = modelID;
+			return item;
 		}
 
 		private static void ShipData(string root)
@@ -128,7 +147,8 @@ namespace Start
 			foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
 			{
 				string rel = Path.GetRelativePath(root, file).Replace('\\', '/');
-				if (rel.StartsWith("Languages/", StringComparison.Ordinal))
+				// The text tables and the faces (one blank face per race, and gender where the race has one) are read from the data folder.
+				if (rel.StartsWith("Languages/", StringComparison.Ordinal) || rel.StartsWith("Faces/", StringComparison.Ordinal))
 				{
 					string dest = Path.Combine(Application.dataPath, rel);
 					Directory.CreateDirectory(Path.GetDirectoryName(dest));
