@@ -80,9 +80,9 @@ public static class Content
 		CampaignData campaign = new CampaignData { campaignName = name, publishedFileID = fileID, description = name + " campaign", squadSize = 4 };
 		CharacterData lead = campaign.playerCharacter;
 		lead.name = "Lead";
-		// The lead holds a weapon in each hand (saving a unit reads both): the rifle that Rifle(0x00040101, 0x00040102) hands in.
-		lead.hand1Ref = lead.hand2Ref = new ItemRef(0x00040101, 1);
-		lead.hand1AmmoRef = lead.hand2AmmoRef = new ItemRef(0x00040102, 10);
+		// The lead holds the rifle that Rifle(0x00040101, 0x00040102) hands in; its other hand is empty (the race's unarmed attack).
+		lead.hand1Ref = new ItemRef(0x00040101, 1);
+		lead.hand1AmmoRef = new ItemRef(0x00040102, 10);
 		campaign.barracksRoster.Add(new CharacterData { name = "Fox" });
 		campaign.barracksRoster.Add(new CharacterData { name = "Wren" });
 		for (int i = 0; i < missions.Length; i++)

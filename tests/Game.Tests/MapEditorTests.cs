@@ -43,6 +43,19 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void TheSettingsPanelSetsTheMapsGameStyle()
+	{
+		MapEditorGUI editor = OpenEditor(StartTests.StartGame("Tester"));
+
+		// The panel reads the faces in the data folder, where the start shipped its blank ones.
+		EditorDriving.Press("Settings");
+		EditorDriving.Press("FreeForAll");
+
+		Assert.Equal(GameStyleID.FreeForAll, editor.editedMap.supportedGameStyle);
+		Assert.True(editor.editedMap.recommendedSettings.freeForAllMode);
+	}
+
+	[Fact]
 	public void TwoTilesAndAnEntityArePlacedUndoneAndRedone()
 	{
 		GUIManager gui = StartTests.StartGame();

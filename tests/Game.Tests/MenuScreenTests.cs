@@ -80,6 +80,31 @@ public class MenuScreenTests
 		Assert.Equal(0x00040001, saved.armorRef.itemID);
 	}
 
+	[Fact]
+	public void ANewCharactersRaceAndGenderAreChangedInTheEditor()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		CharacterEditorUI editor = gui.charEditor;
+		gui.CreateNewChar();
+		EngineLoop.Step();
+		editor.SetName("Dale");
+
+		// The race button opens the race panel, a row for each playable race; a row's click picks its race, and a gender button the gender.
+		editor.ToggleRacePanel();
+		RaceListElement[] rows = editor.racePanel.GetComponentsInChildren<RaceListElement>();
+		Assert.Equal(editor.playableRaces, rows.Select(r => r.currentVal));
+		editor.SelectNewRace(rows.Single(r => r.currentVal == RaceID.Titan));
+		editor.SelectNewRace(rows.Single(r => r.currentVal == RaceID.Human));
+		editor.SetGender((int)CharacterData.Gender.Female);
+		editor.SaveCharacter();
+
+		CharacterData saved = CharacterData.GetAllCharactersOnDisk(false).Single(c => c.name == "Dale");
+		Assert.Equal(RaceID.Human, saved.race);
+		Assert.Equal(CharacterData.Gender.Female, saved.gender);
+		// The shipped blank face.
+		Assert.Equal("face.png", saved.faceFileName);
+	}
+
 	static void DoubleClick(InventoryListElement row)
 	{
 		row.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { clickCount = 2, pointerCurrentRaycast = new UnityEngine.EventSystems.RaycastResult { gameObject = row.gameObject } });

@@ -21,9 +21,17 @@ public class RecruitMasterTests
 		RecruitListElement[] roster = window.charListParent.GetComponentsInChildren<RecruitListElement>();
 		Assert.Equal(new[] { "Fox", "Wren" }, roster.Select(r => r.characterData.name));
 
-		// A double click on a recruit's row adds it to the squad; Done brings it in.
+		// A double click on a recruit's row (unarmed, its hands hold the race's unarmed attack) adds it to the squad, which the
+		// squad list shows, with no error logged; Done brings it in.
+		System.IO.TextWriter console = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
 		window.SetSelectedCharacter(roster[1]);
 		window.SetSelectedCharacter(roster[1]);
+		EngineLoop.Step();
+		System.Console.SetError(console);
+		Assert.Equal(new[] { "Lead", "Wren" }, window.squadListParent.GetComponentsInChildren<RecruitListElement>().Select(r => r.characterData.name));
+		Assert.DoesNotContain("Exception", log.ToString());
 		window.DonePressed();
 		EngineLoop.Run(5);
 
