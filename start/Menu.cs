@@ -1,7 +1,7 @@
 // Start: the menu screens' scene data that Builder can't guess from a field alone: arrays as long as the code
 // indexes them (one entry per enum value where it indexes by an enum), the components that the code reads from a
-// bare prefab field's clones, the preview render target, the stat widgets with their callbacks, and the slider
-// ranges that the settings assume.
+// bare prefab field's clones, the preview render target, the stat widgets with their callbacks, the lists that sit in the
+// windows showing them, and the slider ranges that the settings assume.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
