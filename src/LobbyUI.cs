@@ -18,6 +18,9 @@ public class LobbyUI : AbstractUIScreen
 	// Steam chat rooms
 	public LobbyChatroomListElement chatRoomPrefab;
 
+	// The daily and weekly missions
+	public MissionListElement missionPrefab;
+
 	/// <summary>
 	/// Steam IDs of hosts that kicked this player during this session.
 	/// </summary>
@@ -41,6 +44,8 @@ public class LobbyUI : AbstractUIScreen
 	private List<CSteamID> chatRooms = new List<CSteamID>();
 	private List<LobbyChatroomListElement> activeChatRoomList = new List<LobbyChatroomListElement>();
 	private CallResult<LobbyMatchList_t> lobbyMatchListCallResult;
+
+	private List<MissionListElement> activeMissionList = new List<MissionListElement>();
 
 	private int matchmakingMaxPlayers;
 
@@ -76,6 +81,7 @@ public class LobbyUI : AbstractUIScreen
 		// The templates sit in the lists and must stay hidden so they never show up as a room.
 		serverListPrefab.gameObject.SetActive(false);
 		chatRoomPrefab.gameObject.SetActive(false);
+		missionPrefab.gameObject.SetActive(false);
 		hostDialog.gameObject.SetActive(false);
 
 		// The player's name and Steam ID go with every room the player joins; the game manager finds
@@ -88,6 +94,9 @@ public class LobbyUI : AbstractUIScreen
 		// The saved index is the one the frame's region picker stores.
 		GUIManager.GetInstance().currentPhotonRegion = frameUI.availableRegions[PlayerPrefs.GetInt("PhotonRegion", 0)];
 		TryConnectToPhotonIfNecessary();
+
+		// The missions as they stand after the last match.
+		UpdateDynamicList(missionPrefab, activeMissionList, MissionManager.GetInstance().GetCurrentMissions());
 
 		// Callbacks that came while this screen was closed were missed, so the list is read now.
 		OnReceivedRoomListUpdate();

@@ -87,6 +87,10 @@ namespace Start
 
 			// The room list row's state icons: joinable, running with late join, running without.
 			manager.lobby.serverListPrefab.stateIcons = Builder.Placeholders<Sprite>(3, "roomState");
+			// The mission row's texts are TextMeshPro texts, which a bare TMP_Text field doesn't name.
+			MissionListElement mission = manager.lobby.missionPrefab;
+			mission.description = Builder.Parts<TMPro.TextMeshProUGUI>(mission.gameObject, "description", 1)[0];
+			mission.expiryText = Builder.Parts<TMPro.TextMeshProUGUI>(mission.gameObject, "expiryText", 1)[0];
 
 			SettingsUI settings = manager.settings;
 			foreach (Slider volume in new[] { settings.masterVolume, settings.effectsVolume, settings.musicVolume, settings.ambientVolume, settings.menuMusicVolume, settings.menuAmbientVolume })

@@ -38,9 +38,11 @@ namespace Start
 			Menu.Fill(manager);
 			foreach (GameObject row in new[] { manager.settings.resolutionListItemPrefab, manager.settings.languageListItemPrefab })
 				new GameObject("Text", typeof(RectTransform), typeof(UnityEngine.UI.Text)).transform.SetParent(row.transform, false);
-			// The map cache wakes first: the game manager's Awake picks the default map from its official maps.
-			Builder.Prefab("GameManager", "GameManager", false,
+			// The map cache wakes first: the game manager's Awake picks the default map from its official maps. Its view
+			// observes it, before the singletons that its Start adds.
+			GameObject gameManager = Builder.Prefab("GameManager", "GameManager", false,
 				typeof(MapCache), typeof(GameManager), typeof(GameMechanics), typeof(LOSManager));
+			gameManager.GetComponent<PhotonView>().ObservedComponents.Add(gameManager.GetComponent<GameManager>());
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			Level.Prefabs();
 			Level.Editor(gui.GetComponent<MapEditorGUI>());

@@ -1,6 +1,10 @@
-// Stand-in for Photon PUN classic's PhotonNetwork and NetworkingPeer: no server; an in-process master holds only this process's rooms and the local player is master client.
+// Stand-in for Photon PUN classic's PhotonNetwork and NetworkingPeer: no server; an in-process master holds this process's rooms,
+// and the room's first player is its master client. Test-only calls (the game never calls them) play the other clients: a room
+// that another player hosts, another player joining this process's room, that player's instantiations, RPCs and view data; what
+// this client sends to others is recorded for the test in SentForTests. A reset of the engine loop empties the master.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
@@ -61,6 +65,14 @@ public static class PhotonNetwork
 	internal static readonly List<PhotonView> prefabViews = new List<PhotonView>();
 	private static int lastUsedViewSubId;
 
+	// Tests only: the RPCs that this client sent to other players, oldest first.
+	public static readonly List<(string method, PhotonTargets target, PhotonPlayer player, object[] args)> SentForTests = new List<(string, PhotonTargets, PhotonPlayer, object[])>();
+
+	static PhotonNetwork()
+	{
+		EngineLoop.Resetting += delegate { masterRooms.Clear(); SentForTests.Clear(); };
+	}
+
 	public static bool offlineMode
 	{
 		get { return isOfflineMode; }
@@ -81,9 +93,10 @@ public static class PhotonNetwork
 	public static bool ConnectToRegion(CloudRegionCode region, string gameVersion) { return Connect(); }
 	public static Room room { get { return currentRoom; } }
 	public static PhotonPlayer player { get { return localPlayer; } }
-	public static bool isMasterClient { get { return isOfflineMode || currentRoom != null; } }
+	public static bool isMasterClient { get { return masterClient == localPlayer; } }
 	public static bool isNonMasterClientInRoom { get { return !isMasterClient && currentRoom != null; } }
-	public static PhotonPlayer masterClient { get { return isMasterClient ? localPlayer : null; } }
+	// As in PUN classic, the player with the lowest id is the master client.
+	public static PhotonPlayer masterClient { get { return isOfflineMode ? localPlayer : currentRoom == null ? null : currentRoom.players.Min(); } }
 	internal static double time { get { return Time.time; } }
 
 	public static int GetPing() { return 0; }
@@ -116,8 +129,8 @@ public static class PhotonNetwork
 	}
 
 	// As in PUN, the room list is given only in the lobby, and a listed room carries only the custom properties that its
-	// creator named for the lobby. This process is in the lobby only while it is in none of its rooms, so the in-process
-	// master lists none of them.
+	// creator named for the lobby. This process leaves its own rooms when it enters the lobby, so the in-process master lists
+	// those that other players are in.
 	public static RoomInfo[] GetRoomList()
 	{
 		if (isOfflineMode || !onMaster || currentRoom != null) return new RoomInfo[0];
@@ -166,8 +179,11 @@ public static class PhotonNetwork
 			Debug.LogError("JoinRoom failed. A roomname is required. If you don't know one, how will you join?");
 			return false;
 		}
-		// The in-process master holds only the room this process is in, so there is no other room to join.
-		SendMonoMessage("OnPhotonJoinRoomFailed", (short)32758, "Game does not exist");
+		Room r;
+		if (!masterRooms.TryGetValue(roomName, out r)) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32758, "Game does not exist");
+		else if (!r.open) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32764, "Game closed");
+		else if (r.MaxPlayers > 0 && r.PlayerCount >= r.MaxPlayers) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32765, "Game full");
+		else EnterRoom(r, false);
 		return true;
 	}
 
@@ -182,8 +198,7 @@ public static class PhotonNetwork
 	private static void EnterRoom(Room r, bool created)
 	{
 		currentRoom = r;
-		localPlayer.ChangeID(1);
-		r.players.Clear();
+		localPlayer.ChangeID(NextID(r));
 		r.players.Add(localPlayer);
 		if (created) SendMonoMessage("OnCreatedRoom");
 		SendMonoMessage("OnJoinedRoom");
@@ -231,8 +246,9 @@ public static class PhotonNetwork
 	// As PUN's autoCleanUpPlayerObjects: leaving an online room destroys what PhotonNetwork.Instantiate made.
 	private static void LeftRoomCleanup()
 	{
-		masterRooms.Remove(currentRoom.Name);
-		currentRoom.players.Clear();
+		// The room stays on the master while other players are in it.
+		currentRoom.players.Remove(localPlayer);
+		if (currentRoom.PlayerCount == 0) masterRooms.Remove(currentRoom.Name);
 		currentRoom = null;
 		localPlayer.ChangeID(-1);
 		foreach (GameObject go in instantiatedObjects)
@@ -250,7 +266,7 @@ public static class PhotonNetwork
 		return kickPlayer != null;
 	}
 
-	// Buffered RPCs are kept for players who join later; none join here, so nothing is buffered.
+	// Buffered RPCs are kept for players who join later; here a test plays those players and reads what was sent, so nothing is buffered.
 	public static void RemoveRPCs(PhotonPlayer targetPlayer) { }
 	public static void RemoveRPCs(PhotonView targetPhotonView) { }
 
@@ -288,6 +304,11 @@ public static class PhotonNetwork
 
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
 	{
+		return Instantiate(prefabName, position, rotation, localPlayer);
+	}
+
+	private static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, PhotonPlayer owner)
+	{
 		if (!connected || currentRoom == null)
 		{
 			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room.");
@@ -306,7 +327,7 @@ public static class PhotonNetwork
 			return null;
 		}
 		int[] ids = new int[prefabPvs.Length];
-		for (int i = 0; i < ids.Length; i++) ids[i] = AllocateViewID(localPlayer.ID);
+		for (int i = 0; i < ids.Length; i++) ids[i] = AllocateViewID(owner.ID);
 
 		// As in PUN, the prefab's views carry the new ids while it is copied, so the copy's Awake already sees them.
 		prefabViews.AddRange(prefabPvs);
@@ -324,8 +345,8 @@ public static class PhotonNetwork
 		return go;
 	}
 
-	// PUN runs an RPC at once on this client when this client is among its receivers; the others are
-	// outside this process and receive nothing.
+	// PUN runs an RPC at once on this client when this client is among its receivers; what goes to the others, who are
+	// outside this process, is recorded for the test.
 	internal static void RPC(PhotonView view, string methodName, PhotonTargets target, PhotonPlayer targetPlayer, object[] parameters)
 	{
 		if (!connected)
@@ -343,14 +364,60 @@ public static class PhotonNetwork
 		if (targetPlayer != null) local = targetPlayer.ID == localPlayer.ID;
 		else if (target == PhotonTargets.MasterClient) local = isMasterClient;
 		else local = target != PhotonTargets.Others && target != PhotonTargets.OthersBuffered;
+		if (targetPlayer != null ? !local : target != PhotonTargets.MasterClient || !local) SentForTests.Add((methodName, target, targetPlayer, parameters ?? new object[0]));
 		if (!local) return;
 		PhotonView receiver = networkingPeer.GetPhotonView(view.viewID);
-		ExecuteRpc(receiver != null ? receiver : view, methodName, parameters ?? new object[0]);
+		ExecuteRpc(receiver != null ? receiver : view, methodName, parameters ?? new object[0], localPlayer);
 	}
 
-	private static void ExecuteRpc(PhotonView view, string methodName, object[] args)
+	// Tests only: a room that another player hosts, listed to this client in the lobby; the room's first player, its host.
+	public static PhotonPlayer HostRoomForTests(string roomName, RoomOptions options, Hashtable properties, string hostNickName, long hostSteamID)
 	{
-		PhotonMessageInfo info = new PhotonMessageInfo(localPlayer, (int)(time * 1000.0), view);
+		Room r = new Room(roomName, options);
+		foreach (KeyValuePair<object, object> kv in properties) r.CustomProperties[kv.Key] = kv.Value;
+		masterRooms[roomName] = r;
+		PhotonPlayer host = AddPlayerForTests(r, hostNickName, hostSteamID);
+		if (onMaster && currentRoom == null) SendMonoMessage("OnReceivedRoomListUpdate");
+		return host;
+	}
+
+	// Tests only: the other players leave their room, which is then gone from the master.
+	public static void EndRoomForTests(string roomName) { masterRooms.Remove(roomName); }
+
+	// Tests only: another player joins the room that this client is in.
+	public static PhotonPlayer JoinPlayerForTests(string nickName, long steamID)
+	{
+		PhotonPlayer player = AddPlayerForTests(currentRoom, nickName, steamID);
+		SendMonoMessage("OnPhotonPlayerConnected", player);
+		return player;
+	}
+
+	private static PhotonPlayer AddPlayerForTests(Room r, string nickName, long steamID)
+	{
+		PhotonPlayer player = new PhotonPlayer(false, NextID(r), nickName);
+		player.CustomProperties["SteamID"] = steamID;
+		r.players.Add(player);
+		return player;
+	}
+
+	private static int NextID(Room r) { return r.players.Count == 0 ? 1 : r.players.Max(p => p.ID) + 1; }
+
+	// Tests only: what another player's client sends this one: its PhotonNetwork.Instantiate (also the buffered one that a
+	// joining client receives), its RPCs, and its views' data, read by the view's observed components in order.
+	public static GameObject InstantiateForTests(PhotonPlayer owner, string prefabName) { return Instantiate(prefabName, Vector3.zero, Quaternion.identity, owner); }
+
+	public static void RpcForTests(PhotonPlayer sender, PhotonView view, string methodName, params object[] parameters) { ExecuteRpc(view, methodName, parameters, sender); }
+
+	public static void SerializeForTests(PhotonPlayer sender, PhotonView view, params object[] data)
+	{
+		PhotonStream stream = new PhotonStream(false, data);
+		foreach (Component c in view.ObservedComponents)
+			c.GetType().GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(c, new object[] { stream, new PhotonMessageInfo(sender, (int)(time * 1000.0), view) });
+	}
+
+	private static void ExecuteRpc(PhotonView view, string methodName, object[] args, PhotonPlayer sender)
+	{
+		PhotonMessageInfo info = new PhotonMessageInfo(sender, (int)(time * 1000.0), view);
 		int receivers = 0;
 		foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
 		{

@@ -1,4 +1,5 @@
-// Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo, Room, RoomOptions and TypedLobby; custom properties are kept in this process.
+// Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo, Room, RoomOptions and TypedLobby; custom properties are kept in this process,
+// and a room holds its players, among them those that a test plays.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -41,6 +42,7 @@ public class PhotonPlayer : IComparable<PhotonPlayer>
 	public static PhotonPlayer Find(int ID)
 	{
 		PhotonPlayer local = PhotonNetwork.player;
+		if (PhotonNetwork.room != null) return PhotonNetwork.room.players.Find(p => p.ID == ID);
 		return local.ID == ID ? local : null;
 	}
 

@@ -15,8 +15,8 @@ public enum DisconnectCause
 	AuthenticationTicketExpired = 32753, InvalidRegion = 32756, MaxCcuReached = 32757, InvalidAuthentication = 32767
 }
 
-// Nothing here serializes views (PUN skips OnPhotonSerializeView while the local player is alone in the room),
-// but a stream still writes and reads back what the Serialize calls pass.
+// Nothing here writes views' data to others; a test hands another player's data in as a reading stream
+// (PhotonNetwork.SerializeForTests), and a stream reads back what the Serialize calls pass.
 public class PhotonStream
 {
 	private readonly bool write;

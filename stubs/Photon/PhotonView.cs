@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN classic's PhotonView and Photon.MonoBehaviour; RPCs run in this process only.
+// Stand-in for Photon PUN classic's PhotonView and Photon.MonoBehaviour; RPCs run in this process, those to others are recorded for tests.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -53,7 +53,9 @@ namespace Steamworks
     {
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            return SteamSession.signedIn && steamIDFriend == SteamSession.user ? SteamSession.personaName : string.Empty;
+            string name;
+            if (!SteamSession.signedIn) return string.Empty;
+            return steamIDFriend == SteamSession.user ? SteamSession.personaName : SteamSession.personas.TryGetValue(steamIDFriend.m_SteamID, out name) ? name : string.Empty;
         }
 
         public static bool RequestUserInformation(CSteamID steamIDUser, bool bRequireNameOnly) { return false; }

@@ -1,6 +1,6 @@
 // Stand-in for the Steam client that Steamworks.NET talks to: a stand-in that holds in this process what the
 // signed-in local user's client would answer (stats and achievements, leaderboards, workshop items under the
-// data folder) and delivers call results and callbacks on a later frame of the engine loop. Nobody is signed
+// data folder, the names of other users that a test named) and delivers call results and callbacks on a later frame of the engine loop. Nobody is signed
 // in until a test calls SteamManager.SignInForTests; a reset of the engine loop signs out and forgets it all.
 using System;
 using System.Collections.Generic;
@@ -70,6 +70,7 @@ namespace Steamworks
         public static CSteamID user;
         public static string personaName;
 
+        public static readonly Dictionary<ulong, string> personas = new Dictionary<ulong, string>();
         public static readonly Dictionary<string, int> intStats = new Dictionary<string, int>();
         public static readonly Dictionary<string, float> floatStats = new Dictionary<string, float>();
         public static readonly HashSet<string> achievements = new HashSet<string>();
@@ -117,7 +118,7 @@ namespace Steamworks
             appID = AppId_t.Invalid;
             user = CSteamID.Nil;
             personaName = null;
-            foreach (System.Collections.IDictionary d in new System.Collections.IDictionary[] { intStats, floatStats, leaderboards, leaderboardNames, downloadedEntries, updates, queries }) d.Clear();
+            foreach (System.Collections.IDictionary d in new System.Collections.IDictionary[] { personas, intStats, floatStats, leaderboards, leaderboardNames, downloadedEntries, updates, queries }) d.Clear();
             achievements.Clear();
             workshop.Clear();
             s_listeners.Clear();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -68,6 +69,99 @@ public class LobbyTests
 		Assert.Equal(GUIManager.GUIScreen.room, gui.GetCurrentScreen());
 		Assert.Equal((10, true), (PhotonNetwork.room.MaxPlayers, PhotonNetwork.room.visible));
 		Assert.True(GameManager.matchMadeRoom);
+	}
+
+	[Fact]
+	public void TheLobbyListsTheDailyAndWeeklyMissionsWithTheirProgress()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		MissionManager missions = MissionManager.GetInstance();
+		MissionData weekly = missions.GetCurrentMissions()[1];
+		// What one counted event of a match adds to its mission.
+		missions.UpdateMissionProgress(weekly.missionType, 1);
+
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+
+		MissionListElement[] rows = Rows(gui.lobby.missionPrefab);
+		Assert.Equal(missions.GetCurrentMissions().Select(m => m.GetDescriptionText()), rows.Select(r => r.description.text));
+		Assert.Equal((true, false), (missions.GetCurrentMissions()[0].isDailyMission, weekly.isDailyMission));
+		Assert.Equal(new[] { 0f, 1f / weekly.targetAmount, 0f, 0f }, rows.Select(r => r.progressbar.fillAmount));
+	}
+
+	[Fact]
+	public void OtherPlayersRoomsAreListedAndTheOpenOneIsJoined()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.OfficialCoopMap();
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		LobbyUI lobby = gui.lobby;
+		PhotonPlayer host = OtherRoom("Open", "Ann", 2, 4, "Outpost", 7);
+		OtherRoom("Full", "Bob", 3, 1, "Ridge", 8);
+		OtherRoom("Gone", "Cid", 4, 6, "Ridge", 8);
+
+		ServerListElement[] rows = Rows(lobby.serverListPrefab);
+		Assert.Equal(new[] { "Open Host: Ann 1/4 Outpost", "Full Host: Bob 1/1 Ridge", "Gone Host: Cid 1/6 Ridge" }, rows.Select(r => string.Join(" ", r.roomName.text, r.hostName.text, r.playerCount.text, r.mapName.text)));
+		// The host of one room leaves it after the list came.
+		PhotonNetwork.EndRoomForTests("Gone");
+		Assert.Equal("Joining the room failed: Game does not exist", Join(lobby, rows[2]));
+		Assert.Equal("Joining the room failed: Game full", Join(lobby, rows[1]));
+		Join(lobby, rows[0]);
+		// The host's game manager, instantiated buffered, reaches the new client, whose Start asks the master to join.
+		GameManager manager = PhotonNetwork.InstantiateForTests(host, "GameManager").GetComponent<GameManager>();
+		EngineLoop.Step();
+		Assert.Contains(PhotonNetwork.SentForTests, s => s.method == "JoinRequest" && s.target == PhotonTargets.MasterClient);
+		// The host answers with its player list and the response, then sends its view data (the map 7, official, in the lobby).
+		string players = Utilities.StringSerializeObject(new List<PlayerInfo> { new PlayerInfo(host), new PlayerInfo(PhotonNetwork.player) });
+		PhotonNetwork.RpcForTests(host, manager.photonView, "ReceivePlayerListUpdate", new[] { host.ID, PhotonNetwork.player.ID }, players);
+		PhotonNetwork.RpcForTests(host, manager.photonView, "JoinResponse", (int)GameState.InLobby);
+		PhotonNetwork.SerializeForTests(host, manager.photonView, false, false, 0, 0, 7L, "0", (int)MapDataLocation.OfficialMaps, (int)GameState.InLobby, 12f, 0, 0, 0);
+		// The game manager reads the map on its next update, and the room screen shows it on the one after.
+		EngineLoop.Step();
+		EngineLoop.Step();
+
+		Assert.Equal(GUIManager.GUIScreen.room, gui.GetCurrentScreen());
+		Assert.Equal(new[] { Texts.GetText("UI.Room.HostLabel") + "Ann", "Tester" }, PlayersIn(gui.room, -1));
+		Assert.Equal("Outpost", gui.room.mapName.text);
+	}
+
+	[Fact]
+	public void AnotherPlayerJoiningTheHostedRoomIsAnsweredAndListed()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.OfficialCoopMap();
+		Host(gui, "Room", "", "4", false);
+		SteamManager.NameForTests(5, "Dee");
+
+		PhotonPlayer guest = PhotonNetwork.JoinPlayerForTests("Dee", 5);
+		// The guest's game manager asks to join from its Start.
+		PhotonNetwork.RpcForTests(guest, GameManager.GetInstance().photonView, "JoinRequest");
+		EngineLoop.Step();
+
+		Assert.Contains(PhotonNetwork.SentForTests, s => s.method == "JoinResponse" && s.player == guest && (int)s.args[0] == (int)GameState.InLobby);
+		Assert.Contains("Dee", PlayersIn(gui.room, -1));
+	}
+
+	// Another player's room with the server info that its game manager gives the lobby.
+	static PhotonPlayer OtherRoom(string name, string host, long steamID, byte maxPlayers, string mapName, long mapID)
+	{
+		SteamManager.NameForTests((ulong)steamID, host);
+		ExitGames.Client.Photon.Hashtable info = new ExitGames.Client.Photon.Hashtable { { "name", name }, { "comment", "" }, { "state", GameState.InLobby }, { "hostname", host }, { "hostID", steamID },
+			{ "mapName", mapName }, { "mapID", mapID }, { "gameStyle", GameStyleID.Cooperative }, { "lateJoinAllowed", true }, { "customSettings", false }, { "SteamLobbyID", 0L }, { "revision", SettingsHolder.currentRevision } };
+		return PhotonNetwork.HostRoomForTests(name, new RoomOptions { MaxPlayers = maxPlayers, CustomRoomPropertiesForLobby = info.Keys.Cast<string>().ToArray() }, info, host, steamID);
+	}
+
+	// A row's click selects it, then the lobby's join button joins the selection; the message shown, if any.
+	static string Join(LobbyUI lobby, ServerListElement row)
+	{
+		lobby.SelectRoom(row);
+		lobby.JoinSelectedRoom();
+		return GUIManager.GetInstance().popupMessageUI.genericTextMessageLabel.text;
+	}
+
+	// A list's rows: the clones beside its hidden template.
+	static T[] Rows<T>(T template) where T : Component
+	{
+		return template.transform.parent.GetComponentsInChildren<T>().Where(r => r != template).ToArray();
 	}
 
 	// The lobby's host button opens the dialog, whose host button hosts; the new game manager starts, then reads its map.
