@@ -1,5 +1,5 @@
 // Stand-in for Photon PUN classic's PhotonNetwork and NetworkingPeer: no server; an in-process master holds this process's rooms,
-// and the room's first player is its master client. Test-only calls (the game never calls them) play the other clients: a room
+// and a room's lowest player id is its master client. Test-only calls (the game never calls them) play the other clients: a room
 // that another player hosts, another player joining this process's room, that player's instantiations, RPCs and view data; what
 // this client sends to others is recorded for the test in SentForTests. A reset of the engine loop empties the master.
 using System;
@@ -376,7 +376,7 @@ public static class PhotonNetwork
 		Room r = new Room(roomName, options);
 		foreach (KeyValuePair<object, object> kv in properties) r.CustomProperties[kv.Key] = kv.Value;
 		masterRooms[roomName] = r;
-		PhotonPlayer host = AddPlayerForTests(r, hostNickName, hostSteamID);
+		PhotonPlayer host = AddPlayer(r, hostNickName, hostSteamID);
 		if (onMaster && currentRoom == null) SendMonoMessage("OnReceivedRoomListUpdate");
 		return host;
 	}
@@ -387,12 +387,12 @@ public static class PhotonNetwork
 	// Tests only: another player joins the room that this client is in.
 	public static PhotonPlayer JoinPlayerForTests(string nickName, long steamID)
 	{
-		PhotonPlayer player = AddPlayerForTests(currentRoom, nickName, steamID);
+		PhotonPlayer player = AddPlayer(currentRoom, nickName, steamID);
 		SendMonoMessage("OnPhotonPlayerConnected", player);
 		return player;
 	}
 
-	private static PhotonPlayer AddPlayerForTests(Room r, string nickName, long steamID)
+	private static PhotonPlayer AddPlayer(Room r, string nickName, long steamID)
 	{
 		PhotonPlayer player = new PhotonPlayer(false, NextID(r), nickName);
 		player.CustomProperties["SteamID"] = steamID;

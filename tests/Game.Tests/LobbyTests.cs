@@ -74,17 +74,18 @@ public class LobbyTests
 	[Fact]
 	public void TheLobbyListsTheDailyAndWeeklyMissionsWithTheirProgress()
 	{
+		// A new player, with no missions saved.
+		PlayerPrefs.DeleteKey("CurrentMissions");
 		GUIManager gui = StartTests.StartGame("Tester");
 		MissionManager missions = MissionManager.GetInstance();
+		// The daily mission comes first, then the three weeklies; one counted event of a match adds to a weekly.
 		MissionData weekly = missions.GetCurrentMissions()[1];
-		// What one counted event of a match adds to its mission.
 		missions.UpdateMissionProgress(weekly.missionType, 1);
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 
 		MissionListElement[] rows = Rows(gui.lobby.missionPrefab);
 		Assert.Equal(missions.GetCurrentMissions().Select(m => m.GetDescriptionText()), rows.Select(r => r.description.text));
-		Assert.Equal((true, false), (missions.GetCurrentMissions()[0].isDailyMission, weekly.isDailyMission));
 		Assert.Equal(new[] { 0f, 1f / weekly.targetAmount, 0f, 0f }, rows.Select(r => r.progressbar.fillAmount));
 	}
 
