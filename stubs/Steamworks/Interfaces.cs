@@ -1,8 +1,9 @@
 // Stand-in for the Steamworks.NET interface classes. With nobody signed in no Steam client runs here, so every
 // call answers as the API does without one (false, empty strings, CSteamID.Nil, invalid handles, zero counts)
 // and no call result ever comes. Signed in (SteamManager.SignInForTests), they answer from SteamSession, the
-// in-process client: the user's id and name, stats and achievements, leaderboards, workshop items; results come
-// on the next frame. No lobby exists, as the game creates none, and there is no overlay or beta branch.
+// in-process client: the user's id and name, the names of other users that a test named, stats and
+// achievements, leaderboards, workshop items; results come on the next frame. No lobby exists, as the game
+// creates none, and there is no overlay or beta branch.
 using System.Collections.Generic;
 using System.IO;
 

@@ -1,7 +1,8 @@
 // Stand-in for the Steam client that Steamworks.NET talks to: a stand-in that holds in this process what the
 // signed-in local user's client would answer (stats and achievements, leaderboards, workshop items under the
-// data folder, the names of other users that a test named) and delivers call results and callbacks on a later frame of the engine loop. Nobody is signed
-// in until a test calls SteamManager.SignInForTests; a reset of the engine loop signs out and forgets it all.
+// data folder, the names of other users that a test named) and delivers call results and callbacks on a later
+// frame of the engine loop. Nobody is signed in until a test calls SteamManager.SignInForTests; a reset of the
+// engine loop signs out and forgets it all.
 using System;
 using System.Collections.Generic;
 using System.IO;
