@@ -12,6 +12,8 @@ namespace Start
 		public const int DefaultBodyID = 0x00010001;
 		// The unarmed attack (both melee attacks) and the push kick that Items_MP.txt lists.
 		public const int UnarmedID = 0x00010002, PushKickID = 0x00010003;
+		// The passenger body that Items_MP.txt lists under the fixed id that the code loads.
+		public const int PassengerBodyID = unchecked((int)0xF01E6390);
 
 		public static void Fill(BalanceData data)
 		{

@@ -33,6 +33,8 @@ namespace Start
 				Show(part);
 			// The height level ring is coloured by side too.
 			Show(unit.heightLevelIndicator.transform.Find("Ring").gameObject);
+			// The unit's marks keep their own material when what carries the unit (a vehicle) fades.
+			foreach (MeshRenderer mark in unit.GetComponentsInChildren<MeshRenderer>(true)) mark.tag = "Not Fading";
 
 			// The default body's effects: no blood, gibs or death effects of its own.
 			GameObject body = Resources.Load<GameObject>("ItemModels/DefaultBody");

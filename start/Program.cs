@@ -100,7 +100,7 @@ namespace Start
 		}
 
 		// The items that ship, in both item sets, each with a blank model: the default body that every race wears, whose animator holds
-		// a clip for each animation state name, and the unarmed attack (both melee attacks) and the push kick that every race names.
+		// a clip for each animation state name, the passenger body, and the unarmed attack (both melee attacks) and the push kick that every race names.
 		private static void ShippedItems()
 		{
 			ShipItem("DefaultBody", Balance.DefaultBodyID, 0x00020001, ItemType.DefaultBody, "Default body", typeof(Animator));
@@ -115,6 +115,9 @@ namespace Start
 			foreach (string state in states) clips.Add(new AnimationClip { name = state, length = 1f });
 			Resources.Load<GameObject>("ItemModels/DefaultBody").GetComponent<Animator>().runtimeAnimatorController
 				= new RuntimeAnimatorController { name = "Units", animationClips = clips.ToArray() };
+
+			// The armour that a unit in a vehicle wears, by its fixed id (UnitController.SetPassengerBody).
+			ShipItem("PassengerBody", Balance.PassengerBodyID, 0x00020004, ItemType.Armor, "Passenger body", typeof(Animator));
 
 			// A weapon starts in its first fire mode: here a blow at arm's length that uses no ammo.
 			foreach (ItemData melee in new[] { ShipItem("Unarmed", Balance.UnarmedID, 0x00020002, ItemType.MeleeAttack, "Unarmed"),

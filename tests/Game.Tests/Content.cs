@@ -324,6 +324,22 @@ public static class Content
 		return medkit;
 	}
 
+	// A car listed in the Entities listing, placed on a map with no side: a driver's seat and a passenger's, and its
+	// ground ring and minimap and target marks, coloured by side.
+	public static Action<MapData> Car(int assetID, Vector3 position)
+	{
+		return map =>
+		{
+			VehicleEntity car = Entity<VehicleEntity>("Entities/Test/Car", assetID, EntityType.Vehicle);
+			car.vehicleData = new VehicleData { name = "Car", maxHP = 100f, maxSpeed = 10f,
+				seats = new List<Seat> { new Seat { type = SeatType.Driver }, new Seat { type = SeatType.Passenger } } };
+			foreach (GameObject mark in new[] { car.indicator, car.minimapIndicator, car.targetIndicator })
+				mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+			// The copy saves its inventory and full health, which the editor's live car holds from its Awake.
+			Place("Entities/Test/Car", position, -1, e => { ((VehicleEntity)e).inventory = e.GetComponent<Inventory>(); ((VehicleEntity)e).currentHP = 100f; })(map);
+		};
+	}
+
 	// A turret kit, which builds in a second a turret listed in the Entities listing. The turret sees 40 m and holds a gun
 	// that needs no ammo and fires the bullets that Rifle hands in, spaced by its listed attack effect.
 	public static ItemData TurretKit(int assetID, int turretID, int gunID)

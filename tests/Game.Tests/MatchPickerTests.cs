@@ -3,18 +3,19 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The in-game skill picker and build mode, in a solo mission.
+// The in-game skill picker, build mode and the car widget, in a solo mission.
 public class MatchPickerTests
 {
-	// Plays the solo mission "Farmstead" with Ash, who carries the item handed in and no weapon, at the spawn point (10, 0, 10),
-	// and an enemy raider of the computer's at (-4, 0, 30), beyond the sight of units; returns Ash.
-	static UnitController PlaySolo(Func<ItemData> carried)
+	// Plays the solo mission "Farmstead" with Ash, who carries the item handed in (if any) and no weapon, at the spawn point
+	// (10, 0, 10), and an enemy raider of the computer's at (-4, 0, 30), beyond the sight of units, and what else is placed;
+	// returns Ash.
+	static UnitController PlaySolo(Func<ItemData> carried, params Action<MapData>[] placed)
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
-			map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 30f), 1))));
+			new Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
+			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 30f), 1) }.Concat(placed).ToArray())));
 		CharacterData ash = new CharacterData { name = "Ash" };
-		ash.itemRefs.Add(new ItemRef(carried().assetID, 1));
+		if (carried != null) ash.itemRefs.Add(new ItemRef(carried().assetID, 1));
 		Content.Barracks(ash);
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
 		EngineLoop.Step();
@@ -71,5 +72,39 @@ public class MatchPickerTests
 		// Ash carries no weapon: the raider is hurt by the turret alone.
 		StartTests.RunUntil(() => raider.charInfo.status.currentHealth < 100f, 600);
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
+	}
+
+	[Fact]
+	public void AUnitSitsInACarAndGetsOut()
+	{
+		// The car stands beside the spawn point, coming into view as the match starts.
+		UnitController ash = PlaySolo(null, Content.Car(0x00030102, new Vector3(11.5f, 0f, 10f)));
+		GameUI game = GUIManager.GetInstance().gameGUI;
+		VehicleEntity car = UnityEngine.Object.FindObjectOfType<VehicleEntity>();
+		UnityEngine.Object.FindObjectOfType<InputHandler>().SelectUnit(ash);
+		System.IO.TextWriter console = Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		Console.SetError(log);
+		try
+		{
+			// Ash is sent to the car (the handler finds it with a ray): he sits in the driver's seat, in the passenger body, and the
+			// car widget shows the driver's and the passengers' seat buttons.
+			ash.InteractWithEntity(car.photonView.viewID, false);
+			StartTests.RunUntil(() => ash.currentVehicle == car, 600);
+			EngineLoop.Run(30);
+			Assert.Equal((car, 0, Start.Balance.PassengerBodyID), (ash.currentVehicle, ash.currentSeat, ash.shownEquipedArmor.itemData.assetID));
+			Assert.True(game.carWidget.activeSelf);
+			Assert.Equal(2, game.carWidget.GetComponentsInChildren<SeatButton>().Length);
+
+			// The widget's exit button: he stands outside it again, in his own body.
+			game.ExitCar();
+			StartTests.RunUntil(() => ash.currentVehicle == null, 600);
+			EngineLoop.Step();
+		}
+		finally { Console.SetError(console); }
+		Assert.Equal((null, Start.Balance.DefaultBodyID), (ash.transform.parent, ash.shownEquipedArmor.itemData.assetID));
+		Assert.False(game.carWidget.activeSelf);
+		// No error logged all the while.
+		Assert.DoesNotMatch("Error|Exception", log.ToString());
 	}
 }
