@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop: a stand-in that drives the MonoBehaviour life cycle
-// (Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy), coroutines and
-// end-of-frame destruction, one fixed 1/60 s frame per Step. Stand-ins of outside libraries that answer on a
+// (Awake, OnEnable, Start, FixedUpdate, the physics stand-in's trigger messages, Update, LateUpdate, OnGUI, OnDisable,
+// OnDestroy), coroutines and end-of-frame destruction, one fixed 1/60 s frame per Step. Stand-ins of outside libraries that answer on a
 // later frame (Steamworks) run their queued answers on FrameStarting and forget their state on Resetting.
 using System;
 using System.Collections;
@@ -14,6 +14,7 @@ namespace UnityEngine
 		internal static GameObject s_constructingFor;
 		private static readonly List<GameObject> s_objects = new List<GameObject>();
 		private static readonly List<Behaviour> s_behaviours = new List<Behaviour>();
+		private static readonly List<Collider> s_colliders = new List<Collider>();
 		private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		private static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
 		private static readonly Dictionary<(Type, string, bool), MethodInfo> s_methods = new Dictionary<(Type, string, bool), MethodInfo>();
@@ -89,6 +90,12 @@ namespace UnityEngine
 			return list;
 		}
 
+		// The enabled colliders of active objects, for the physics stand-in.
+		internal static List<Collider> Colliders()
+		{
+			return s_colliders.FindAll(c => !c.m_destroyed && c.enabled && c.m_gameObject.activeInHierarchy);
+		}
+
 		// ---- components and activation
 
 		internal static Component CreateComponent(GameObject go, Type type)
@@ -103,6 +110,7 @@ namespace UnityEngine
 			go.m_components.Add(c);
 			Behaviour b = c as Behaviour;
 			if ((object)b != null) s_behaviours.Add(b);
+			if (c is Collider) s_colliders.Add((Collider)c);
 			return c;
 		}
 
@@ -210,6 +218,7 @@ namespace UnityEngine
 			HashSet<GameObject> gone = new HashSet<GameObject>(all);
 			s_objects.RemoveAll(gone.Contains);
 			s_behaviours.RemoveAll(b => gone.Contains(b.m_gameObject));
+			s_colliders.RemoveAll(c => gone.Contains(c.m_gameObject));
 		}
 
 		internal static void EnabledChanged(MonoBehaviour mb)
@@ -522,6 +531,7 @@ namespace UnityEngine
 			}
 			s_objects.RemoveAll(g => g.m_destroyed);
 			s_behaviours.RemoveAll(b => b.m_destroyed);
+			s_colliders.RemoveAll(c => c.m_destroyed);
 		}
 
 		internal static void DestroySceneObjects()
@@ -530,6 +540,7 @@ namespace UnityEngine
 				if (!go.m_destroyed && (object)go.m_transform.m_parent == null && !go.m_dontDestroyOnLoad && !go.m_isAsset) DestroyNow(go);
 			s_objects.RemoveAll(g => g.m_destroyed);
 			s_behaviours.RemoveAll(b => b.m_destroyed);
+			s_colliders.RemoveAll(c => c.m_destroyed);
 		}
 
 		// ---- the frame
@@ -559,6 +570,7 @@ namespace UnityEngine
 				CallAll("FixedUpdate");
 			}
 			Time.EndFixed();
+			Physics.SendTriggerMessages();
 
 			foreach (Behaviour b in s_behaviours.ToArray())
 				if (!b.m_destroyed && !(b is MonoBehaviour) && b.isActiveAndEnabled)
@@ -615,6 +627,7 @@ namespace UnityEngine
 				if (!go.m_destroyed && (object)go.m_transform.m_parent == null && !(keepAssets && go.m_isAsset)) DestroyNow(go);
 			s_objects.RemoveAll(g => g.m_destroyed);
 			s_behaviours.RemoveAll(b => b.m_destroyed);
+			s_colliders.RemoveAll(c => c.m_destroyed);
 			s_coroutines.Clear();
 			s_destroyQueue.Clear();
 		}

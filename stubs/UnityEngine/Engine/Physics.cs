@@ -1,6 +1,11 @@
 // Stand-in for Unity's physics (Physics queries, colliders, Rigidbody, joints, Collision, RaycastHit). A stand-in,
-// not the engine: nothing is simulated, every query hits nothing, and the components hold their values.
+// not the engine: nothing is simulated, ray and shape casts hit nothing, and the components hold their values. Trigger
+// messages and overlap queries are plain geometry over the colliders' world bounds: once a frame, after FixedUpdate,
+// OnTriggerEnter/OnTriggerExit go to both sides of each pair of enabled colliders in active objects whose bounds start or
+// stop overlapping, where one is a trigger and one has a Rigidbody (not both on the same one), each side's message to
+// the collider's object and to its Rigidbody's; OverlapSphere and OverlapBox find the colliders whose bounds they touch.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,11 +34,83 @@ namespace UnityEngine
 
 		public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return Overlapping(b => (Vector3.Min(Vector3.Max(position, b.min), b.max) - position).sqrMagnitude <= radius * radius, layerMask, queryTriggerInteraction).ToArray();
+		}
 
-		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			return Fill(OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
+		}
 
-		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+		// The oriented box is taken as the world box around it.
+		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask = -1, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+		{
+			Bounds box = new Bounds(center, Vector3.zero);
+			for (int i = 0; i < 8; i++)
+				box.Encapsulate(center + orientation * new Vector3((i & 1) != 0 ? halfExtents.x : -halfExtents.x, (i & 2) != 0 ? halfExtents.y : -halfExtents.y, (i & 4) != 0 ? halfExtents.z : -halfExtents.z));
+			return Fill(Overlapping(box.Intersects, mask, queryTriggerInteraction), results);
+		}
+
+		private static int Fill(IList<Collider> found, Collider[] results)
+		{
+			int n = Math.Min(found.Count, results.Length);
+			for (int i = 0; i < n; i++) results[i] = found[i];
+			return n;
+		}
+
+		// Triggers are found unless the query ignores them (queriesHitTriggers is on by default).
+		private static List<Collider> Overlapping(Predicate<Bounds> touches, int layerMask, QueryTriggerInteraction triggers)
+		{
+			List<Collider> found = new List<Collider>();
+			foreach (Collider c in EngineLoop.Colliders())
+				if ((layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && triggers == QueryTriggerInteraction.Ignore) && touches(c.bounds)) found.Add(c);
+			return found;
+		}
+
+		// The pairs whose bounds overlapped at the last pass, the trigger first.
+		private static HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
+
+		internal static void SendTriggerMessages()
+		{
+			List<Collider> live = EngineLoop.Colliders();
+			int n = live.Count;
+			Rigidbody[] bodies = new Rigidbody[n];
+			Bounds[] boxes = new Bounds[n];
+			for (int i = 0; i < n; i++) { bodies[i] = live[i].attachedRigidbody; boxes[i] = live[i].bounds; }
+			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+			for (int i = 0; i < n; i++)
+			{
+				if (!live[i].isTrigger) continue;
+				for (int j = 0; j < n; j++)
+				{
+					if (j == i || (live[j].isTrigger && j < i) || ((object)bodies[i] == null && (object)bodies[j] == null) || ReferenceEquals(bodies[i], bodies[j])) continue;
+					if (boxes[i].Intersects(boxes[j])) now.Add((live[i], live[j]));
+				}
+			}
+			HashSet<(Collider, Collider)> before = s_touching;
+			s_touching = now;
+			foreach ((Collider, Collider) pair in now) if (!before.Contains(pair)) Send(pair, "OnTriggerEnter");
+			// A collider disabled or gone while touching gets no exit, as in Unity.
+			foreach ((Collider, Collider) pair in before)
+				if (!now.Contains(pair) && live.Contains(pair.Item1) && live.Contains(pair.Item2)) Send(pair, "OnTriggerExit");
+		}
+
+		private static void Send((Collider, Collider) pair, string message)
+		{
+			Tell(pair.Item1, message, pair.Item2);
+			Tell(pair.Item2, message, pair.Item1);
+		}
+
+		private static void Tell(Collider c, string message, Collider other)
+		{
+			if (c.m_destroyed) return;
+			GameObject go = c.gameObject;
+			EngineLoop.SendMessageTo(go, message, other);
+			Rigidbody body = c.attachedRigidbody;
+			if ((object)body != null && body.gameObject != go) EngineLoop.SendMessageTo(body.gameObject, message, other);
+		}
 
 		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
 
