@@ -74,6 +74,7 @@ namespace Start
 			GenericZone zone = (GenericZone)Entity("Entities/Misc/GenericZone", 0x00030002, EntityType.Zone, typeof(GenericZone), typeof(BoxCollider));
 			// The zone's trigger is the collider on its root, which the zone saves the size of.
 			Own(ref zone.triggerBox, zone.GetComponent<BoxCollider>());
+			zone.triggerBox.isTrigger = true;
 			Show(zone.body);
 			Show(((ScriptEvent)Entity("Entities/Misc/ScriptEvent", 0x00030003, EntityType.Script_Event, typeof(ScriptEvent))).body);
 			Show(((Timer)Entity("Entities/Misc/Timer", 0x00030004, EntityType.Timer, typeof(Timer))).body);

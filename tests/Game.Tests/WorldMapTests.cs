@@ -10,10 +10,7 @@ public class WorldMapTests
 		UnitController lead = CampaignMissionTests.PlayFirstMission("Landing", "Depot");
 		GUIManager gui = GUIManager.GetInstance();
 
-		// The lead stands in the mission's exit zone: physics is not simulated, so the test raises the trigger that the
-		// engine would raise for the lead's collider.
-		GenericZone exit = UnityEngine.Object.FindObjectsOfType<GenericZone>().Single(z => z.zoneType == ZoneType.ExitZone);
-		exit.gameObject.SendMessage("OnTriggerEnter", lead.GetComponent<Collider>(), SendMessageOptions.RequireReceiver);
+		// The lead starts in the mission's exit zone.
 		StartTests.RunUntil(() => gui.popupMessageUI.gameObject.activeSelf, 60);
 		Assert.Equal(Texts.GetText("UI.InGame.ExitToWorldMapDialog"), gui.popupMessageUI.genericTextMessageLabel.text);
 		// The dialog's Yes button.
