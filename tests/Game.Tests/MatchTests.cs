@@ -7,7 +7,7 @@ using Xunit;
 public class MatchTests
 {
 	// In the squad picker, a double click on a character's row adds it to the squad; then Done.
-	static void PickSquad(GUIManager gui, params string[] names)
+	internal static void PickSquad(GUIManager gui, params string[] names)
 	{
 		EngineLoop.Run(30);
 		Assert.Equal(GUIManager.GUIScreen.squadPicker, gui.GetCurrentScreen());

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// What the engine's trigger messages and overlap queries start in a match: zones, flag capture, traps and blasts.
+public class MatchTriggerTests
+{
+	// Starts the solo mission "Farmstead", whose defenders are the computer's, with these entities placed and the player's
+	// spawn point at (10, 0, 10), with "Ash" in the barracks; returns Ash once the match runs.
+	static UnitController PlaySolo(CharacterData ash, params Action<MapData>[] placed)
+	{
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
+			new Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
+		ash.name = "Ash";
+		Content.Barracks(ash);
+		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
+		EngineLoop.Step();
+		gui.solo.SelectMap(gui.solo.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+		EngineLoop.Step();
+		gui.solo.StartGame();
+		MatchTests.PickSquad(gui, "Ash");
+		StartTests.RunUntil(() => GameManager.GetInstance() != null && GameManager.GetInstance().currentState == GameState.Running, 900);
+		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+	}
+
+	[Fact]
+	public void AUnitWalkingIntoAZoneFiresItsScriptEvent()
+	{
+		// A zone tagged "Gate", and a script event that shows an objective when a unit enters it.
+		UnitController ash = PlaySolo(new CharacterData(),
+			map => map.objectives.Add(new Objective { objectiveID = "PastTheGate", state = ObjectiveState.Disabled }),
+			Content.Place("Entities/Misc/GenericZone", new Vector3(20f, 0f, 10f), -1, e => { e.tagName = "Gate"; ((GenericZone)e).SetSize(new Vector3(4f, 2f, 4f)); }),
+			Content.Place("Entities/Misc/ScriptEvent", new Vector3(20f, 0f, 20f), -1, e =>
+			{
+				ScriptEvent script = (ScriptEvent)e;
+				script.triggerType = ScriptTriggerType.ZoneEnterEvent;
+				script.triggerTagName = "Gate";
+				script.responses = new List<ScriptEventResponse> { new ScriptEventResponse { responseType = ScriptResponseType.UpdateObjective,
+					responseTargetID = "PastTheGate", responseObjectiveState = ObjectiveState.Enabled } };
+			}));
+		GameManager match = GameManager.GetInstance();
+		EngineLoop.Run(10);
+		Assert.Equal(ObjectiveState.Disabled, match.FindObjectiveByID("PastTheGate").state);
+
+		// Ash is sent into the zone (the handler finds the point with a ray).
+		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), new List<UnitController> { ash }, false);
+		StartTests.RunUntil(() => match.FindObjectiveByID("PastTheGate").state == ObjectiveState.Enabled, 600);
+
+		Assert.Equal(ObjectiveState.Enabled, match.FindObjectiveByID("PastTheGate").state);
+		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(20f, 0f, 10f)), 0f, 3f);
+	}
+}
