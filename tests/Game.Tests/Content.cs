@@ -330,4 +330,30 @@ public static class Content
 		touch.GetComponent<CTF_Flag_Trigger>().parent = flag;
 		return flag;
 	}
+
+	// A blast of one shot that harms what stands within two metres of where it goes off, flying as a listed shell and
+	// shown by a listed effect of a second.
+	static FireMode Blast()
+	{
+		Projectile shell = Prefab("Projectiles/Test/Shell", typeof(Projectile)).GetComponent<Projectile>();
+		shell.assetID = 0x00060102;
+		shell.speed = 20f;
+		List("Projectiles", shell.assetID, "Projectiles/Test/Shell");
+		SpecialEffect effect = Prefab("SpecialFX/Test/Blast", typeof(SpecialEffect)).GetComponent<SpecialEffect>();
+		effect.assetID = 0x00050101;
+		effect.attackDuration = 1f;
+		List("SpecialFX", effect.assetID, "SpecialFX/Test/Blast");
+		return new FireMode { displayName = "Blast", projectileID = shell.assetID, attackFxID = effect.assetID, baseDamage = 30f, maxRange = 20f,
+			spread = SpreadType.radial, spreadRange = 2f, canPenetrate = true, weaponModifier = new WeaponProperties() };
+	}
+
+	// A mine that goes off when an enemy steps within a metre of it; the in-game picker offers it among the traps.
+	public static ItemData Mine(int assetID)
+	{
+		ItemData mine = Item("Mine", assetID, ItemType.Trap);
+		mine.trapProperties = new TrapProperties { activation = TrapActivation.Proximity, triggerRadius = 1f, trapAttackMode = Blast() };
+		mine.weaponDefinition.baseProperties = new WeaponProperties();
+		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
+		return mine;
+	}
 }

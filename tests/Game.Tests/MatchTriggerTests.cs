@@ -1,4 +1,4 @@
-using System;
+
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -8,11 +8,12 @@ using Xunit;
 public class MatchTriggerTests
 {
 	// Starts the solo mission "Farmstead", whose defenders are the computer's, with these entities placed and the player's
-	// spawn point at (10, 0, 10), with "Ash" in the barracks; returns Ash once the match runs.
-	static UnitController PlaySolo(CharacterData ash, params Action<MapData>[] placed)
+	// spawn point at (10, 0, 10), with "Ash" in the barracks and the items that items hands in; returns Ash once the match runs.
+	static UnitController PlaySolo(CharacterData ash, System.Action items, params System.Action<MapData>[] placed)
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
-			new Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
+			new System.Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
+		if (items != null) items();
 		ash.name = "Ash";
 		Content.Barracks(ash);
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
@@ -29,7 +30,7 @@ public class MatchTriggerTests
 	public void AUnitWalkingIntoAZoneFiresItsScriptEvent()
 	{
 		// A zone tagged "Gate", and a script event that shows an objective when a unit enters it.
-		UnitController ash = PlaySolo(new CharacterData(),
+		UnitController ash = PlaySolo(new CharacterData(), null,
 			map => map.objectives.Add(new Objective { objectiveID = "PastTheGate", state = ObjectiveState.Disabled }),
 			Content.Place("Entities/Misc/GenericZone", new Vector3(20f, 0f, 10f), -1, e => { e.tagName = "Gate"; ((GenericZone)e).SetSize(new Vector3(4f, 2f, 4f)); }),
 			Content.Place("Entities/Misc/ScriptEvent", new Vector3(20f, 0f, 20f), -1, e =>
@@ -92,5 +93,36 @@ public class MatchTriggerTests
 		Assert.Equal(GameState.RoundOver, match.currentState);
 		Assert.Null(ash.inventory.carriedFlag);
 		Assert.Equal(AssetDB.GetInstance().balanceData.progressionBalance.scoreRewardObjective, match.FindPlayerInfo(PhotonNetwork.player).score);
+	}
+
+	[Fact]
+	public void APlantedMineGoesOffWhenAnEnemyWalksOntoIt()
+	{
+		ItemData mine = null;
+		UnitController ash = PlaySolo(new CharacterData { itemRefs = { new ItemRef(0x00040201, 1) } },
+			() => mine = Content.Mine(0x00040201),
+			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
+			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(30f, 0f, 14f), 1, "Idle"));
+		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+
+		// The traps key offers the mine; a click on the ground plants it there (the handler finds the point with a ray).
+		Input.Press(KeyCode.Alpha3);
+		EngineLoop.Step();
+		Input.Release(KeyCode.Alpha3);
+		EngineLoop.Step();
+		Assert.Equal(mine.assetID, GUIManager.GetInstance().GetInputHandler().GetUsedItem().itemData.assetID);
+		ash.UseSkill((int)Skill.Traps, GUIManager.GetInstance().GetInputHandler().GetUsedItem().photonView.viewID, 0, new Vector3(20f, 0f, 14f));
+		StartTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Item>().Any(i => i.IsTrapActive()), 600);
+		{ Item m = UnityEngine.Object.FindObjectsOfType<Item>().First(i => i.IsTrapActive()); System.Console.WriteLine("DBG planted " + m.team + " ash " + ash.team + " enemy " + GameManager.GetInstance().IsEnemy(m, ash) + " " + GameManager.GetInstance().IsEnemy(m, raider) + " " + Time.frameCount); }
+		InputHandler.MoveSelectedUnits(new Vector3(10f, 0f, 10f), new List<UnitController> { ash }, false);
+		EngineLoop.Run(120);
+		Assert.Equal(100f, raider.charInfo.status.currentHealth);
+
+		// The raider is sent across it, as its player would send it.
+		InputHandler.MoveSelectedUnits(new Vector3(14f, 0f, 14f), new List<UnitController> { raider }, false);
+		StartTests.RunUntil(() => { Item m = UnityEngine.Object.FindObjectsOfType<Item>().FirstOrDefault(i => i.itemData.assetID == 0x00040201); System.Console.WriteLine("DBG " + Time.frameCount + " " + raider.transform.position + " " + (m == null ? "none" : m.transform.position + " " + m.IsTrapActive() + " " + m.gameObject.activeInHierarchy)); if (Time.frameCount % 20 == 0) { int mask = (1 << LayerMask.NameToLayer("Player")) | (1 << LayerMask.NameToLayer("Entity")) | (1 << LayerMask.NameToLayer("Item")) | (1 << LayerMask.NameToLayer("Vehicle")); System.Console.WriteLine("DBG found " + string.Join(",", Physics.OverlapSphere(new Vector3(20f, 0.5f, 14f), 2f, mask).Select(c => c.name + "@" + c.transform.position + "/" + c.gameObject.layer))); } return raider.charInfo.status.currentHealth < 100f; }, 900);
+
+		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Item>(), i => i.IsTrapActive());
 	}
 }
