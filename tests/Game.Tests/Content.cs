@@ -347,12 +347,15 @@ public static class Content
 			spread = SpreadType.radial, spreadRange = 2f, canPenetrate = true, weaponModifier = new WeaponProperties() };
 	}
 
-	// A mine that goes off when an enemy steps within a metre of it; the in-game picker offers it among the traps.
+	// A mine that goes off when an enemy steps within a metre of it, which the in-game picker offers among the traps, and a
+	// vest for the one who plants it.
 	public static ItemData Mine(int assetID)
 	{
 		ItemData mine = Item("Mine", assetID, ItemType.Trap);
 		mine.trapProperties = new TrapProperties { activation = TrapActivation.Proximity, triggerRadius = 1f, trapAttackMode = Blast() };
 		mine.weaponDefinition.baseProperties = new WeaponProperties();
+		// A vest that raises its wearer's trap skill to 95, the most that a roll allows.
+		Item("Vest", assetID + 1, ItemType.Armor).equippedEffect.trapsSkill = 45f;
 		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
 		return mine;
 	}

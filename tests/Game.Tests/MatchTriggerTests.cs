@@ -98,31 +98,36 @@ public class MatchTriggerTests
 	[Fact]
 	public void APlantedMineGoesOffWhenAnEnemyWalksOntoIt()
 	{
-		ItemData mine = null;
-		UnitController ash = PlaySolo(new CharacterData { itemRefs = { new ItemRef(0x00040201, 1) } },
-			() => mine = Content.Mine(0x00040201),
+		// Planting is a roll of the trap skill that can fail (and the mine goes off), so Ash carries three.
+		UnitController ash = PlaySolo(new CharacterData { armorRef = new ItemRef(0x00040202, 1), itemRefs = { new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1) } },
+			() => Content.Mine(0x00040201),
 			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
 			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(30f, 0f, 14f), 1, "Idle"));
 		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+		System.Func<Item> planted = () => UnityEngine.Object.FindObjectsOfType<Item>().FirstOrDefault(i => i.IsTrapActive());
 
-		// The traps key offers the mine; a click on the ground plants it there (the handler finds the point with a ray).
-		Input.Press(KeyCode.Alpha3);
-		EngineLoop.Step();
-		Input.Release(KeyCode.Alpha3);
-		EngineLoop.Step();
-		Assert.Equal(mine.assetID, GUIManager.GetInstance().GetInputHandler().GetUsedItem().itemData.assetID);
-		ash.UseSkill((int)Skill.Traps, GUIManager.GetInstance().GetInputHandler().GetUsedItem().photonView.viewID, 0, new Vector3(20f, 0f, 14f));
-		StartTests.RunUntil(() => UnityEngine.Object.FindObjectsOfType<Item>().Any(i => i.IsTrapActive()), 600);
-		{ Item m = UnityEngine.Object.FindObjectsOfType<Item>().First(i => i.IsTrapActive()); System.Console.WriteLine("DBG planted " + m.team + " ash " + ash.team + " enemy " + GameManager.GetInstance().IsEnemy(m, ash) + " " + GameManager.GetInstance().IsEnemy(m, raider) + " " + Time.frameCount); }
+		// The traps key offers a mine; a click on the ground plants it there (the handler finds the point with a ray).
+		for (int tries = 0; tries < 3 && planted() == null; tries++)
+		{
+			Input.Press(KeyCode.Alpha3);
+			EngineLoop.Step();
+			Input.Release(KeyCode.Alpha3);
+			EngineLoop.Step();
+			Item mine = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
+			Assert.Equal(0x00040201, mine.itemData.assetID);
+			ash.UseSkill((int)Skill.Traps, mine.photonView.viewID, 0, new Vector3(20f, 0f, 14f));
+			StartTests.RunUntil(() => planted() != null || mine == null, 900);
+		}
 		InputHandler.MoveSelectedUnits(new Vector3(10f, 0f, 10f), new List<UnitController> { ash }, false);
 		EngineLoop.Run(120);
+		Assert.NotNull(planted());
 		Assert.Equal(100f, raider.charInfo.status.currentHealth);
 
 		// The raider is sent across it, as its player would send it.
 		InputHandler.MoveSelectedUnits(new Vector3(14f, 0f, 14f), new List<UnitController> { raider }, false);
-		StartTests.RunUntil(() => { Item m = UnityEngine.Object.FindObjectsOfType<Item>().FirstOrDefault(i => i.itemData.assetID == 0x00040201); System.Console.WriteLine("DBG " + Time.frameCount + " " + raider.transform.position + " " + (m == null ? "none" : m.transform.position + " " + m.IsTrapActive() + " " + m.gameObject.activeInHierarchy)); if (Time.frameCount % 20 == 0) { int mask = (1 << LayerMask.NameToLayer("Player")) | (1 << LayerMask.NameToLayer("Entity")) | (1 << LayerMask.NameToLayer("Item")) | (1 << LayerMask.NameToLayer("Vehicle")); System.Console.WriteLine("DBG found " + string.Join(",", Physics.OverlapSphere(new Vector3(20f, 0.5f, 14f), 2f, mask).Select(c => c.name + "@" + c.transform.position + "/" + c.gameObject.layer))); } return raider.charInfo.status.currentHealth < 100f; }, 900);
+		StartTests.RunUntil(() => raider.charInfo.status.currentHealth < 100f, 900);
 
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
-		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Item>(), i => i.IsTrapActive());
+		Assert.Null(planted());
 	}
 }
