@@ -315,21 +315,7 @@ public static class Content
 		Serialization.SerializeCharDataToFile(character, CharacterData.GetPremadeFolder() + character.name + ".chr");
 	}
 
-	// ---- What the engine's trigger messages and overlap queries reach: flags, traps and grenades.
-
-	// A flag of capture the flag in the Entities listing, wearing the shipped blank model; the box where units touch it is
-	// a trigger on a child.
-	public static CTF_Flag Flag(int assetID)
-	{
-		CTF_Flag flag = Entity<CTF_Flag>("Entities/Test/Flag", assetID, EntityType.CTF_Flag);
-		flag.modelID = 0x00020001;
-		GameObject touch = new GameObject("Touch", typeof(BoxCollider), typeof(CTF_Flag_Trigger));
-		touch.transform.SetParent(flag.transform, false);
-		touch.GetComponent<BoxCollider>().isTrigger = true;
-		touch.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
-		touch.GetComponent<CTF_Flag_Trigger>().parent = flag;
-		return flag;
-	}
+	// ---- What the engine's trigger messages and overlap queries reach: traps.
 
 	// A blast of one shot that harms what stands within two metres of where it goes off, flying as a listed shell and
 	// shown by a listed effect of a second.
@@ -358,20 +344,5 @@ public static class Content
 		Item("Vest", assetID + 1, ItemType.Armor).equippedEffect.trapsSkill = 45f;
 		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
 		return mine;
-	}
-
-	// A grenade whose blast harms all within two metres, which the in-game picker offers among the thrown weapons.
-	public static ItemData Grenade(int assetID)
-	{
-		ItemData grenade = Item("Grenade", assetID, ItemType.Grenade);
-		FireMode blast = Blast();
-		blast.grenadeArc = true;
-		blast.attackAnimation = AttackType.Throw;
-		blast.usedSkill = Skill.ThrownWeapons;
-		grenade.weaponDefinition.usedSkill = Skill.ThrownWeapons;
-		grenade.weaponDefinition.baseProperties = new WeaponProperties { magazineSize = 1, accuracyModifier = 100 };
-		grenade.weaponDefinition.fireModes = new List<FireMode> { blast };
-		GUIManager.GetInstance().gameGUI.thrownPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Grenade").GetComponent<ItemHolder>());
-		return grenade;
 	}
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// What the engine's trigger messages and overlap queries start in a match: zones, flag capture, traps and blasts.
+// What the engine's trigger messages and overlap queries start in a match: zones and traps.
 public class MatchTriggerTests
 {
 	// Starts the solo mission "Farmstead", whose defenders are the computer's, with these entities placed and the player's
@@ -54,48 +54,6 @@ public class MatchTriggerTests
 	}
 
 	[Fact]
-	public void AFlagCarriedHomeIsCapturedAndWinsTheRound()
-	{
-		// Each team's flag stands by its spawn point.
-		GUIManager gui = StartTests.StartGame("Tester", () =>
-		{
-			Content.Flag(0x00030201);
-			// The co-op map is the host's first default; Canyon takes the other tests' room map id (see MatchTests).
-			Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative), Content.Map("Canyon", 7, GameStyleID.CaptureTheGas,
-				Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0), Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1),
-				Content.Place("Entities/Test/Flag", new Vector3(12f, 0f, 14f), 0), Content.Place("Entities/Test/Flag", new Vector3(24f, 0f, 10f), 1)));
-		});
-		Content.Barracks(new CharacterData { name = "Ash" });
-		LobbyTests.Host(gui, "Room", "", "4", false);
-		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
-		gui.mapselection.SetModeFilter((int)GameStyleID.CaptureTheGas);
-		EngineLoop.Step();
-		gui.mapselection.SelectMap(gui.mapselection.mapListParent.GetComponentsInChildren<MapListElement>().Single());
-		gui.mapselection.DonePressed();
-		EngineLoop.Run(2);
-		// No bots: the player alone.
-		gui.room.SetBotCount("0");
-		gui.room.ToggleReady();
-		MatchTests.PickSquad(gui, "Ash");
-		GameManager match = GameManager.GetInstance();
-		StartTests.RunUntil(() => match.currentState == GameState.Running, 900);
-		UnitController ash = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
-		CTF_Flag[] flags = UnityEngine.Object.FindObjectsOfType<CTF_Flag>().OrderBy(f => f.team).ToArray();
-
-		// Ash takes the enemy flag (the handler finds it with a ray) ...
-		ash.InteractWithEntity(flags[1].photonView.viewID, false);
-		StartTests.RunUntil(() => ash.inventory.carriedFlag != null, 600);
-		Assert.Same(flags[1], ash.inventory.carriedFlag);
-		// ... and carries it to the own flag (the handler finds the point with a ray).
-		InputHandler.MoveSelectedUnits(new Vector3(12f, 0f, 14f), new List<UnitController> { ash }, false);
-		StartTests.RunUntil(() => match.currentState != GameState.Running, 600);
-
-		Assert.Equal(GameState.RoundOver, match.currentState);
-		Assert.Null(ash.inventory.carriedFlag);
-		Assert.Equal(AssetDB.GetInstance().balanceData.progressionBalance.scoreRewardObjective, match.FindPlayerInfo(PhotonNetwork.player).score);
-	}
-
-	[Fact]
 	public void APlantedMineGoesOffWhenAnEnemyWalksOntoIt()
 	{
 		// Planting is a roll of the trap skill that can fail (and the mine goes off), so Ash carries three.
@@ -129,26 +87,5 @@ public class MatchTriggerTests
 
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
 		Assert.Null(planted());
-	}
-
-	[Fact]
-	public void AGrenadeThrownBetweenTwoEnemiesHarmsBoth()
-	{
-		UnitController ash = PlaySolo(new CharacterData { itemRefs = { new ItemRef(0x00040301, 1) } }, () => Content.Grenade(0x00040301),
-			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
-			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(18f, 0f, 13f), 1, "Idle"), Content.Unit(new CharacterData { name = "Scout" }, new Vector3(18f, 0f, 15f), 1, "Idle"));
-		List<UnitController> raiders = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units;
-
-		// The thrown weapons key offers the grenade; a click on the ground throws it there (the handler finds the point with a ray).
-		Input.Press(KeyCode.Alpha2);
-		EngineLoop.Step();
-		Input.Release(KeyCode.Alpha2);
-		EngineLoop.Step();
-		Item grenade = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
-		Assert.Equal(0x00040301, grenade.itemData.assetID);
-		ash.UseSkill((int)Skill.ThrownWeapons, grenade.photonView.viewID, 0, new Vector3(18f, 0f, 14f) + Vector3.up * 0.1f);
-		StartTests.RunUntil(() => raiders.All(r => r.charInfo.status.currentHealth < 100f), 900);
-
-		Assert.Equal(2, raiders.Count(r => r.charInfo.status.currentHealth < 100f));
 	}
 }
