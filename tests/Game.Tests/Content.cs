@@ -364,5 +364,35 @@ public static class Content
 		ItemData kit = Item("TurretKit", assetID, ItemType.Buildable);
 		kit.constructibleProperties = new ConstructibleProperties { constructibleType = ConstructibleType.Turret, builtEntityID = turretID, buildTime = 1f };
 		return kit;
+
+	// ---- What the engine's trigger messages and overlap queries reach: traps.
+
+	// A blast of one shot that harms what stands within two metres of where it goes off, flying as a listed shell and
+	// shown by a listed effect of a second.
+	static FireMode Blast()
+	{
+		Projectile shell = Prefab("Projectiles/Test/Shell", typeof(Projectile)).GetComponent<Projectile>();
+		shell.assetID = 0x00060102;
+		shell.speed = 20f;
+		List("Projectiles", shell.assetID, "Projectiles/Test/Shell");
+		SpecialEffect effect = Prefab("SpecialFX/Test/Blast", typeof(SpecialEffect)).GetComponent<SpecialEffect>();
+		effect.assetID = 0x00050101;
+		effect.attackDuration = 1f;
+		List("SpecialFX", effect.assetID, "SpecialFX/Test/Blast");
+		return new FireMode { displayName = "Blast", projectileID = shell.assetID, attackFxID = effect.assetID, baseDamage = 30f, maxRange = 20f,
+			spread = SpreadType.radial, spreadRange = 2f, canPenetrate = true, weaponModifier = new WeaponProperties() };
+	}
+
+	// A mine that goes off when an enemy steps within a metre of it, which the in-game picker offers among the traps, and a
+	// vest for the one who plants it.
+	public static ItemData Mine(int assetID)
+	{
+		ItemData mine = Item("Mine", assetID, ItemType.Trap);
+		mine.trapProperties = new TrapProperties { activation = TrapActivation.Proximity, triggerRadius = 1f, trapAttackMode = Blast() };
+		mine.weaponDefinition.baseProperties = new WeaponProperties();
+		// A vest that raises its wearer's trap skill to 95, the most that a roll allows.
+		Item("Vest", assetID + 1, ItemType.Armor).equippedEffect.trapsSkill = 45f;
+		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
+		return mine;
 	}
 }

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// What the engine's trigger messages and overlap queries start in a match: zones and traps.
+public class MatchTriggerTests
+{
+	// Starts the solo mission "Farmstead", whose defenders are the computer's, with these entities placed and the player's
+	// spawn point at (10, 0, 10), with "Ash" in the barracks and the items that items hands in; returns Ash once the match runs.
+	static UnitController PlaySolo(CharacterData ash, System.Action items, params System.Action<MapData>[] placed)
+	{
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
+			new System.Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
+		if (items != null) items();
+		ash.name = "Ash";
+		Content.Barracks(ash);
+		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
+		EngineLoop.Step();
+		gui.solo.SelectMap(gui.solo.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+		EngineLoop.Step();
+		gui.solo.StartGame();
+		MatchTests.PickSquad(gui, "Ash");
+		StartTests.RunUntil(() => GameManager.GetInstance() != null && GameManager.GetInstance().currentState == GameState.Running, 900);
+		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+	}
+
+	[Fact]
+	public void AUnitWalkingIntoAZoneFiresItsScriptEvent()
+	{
+		// A zone tagged "Gate", and a script event that shows an objective when a unit enters it.
+		UnitController ash = PlaySolo(new CharacterData(), null,
+			map => map.objectives.Add(new Objective { objectiveID = "PastTheGate", state = ObjectiveState.Disabled }),
+			Content.Place("Entities/Misc/GenericZone", new Vector3(20f, 0f, 10f), -1, e => { e.tagName = "Gate"; ((GenericZone)e).SetSize(new Vector3(4f, 2f, 4f)); }),
+			Content.Place("Entities/Misc/ScriptEvent", new Vector3(20f, 0f, 20f), -1, e =>
+			{
+				ScriptEvent script = (ScriptEvent)e;
+				script.triggerType = ScriptTriggerType.ZoneEnterEvent;
+				script.triggerTagName = "Gate";
+				script.responses = new List<ScriptEventResponse> { new ScriptEventResponse { responseType = ScriptResponseType.UpdateObjective,
+					responseTargetID = "PastTheGate", responseObjectiveState = ObjectiveState.Enabled } };
+			}));
+		GameManager match = GameManager.GetInstance();
+		EngineLoop.Run(10);
+		Assert.Equal(ObjectiveState.Disabled, match.FindObjectiveByID("PastTheGate").state);
+
+		// Ash is sent into the zone (the handler finds the point with a ray).
+		InputHandler.MoveSelectedUnits(new Vector3(20f, 0f, 10f), new List<UnitController> { ash }, false);
+		StartTests.RunUntil(() => match.FindObjectiveByID("PastTheGate").state == ObjectiveState.Enabled, 600);
+
+		Assert.Equal(ObjectiveState.Enabled, match.FindObjectiveByID("PastTheGate").state);
+		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(20f, 0f, 10f)), 0f, 3f);
+	}
+
+	[Fact]
+	public void APlantedMineGoesOffWhenAnEnemyWalksOntoIt()
+	{
+		// Planting is a roll of the trap skill that can fail (and the mine goes off), so Ash carries three.
+		UnitController ash = PlaySolo(new CharacterData { armorRef = new ItemRef(0x00040202, 1), itemRefs = { new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1) } },
+			() => Content.Mine(0x00040201),
+			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
+			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(30f, 0f, 14f), 1, "Idle"));
+		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+		System.Func<Item> planted = () => UnityEngine.Object.FindObjectsOfType<Item>().FirstOrDefault(i => i.IsTrapActive());
+
+		// The traps key offers a mine; a click on the ground plants it there (the handler finds the point with a ray).
+		for (int tries = 0; tries < 3 && planted() == null; tries++)
+		{
+			Input.Press(KeyCode.Alpha3);
+			EngineLoop.Step();
+			Input.Release(KeyCode.Alpha3);
+			EngineLoop.Step();
+			Item mine = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
+			Assert.Equal(0x00040201, mine.itemData.assetID);
+			ash.UseSkill((int)Skill.Traps, mine.photonView.viewID, 0, new Vector3(20f, 0f, 14f));
+			StartTests.RunUntil(() => planted() != null || mine == null, 900);
+		}
+		InputHandler.MoveSelectedUnits(new Vector3(10f, 0f, 10f), new List<UnitController> { ash }, false);
+		EngineLoop.Run(120);
+		Assert.NotNull(planted());
+		Assert.Equal(100f, raider.charInfo.status.currentHealth);
+
+		// The raider is sent across it, as its player would send it.
+		InputHandler.MoveSelectedUnits(new Vector3(14f, 0f, 14f), new List<UnitController> { raider }, false);
+		StartTests.RunUntil(() => raider.charInfo.status.currentHealth < 100f, 900);
+
+		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
+		Assert.Null(planted());
+	}
+}
