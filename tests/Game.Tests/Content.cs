@@ -364,6 +364,7 @@ public static class Content
 		ItemData kit = Item("TurretKit", assetID, ItemType.Buildable);
 		kit.constructibleProperties = new ConstructibleProperties { constructibleType = ConstructibleType.Turret, builtEntityID = turretID, buildTime = 1f };
 		return kit;
+	}
 
 	// ---- What the engine's trigger messages and overlap queries reach: traps.
 
