@@ -1,5 +1,5 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster, outcome text, inventory rows and seat icons; the unit prefab's id in the Entities listing, its marks and loot
+// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog and seat icons; the unit prefab's id in the Entities listing, its marks and loot
 // sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,8 @@ namespace Start
 			// The inventory window's rows are dragged from the inventory (to the floor, to drop).
 			game.inventoryPrefab.draggable = true;
 			game.inventoryPrefab.dragSource = DragLocation.Inventory;
+			// The amount dialog, which dropping or moving a stack opens, is closed until then.
+			game.amountDialog.gameObject.SetActive(false);
 			// The seat buttons' icons: the driver's, the passengers' and one that the gunners share.
 			game.seatButtonPrefab.seatIcons = Builder.Placeholders<Sprite>(3, "seat");
 

@@ -34,7 +34,7 @@ public class MatchTests
 				Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, raiderPos, 1, "Guard"))));
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
 		// The rifle has a second fire mode; each of the squad carries spare rounds.
-		rifle.weaponDefinition.fireModes.Add(new FireMode { displayName = "Burst" });
+		rifle.weaponDefinition.fireModes.Add(new FireMode { displayName = "Burst", weaponModifier = new WeaponProperties() });
 		Content.Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name, itemRefs = { new ItemRef(0x00040102, 10) },
 			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) }));
 		SoloMissionUI solo = gui.solo;

@@ -56,8 +56,8 @@ public class MatchTriggerTests
 	public void APlantedMineGoesOffWhenAnEnemyWalksOntoIt()
 	{
 		// Planting is a roll of the trap skill that can fail (and the mine goes off), so Ash carries three.
-		UnitController ash = PlaySolo(new CharacterData { armorRef = new ItemRef(0x00040202, 1), itemRefs = { new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1), new ItemRef(0x00040201, 1) } },
-			() => Content.Mine(0x00040201),
+		UnitController ash = PlaySolo(new CharacterData { armorRef = new ItemRef(0x00040402, 1), itemRefs = { new ItemRef(0x00040401, 1), new ItemRef(0x00040401, 1), new ItemRef(0x00040401, 1) } },
+			() => Content.Mine(0x00040401),
 			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
 			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(30f, 0f, 14f), 1, "Idle"));
 		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
@@ -71,7 +71,7 @@ public class MatchTriggerTests
 			Input.Release(KeyCode.Alpha3);
 			EngineLoop.Step();
 			Item mine = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
-			Assert.Equal(0x00040201, mine.itemData.assetID);
+			Assert.Equal(0x00040401, mine.itemData.assetID);
 			ash.UseSkill((int)Skill.Traps, mine.photonView.viewID, 0, new Vector3(20f, 0f, 14f));
 			StartTests.RunUntil(() => planted() != null || mine == null, 900);
 		}
