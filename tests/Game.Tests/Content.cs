@@ -396,4 +396,20 @@ public static class Content
 		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
 		return mine;
 	}
+
+	// ---- Capture the flag: what the engine's trigger messages reach.
+
+	// A flag of capture the flag in the Entities listing, wearing the shipped blank model; the box where units touch it is
+	// a trigger on a child.
+	public static CTF_Flag Flag(int assetID)
+	{
+		CTF_Flag flag = Entity<CTF_Flag>("Entities/Test/Flag", assetID, EntityType.CTF_Flag);
+		flag.modelID = 0x00020001;
+		GameObject touch = new GameObject("Touch", typeof(BoxCollider), typeof(CTF_Flag_Trigger));
+		touch.transform.SetParent(flag.transform, false);
+		touch.GetComponent<BoxCollider>().isTrigger = true;
+		touch.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+		touch.GetComponent<CTF_Flag_Trigger>().parent = flag;
+		return flag;
+	}
 }

@@ -87,4 +87,48 @@ public class MatchTriggerTests
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
 		Assert.Null(planted());
 	}
+
+	[Fact]
+	public void AFlagCarriedHomeIsCapturedAndWinsTheRound()
+	{
+		// Each team's flag stands by its spawn point.
+		GUIManager gui = StartTests.StartGame("Tester", () =>
+		{
+			Content.Flag(0x00030201);
+			// The host's default needs a co-op map; Canyon takes the other tests' room map id (see MatchTests).
+			Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative), Content.Map("Canyon", 7, GameStyleID.CaptureTheGas,
+				Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0), Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1),
+				Content.Place("Entities/Test/Flag", new Vector3(12f, 0f, 14f), 0), Content.Place("Entities/Test/Flag", new Vector3(24f, 0f, 10f), 1)));
+		});
+		Content.Barracks(new CharacterData { name = "Ash" });
+		// The room opens on the map last hosted, Canyon, which the host picks again, keeping its settings (a respawn time).
+		PlayerPrefs.SetString("LastHostedMap", "7");
+		LobbyTests.Host(gui, "Room", "", "4", false);
+		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
+		gui.mapselection.SetModeFilter((int)GameStyleID.CaptureTheGas);
+		EngineLoop.Step();
+		gui.mapselection.SelectMap(gui.mapselection.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+		gui.mapselection.DonePressed();
+		EngineLoop.Run(2);
+		// No bots: the player alone.
+		gui.room.SetBotCount("0");
+		gui.room.ToggleReady();
+		MatchTests.PickSquad(gui, "Ash");
+		GameManager match = GameManager.GetInstance();
+		StartTests.RunUntil(() => match.currentState == GameState.Running, 900);
+		UnitController ash = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
+		CTF_Flag[] flags = UnityEngine.Object.FindObjectsOfType<CTF_Flag>().OrderBy(f => f.team).ToArray();
+
+		// Ash takes the enemy flag (the handler finds it with a ray) ...
+		ash.InteractWithEntity(flags[1].photonView.viewID, false);
+		StartTests.RunUntil(() => ash.inventory.carriedFlag != null, 600);
+		Assert.Same(flags[1], ash.inventory.carriedFlag);
+		// ... and carries it to the own flag (the handler finds the point with a ray).
+		InputHandler.MoveSelectedUnits(new Vector3(12f, 0f, 14f), new List<UnitController> { ash }, false);
+		StartTests.RunUntil(() => match.currentState != GameState.Running, 600);
+
+		Assert.Equal(GameState.RoundOver, match.currentState);
+		Assert.Null(ash.inventory.carriedFlag);
+		Assert.Equal(AssetDB.GetInstance().balanceData.progressionBalance.scoreRewardObjective, match.FindPlayerInfo(PhotonNetwork.player).score);
+	}
 }
