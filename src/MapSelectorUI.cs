@@ -366,12 +366,7 @@ public class MapSelectorUI : AbstractUIScreen
 		if(selectedMap != null)
 		{
 			ServerConfig selectedServerSettings = selectedMap.GetRecommendedSetting();
-			// A listed map carries no settings of its own (they come as the map loads), so the room's own map, picked
-			// again and not loaded again, keeps the room's settings.
-			if (selectedMap.publishedFileID != GameManager.GetInstance().currentMapId)
-			{
-				GameManager.GetInstance().SetServerConfig(selectedServerSettings);
-			}
+			GameManager.GetInstance().SetServerConfig(selectedServerSettings);
 
 			GameManager.GetInstance().SetCurrentMap(selectedMap.mapDataLocation, selectedMap.publishedFileID, null, null);
 			GameManager.GetInstance().serverMapCrc = selectedMap.crc32;

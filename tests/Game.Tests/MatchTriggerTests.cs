@@ -95,14 +95,14 @@ public class MatchTriggerTests
 		GUIManager gui = StartTests.StartGame("Tester", () =>
 		{
 			Content.Flag(0x00030201);
-			// The host's default needs a co-op map; Canyon takes the other tests' room map id (see MatchTests).
+			// The host's default needs a co-op map.
 			Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative), Content.Map("Canyon", 7, GameStyleID.CaptureTheGas,
 				Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0), Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1),
 				Content.Place("Entities/Test/Flag", new Vector3(12f, 0f, 14f), 0), Content.Place("Entities/Test/Flag", new Vector3(24f, 0f, 10f), 1)));
 		});
 		Content.Barracks(new CharacterData { name = "Ash" });
-		// The room opens on the map last hosted, Canyon, which the host picks again, keeping its settings (a respawn time).
-		PlayerPrefs.SetString("LastHostedMap", "7");
+		// The room opens on the map last hosted, Outpost; Canyon, picked, brings its settings (a respawn time) as it loads.
+		PlayerPrefs.SetString("LastHostedMap", "6");
 		LobbyTests.Host(gui, "Room", "", "4", false);
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
 		gui.mapselection.SetModeFilter((int)GameStyleID.CaptureTheGas);
