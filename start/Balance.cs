@@ -1,4 +1,4 @@
-// Start: the balance data that the menu scene's AssetDB holds in Unity's scene data, in its plainest working form:
+// Start: the balance data that the menu scene's AssetDB and the GameManager prefab's game mechanics hold in Unity's data, in its plainest working form:
 // one race per RaceID (every race with hands, wearing the shipped default body, with the shipped unarmed attack and push kick),
 // one entry per perk, twenty empty rank unlocks, one score modifier per game mode, and plain aim, crit and detection tables.
 using System;

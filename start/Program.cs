@@ -46,6 +46,8 @@ namespace Start
 			GameObject gameManager = Builder.Prefab("GameManager", "GameManager", false,
 				typeof(MapCache), typeof(GameManager), typeof(GameMechanics), typeof(LOSManager));
 			gameManager.GetComponent<PhotonView>().ObservedComponents.Add(gameManager.GetComponent<GameManager>());
+			// Its game mechanics read the same balance data as the menu scene's AssetDB (crits, aim and damage fall-off).
+			Balance.Fill(gameManager.GetComponent<GameMechanics>().balanceData);
 			Builder.Prefab("Tutorial", "Tutorial", false, typeof(Tutorial));
 			Level.Prefabs();
 			Level.Editor(gui.GetComponent<MapEditorGUI>());

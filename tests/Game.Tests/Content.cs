@@ -396,4 +396,19 @@ public static class Content
 		GUIManager.GetInstance().gameGUI.trapPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Mine").GetComponent<ItemHolder>());
 		return mine;
 	}
+
+	// A grenade whose blast harms all within two metres, which the in-game picker offers among the thrown weapons.
+	public static ItemData Grenade(int assetID)
+	{
+		ItemData grenade = Item("Grenade", assetID, ItemType.Grenade);
+		FireMode blast = Blast();
+		blast.grenadeArc = true;
+		blast.attackAnimation = AttackType.Throw;
+		blast.usedSkill = Skill.ThrownWeapons;
+		grenade.weaponDefinition.usedSkill = Skill.ThrownWeapons;
+		grenade.weaponDefinition.baseProperties = new WeaponProperties { magazineSize = 1, accuracyModifier = 100 };
+		grenade.weaponDefinition.fireModes = new List<FireMode> { blast };
+		GUIManager.GetInstance().gameGUI.thrownPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Grenade").GetComponent<ItemHolder>());
+		return grenade;
+	}
 }
