@@ -377,7 +377,7 @@ public static class Content
 		shell.speed = 20f;
 		List("Projectiles", shell.assetID, "Projectiles/Test/Shell");
 		SpecialEffect effect = Prefab("SpecialFX/Test/Blast", typeof(SpecialEffect)).GetComponent<SpecialEffect>();
-		effect.assetID = 0x00050101;
+		effect.assetID = 0x00050102;
 		effect.attackDuration = 1f;
 		List("SpecialFX", effect.assetID, "SpecialFX/Test/Blast");
 		return new FireMode { displayName = "Blast", projectileID = shell.assetID, attackFxID = effect.assetID, baseDamage = 30f, maxRange = 20f,

@@ -91,7 +91,7 @@ public class MatchTriggerTests
 	[Fact]
 	public void AGrenadeThrownBetweenTwoEnemiesHarmsBoth()
 	{
-		UnitController ash = PlaySolo(new CharacterData { itemRefs = { new ItemRef(0x00040301, 1) } }, () => Content.Grenade(0x00040301),
+		UnitController ash = PlaySolo(new CharacterData { itemRefs = { new ItemRef(0x00040501, 1) } }, () => Content.Grenade(0x00040501),
 			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
 			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(18f, 0f, 13f), 1, "Idle"), Content.Unit(new CharacterData { name = "Scout" }, new Vector3(18f, 0f, 15f), 1, "Idle"));
 		List<UnitController> raiders = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units;
@@ -102,7 +102,7 @@ public class MatchTriggerTests
 		Input.Release(KeyCode.Alpha2);
 		EngineLoop.Step();
 		Item grenade = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
-		Assert.Equal(0x00040301, grenade.itemData.assetID);
+		Assert.Equal(0x00040501, grenade.itemData.assetID);
 		ash.UseSkill((int)Skill.ThrownWeapons, grenade.photonView.viewID, 0, new Vector3(18f, 0f, 14f) + Vector3.up * 0.1f);
 		StartTests.RunUntil(() => raiders.All(r => r.charInfo.status.currentHealth < 100f), 900);
 
