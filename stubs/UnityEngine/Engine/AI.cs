@@ -1,6 +1,6 @@
 // Stand-in for Unity's navigation (UnityEngine.AI: NavMesh, NavMeshPath, NavMeshHit, NavMeshObstacle, OffMeshLink,
 // NavMeshBuilder, and the NavMeshComponents package's NavMeshSurface and NavMeshModifierVolume).
-// A stand-in, not the engine: there is no baked mesh, so every point is on it and every path is the straight
+// A stand-in, not the engine: there is no baked mesh, so every point is on it (a NaN position is none) and every path is the straight
 // line from start to end.
 using System;
 using System.Collections.Generic;
@@ -47,8 +47,9 @@ namespace UnityEngine.AI
 
 		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
 		{
-			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, hit = true };
-			return true;
+			bool on = !float.IsNaN(sourcePosition.x + sourcePosition.y + sourcePosition.z);
+			hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, hit = on };
+			return on;
 		}
 
 		// Nothing blocks the line: no hit, and the ray ends at the target.
