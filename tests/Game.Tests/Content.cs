@@ -377,7 +377,7 @@ public static class Content
 		shell.speed = 20f;
 		List("Projectiles", shell.assetID, "Projectiles/Test/Shell");
 		SpecialEffect effect = Prefab("SpecialFX/Test/Blast", typeof(SpecialEffect)).GetComponent<SpecialEffect>();
-		effect.assetID = 0x00050101;
+		effect.assetID = 0x00050102;
 		effect.attackDuration = 1f;
 		List("SpecialFX", effect.assetID, "SpecialFX/Test/Blast");
 		return new FireMode { displayName = "Blast", projectileID = shell.assetID, attackFxID = effect.assetID, baseDamage = 30f, maxRange = 20f,
@@ -411,5 +411,20 @@ public static class Content
 		touch.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 		touch.GetComponent<CTF_Flag_Trigger>().parent = flag;
 		return flag;
+	}
+
+	// A grenade whose blast harms all within two metres, which the in-game picker offers among the thrown weapons.
+	public static ItemData Grenade(int assetID)
+	{
+		ItemData grenade = Item("Grenade", assetID, ItemType.Grenade);
+		FireMode blast = Blast();
+		blast.grenadeArc = true;
+		blast.attackAnimation = AttackType.Throw;
+		blast.usedSkill = Skill.ThrownWeapons;
+		grenade.weaponDefinition.usedSkill = Skill.ThrownWeapons;
+		grenade.weaponDefinition.baseProperties = new WeaponProperties { magazineSize = 1, accuracyModifier = 100 };
+		grenade.weaponDefinition.fireModes = new List<FireMode> { blast };
+		GUIManager.GetInstance().gameGUI.thrownPickerSlots.Add(Resources.Load<GameObject>("Items_MP/Grenade").GetComponent<ItemHolder>());
+		return grenade;
 	}
 }
