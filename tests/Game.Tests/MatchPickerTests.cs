@@ -11,20 +11,9 @@ public class MatchPickerTests
 	// returns Ash.
 	static UnitController PlaySolo(Func<ItemData> carried, params Action<MapData>[] placed)
 	{
-		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
-			new Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-			Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 30f), 1) }.Concat(placed).ToArray())));
-		CharacterData ash = new CharacterData { name = "Ash" };
-		if (carried != null) ash.itemRefs.Add(new ItemRef(carried().assetID, 1));
-		Content.Barracks(ash);
-		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
-		EngineLoop.Step();
-		gui.solo.SelectMap(gui.solo.mapListParent.GetComponentsInChildren<MapListElement>().Single());
-		EngineLoop.Step();
-		gui.solo.StartGame();
-		MatchTests.PickSquad(gui, "Ash");
-		StartTests.RunUntil(() => GameManager.GetInstance() != null && GameManager.GetInstance().currentState == GameState.Running, 900);
-		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+		CharacterData ash = new CharacterData();
+		return MatchTriggerTests.PlaySolo(ash, carried == null ? null : () => ash.itemRefs.Add(new ItemRef(carried().assetID, 1)),
+			new Action<MapData>[] { Content.Unit(new CharacterData { name = "Raider" }, new Vector3(-4f, 0f, 30f), 1) }.Concat(placed).ToArray());
 	}
 
 	[Fact]

@@ -8,7 +8,7 @@ public class MatchTriggerTests
 {
 	// Starts the solo mission "Farmstead", whose defenders are the computer's, with these entities placed and the player's
 	// spawn point at (10, 0, 10), with "Ash" in the barracks and the items that items hands in; returns Ash once the match runs.
-	static UnitController PlaySolo(CharacterData ash, System.Action items, params System.Action<MapData>[] placed)
+	internal static UnitController PlaySolo(CharacterData ash, System.Action items, params System.Action<MapData>[] placed)
 	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
 			new System.Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
