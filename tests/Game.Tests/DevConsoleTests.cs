@@ -49,26 +49,19 @@ public class DevConsoleTests
 		// F3 opens the console's panel, whose full form a play test shows; its switches turn the LOS and wave views on, which
 		// draw while the squad walks, with no error logged.
 		DevConsole console = gui.GetComponent<DevConsole>();
-		Input.Press(KeyCode.F3);
-		EngineLoop.Step();
-		Input.Release(KeyCode.F3);
-		EngineLoop.Step();
+		EditorDriving.Hold(KeyCode.F3, 1);
 		Assert.True(console.debugUI);
-		System.IO.TextWriter log = Console.Error;
-		System.IO.StringWriter errors = new System.IO.StringWriter();
-		Console.SetError(errors);
-		try
+		string errors = StartTests.ErrorsWhile(() =>
 		{
 			EditorDriving.Press("Debug LOS");
 			EditorDriving.Press("Debug Waves");
 			// The squad is sent to where the mouse points (the handler finds the point with a ray).
 			InputHandler.MoveSelectedUnits(new Vector3(16f, 0f, 10f), GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units, false);
 			EngineLoop.Run(30);
-		}
-		finally { Console.SetError(log); }
+		});
 		Assert.True(console.debugLOS);
 		Assert.True(console.debugWaves);
-		Assert.Equal("", errors.ToString());
+		Assert.Equal("", errors);
 
 		// The rank buttons set the player's rank in the Steam stats and the player's Photon properties.
 		EditorDriving.Press("Set rank 5");

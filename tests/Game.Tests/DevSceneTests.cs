@@ -18,16 +18,12 @@ public class DevSceneTests
 		EditorDriving.Press("Vest");
 		Assert.Equal(0x00040001, unit.inventory.GetEquipedItem(InventorySlot.Armor).itemData.assetID);
 		// Without Kill, the shot flies to the unit and hits it, with no error logged.
-		System.IO.TextWriter console = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		try
+		string log = StartTests.ErrorsWhile(() =>
 		{
 			EditorDriving.Press(VisualDamageType.Piercing.ToString());
 			EngineLoop.Run(60);
-		}
-		finally { System.Console.SetError(console); }
-		Assert.Equal("", log.ToString());
+		});
+		Assert.Equal("", log);
 		Assert.InRange(Vector3.Distance(Object.FindObjectOfType<Projectile>().transform.position, unit.transform.position), 0f, 1.5f);
 		Assert.True(unit.IsAlive());
 		EditorDriving.Press("Kill");

@@ -74,19 +74,20 @@ public class LobbyTests
 	[Fact]
 	public void TheLobbyListsTheDailyAndWeeklyMissionsWithTheirProgress()
 	{
-		// A new player, with no missions saved.
-		PlayerPrefs.DeleteKey("CurrentMissions");
+		// A daily mission and a weekly one, both running; one counted event of a match adds to the weekly.
+		long running = System.DateTime.UtcNow.AddDays(1).Ticks;
+		PlayerPrefs.SetString("CurrentMissions", Utilities.StringSerializeObject(new List<MissionData> {
+			new MissionData { isDailyMission = true, missionType = MissionType.Weapon_kills_melee, targetAmount = 2, expiryDate = running },
+			new MissionData { missionType = MissionType.Weapon_kills_light, targetAmount = 4, expiryDate = running } }));
 		GUIManager gui = StartTests.StartGame("Tester");
 		MissionManager missions = MissionManager.GetInstance();
-		// The daily mission comes first, then the three weeklies; one counted event of a match adds to a weekly.
-		MissionData weekly = missions.GetCurrentMissions()[1];
-		missions.UpdateMissionProgress(weekly.missionType, 1);
+		missions.UpdateMissionProgress(MissionType.Weapon_kills_light, 1);
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 
 		MissionListElement[] rows = Rows(gui.lobby.missionPrefab);
 		Assert.Equal(missions.GetCurrentMissions().Select(m => m.GetDescriptionText()), rows.Select(r => r.description.text));
-		Assert.Equal(new[] { 0f, 1f / weekly.targetAmount, 0f, 0f }, rows.Select(r => r.progressbar.fillAmount));
+		Assert.Equal(new[] { 0f, 0.25f }, rows.Select(r => r.progressbar.fillAmount));
 	}
 
 	[Fact]

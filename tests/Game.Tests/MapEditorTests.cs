@@ -271,7 +271,7 @@ static class EditorDriving
 		Steps();
 	}
 
-	// Holds a key down for some frames.
+	// Holds a key down for some frames (the editor's and a match's keys).
 	public static void Hold(KeyCode key, int frames)
 	{
 		Input.Press(key);

@@ -71,10 +71,7 @@ public class MatchPickerTests
 		GameUI game = GUIManager.GetInstance().gameGUI;
 		VehicleEntity car = UnityEngine.Object.FindObjectOfType<VehicleEntity>();
 		UnityEngine.Object.FindObjectOfType<InputHandler>().SelectUnit(ash);
-		System.IO.TextWriter console = Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		Console.SetError(log);
-		try
+		string log = StartTests.ErrorsWhile(() =>
 		{
 			// Ash is sent to the car (the handler finds it with a ray): he sits in the driver's seat, in the passenger body, and the
 			// car widget shows the driver's and the passengers' seat buttons.
@@ -89,11 +86,10 @@ public class MatchPickerTests
 			game.ExitCar();
 			StartTests.RunUntil(() => ash.currentVehicle == null, 600);
 			EngineLoop.Step();
-		}
-		finally { Console.SetError(console); }
+		});
 		Assert.Equal((null, Start.Balance.DefaultBodyID), (ash.transform.parent, ash.shownEquipedArmor.itemData.assetID));
 		Assert.False(game.carWidget.activeSelf);
 		// No error logged all the while.
-		Assert.DoesNotMatch("Error|Exception", log.ToString());
+		Assert.DoesNotMatch("Error|Exception", log);
 	}
 }

@@ -66,10 +66,7 @@ public class MatchTriggerTests
 		// The traps key offers a mine; a click on the ground plants it there (the handler finds the point with a ray).
 		for (int tries = 0; tries < 3 && planted() == null; tries++)
 		{
-			Input.Press(KeyCode.Alpha3);
-			EngineLoop.Step();
-			Input.Release(KeyCode.Alpha3);
-			EngineLoop.Step();
+			EditorDriving.Hold(KeyCode.Alpha3, 1);
 			Item mine = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
 			Assert.Equal(0x00040401, mine.itemData.assetID);
 			ash.UseSkill((int)Skill.Traps, mine.photonView.viewID, 0, new Vector3(20f, 0f, 14f));
@@ -141,10 +138,7 @@ public class MatchTriggerTests
 		List<UnitController> raiders = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units;
 
 		// The thrown weapons key offers the grenade; a click on the ground throws it there (the handler finds the point with a ray).
-		Input.Press(KeyCode.Alpha2);
-		EngineLoop.Step();
-		Input.Release(KeyCode.Alpha2);
-		EngineLoop.Step();
+		EditorDriving.Hold(KeyCode.Alpha2, 1);
 		Item grenade = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
 		Assert.Equal(0x00040501, grenade.itemData.assetID);
 		ash.UseSkill((int)Skill.ThrownWeapons, grenade.photonView.viewID, 0, new Vector3(18f, 0f, 14f) + Vector3.up * 0.1f);

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -21,19 +19,15 @@ public class MenuScreenTests
 	public void ScreenOpensAndStaysOpen(GUIManager.GUIScreen screen)
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
-		TextWriter console = Console.Error;
-		StringWriter log = new StringWriter();
-		Console.SetError(log);
-		try
+		string log = StartTests.ErrorsWhile(() =>
 		{
 			gui.SetCurrentScreen(screen);
 			EngineLoop.Run(60);
-		}
-		finally { Console.SetError(console); }
+		});
 
 		Assert.Equal(screen, gui.currentScreen.getScreenEnum());
 		Assert.True(gui.currentScreen.gameObject.activeInHierarchy, screen + " closed itself");
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Exception", log);
 	}
 
 	[Fact]

@@ -23,15 +23,14 @@ public class RecruitMasterTests
 
 		// A double click on a recruit's row (unarmed, its hands hold the race's unarmed attack) adds it to the squad, which the
 		// squad list shows, with no error logged; Done brings it in.
-		System.IO.TextWriter console = System.Console.Error;
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.Console.SetError(log);
-		window.SetSelectedCharacter(roster[1]);
-		window.SetSelectedCharacter(roster[1]);
-		EngineLoop.Step();
-		System.Console.SetError(console);
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			window.SetSelectedCharacter(roster[1]);
+			window.SetSelectedCharacter(roster[1]);
+			EngineLoop.Step();
+		});
 		Assert.Equal(new[] { "Lead", "Wren" }, window.squadListParent.GetComponentsInChildren<RecruitListElement>().Select(r => r.characterData.name));
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Exception", log);
 		window.DonePressed();
 		EngineLoop.Run(5);
 

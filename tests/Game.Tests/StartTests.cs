@@ -20,6 +20,17 @@ public class StartTests
 		for (int i = 0; i < frames && !done(); i++) EngineLoop.Step();
 	}
 
+	// What the game logs to the error stream while the action runs.
+	internal static string ErrorsWhile(System.Action run)
+	{
+		System.IO.TextWriter console = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
+		try { run(); }
+		finally { System.Console.SetError(console); }
+		return log.ToString();
+	}
+
 	// Runs the start past the splash scene's five-second fade, into the menu scene. With a name, a local Steam
 	// user of that name signs in first (the reset signs the last one out). Content is handed in on the first
 	// frame, after the start has shipped its data and before the menu's screens read it.
