@@ -3493,20 +3493,20 @@ public class GameUI : AbstractUIScreen
 				GameManager.Disconnect();
 
 				SceneManager.LoadSceneAsync("Menu");
-				// The game style is read before disconnecting, because it decides which menu
-				// screen to return to.
-				GUIManager.GetInstance().SetCurrentScreen((prevGameStyleID == GameStyleID.CampaignMission || prevGameStyleID == GameStyleID.SoloMission)
-					                                          ? GUIManager.GUIScreen.campaignSelector
-					                                          : GUIManager.GUIScreen.lobby);
 
 				// Offline sessions also leave offline mode and flag a reconnect to Photon for the
-				// menu.
+				// menu, before the menu screen opens.
 				if (PhotonNetwork.offlineMode)
 				{
 					FrameUI.reconnectToPhoton = true;
 					PhotonNetwork.Disconnect();
 					PhotonNetwork.offlineMode = false;
 				}
+				// The game style is read before disconnecting, because it decides which menu
+				// screen to return to.
+				GUIManager.GetInstance().SetCurrentScreen((prevGameStyleID == GameStyleID.CampaignMission || prevGameStyleID == GameStyleID.SoloMission)
+					                                          ? GUIManager.GUIScreen.campaignSelector
+					                                          : GUIManager.GUIScreen.lobby);
 			}
 		});
 	}

@@ -52,6 +52,13 @@ public class LobbyUI : AbstractUIScreen
 	void Awake()
 	{
 		lobbyMatchListCallResult = CallResult<LobbyMatchList_t>.Create(OnLobbyMatchList);
+
+		// The player's name and Steam ID go with every room the player makes or joins; the game manager finds
+		// players by the "SteamID" property.
+		PhotonNetwork.player.NickName = SteamFriends.GetFriendPersonaName(SteamUser.GetSteamID());
+		Hashtable playerProps = new Hashtable();
+		playerProps["SteamID"] = (long)SteamUser.GetSteamID().m_SteamID;
+		PhotonNetwork.player.SetCustomProperties(playerProps);
 	}
 
 	/// <summary>
@@ -83,13 +90,6 @@ public class LobbyUI : AbstractUIScreen
 		chatRoomPrefab.gameObject.SetActive(false);
 		missionPrefab.gameObject.SetActive(false);
 		hostDialog.gameObject.SetActive(false);
-
-		// The player's name and Steam ID go with every room the player joins; the game manager finds
-		// players by the "SteamID" property.
-		PhotonNetwork.player.NickName = SteamFriends.GetFriendPersonaName(SteamUser.GetSteamID());
-		Hashtable playerProps = new Hashtable();
-		playerProps["SteamID"] = (long)SteamUser.GetSteamID().m_SteamID;
-		PhotonNetwork.player.SetCustomProperties(playerProps);
 
 		// The saved index is the one the frame's region picker stores.
 		GUIManager.GetInstance().currentPhotonRegion = frameUI.availableRegions[PlayerPrefs.GetInt("PhotonRegion", 0)];

@@ -17,6 +17,16 @@ public class CampaignMissionTests
 		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
 	}
 
+	// Picks the open campaign selector's one campaign and presses its start button; runs frames until the mission plays.
+	internal static void StartFromSelector(GUIManager gui)
+	{
+		CampaignSelectorUI selector = gui.campaign;
+		selector.SelectMap(selector.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+		EngineLoop.Run(2);
+		selector.StartGame();
+		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+	}
+
 	[Fact]
 	public void StartingTheCampaignPlaysItsFirstMission()
 	{
@@ -25,13 +35,7 @@ public class CampaignMissionTests
 		Content.Rifle(0x00040101, 0x00040102);
 		gui.spMenu.OpenCampaignSelector();
 		EngineLoop.Step();
-		CampaignSelectorUI selector = gui.campaign;
-		selector.SelectMap(selector.mapListParent.GetComponentsInChildren<MapListElement>().Single());
-		EngineLoop.Run(2);
-
-		// The selector's start button.
-		selector.StartGame();
-		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		StartFromSelector(gui);
 
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		GameManager match = GameManager.GetInstance();
@@ -40,5 +44,25 @@ public class CampaignMissionTests
 		Assert.Equal("Lead", lead.charInfo.name);
 		Assert.InRange(Vector3.Distance(lead.transform.position, new Vector3(10f, 0f, 10f)), 0f, 3f);
 		Assert.Equal(GameState.Running, match.currentState);
+	}
+
+	[Fact]
+	public void AfterReturningToTheMenuACampaignStartsFromTheSelector()
+	{
+		PlayFirstMission("Landing");
+		GUIManager gui = GUIManager.GetInstance();
+		string errors = StartTests.ErrorsWhile(() =>
+		{
+			// The in-game menu's "Return to menu", confirmed.
+			gui.gameGUI.ReturnToMenu();
+			gui.popupMessageUI.Close(true);
+			StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.campaignSelector, 600);
+			EngineLoop.Step();
+			StartFromSelector(gui);
+		});
+
+		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
+		Assert.Equal("Landing", GameManager.GetInstance().GetCurrentMapData().name);
+		Assert.DoesNotMatch("Error|Exception", errors);
 	}
 }

@@ -110,7 +110,7 @@ public class MatchTests
 			string.Join(", ", t.GetComponentsInChildren<PostGameScoreListPlayerElement>().Where(p => p.playerNameLabel.text != "")
 				.Select(p => p.playerNameLabel.text + " " + p.scoreLabel.text + "/" + p.killsLabel.text + "/" + p.deathsLabel.text))));
 		int score = ScoreScreenUI.GetPlayersInfoInTeamLastMatch(PhotonNetwork.player).score;
-		string me = Texts.GetText("UI.Room.HostLabel") + match.FindPlayerInfo(PhotonNetwork.player).Name;
+		string me = Texts.GetText("UI.Room.HostLabel") + "Tester";
 		Assert.Equal(new[] { ("Attackers", me + " " + score + "/1/"), ("Defenders", Texts.GetText("UI.Generic.ComputerPlayerName") + " //1") }, board);
 		Assert.True(score > 0);
 		// Signed in to Steam, the match's score is the player's progress towards the next rank.
