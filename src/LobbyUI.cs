@@ -209,9 +209,10 @@ public class LobbyUI : AbstractUIScreen
 	}
 
 	/// <summary>
-	/// Joins the selected room. A running room that allows late join is joined as a late joiner,
-	/// with its map read beforehand when it is at hand; the room screen opens on the host's
-	/// JoinResponse.
+	/// Joins the selected room. A running room that allows late join is joined as a late joiner;
+	/// when its map is at hand, it is read and opened first, as a match opens its map, and the room
+	/// is joined once it stands, so that the host's game manager finds it. The room screen opens on
+	/// the host's JoinResponse, the in-game screen of a late joiner on its LateJoinResponse.
 	/// </summary>
 	public void JoinSelectedRoom()
 	{
@@ -234,6 +235,12 @@ public class LobbyUI : AbstractUIScreen
 			{
 				lateJoinMapData = mapCache.ReadMapData(mapID < MapCache.OFFICIAL_MAP_THRESHOLD ? MapDataLocation.OfficialMaps : MapDataLocation.UGC, mapID, string.Empty);
 			}
+		}
+		if (lateJoinMapData != null)
+		{
+			GUIManager.GetInstance().SetCurrentScreen(GUIManager.GUIScreen.loadScreen);
+			GUIManager.GetInstance().mapCache.OpenMap(lateJoinMapData, true, () => PhotonNetwork.JoinRoom(room.Name));
+			return;
 		}
 		PhotonNetwork.JoinRoom(room.Name);
 	}

@@ -67,8 +67,10 @@ namespace Start
 			UnitController unit = Builder.Prefab("Entities/Actor_Entity", "Actor_Entity", false, typeof(PhotonView), typeof(Rigidbody), typeof(CapsuleCollider),
 				typeof(Inventory), typeof(MecanimControl), typeof(RagdollHelper), typeof(AIBehavior), typeof(UnitController)).GetComponent<UnitController>();
 			Builder.Add(Builder.Row(unit.heightLevelIndicator, "Ring"), typeof(MeshRenderer));
-			// Unity's prefab data never leaves a serializable field null: a unit that a save restores starts from the blank
-			// character that its prefab holds as the one it started with.
+			// Unity's prefab data never leaves a serializable field null: a new unit holds a blank character until its init
+			// (a late joiner's unit gets its status from the master first), and a unit that a save restores starts from the
+			// blank character that its prefab holds as the one it started with.
+			unit.charInfo = new CharacterData();
 			unit.originalCharData = new CharacterData();
 			InGame.Fill(manager, unit, itemEntity);
 
