@@ -1,7 +1,8 @@
 // Stand-in for Photon PUN classic's PhotonNetwork and NetworkingPeer: no server; an in-process master holds this process's rooms,
 // and a room's lowest player id is its master client. Test-only calls (the game never calls them) play the other clients: a room
-// that another player hosts, another player joining this process's room, that player's instantiations, RPCs and view data; what
-// this client sends to others is recorded for the test in SentForTests. A reset of the engine loop empties the master.
+// that another player hosts, another player joining or leaving this process's room, that player's instantiations, RPCs and view
+// data; what this client sends to others is recorded for the test in SentForTests. The master's CloseConnection takes a test-played
+// player out as a leave. An online Disconnect calls back on the next frame. A reset of the engine loop empties the master.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,13 +65,20 @@ public static class PhotonNetwork
 	private static readonly List<GameObject> instantiatedObjects = new List<GameObject>();
 	internal static readonly List<PhotonView> prefabViews = new List<PhotonView>();
 	private static int lastUsedViewSubId;
+	private static bool disconnectCallbackDue;
 
 	// Tests only: the RPCs that this client sent to other players, oldest first.
 	public static readonly List<(string method, PhotonTargets target, PhotonPlayer player, object[] args)> SentForTests = new List<(string, PhotonTargets, PhotonPlayer, object[])>();
 
 	static PhotonNetwork()
 	{
-		EngineLoop.Resetting += delegate { masterRooms.Clear(); SentForTests.Clear(); };
+		EngineLoop.Resetting += delegate { masterRooms.Clear(); SentForTests.Clear(); disconnectCallbackDue = false; };
+		EngineLoop.FrameStarting += delegate
+		{
+			if (!disconnectCallbackDue) return;
+			disconnectCallbackDue = false;
+			SendMonoMessage("OnDisconnectedFromPhoton");
+		};
 	}
 
 	public static bool offlineMode
@@ -182,18 +190,23 @@ public static class PhotonNetwork
 		Room r;
 		if (!masterRooms.TryGetValue(roomName, out r)) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32758, "Game does not exist");
 		else if (!r.open) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32764, "Game closed");
-		else if (r.MaxPlayers > 0 && r.PlayerCount >= r.MaxPlayers) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32765, "Game full");
+		else if (Full(r)) SendMonoMessage("OnPhotonJoinRoomFailed", (short)32765, "Game full");
 		else EnterRoom(r, false);
 		return true;
 	}
 
+	// A random open, visible room that is not full, of the expected max players when one is given (the game expects no properties).
 	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
 	{
 		if (!Ready("JoinRandomRoom")) return false;
 		if (isOfflineMode) { EnterRoom(new Room("offline room", new RoomOptions()), false); return true; }
-		SendMonoMessage("OnPhotonRandomJoinFailed", (short)32760, "No match found");
+		Room[] matches = masterRooms.Values.Where(r => r.open && r.visible && !Full(r) && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)).ToArray();
+		if (matches.Length == 0) SendMonoMessage("OnPhotonRandomJoinFailed", (short)32760, "No match found");
+		else EnterRoom(matches[UnityEngine.Random.Range(0, matches.Length)], false);
 		return true;
 	}
+
+	private static bool Full(Room r) { return r.MaxPlayers > 0 && r.PlayerCount >= r.MaxPlayers; }
 
 	private static void EnterRoom(Room r, bool created)
 	{
@@ -240,7 +253,8 @@ public static class PhotonNetwork
 		}
 		if (currentRoom != null) LeftRoomCleanup();
 		onMaster = false;
-		SendMonoMessage("OnDisconnectedFromPhoton");
+		// As in PUN, the client is disconnected at once and called back when the disconnect completes, on the next frame.
+		disconnectCallbackDue = true;
 	}
 
 	// As PUN's autoCleanUpPlayerObjects: leaving an online room destroys what PhotonNetwork.Instantiate made.
@@ -262,8 +276,10 @@ public static class PhotonNetwork
 	{
 		if (!connected) { Debug.LogError("Cannot send messages when not connected. Either connect to Photon OR use offline mode!"); return false; }
 		if (!isMasterClient) { Debug.LogError("CloseConnection: Only the masterclient can kick another player."); return false; }
-		// Every other player lives outside this process, so there is nobody to send the kick to.
-		return kickPlayer != null;
+		// The kicked player's client, which a test plays, disconnects: it leaves the room.
+		if (kickPlayer == null) return false;
+		if (!kickPlayer.IsLocal) LeavePlayerForTests(kickPlayer);
+		return true;
 	}
 
 	// Buffered RPCs are kept for players who join later; here a test plays those players and reads what was sent, so nothing is buffered.
@@ -384,12 +400,27 @@ public static class PhotonNetwork
 	// Tests only: the other players leave their room, which is then gone from the master.
 	public static void EndRoomForTests(string roomName) { masterRooms.Remove(roomName); }
 
-	// Tests only: another player joins the room that this client is in.
+	// Tests only: another player joins the room that this client is in; null when the master refuses it (closed or full).
 	public static PhotonPlayer JoinPlayerForTests(string nickName, long steamID)
 	{
+		if (!currentRoom.open || Full(currentRoom)) return null;
 		PhotonPlayer player = AddPlayer(currentRoom, nickName, steamID);
 		SendMonoMessage("OnPhotonPlayerConnected", player);
 		return player;
+	}
+
+	// Tests only: another player leaves its room. As in PUN, the others get OnPhotonPlayerDisconnected, and when that player was
+	// the master client, the player with the next lowest id is master and OnMasterClientSwitched goes out.
+	public static void LeavePlayerForTests(PhotonPlayer player)
+	{
+		Room r = masterRooms.Values.FirstOrDefault(room => room.players.Contains(player));
+		if (r == null) return;
+		bool wasMaster = r.players.Min().Equals(player);
+		r.players.Remove(player);
+		if (r.PlayerCount == 0) masterRooms.Remove(r.Name);
+		if (r != currentRoom) return;
+		SendMonoMessage("OnPhotonPlayerDisconnected", player);
+		if (wasMaster && r == currentRoom) SendMonoMessage("OnMasterClientSwitched", masterClient);
 	}
 
 	private static PhotonPlayer AddPlayer(Room r, string nickName, long steamID)
@@ -400,7 +431,8 @@ public static class PhotonNetwork
 		return player;
 	}
 
-	private static int NextID(Room r) { return r.players.Count == 0 ? 1 : r.players.Max(p => p.ID) + 1; }
+	// As in PUN, a room never gives an id twice.
+	private static int NextID(Room r) { return ++r.lastID; }
 
 	// Tests only: what another player's client sends this one: its PhotonNetwork.Instantiate (also the buffered one that a
 	// joining client receives), its RPCs, and its views' data, read by the view's observed components in order.

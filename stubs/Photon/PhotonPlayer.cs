@@ -1,5 +1,5 @@
 // Stand-in for Photon PUN classic's PhotonPlayer, RoomInfo, Room, RoomOptions and TypedLobby; custom properties are kept in this process,
-// and a room holds its players, among them those that a test plays.
+// and a room holds its players, among them those that a test plays, and the last player id it gave.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -66,6 +66,7 @@ public class RoomInfo
 	protected bool visibleField = true;
 	protected int maxPlayersField;
 	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+	internal int lastID;
 
 	protected RoomInfo(string roomName)
 	{

@@ -23,16 +23,27 @@ public class CampaignMissionTests
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialCampaign("LastRessort", 1, "Landing", "Depot"));
 		// The lead's rifle.
 		Content.Rifle(0x00040101, 0x00040102);
-		gui.spMenu.OpenCampaignSelector();
-		EngineLoop.Step();
 		CampaignSelectorUI selector = gui.campaign;
-		selector.SelectMap(selector.mapListParent.GetComponentsInChildren<MapListElement>().Single());
-		EngineLoop.Run(2);
+		string errors = StartTests.ErrorsWhile(() =>
+		{
+			// The main menu's single player button, the SP menu's solo missions button and the solo screen's back button first.
+			gui.mainMenu.ChangePage((int)GUIManager.GUIScreen.SPMenu);
+			gui.spMenu.ChangePage((int)GUIManager.GUIScreen.soloMission);
+			EngineLoop.Step();
+			gui.SetCurrentScreen(GUIManager.GUIScreen.SPMenu);
+			EngineLoop.Step();
+			gui.spMenu.OpenCampaignSelector();
+			EngineLoop.Step();
+			selector.SelectMap(selector.mapListParent.GetComponentsInChildren<MapListElement>().Single());
+			EngineLoop.Run(2);
 
-		// The selector's start button.
-		selector.StartGame();
-		StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+			// The selector's start button.
+			selector.StartGame();
+			StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.ingame, 600);
+		});
 
+		Assert.DoesNotContain("Error: ", errors);
+		Assert.DoesNotContain("Exception: ", errors);
 		Assert.Equal(GUIManager.GUIScreen.ingame, gui.GetCurrentScreen());
 		GameManager match = GameManager.GetInstance();
 		Assert.Equal("Landing", match.GetCurrentMapData().name);

@@ -124,10 +124,17 @@ public class LobbyTests
 		Assert.Equal(GUIManager.GUIScreen.room, gui.GetCurrentScreen());
 		Assert.Equal(new[] { Texts.GetText("UI.Room.HostLabel") + "Ann", "Tester" }, PlayersIn(gui.room, -1));
 		Assert.Equal("Outpost", gui.room.mapName.text);
+
+		// The host leaves: this client is back in the lobby, told so.
+		PhotonNetwork.LeavePlayerForTests(host);
+		EngineLoop.Step();
+		Assert.Equal(GUIManager.GUIScreen.lobby, gui.GetCurrentScreen());
+		Assert.Equal("The host left the game.", gui.popupMessageUI.genericTextMessageLabel.text);
+		Assert.Null(PhotonNetwork.room);
 	}
 
 	[Fact]
-	public void AnotherPlayerJoiningTheHostedRoomIsAnsweredAndListed()
+	public void AnotherPlayerJoiningTheHostedRoomIsAnsweredListedAndKicked()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
 		Content.OfficialCoopMap();
@@ -141,6 +148,70 @@ public class LobbyTests
 
 		Assert.Contains(PhotonNetwork.SentForTests, s => s.method == "JoinResponse" && s.player == guest && (int)s.args[0] == (int)GameState.InLobby);
 		Assert.Contains("Dee", PlayersIn(gui.room, -1));
+
+		// A right click on her row opens the player popup, whose kick button kicks her: she is told, and her client leaves.
+		gui.room.GetComponentsInChildren<RoomTeamListPlayerElement>().Single(p => p.playerName.text == "Dee")
+			.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right });
+		gui.playerPopupMenu.KickPlayer();
+		Assert.Contains(PhotonNetwork.SentForTests, s => s.method == "Kicked" && s.player == guest && (int)s.args[0] == 0);
+		PhotonNetwork.LeavePlayerForTests(guest);
+		EngineLoop.Run(2);
+
+		Assert.DoesNotContain("Dee", PlayersIn(gui.room, -1));
+		Assert.Contains("Dee left.", gui.room.chatHistory.text);
+	}
+
+	[Fact]
+	public void APlayerLeavingARunningTeamMatchLosesItsUnitsAndAPlainJoinIsRefused()
+	{
+		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative),
+			Content.Map("Crossing", 7, GameStyleID.LastTeamStanding, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
+				Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1))));
+		Content.Barracks(new CharacterData { name = "Ash" });
+		// The room opens on the team map, last hosted.
+		PlayerPrefs.SetString("LastHostedMap", "7");
+		Host(gui, "Room", "", "4", false);
+		gui.room.SetBotCount("0");
+		SteamManager.NameForTests(5, "Dee");
+		PhotonPlayer guest = PhotonNetwork.JoinPlayerForTests("Dee", 5);
+		GameManager match = GameManager.GetInstance();
+		// Dee's client asks to join, takes the second team and is ready; the host is ready and picks a squad; then Dee's
+		// client sends its squad and its loaded map.
+		PhotonNetwork.RpcForTests(guest, match.photonView, "JoinRequest");
+		PhotonNetwork.RpcForTests(guest, match.photonView, "SetTeam", 1, guest);
+		PhotonNetwork.RpcForTests(guest, match.photonView, "ToggleReady", guest);
+		gui.room.ToggleReady();
+		MatchTests.PickSquad(gui, "Ash");
+		PhotonNetwork.RpcForTests(guest, match.photonView, "SetCharacters", Utilities.Serialize(new List<CharacterData> { new CharacterData { name = "Rook" } }), guest);
+		PhotonNetwork.RpcForTests(guest, match.photonView, "LevelLoaded", guest);
+		StartTests.RunUntil(() => match.currentState == GameState.Running, 900);
+		UnitController rook = match.FindPlayerInfo(guest).units.Single();
+		Assert.True(rook.IsAlive());
+		// A plain join request into the running match is refused: the player is told and taken out of the room.
+		PhotonPlayer late = PhotonNetwork.JoinPlayerForTests("Eve", 6);
+		PhotonNetwork.RpcForTests(late, match.photonView, "JoinRequest");
+		Assert.Contains(PhotonNetwork.SentForTests, s => s.method == "Kicked" && s.player == late && (int)s.args[0] == 3);
+		Assert.Null(PhotonPlayer.Find(late.ID));
+
+		PhotonNetwork.LeavePlayerForTests(guest);
+		EngineLoop.Step();
+
+		Assert.False(rook.IsAlive());
+	}
+
+	[Fact]
+	public void MatchmakingJoinsAnotherPlayersOpenRoom()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.OfficialCoopMap();
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		OtherRoom("Small", "Ann", 2, 4, "Outpost", 7);
+		OtherRoom("Open", "Bob", 3, 10, "Outpost", 7);
+
+		gui.lobby.StartMatchmaking(10);
+
+		Assert.Equal(("Open", 2), (PhotonNetwork.room.Name, PhotonNetwork.room.PlayerCount));
+		Assert.False(PhotonNetwork.isMasterClient);
 	}
 
 	// Another player's room with the server info that its game manager gives the lobby.

@@ -36,17 +36,17 @@ public class StartTests
 	// frame, after the start has shipped its data and before the menu's screens read it.
 	internal static GUIManager StartGame(string steamUser = null, System.Action content = null)
 	{
+		// A new process starts with Photon online and not connected (the reset drops the disconnect's callback) ...
+		PhotonNetwork.offlineMode = false;
+		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
 		EngineLoop.Reset();
 		if (steamUser != null) SteamManager.SignInForTests(1, 76561197960265729, steamUser);
-		// A new process starts with empty avatar caches; GUIManager.Awake adds the computer player's.
+		// ... with empty avatar caches; GUIManager.Awake adds the computer player's ...
 		Utilities.cachedSmallAvatarImages.Clear();
 		Utilities.cachedMediumAvatarImages.Clear();
 		Utilities.cachedLargeAvatarImages.Clear();
-		// ... outside the map editor ...
+		// ... and outside the map editor.
 		GUIManager.isEditingMap = false;
-		// ... and with Photon online and not connected.
-		PhotonNetwork.offlineMode = false;
-		if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
 		Start.Program.Main(new[] { "1" });
 		if (content != null) content();
 		EngineLoop.Run(399);
