@@ -2,7 +2,8 @@
 // and a room's lowest player id is its master client. Test-only calls (the game never calls them) play the other clients: a room
 // that another player hosts, another player joining or leaving this process's room, that player's instantiations, RPCs and view
 // data; what this client sends to others is recorded for the test in SentForTests. The master's CloseConnection takes a test-played
-// player out as a leave. An online Disconnect calls back on the next frame. A reset of the engine loop empties the master.
+// player out as a leave. An online Disconnect calls back on the next frame. A reset of the engine loop empties the master and
+// forgets the local player's name and properties.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +73,8 @@ public static class PhotonNetwork
 
 	static PhotonNetwork()
 	{
-		EngineLoop.Resetting += delegate { masterRooms.Clear(); SentForTests.Clear(); disconnectCallbackDue = false; };
+		// A reset stands for a new process: the master is empty, and the local player has no name or properties yet.
+		EngineLoop.Resetting += delegate { masterRooms.Clear(); SentForTests.Clear(); disconnectCallbackDue = false; localPlayer.NickName = string.Empty; localPlayer.CustomProperties.Clear(); };
 		EngineLoop.FrameStarting += delegate
 		{
 			if (!disconnectCallbackDue) return;

@@ -45,7 +45,9 @@ namespace UnityEngine
 				rt.position = st.position;
 				rt.rotation = st.rotation;
 			}
-			if (root.activeInHierarchy) EngineLoop.ActiveInHierarchyChanged(root, true);
+			// Unity fixes no order among the copy's objects; here children wake before their parents, so that the parts of a
+			// prefab are awake before its root's Awake can hide them (as the GUIManager hides its screens).
+			if (root.activeInHierarchy) EngineLoop.ActiveInHierarchyChanged(root, true, true);
 			return (Object)map[original];
 		}
 

@@ -177,9 +177,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void ActiveInHierarchyChanged(GameObject root, bool now)
+		internal static void ActiveInHierarchyChanged(GameObject root, bool now, bool childrenFirst = false)
 		{
-			foreach (GameObject go in Subtree(root))
+			List<GameObject> tree = Subtree(root);
+			if (childrenFirst) tree.Reverse();
+			foreach (GameObject go in tree)
 			{
 				if (now)
 				{
