@@ -1,5 +1,5 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog and seat icons; the unit prefab's id in the Entities listing, its marks and loot
+// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog, seat icons and the tactical pause's move line; the unit prefab's id in the Entities listing, its marks and loot
 // sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,9 @@ namespace Start
 			game.amountDialog.gameObject.SetActive(false);
 			// The seat buttons' icons: the driver's, the passengers' and one that the gunners share.
 			game.seatButtonPrefab.seatIcons = Builder.Placeholders<Sprite>(3, "seat");
+			// The tactical pause draws a move's path as a curve line, its renderer coloured by the unit's selection.
+			game.movementLinePrefab.AddComponent<CurveLineRenderer>();
+			Show(game.movementLinePrefab);
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;

@@ -102,7 +102,8 @@ namespace Start
 		}
 
 		// The items that ship, in both item sets, each with a blank model: the default body that every race wears, whose animator holds
-		// a clip for each animation state name, the passenger body, and the unarmed attack (both melee attacks) and the push kick that every race names.
+		// a clip for each animation state name, the passenger body, and the unarmed attack (both melee attacks) and the push kick that every race names,
+		// which fire the blank blow.
 		private static void ShippedItems()
 		{
 			ShipItem("DefaultBody", Balance.DefaultBodyID, 0x00020001, ItemType.DefaultBody, "Default body", typeof(Animator));
@@ -121,6 +122,11 @@ namespace Start
 			// The armour that a unit in a vehicle wears, by its fixed id (UnitController.SetPassengerBody).
 			ShipItem("PassengerBody", Balance.PassengerBodyID, 0x00020004, ItemType.Armor, "Passenger body", typeof(Animator));
 
+			// A melee hit harms when its projectile arrives: the blank blow, listed in the Projectiles listing, that both
+			// melee attacks fire; at arm's length it arrives within a few frames.
+			Projectile blow = Builder.Prefab("Projectiles/Blow", "Blow", false, typeof(Projectile)).GetComponent<Projectile>();
+			blow.assetID = 0x00060001;
+			blow.speed = 20f;
 			// A weapon starts in its first fire mode: here a blow at arm's length that uses no ammo.
 			foreach (ItemData melee in new[] { ShipItem("Unarmed", Balance.UnarmedID, 0x00020002, ItemType.MeleeAttack, "Unarmed"),
 				ShipItem("PushKick", Balance.PushKickID, 0x00020003, ItemType.MeleeAttack, "Push kick") })
@@ -129,11 +135,12 @@ namespace Start
 				melee.weaponDefinition.usedSkill = Skill.Melee;
 				melee.weaponDefinition.baseProperties = new WeaponProperties();
 				melee.weaponDefinition.fireModes = new List<FireMode> { new FireMode { displayName = melee.displayProps.displayName, attackAnimation = kick ? AttackType.Kick : AttackType.Punch,
-					legAttack = kick, ammoConsumptionPerShot = 0, maxRange = 1.5f, baseDamage = 5f, usedSkill = Skill.Melee, weaponModifier = new WeaponProperties() } };
+					legAttack = kick, projectileID = blow.assetID, ammoConsumptionPerShot = 0, maxRange = 1.5f, baseDamage = 5f, usedSkill = Skill.Melee, weaponModifier = new WeaponProperties() } };
 			}
 		}
 
-		// A shipped item, as a holder prefab under Items_MP and Items_SP (which campaign missions load), wearing its blank model.
+		// A shipped item, as a holder prefab under Items_MP and Items_SP (which campaign missions load), wearing its blank model;
+		// the game's own, not goods, so the armory doesn't offer it.
 		private static ItemData ShipItem(string name, int assetID, int modelID, ItemType type, string displayName, params Type[] model)
 		{
 			Builder.Prefab("ItemModels/" + name, name, false, new[] { typeof(ItemModel) }.Concat(model).ToArray()).GetComponent<ItemModel>().assetID = modelID;
@@ -143,6 +150,7 @@ namespace Start
 			item.assetID = assetID;
 			item.itemType = type;
 			item.displayProps.displayName = displayName;
+			item.collectibleProps.showInArmory = false;
 			item.displayProps.droppedModelID = item.displayProps.equippedModelID = item.displayProps.equippedMaleModelID
 				= item.displayProps.equippedFemaleModelID = item.displayProps.deadBodyID = modelID;
 			return item;

@@ -83,8 +83,23 @@ public class MatchTests
 		StartTests.RunUntil(() => brook.inventory.items.Single().GetAmount() == 20, 600);
 		Assert.Equal(20, brook.inventory.items.Single().GetAmount());
 
-		// The squad is sent to where the mouse points (the handler finds the point with a ray): they walk there.
-		InputHandler.MoveSelectedUnits(new Vector3(24f, 0f, 10f), squad, false);
+		// The tactical pause (Space): the squad is sent to where the mouse points (the click handler finds the point with a ray),
+		// and the click's release draws the orders, the move's line among them; nobody moves until Space ends the pause, then
+		// they walk there.
+		Vector3 before = ash.transform.position;
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			EditorDriving.Hold(KeyCode.Space, 1);
+			InputHandler.MoveSelectedUnits(new Vector3(24f, 0f, 10f), squad, false);
+			EditorDriving.Click();
+			EngineLoop.Run(30);
+		});
+		Assert.Equal(0f, Time.timeScale);
+		// A line for each unit sent, in the world (beside the screen's template).
+		Assert.Equal(squad.Count, UnityEngine.Object.FindObjectsOfType<CurveLineRenderer>().Count(l => l.transform.parent == null));
+		Assert.Equal(before, ash.transform.position);
+		Assert.DoesNotMatch("Error|Exception", log);
+		EditorDriving.Hold(KeyCode.Space, 1);
 		StartTests.RunUntil(() => Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)) < 1.5f, 300);
 		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(24f, 0f, 10f)), 0f, 1.5f);
 		// Near it, each side sees the other.

@@ -62,8 +62,12 @@ public class MenuScreenTests
 
 		editor.SetName("Cole");
 		editor.TogglePerk(editor.GetComponentsInChildren<PerkListElement>().First(p => p.perkID == PerkID.FastReload));
-		// On the armory page, a double click on the armory row adds the vest; one on its inventory row puts it on.
+		// The armory page offers the items handed in (here and by earlier tests), none of the game's own shipped ones; a double
+		// click on the armory row adds the vest, one on its inventory row puts it on.
 		editor.ToggleArmory();
+		int[] armory = editor.GetComponentsInChildren<InventoryListElement>().Where(r => r.dragSource == DragLocation.Armory).Select(r => r.item.itemData.assetID).ToArray();
+		Assert.Contains(0x00040001, armory);
+		Assert.Empty(armory.Intersect(new[] { Start.Balance.DefaultBodyID, Start.Balance.PassengerBodyID, Start.Balance.UnarmedID, Start.Balance.PushKickID }));
 		DoubleClick(editor.GetComponentsInChildren<InventoryListElement>().First(r => r.dragSource == DragLocation.Armory && r.item.itemData.assetID == 0x00040001));
 		EngineLoop.Step();
 		DoubleClick(editor.GetComponentsInChildren<InventoryListElement>().First(r => r.dragSource == DragLocation.Inventory && r.item.itemData.assetID == 0x00040001));
@@ -79,6 +83,8 @@ public class MenuScreenTests
 	public void ANewCharactersRaceAndGenderAreChangedInTheEditor()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
+		// The editor's armory offers goods, the items handed in.
+		Content.Item("Helmet", 0x00040003, ItemType.Armor);
 		CharacterEditorUI editor = gui.charEditor;
 		gui.CreateNewChar();
 		EngineLoop.Step();
