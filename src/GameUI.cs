@@ -3495,7 +3495,7 @@ public class GameUI : AbstractUIScreen
 				SceneManager.LoadSceneAsync("Menu");
 
 				// Offline sessions also leave offline mode and flag a reconnect to Photon for the
-				// menu, before the menu screen opens.
+				// menu.
 				if (PhotonNetwork.offlineMode)
 				{
 					FrameUI.reconnectToPhoton = true;

@@ -422,7 +422,7 @@ public static class PhotonNetwork
 		if (r.PlayerCount == 0) masterRooms.Remove(r.Name);
 		if (r != currentRoom) return;
 		SendMonoMessage("OnPhotonPlayerDisconnected", player);
-		if (wasMaster && r == currentRoom) SendMonoMessage("OnMasterClientSwitched", masterClient);
+		if (wasMaster) SendMonoMessage("OnMasterClientSwitched", masterClient);
 	}
 
 	private static PhotonPlayer AddPlayer(Room r, string nickName, long steamID)
