@@ -460,6 +460,16 @@ public class GUIManager : Photon.MonoBehaviour
     });
   }
 
+  // A late join joins its room once the map has loaded, with the lobby closed: a failed join goes back to the menu scene's lobby.
+  public void OnPhotonJoinRoomFailed (object[] codeAndMsg)
+  {
+    if (!lobby.gameObject.activeSelf) {
+      SetCurrentScreen (GUIScreen.lobby, false);
+      SceneManager.LoadSceneAsync ("Menu");
+      lobby.OnPhotonJoinRoomFailed (codeAndMsg);
+    }
+  }
+
   public FaceCache GetFaceCache()
   {
     return faceCache;

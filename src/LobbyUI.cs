@@ -300,7 +300,7 @@ public class LobbyUI : AbstractUIScreen
 		GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.Lobby.CreateRoomFailed").Replace("{REASON}", (string)codeAndMsg[1]));
 	}
 
-	private void OnPhotonJoinRoomFailed(object[] codeAndMsg)
+	public void OnPhotonJoinRoomFailed(object[] codeAndMsg)
 	{
 		GameManager.lateJoining = false;
 		lateJoinMapData = null;

@@ -415,7 +415,7 @@ public static class PhotonNetwork
 	// the master client, the player with the next lowest id is master and OnMasterClientSwitched goes out.
 	public static void LeavePlayerForTests(PhotonPlayer player)
 	{
-		Room r = masterRooms.Values.FirstOrDefault(room => room.players.Contains(player));
+		Room r = masterRooms.Values.FirstOrDefault(room => room.players.Any(p => ReferenceEquals(p, player)));
 		if (r == null) return;
 		bool wasMaster = r.players.Min().Equals(player);
 		r.players.Remove(player);

@@ -6,27 +6,12 @@ using Xunit;
 
 public class LateJoinTests
 {
+	static readonly Vector3 spawn = new Vector3(10f, 0f, 10f);
+
 	[Fact]
 	public void AnotherPlayersRunningMatchIsJoinedLateFromTheLobby()
 	{
-		// Ann's custom map: a spawn point of the first team and nine markers for its scripts. Her sync of the map's ten
-		// entities pauses after the tenth, so that her late-join response goes out before the sync's end.
-		Vector3 spawn = new Vector3(10f, 0f, 10f);
-		MapData map = null;
-		GUIManager gui = StartTests.StartGame("Tester", () => map = Content.OfficialMaps(Content.Map("Quarry", 9, GameStyleID.Custom_maps,
-			new[] { Content.Place("Entities/Misc/SpawnPoint", spawn, 0) }.Concat(Enumerable.Range(0, 9).Select(i =>
-				Content.Place("Entities/Misc/PositionMarker", new Vector3(20f + i, 0f, 20f), -1))).ToArray()))[0]);
-		Content.Barracks(new CharacterData { name = "Ash" });
-		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
-		// Her room, its match running, with the server info that her game manager gives the lobby; she watches as a spectator.
-		SteamManager.NameForTests(2, "Ann");
-		ServerConfig config = map.recommendedSettings;
-		config.spectatorsEnabled = config.customSettings = true;
-		Hashtable info = new Hashtable { { "name", "Ann's match" }, { "comment", "" }, { "state", GameState.Running }, { "hostname", "Ann" }, { "hostID", 2L },
-			{ "mapName", "Quarry" }, { "mapID", 9L }, { "gameStyle", GameStyleID.Custom_maps }, { "lateJoinAllowed", true }, { "customSettings", true },
-			{ "SteamLobbyID", 0L }, { "revision", SettingsHolder.currentRevision } };
-		PhotonPlayer host = PhotonNetwork.HostRoomForTests("Ann's match", new RoomOptions { MaxPlayers = 4, CustomRoomPropertiesForLobby = info.Keys.Cast<string>().ToArray() }, info, "Ann", 2);
-		ServerListElement row = gui.lobby.serverListPrefab.transform.parent.GetComponentsInChildren<ServerListElement>().Single(r => r != gui.lobby.serverListPrefab);
+		(GUIManager gui, MapData map, ServerConfig config, PhotonPlayer host, ServerListElement row) = AnnsRunningMatch();
 		GameManager match = null;
 
 		string errors = StartTests.ErrorsWhile(() =>
@@ -90,6 +75,48 @@ public class LateJoinTests
 		UnitController mine = match.FindPlayerInfo(PhotonNetwork.player).units.Single();
 		Assert.Equal("Ash", mine.charInfo.name);
 		Assert.InRange(Vector3.Distance(mine.transform.position, UnityEngine.Object.FindObjectOfType<SpawnPoint>().transform.position), 0f, 3f);
+	}
+
+	[Fact]
+	public void ALateJoinWhoseRoomEndsWhileItsMapLoadsIsBackInTheLobby()
+	{
+		(GUIManager gui, _, _, _, ServerListElement row) = AnnsRunningMatch();
+
+		string errors = StartTests.ErrorsWhile(() =>
+		{
+			gui.lobby.SelectRoom(row);
+			gui.lobby.JoinSelectedRoom();
+			// Her match ends while this client loads its map.
+			PhotonNetwork.EndRoomForTests("Ann's match");
+			StartTests.RunUntil(() => gui.GetCurrentScreen() == GUIManager.GUIScreen.lobby && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menu", 900);
+		});
+
+		Assert.DoesNotMatch("Error|Exception", errors);
+		Assert.Equal("Joining the room failed: Game does not exist", gui.popupMessageUI.genericTextMessageLabel.text);
+		Assert.False(GameManager.lateJoining);
+		Assert.Null(PhotonNetwork.room);
+	}
+
+	// Ann's custom map: a spawn point of the first team and nine markers for its scripts. Her sync of the map's ten
+	// entities pauses after the tenth, so that her late-join response goes out before the sync's end. Her room is listed
+	// in the lobby, its match running, with the server info that her game manager gives the lobby; she watches as a spectator.
+	static (GUIManager, MapData, ServerConfig, PhotonPlayer, ServerListElement) AnnsRunningMatch()
+	{
+		MapData map = null;
+		GUIManager gui = StartTests.StartGame("Tester", () => map = Content.OfficialMaps(Content.Map("Quarry", 9, GameStyleID.Custom_maps,
+			new[] { Content.Place("Entities/Misc/SpawnPoint", spawn, 0) }.Concat(Enumerable.Range(0, 9).Select(i =>
+				Content.Place("Entities/Misc/PositionMarker", new Vector3(20f + i, 0f, 20f), -1))).ToArray()))[0]);
+		Content.Barracks(new CharacterData { name = "Ash" });
+		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
+		SteamManager.NameForTests(2, "Ann");
+		ServerConfig config = map.recommendedSettings;
+		config.spectatorsEnabled = config.customSettings = true;
+		Hashtable info = new Hashtable { { "name", "Ann's match" }, { "comment", "" }, { "state", GameState.Running }, { "hostname", "Ann" }, { "hostID", 2L },
+			{ "mapName", "Quarry" }, { "mapID", 9L }, { "gameStyle", GameStyleID.Custom_maps }, { "lateJoinAllowed", true }, { "customSettings", true },
+			{ "SteamLobbyID", 0L }, { "revision", SettingsHolder.currentRevision } };
+		PhotonPlayer host = PhotonNetwork.HostRoomForTests("Ann's match", new RoomOptions { MaxPlayers = 4, CustomRoomPropertiesForLobby = info.Keys.Cast<string>().ToArray() }, info, "Ann", 2);
+		ServerListElement row = gui.lobby.serverListPrefab.transform.parent.GetComponentsInChildren<ServerListElement>().Single(r => r != gui.lobby.serverListPrefab);
+		return (gui, map, config, host, row);
 	}
 
 	// Her player list, as her game manager sends it to the others.

@@ -97,17 +97,19 @@ public class LobbyTests
 		Content.OfficialCoopMap();
 		gui.SetCurrentScreen(GUIManager.GUIScreen.lobby);
 		LobbyUI lobby = gui.lobby;
+		// Every room's first player has the id 1, as in PUN.
+		OtherRoom("Eve's", "Eve", 6, 4, "Ridge", 8);
 		PhotonPlayer host = OtherRoom("Open", "Ann", 2, 4, "Outpost", 7);
 		OtherRoom("Full", "Bob", 3, 1, "Ridge", 8);
 		OtherRoom("Gone", "Cid", 4, 6, "Ridge", 8);
 
 		ServerListElement[] rows = Rows(lobby.serverListPrefab);
-		Assert.Equal(new[] { "Open Host: Ann 1/4 Outpost", "Full Host: Bob 1/1 Ridge", "Gone Host: Cid 1/6 Ridge" }, rows.Select(r => string.Join(" ", r.roomName.text, r.hostName.text, r.playerCount.text, r.mapName.text)));
+		Assert.Equal(new[] { "Eve's Host: Eve 1/4 Ridge", "Open Host: Ann 1/4 Outpost", "Full Host: Bob 1/1 Ridge", "Gone Host: Cid 1/6 Ridge" }, rows.Select(r => string.Join(" ", r.roomName.text, r.hostName.text, r.playerCount.text, r.mapName.text)));
 		// The host of one room leaves it after the list came.
 		PhotonNetwork.EndRoomForTests("Gone");
-		Assert.Equal("Joining the room failed: Game does not exist", Join(lobby, rows[2]));
-		Assert.Equal("Joining the room failed: Game full", Join(lobby, rows[1]));
-		Join(lobby, rows[0]);
+		Assert.Equal("Joining the room failed: Game does not exist", Join(lobby, rows[3]));
+		Assert.Equal("Joining the room failed: Game full", Join(lobby, rows[2]));
+		Join(lobby, rows[1]);
 		// The host's game manager, instantiated buffered, reaches the new client, whose Start asks the master to join.
 		GameManager manager = PhotonNetwork.InstantiateForTests(host, "GameManager").GetComponent<GameManager>();
 		EngineLoop.Step();
@@ -138,6 +140,7 @@ public class LobbyTests
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
 		Content.OfficialCoopMap();
+		OtherRoom("Eve's", "Eve", 6, 4, "Ridge", 8);
 		Host(gui, "Room", "", "4", false);
 		SteamManager.NameForTests(5, "Dee");
 
