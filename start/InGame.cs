@@ -1,6 +1,6 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog, seat icons and the tactical pause's move line; the unit prefab's id in the Entities listing, its marks and loot
-// sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
+// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog, seat icons and the tactical pause's move line; the unit prefab's id in the Entities listing, its marks, incapacitation
+// bars and loot sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -38,6 +38,10 @@ namespace Start
 				Show(part);
 			// The height level ring is coloured by side too.
 			Show(unit.heightLevelIndicator.transform.Find("Ring").gameObject);
+			// A downed unit's incapacitation bars: the revive fill (the first child), and the bleed-out fill, coloured by side, in
+			// its frame (the second child's child's child).
+			Builder.Add(Builder.Row(unit.incapacitationUIPrefab, "ReviveFill"), typeof(UnityEngine.UI.Image));
+			Builder.Add(Builder.Row(Builder.Row(Builder.Row(unit.incapacitationUIPrefab, "BleedOut"), "Frame"), "Fill"), typeof(UnityEngine.UI.Image));
 			// The unit's marks keep their own material when what carries the unit (a vehicle) fades.
 			foreach (MeshRenderer mark in unit.GetComponentsInChildren<MeshRenderer>(true)) mark.tag = "Not Fading";
 

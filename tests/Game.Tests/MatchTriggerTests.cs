@@ -10,19 +10,25 @@ public class MatchTriggerTests
 	// spawn point at (10, 0, 10), with "Ash" in the barracks and the items that items hands in; returns Ash once the match runs.
 	internal static UnitController PlaySolo(CharacterData ash, System.Action items, params System.Action<MapData>[] placed)
 	{
+		return PlaySolo(new[] { ash }, items, placed);
+	}
+
+	// The same, with the squad of these characters (the first one "Ash"), all in the barracks.
+	internal static UnitController PlaySolo(CharacterData[] squad, System.Action items, params System.Action<MapData>[] placed)
+	{
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Farmstead", 8, GameStyleID.SoloMission,
 			new System.Action<MapData>[] { map => map.teams[1].addAIWhenEmpty = true, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0) }.Concat(placed).ToArray())));
 		if (items != null) items();
-		ash.name = "Ash";
-		Content.Barracks(ash);
+		squad[0].name = "Ash";
+		Content.Barracks(squad);
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
 		EngineLoop.Step();
 		gui.solo.SelectMap(gui.solo.mapListParent.GetComponentsInChildren<MapListElement>().Single());
 		EngineLoop.Step();
 		gui.solo.StartGame();
-		MatchTests.PickSquad(gui, "Ash");
+		MatchTests.PickSquad(gui, squad.Select(c => c.name).ToArray());
 		StartTests.RunUntil(() => GameManager.GetInstance() != null && GameManager.GetInstance().currentState == GameState.Running, 900);
-		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single();
+		return GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).units.Single(u => u.charInfo.name == "Ash");
 	}
 
 	[Fact]
