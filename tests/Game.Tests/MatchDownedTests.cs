@@ -38,8 +38,8 @@ public class MatchDownedTests
 		Assert.InRange(bleedOut.fillAmount, 0.8f, 0.999f);
 		Assert.DoesNotMatch("Error|Exception", log);
 
-		// Brook, selected (the click handler finds him with a ray): the medicine key (1) takes his medkit, and a click on Ash
-		// uses it on him (the handler finds him with a ray). Ash gets up, his bars gone.
+		// Brook, selected, and the medicine key (1) takes his medkit; it is used on Ash as a click on him would (the click
+		// handler finds its target with a ray). Ash gets up, his bars gone.
 		log = StartTests.ErrorsWhile(() =>
 		{
 			Object.FindObjectOfType<InputHandler>().SelectUnit(brook);

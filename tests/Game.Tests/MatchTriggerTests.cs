@@ -69,13 +69,15 @@ public class MatchTriggerTests
 		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
 		System.Func<Item> planted = () => UnityEngine.Object.FindObjectsOfType<Item>().FirstOrDefault(i => i.IsTrapActive());
 
-		// The traps key offers a mine; a click on the ground plants it there (the handler finds the point with a ray).
+		// The traps key offers a mine; a click on the ground plants it there and ends the use mode (the handler finds the point with a
+		// ray), so that the key offers a mine again for the next try.
 		for (int tries = 0; tries < 3 && planted() == null; tries++)
 		{
 			EditorDriving.Hold(KeyCode.Alpha3, 1);
 			Item mine = GUIManager.GetInstance().GetInputHandler().GetUsedItem();
 			Assert.Equal(0x00040401, mine.itemData.assetID);
 			ash.UseSkill((int)Skill.Traps, mine.photonView.viewID, 0, new Vector3(20f, 0f, 14f));
+			GUIManager.GetInstance().GetInputHandler().StopUseMode();
 			StartTests.RunUntil(() => planted() != null || mine == null, 900);
 		}
 		InputHandler.MoveSelectedUnits(new Vector3(10f, 0f, 10f), new List<UnitController> { ash }, false);
