@@ -3025,6 +3025,7 @@ public class GameUI : AbstractUIScreen
 		tempPointCost = 0;
 
 		showCharEditor = true;
+		charEditorRect.gameObject.SetActive(true);
 
 		StatWidget[] statWidgets = charEditorRect.transform.GetComponentsInChildren<StatWidget>();
 		for (int i = 0; i < statWidgets.Length; i++)

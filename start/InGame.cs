@@ -26,6 +26,8 @@ namespace Start
 			// The tactical pause draws a move's path as a curve line, its renderer coloured by the unit's selection.
 			game.movementLinePrefab.AddComponent<CurveLineRenderer>();
 			Show(game.movementLinePrefab);
+			// The character sheet: its perk row template and its stat widgets, built as the menu's character editor's are.
+			Menu.CharacterSheet(game.charEditorRect.gameObject, game.perkPrefab, game.SetStatValue, game.SetTempCostValue);
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;

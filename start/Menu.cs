@@ -37,8 +37,6 @@ namespace Start
 			editor.armoryFilterButtons = Builder.Parts<Toggle>(editor.gameObject, "armoryFilterButton", Enum.GetValues(typeof(ArmoryFilter)).Length);
 			editor.decorationCategoryToggles = Builder.Parts<Toggle>(editor.gameObject, "decorationCategoryToggle", Enum.GetValues(typeof(DecorationCategory)).Length);
 			editor.previewImage.texture = new RenderTexture(512, 512, 24, RenderTextureFormat.ARGB32);
-			Builder.Add(editor.perkPrefab, typeof(PerkListElement));
-			editor.perkPrefab.GetComponent<PerkListElement>().tempChangeCallback.AddPersistentListener((UnityAction<int>)editor.SetTempCostValue);
 			Builder.Add(Builder.Row(editor.categorySeparatorPrefab, "Label"), typeof(Text));
 			Builder.Add(Builder.Row(editor.firstCategory, "Label"), typeof(Text));
 			Builder.Add(editor.availableFacePrefab.gameObject, typeof(RawImage));
@@ -57,18 +55,7 @@ namespace Start
 				row.onClick.AddPersistentListener((UnityAction<BaseEventData>)editor.OnItemClick);
 				row.onMouseDown.AddPersistentListener((UnityAction<BaseEventData>)editor.OnItemMouseDown);
 			}
-			// One widget per stat that a character spends points on: not the unused slot, nor the stats that the
-			// barracks leaves out as well.
-			foreach (StatID stat in Enum.GetValues(typeof(StatID)))
-			{
-				if (stat == StatID.unused || stat == StatID.limbRegenRate || stat == StatID.knockDownResistance || stat == StatID.knockOutResistance) continue;
-				StatWidget widget = Builder.Parts<StatWidget>(editor.gameObject, "Stat" + stat, 1)[0];
-				widget.statID = stat;
-				widget.interactible = true;
-				Builder.Add(Builder.Row(widget.plusButtonPrefab, "Plus"), typeof(Image));
-				widget.statSetterCallback.AddPersistentListener((UnityAction<StatID, int>)editor.SetStatValue);
-				widget.tempChangeCallback.AddPersistentListener((UnityAction<int>)editor.SetTempCostValue);
-			}
+			CharacterSheet(editor.gameObject, editor.perkPrefab, editor.SetStatValue, editor.SetTempCostValue);
 
 			foreach (MapSelectorUI maps in new[] { manager.mapselection })
 			{
@@ -107,6 +94,25 @@ namespace Start
 			}
 			settings.edgeScrollSpeedSlider.minValue = 1f;
 			settings.edgeScrollSpeedSlider.maxValue = 10f;
+		}
+
+		// A character sheet's widgets, the menu's character editor's and the in-game screen's alike: the perk row template
+		// with its temporary-cost callback, and one widget per stat that a character spends points on (not the unused slot,
+		// nor the stats that the barracks leaves out as well), each with its plus-button image and its callbacks.
+		public static void CharacterSheet(GameObject sheet, GameObject perkPrefab, UnityAction<StatID, int> setStat, UnityAction<int> setTempCost)
+		{
+			Builder.Add(perkPrefab, typeof(PerkListElement));
+			perkPrefab.GetComponent<PerkListElement>().tempChangeCallback.AddPersistentListener(setTempCost);
+			foreach (StatID stat in Enum.GetValues(typeof(StatID)))
+			{
+				if (stat == StatID.unused || stat == StatID.limbRegenRate || stat == StatID.knockDownResistance || stat == StatID.knockOutResistance) continue;
+				StatWidget widget = Builder.Parts<StatWidget>(sheet, "Stat" + stat, 1)[0];
+				widget.statID = stat;
+				widget.interactible = true;
+				Builder.Add(Builder.Row(widget.plusButtonPrefab, "Plus"), typeof(Image));
+				widget.statSetterCallback.AddPersistentListener(setStat);
+				widget.tempChangeCallback.AddPersistentListener(setTempCost);
+			}
 		}
 
 		private static Color[] Colors(int count)
