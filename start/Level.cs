@@ -69,8 +69,9 @@ namespace Start
 				Builder.Prefab(weather[i], weather[i].Substring(weather[i].LastIndexOf('/') + 1), false, typeof(SpecialEffect))
 					.GetComponent<SpecialEffect>().assetID = WeatherIDs[i];
 
-			// The editor's own entities, each with its entity type and its id in the shipped Entities listing.
-			Entity("Entities/Misc/PositionMarker", 0x00030001, EntityType.Marker, typeof(Marker));
+			// The editor's own entities, each with its entity type and its id in the shipped Entities listing. The position
+			// marker has a collider and a renderer, as the spawn point has, for the editor to select it by.
+			Show(Entity("Entities/Misc/PositionMarker", 0x00030001, EntityType.Marker, typeof(Marker), typeof(BoxCollider)).transform);
 			GenericZone zone = (GenericZone)Entity("Entities/Misc/GenericZone", 0x00030002, EntityType.Zone, typeof(GenericZone), typeof(BoxCollider));
 			// The zone's trigger is the collider on its root, which the zone saves the size of.
 			Own(ref zone.triggerBox, zone.GetComponent<BoxCollider>());
@@ -120,6 +121,10 @@ namespace Start
 			Entity entity = Builder.Prefab(path, path.Substring(path.LastIndexOf('/') + 1), false, components).GetComponent<Entity>();
 			entity.entityType = type;
 			entity.assetID = assetID;
+			// None of them shows a ground ring or minimap and target marks by side: the builder's bare children go.
+			foreach (GameObject mark in new[] { entity.indicator, entity.minimapIndicator, entity.targetIndicator })
+				Object.DestroyImmediate(mark);
+			entity.indicator = entity.minimapIndicator = entity.targetIndicator = null;
 			return entity;
 		}
 

@@ -35,12 +35,17 @@ public static class Content
 		return tile;
 	}
 
-	// An entity listed in the Entities listing.
-	public static T Entity<T>(string path, int assetID, EntityType type) where T : Entity
+	// An entity listed in the Entities listing. A marked one has a ground ring and minimap and target marks, each with a
+	// renderer that the match colours by side; any other has none (the builder's bare children go).
+	public static T Entity<T>(string path, int assetID, EntityType type, bool marked = false) where T : Entity
 	{
 		T entity = Prefab(path, typeof(T)).GetComponent<T>();
 		entity.entityType = type;
 		entity.assetID = assetID;
+		foreach (GameObject mark in new[] { entity.indicator, entity.minimapIndicator, entity.targetIndicator })
+			if (marked) mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+			else UnityEngine.Object.DestroyImmediate(mark);
+		if (!marked) entity.indicator = entity.minimapIndicator = entity.targetIndicator = null;
 		List("Entities", assetID, path);
 		return entity;
 	}
@@ -330,11 +335,9 @@ public static class Content
 	{
 		return map =>
 		{
-			VehicleEntity car = Entity<VehicleEntity>("Entities/Test/Car", assetID, EntityType.Vehicle);
+			VehicleEntity car = Entity<VehicleEntity>("Entities/Test/Car", assetID, EntityType.Vehicle, true);
 			car.vehicleData = new VehicleData { name = "Car", maxHP = 100f, maxSpeed = 10f,
 				seats = new List<Seat> { new Seat { type = SeatType.Driver }, new Seat { type = SeatType.Passenger } } };
-			foreach (GameObject mark in new[] { car.indicator, car.minimapIndicator, car.targetIndicator })
-				mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 			// The copy saves its inventory and full health, which the editor's live car holds from its Awake.
 			Place("Entities/Test/Car", position, -1, e => { ((VehicleEntity)e).inventory = e.GetComponent<Inventory>(); ((VehicleEntity)e).currentHP = 100f; })(map);
 		};
@@ -353,14 +356,12 @@ public static class Content
 		gun.weaponDefinition.fireModes = new List<FireMode> { new FireMode { displayName = "Burst", attackFxID = burst.assetID, projectileID = 0x00060101, baseDamage = 30f,
 			maxRange = 40f, ammoConsumptionPerShot = 0, usedSkill = Skill.LightWeapon, weaponModifier = new WeaponProperties() } };
 
-		Turret turret = Entity<Turret>("Entities/Test/Turret", turretID, EntityType.Turret);
+		// Its ground ring and minimap and target marks are coloured by side.
+		Turret turret = Entity<Turret>("Entities/Test/Turret", turretID, EntityType.Turret, true);
 		turret.defaultWeapon1 = new ItemRef(gunID, 1);
 		turret.currentProperties = new TurretProperties { maxHP = 100f };
 		turret.canSee = true;
 		turret.visionDistance = 40f;
-		// Its ground ring and minimap and target marks, coloured by side.
-		foreach (GameObject mark in new[] { turret.indicator, turret.minimapIndicator, turret.targetIndicator })
-			mark.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 		ItemData kit = Item("TurretKit", assetID, ItemType.Buildable);
 		kit.constructibleProperties = new ConstructibleProperties { constructibleType = ConstructibleType.Turret, builtEntityID = turretID, buildTime = 1f };
 		return kit;

@@ -165,11 +165,18 @@ public class LobbyTests
 	}
 
 	[Fact]
-	public void APlayerLeavingARunningTeamMatchLosesItsUnitsAndAPlainJoinIsRefused()
+	public void ARunningTeamMatchTakesATeamSwitchAndALeaveAndRefusesAPlainJoin()
 	{
+		// Each team has a spawn point and a goal marked on the map, the first's at a marker, the second's at a zone; the map's
+		// settings respawn a player after a second.
 		GUIManager gui = StartTests.StartGame("Tester", () => Content.OfficialMaps(Content.Map("Outpost", 6, GameStyleID.Cooperative),
 			Content.Map("Crossing", 7, GameStyleID.LastTeamStanding, Content.Place("Entities/Misc/SpawnPoint", new Vector3(10f, 0f, 10f), 0),
-				Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1))));
+				Content.Place("Entities/Misc/SpawnPoint", new Vector3(40f, 0f, 40f), 1),
+				Content.Place("Entities/Misc/PositionMarker", new Vector3(20f, 0f, 20f), -1, e => e.tagName = "Hill"),
+				Content.Place("Entities/Misc/GenericZone", new Vector3(30f, 0f, 30f), -1, e => e.tagName = "Bridge"),
+				map => map.objectives.AddRange(new[] { new Objective { objectiveID = "HoldTheHill", team = 0, targetPosition = "Hill", showObjectiveMarker = true },
+					new Objective { objectiveID = "TakeTheBridge", team = 1, targetZone = "Bridge", showObjectiveMarker = true } }),
+				map => map.recommendedSettings.respawnTimer = 1)));
 		Content.Barracks(new CharacterData { name = "Ash" });
 		// The room opens on the team map, last hosted.
 		PlayerPrefs.SetString("LastHostedMap", "7");
@@ -190,6 +197,28 @@ public class LobbyTests
 		StartTests.RunUntil(() => match.currentState == GameState.Running, 900);
 		UnitController rook = match.FindPlayerInfo(guest).units.Single();
 		Assert.True(rook.IsAlive());
+		PlayerInfo host = match.FindPlayerInfo(PhotonNetwork.player);
+		// The host joins Dee's team from the score window, which its key opens: a team row's join button calls JoinTeam with the
+		// button under the pointer.
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			Input.Press(KeyCode.Tab);
+			EngineLoop.Step();
+			ScoreListTeamElement row = gui.gameGUI.GetComponentsInChildren<ScoreListTeamElement>().Single(t => t.data != null && t.data.teamIndex == 1);
+			gui.gameGUI.JoinTeam(new UnityEngine.EventSystems.PointerEventData(null) { pointerCurrentRaycast = new UnityEngine.EventSystems.RaycastResult { gameObject = row.JoinTeamButton.gameObject } });
+			Input.Release(KeyCode.Tab);
+			StartTests.RunUntil(() => host.units.Count == 1 && host.units[0].IsAlive(), 300);
+		});
+		UnitController ash = host.units.Single();
+		Assert.Equal(1, host.team);
+		// Ash is back at the new team's spawn point, Rook's ring takes a friend's green, the goal marked is the new team's, and
+		// the chat tells of the switch.
+		Assert.True(ash.IsAlive());
+		Assert.InRange(Vector3.Distance(ash.transform.position, new Vector3(40f, 0f, 40f)), 0f, 3f);
+		Assert.Equal(new Color(0f, 1f, 0f), rook.indicator.GetComponent<Renderer>().material.color);
+		Assert.Equal(new[] { "TakeTheBridge" }, Object.FindObjectsOfType<ObjectiveMarker>().Select(m => m.data.objectiveID));
+		Assert.Contains(Texts.GetText("UI.Room.PlayerTeamChanged").Replace("{PLAYERNAME}", host.Name), match.chatHistory);
+		Assert.DoesNotMatch("Error|Exception", log);
 		// A plain join request into the running match is refused: the player is told and taken out of the room.
 		PhotonPlayer late = PhotonNetwork.JoinPlayerForTests("Eve", 6);
 		PhotonNetwork.RpcForTests(late, match.photonView, "JoinRequest");

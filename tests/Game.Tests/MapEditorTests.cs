@@ -170,6 +170,44 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void AGoalsPositionMarkerIsShownAndItsAlignMoveUndone()
+	{
+		// A map of the player's own with a goal whose target position is a marker on it (the goal's New button, which
+		// places one, shares its label with the toolbar's New, drawn first).
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.MyMap("Hilltop", map => map.objectives.Add(new Objective { objectiveID = "Hill", targetPosition = "Hill.Position" }),
+			Content.Place("Entities/Misc/PositionMarker", new Vector3(20f, 0f, 15f), -1, e => e.tagName = "Hill.Position"));
+		MapEditorGUI editor = OpenEditor(gui);
+		EditorDriving.Press("Open");
+		EditorDriving.Press("Hilltop");
+		EditorDriving.Press("OK");
+		Load();
+		Marker marker = Object.FindObjectOfType<Marker>();
+		Quaternion turned = Quaternion.identity;
+
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			// The goal, picked from the list; its Show button selects the marker and takes the camera to it.
+			EditorDriving.Press("Goals");
+			EditorDriving.Press("Hill");
+			EditorDriving.Press("Show");
+			Assert.Equal(marker.transform.position, IsoCameraMovement.GetInstance().transform.position);
+			// The align key starts a move to where the mouse points (a ray that meets nothing leaves the marker in place); with
+			// the grid snap on, a right click turns it a step, and a click ends the move, which is then undone.
+			EditorDriving.Hold(KeyCode.A, 1);
+			EditorDriving.Hold(KeyCode.Mouse1, 1);
+			EditorDriving.Click();
+			turned = marker.transform.rotation;
+			EditorDriving.Press("Undo");
+		});
+
+		Assert.NotEqual(Quaternion.identity, turned);
+		Assert.Equal((new Vector3(20f, 0f, 15f), Quaternion.identity), (marker.transform.position, marker.transform.rotation));
+		Assert.Equal(new[] { marker.gameObject }, (List<GameObject>)typeof(MapEditorGUI).GetField("selectedObjects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor));
+		Assert.DoesNotMatch("Error|Exception", log);
+	}
+
+	[Fact]
 	public void AMapWithSpawnScriptTimerZoneAndWavesIsSavedAndReopened()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
