@@ -1,5 +1,6 @@
 // Start: the scene data of a running match that Builder can't tell from a field alone: the in-game screen's
-// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog, seat icons and the tactical pause's move line; the unit prefab's id in the Entities listing, its marks, incapacitation
+// minimap render target, raycaster, outcome text, inventory rows, closed amount dialog, seat icons and tooltip window, hand slots, skill
+// buttons and the tactical pause's gadgets; the unit prefab's id in the Entities listing, its marks, incapacitation
 // bars and loot sound, and the item prefab's marks; the default body's effects, bones and animation events; the level's ambient sound sets.
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,31 @@ namespace Start
 			// The tactical pause draws a move's path as a curve line, its renderer coloured by the unit's selection.
 			game.movementLinePrefab.AddComponent<CurveLineRenderer>();
 			Show(game.movementLinePrefab);
+			// A driver's track is a curve line too; an attack or a throw's arc is a line, coloured by the unit's selection, and a
+			// throw's bounce a line of its own; an order's icon (a skill, a use, a stance change) is textured by the order.
+			game.carTrackLinePrefab.AddComponent<CurveLineRenderer>();
+			Show(game.carTrackLinePrefab);
+			foreach (GameObject line in new[] { game.attackLinePrefab, game.grenadeBouncePrefab })
+				line.AddComponent<LineRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = line.name };
+			Show(game.genericUseIconPrefab);
+			// The screen's one tooltip window, which the seat buttons' tooltips share: it holds their text, and is closed until a
+			// tooltip opens it.
+			GameObject tooltipWindow = Builder.Row(game.gameObject, "tooltipWindow");
+			tooltipWindow.AddComponent<TooltipWindow>();
+			game.seatButtonPrefab.tooltip.tooltipText.transform.SetParent(tooltipWindow.transform, false);
+			tooltipWindow.SetActive(false);
+			// The hand slots: each its inventory slot, and the two hands the drag location of their drops and drags.
+			game.hand1.slot = InventorySlot.Hand1;
+			game.hand2.slot = InventorySlot.Hand2;
+			game.carGun.slot = InventorySlot.VehicleItem;
+			game.hand1.dragLocation = DragLocation.Hand1Slot;
+			game.hand2.dragLocation = DragLocation.Hand2Slot;
+			// The HUD's skill buttons, each its skill.
+			game.usedMedicineItem.skillSlotSkill = Skill.Medicine;
+			game.usedThrownItem.skillSlotSkill = Skill.ThrownWeapons;
+			game.usedTrapsItem.skillSlotSkill = Skill.Traps;
+			game.usedRepairItem.skillSlotSkill = Skill.Repair;
+			game.usedLockpickItem.skillSlotSkill = Skill.Lockpick;
 
 			// Units that a map places are saved under the unit prefab's id in the shipped Entities listing.
 			unit.entityType = EntityType.Unit;

@@ -280,9 +280,7 @@ public static class Content
 		bullet.assetID = 0x00060101;
 		bullet.speed = 100f;
 		List("Projectiles", bullet.assetID, "Projectiles/Test/Bullet");
-		ItemData rounds = Item("Rounds", roundsID, ItemType.Ammo);
-		rounds.ammoProps.caliber = Caliber.type_556x45;
-		rounds.ammoProps.weaponModifier = new WeaponProperties();
+		ItemData rounds = Rounds("Rounds", roundsID);
 		ItemData rifle = Item("Rifle", assetID, ItemType.Weapon);
 		WeaponDefinition weapon = rifle.weaponDefinition;
 		weapon.category = WeaponCategory.Light;
@@ -294,6 +292,15 @@ public static class Content
 		weapon.fireModes = new List<FireMode> { new FireMode { displayName = "Single", attackAnimation = AttackType.Single, projectileID = bullet.assetID, baseDamage = 30f, maxRange = 40f,
 			caliber = Caliber.type_556x45, usedSkill = Skill.LightWeapon, canAim = true, weaponModifier = new WeaponProperties() } };
 		return rifle;
+	}
+
+	// Rounds of the rifle's calibre, its own or another type of them.
+	public static ItemData Rounds(string name, int assetID)
+	{
+		ItemData rounds = Item(name, assetID, ItemType.Ammo);
+		rounds.ammoProps.caliber = Caliber.type_556x45;
+		rounds.ammoProps.weaponModifier = new WeaponProperties();
+		return rounds;
 	}
 
 	// The player's barracks holds only these characters, each new and saved.

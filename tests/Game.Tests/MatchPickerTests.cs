@@ -1,9 +1,10 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
-// The in-game skill picker, build mode and the car widget, in a solo mission.
+// The in-game skill picker and skill buttons, the ammo picker, build mode and the car widget, in a solo mission.
 public class MatchPickerTests
 {
 	// Plays the solo mission "Farmstead" with Ash, who carries the item handed in (if any) and no weapon, at the spawn point
@@ -36,6 +37,35 @@ public class MatchPickerTests
 		StartTests.RunUntil(() => ash.charInfo.status.currentHealth >= 100f, 600);
 
 		Assert.Equal(100f, ash.charInfo.status.currentHealth);
+	}
+
+	[Fact]
+	public void TheAmmoKeyLoadsTheOtherAmmoTypeAndTheThrownButtonTakesTheGrenade()
+	{
+		// Ash's rifle is loaded with its rounds; he carries spare ones, the armour-piercing rounds of its calibre, and a grenade.
+		UnitController ash = MatchTriggerTests.PlaySolo(new CharacterData { hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10),
+			itemRefs = { new ItemRef(0x00040102, 10), new ItemRef(0x00040103, 10), new ItemRef(0x00040501, 1) } },
+			() => { Content.Rifle(0x00040101, 0x00040102); Content.Rounds("AP Rounds", 0x00040103); Content.Grenade(0x00040501); });
+		GameUI game = GUIManager.GetInstance().gameGUI;
+		InputHandler input = GUIManager.GetInstance().GetInputHandler();
+		input.SelectUnit(ash);
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			// F opens the active hand's ammo picker, a row for each of the rifle's ammo types; the other one's row, pressed, has
+			// the rifle loaded with it.
+			EditorDriving.Hold(KeyCode.F, 1);
+			AmmoListElement[] rows = game.hand1.ammoPicker.GetComponentsInChildren<AmmoListElement>();
+			Assert.Equal(new[] { 0x00040102, 0x00040103 }, rows.Select(r => r.item.itemData.assetID).OrderBy(id => id));
+			rows.Single(r => r.item.itemData.assetID == 0x00040103).OnPointerDown(new PointerEventData(null));
+			StartTests.RunUntil(() => ash.activeWeaponController.ammo.itemData.assetID == 0x00040103, 600);
+
+			// The thrown weapons' skill button, clicked (its event hands the handler the pointer over it): the thrown weapons'
+			// use mode, with the grenade.
+			game.OnSkillButtonClicked(new PointerEventData(null) { pointerCurrentRaycast = new RaycastResult { gameObject = game.usedThrownItem.gameObject } });
+		});
+		Assert.Equal(0x00040103, ash.activeWeaponController.ammo.itemData.assetID);
+		Assert.Equal((true, Skill.ThrownWeapons, 0x00040501), (input.IsInUseMode(), input.GetUsedSkill(), input.GetUsedItem().itemData.assetID));
+		Assert.DoesNotMatch("Error|Exception", log);
 	}
 
 	[Fact]
@@ -81,6 +111,17 @@ public class MatchPickerTests
 			Assert.Equal((car, 0, Start.Balance.PassengerBodyID), (ash.currentVehicle, ash.currentSeat, ash.shownEquipedArmor.itemData.assetID));
 			Assert.True(game.carWidget.activeSelf);
 			Assert.Equal(2, game.carWidget.GetComponentsInChildren<SeatButton>().Length);
+			// The pointer rests on the driver's seat button: half a second later the tooltip window opens with the seat's
+			// text; the pointer leaves and it closes.
+			Tooltip tooltip = game.carWidget.GetComponentsInChildren<SeatButton>().First().tooltip;
+			GameObject window = tooltip.tooltipText.transform.parent.gameObject;
+			tooltip.OnPointerEnter(new PointerEventData(null));
+			EngineLoop.Run(20);
+			Assert.False(window.activeInHierarchy);
+			EngineLoop.Run(20);
+			Assert.Equal((true, "Take the driver's seat"), (window.activeInHierarchy, tooltip.tooltipText.text));
+			tooltip.OnPointerExit(new PointerEventData(null));
+			Assert.False(window.activeInHierarchy);
 
 			// The widget's exit button: he stands outside it again, in his own body.
 			game.ExitCar();

@@ -35,8 +35,11 @@ public class MatchTests
 		ItemData rifle = Content.Rifle(0x00040101, 0x00040102);
 		// The rifle has a second fire mode; each of the squad carries spare rounds.
 		rifle.weaponDefinition.fireModes.Add(new FireMode { displayName = "Burst", weaponModifier = new WeaponProperties() });
-		Content.Barracks(Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name, itemRefs = { new ItemRef(0x00040102, 10) },
-			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) }));
+		CharacterData[] characters = Array.ConvertAll(new[] { "Ash", "Brook" }, name => new CharacterData { name = name, itemRefs = { new ItemRef(0x00040102, 10) },
+			hand1Ref = new ItemRef(rifle.assetID, 1), hand1AmmoRef = new ItemRef(rifle.weaponDefinition.defaultAmmoID, 10) });
+		// Brook carries a medkit too.
+		characters[1].itemRefs.Add(new ItemRef(Content.Medkit(0x00040201).assetID, 1));
+		Content.Barracks(characters);
 		SoloMissionUI solo = gui.solo;
 
 		gui.SetCurrentScreen(GUIManager.GUIScreen.soloMission);
@@ -80,8 +83,9 @@ public class MatchTests
 		// Brook is sent to them (the handler finds them with a ray) and picks them up onto his own.
 		UnitController brook = squad.Single(u => u != ash);
 		brook.InteractWithEntity(spare.photonView.viewID, false);
-		StartTests.RunUntil(() => brook.inventory.items.Single().GetAmount() == 20, 600);
-		Assert.Equal(20, brook.inventory.items.Single().GetAmount());
+		Func<Item> rounds = () => brook.inventory.items.Single(i => i.itemData.itemType == ItemType.Ammo);
+		StartTests.RunUntil(() => rounds().GetAmount() == 20, 600);
+		Assert.Equal(20, rounds().GetAmount());
 
 		// The tactical pause (Space): the squad is sent to where the mouse points (the click handler finds the point with a ray),
 		// and the click's release draws the orders, the move's line among them; nobody moves until Space ends the pause, then
@@ -107,11 +111,28 @@ public class MatchTests
 		Assert.True(LOSManager.GetInstance().CanUnitSeeTarget(raider.photonView.viewID, ash.photonView.viewID));
 		Assert.True(raider.IsVisible());
 
-		// The raider is fired at where the mouse points (the handler finds it with a ray): the shot is resolved.
-		ash.ShootEntity(raider.photonView.viewID);
+		// Paused again, Ash fires at the raider where the mouse points, and Brook, in the medicine use mode, uses his medkit on
+		// Ash, wounded, where the mouse points (the click handlers find them with a ray): the click's release draws an attack
+		// line to the raider and the medkit's icon. Space ends the pause: the shot is resolved and the medkit used.
+		ash.charInfo.status.currentHealth = 90f;
+		Item medkit = brook.inventory.items.Single(i => i.itemData.assetID == 0x00040201);
+		log = StartTests.ErrorsWhile(() =>
+		{
+			EditorDriving.Hold(KeyCode.Space, 1);
+			ash.ShootEntity(raider.photonView.viewID);
+			brook.UseSkill((int)Skill.Medicine, medkit.photonView.viewID, ash.photonView.viewID, Vector3.zero);
+			EditorDriving.Click();
+			EngineLoop.Run(30);
+		});
+		Assert.Equal(raider.transform.position, UnityEngine.Object.FindObjectsOfType<LineRenderer>().Single(l => l.transform.parent == null).GetPosition(1));
+		Assert.Single(UnityEngine.Object.FindObjectsOfType<MeshRenderer>(), m => m.sharedMaterial != null && m.sharedMaterial.mainTexture == gui.gameGUI.skill_Medicine_Icon);
+		Assert.DoesNotMatch("Error|Exception", log);
+		EditorDriving.Hold(KeyCode.Space, 1);
 		StartTests.RunUntil(() => ash.activeWeaponController.GetAmmoCount() < 10 && raider.charInfo.status.currentHealth < 100f, 600);
 		Assert.Equal(9, ash.activeWeaponController.GetAmmoCount());
 		Assert.InRange(raider.charInfo.status.currentHealth, 0f, 99f);
+		StartTests.RunUntil(() => medkit.GetRemainingUses() < 10f, 600);
+		Assert.InRange(medkit.GetRemainingUses(), 0f, 9.99f);
 		// The computer's raider has turned to the squad.
 		Assert.InRange(Vector3.Angle(raider.transform.forward, ash.transform.position - raider.transform.position), 0f, 20f);
 
