@@ -17,9 +17,11 @@ public class MatchCharacterSheetTests
 		CharacterData inGameManager = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).characters[ash.charGMIndex];
 		string log = StartTests.ErrorsWhile(() =>
 		{
-			// The sheet's key has no default: the in-game settings screen binds it, its key capture taking the next key.
+			// The sheet's key has no default: the in-game settings screen, reset to the defaults, binds it, its key capture
+			// taking the next key.
 			game.OpenSettings();
 			EngineLoop.Step();
+			game.ingameSettings.ResetDefaults();
 			game.ingameSettings.StartEditingPrimaryKey(game.ingameSettings.GetComponentsInChildren<ControlsListElement>().Single(r => r.control == Controls.Open_CharacterSheet));
 			EditorDriving.Hold(KeyCode.O, 1);
 			game.ingameSettings.ApplySettings();
@@ -58,6 +60,9 @@ public class MatchCharacterSheetTests
 			gui.popupMessageUI.Close(true);
 			EngineLoop.Step();
 			Assert.All(new[] { ash.charInfo, inGameManager }, c => Assert.Equal(1f, c.spentStatPoints.GetStatValue(StatID.maxHP)));
+			// The key closes the sheet.
+			EditorDriving.Hold(KeyCode.O, 1);
+			Assert.False(game.charEditorRect.gameObject.activeSelf);
 		});
 		Assert.DoesNotMatch("Error|Exception", log);
 	}
