@@ -282,17 +282,16 @@ public class AIBehavior : MonoBehaviour {
 					if (trgEntity != null && trgEntity.IsAlive() && !trgEntity.IsSneaking() 
 						&& GameManager.GetInstance().IsEnemy(unit, trgEntity))
 					{
-						// The weapon flags are recomputed for every candidate, not only the
-						// closest one, so they end up describing the last candidate checked.
-						idealWeapon = GetIdealWeapon(unit, trgEntity);
-				        isMeleeNow = (idealWeapon.GetWeaponItem().itemData.itemType == ItemType.MeleeAttack || idealWeapon.GetCurrentMode().usedSkill == Skill.Melee);
-				        isGrenadeNow = (idealWeapon.GetWeaponItem().itemData.itemType == ItemType.Grenade);
-
 						Vector3 pos = trgEntity.transform.position;
 						float distance = Utilities.GetWeightedSquareDistance(info.entity.transform.position, pos);
 
 						if (distance < closestEnemyEngageDistance)
 						{
+							// The weapon flags are computed for each new closest candidate, so
+							// they end up describing the chosen target.
+							idealWeapon = GetIdealWeapon(unit, trgEntity);
+							isMeleeNow = (idealWeapon.GetWeaponItem().itemData.itemType == ItemType.MeleeAttack || idealWeapon.GetCurrentMode().usedSkill == Skill.Melee);
+							isGrenadeNow = (idealWeapon.GetWeaponItem().itemData.itemType == ItemType.Grenade);
 							closestEnemyEngageDistance = distance;
 							closestDetectedEnemy = trgEntity;
 				            canTargetSeen = info.detectedUnits[key].canSee;
@@ -736,7 +735,7 @@ public class AIBehavior : MonoBehaviour {
 		{
 			int detectedEnemyCount = 0, detectedFriendCount = 0;
 			LOSManager.GetInstance().CountDetectedFriendsAndFoes(unit.photonView.viewID, false, out detectedFriendCount, out detectedEnemyCount);
-			if (detectedEnemyCount / detectedFriendCount < 1.8f && unit.IsActionActive(Action.Move))
+			if (detectedEnemyCount < 1.8f * detectedFriendCount && unit.IsActionActive(Action.Move))
 			{
 				unit.InterruptActiveStates(Action.Move);
 				unit.ClearTaskQueue(Action.Move);
@@ -750,7 +749,7 @@ public class AIBehavior : MonoBehaviour {
 			{
 				int detectedEnemyCount = 0, detectedFriendCount = 0;
 				LOSManager.GetInstance().CountDetectedFriendsAndFoes(unit.photonView.viewID, false, out detectedFriendCount, out detectedEnemyCount);
-				if (detectedEnemyCount / detectedFriendCount > 1.8f)
+				if (detectedEnemyCount > 1.8f * detectedFriendCount)
 				{
 					if (GameManager.GetInstance().gameMechanics.Roll(25))
 					{
@@ -1017,7 +1016,7 @@ public class AIBehavior : MonoBehaviour {
 			// if outnumbered, call for help
 			int detectedEnemyCount = 0, detectedFriendCount = 0;
 			LOSManager.GetInstance().CountDetectedFriendsAndFoes(unit.photonView.viewID, true, out detectedFriendCount, out detectedEnemyCount);
-			if (detectedEnemyCount / detectedFriendCount > 1.8f)
+			if (detectedEnemyCount > 1.8f * detectedFriendCount)
 			{
 				callHelpOutnumberedTriggered = CallForHelp(unit);
 			}
@@ -1380,7 +1379,7 @@ public class AIBehavior : MonoBehaviour {
 						}
 
 						// else our flag is safe at home base and we aren't carrying anything?, just guard our flag unless other flag is carried
-						else if (unit.inventory.carriedFlag == null && otherTeamFlag.IsDropped() == false && Vector3.SqrMagnitude(otherTeamFlag.carrier.transform.position - unit.transform.position) > 10.0f*10.0f && !unit.IsActionActive(Action.Move) && !unit.IsActionPending(Action.Move))
+						else if (unit.inventory.carriedFlag == null && otherTeamFlag.IsDropped() == false && otherTeamFlag.carrier != null && Vector3.SqrMagnitude(otherTeamFlag.carrier.transform.position - unit.transform.position) > 10.0f*10.0f && !unit.IsActionActive(Action.Move) && !unit.IsActionPending(Action.Move))
 						{
 							unit.taskQueue.Add(UnitController.MoveAction.CreateTask(Utilities.GetReachPosition(otherTeamFlag.carrier, unit), teamFlag.carrier, false));
 							return true;
