@@ -920,7 +920,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
         // buttons sit at 260. A text input adds 100 more.
         float height = textHeight + 300f;
         
-        if(type == DialogType.PlainTextInput)
+        if(type == DialogType.PlainTextInput || type == DialogType.PasswordInput)
         {
             height += 100;
         } 
@@ -1012,7 +1012,7 @@ public abstract class AbstractGUIScreen : AbstractUIScreen
 				}
 			}
 		}
-        else if(type == DialogType.PlainTextInput)
+        else if(type == DialogType.PlainTextInput || type == DialogType.PasswordInput)
         {           
             // This dialog reports through passwordDialogCallback, not dialogCallback. Cancel
             // passes a null string.
