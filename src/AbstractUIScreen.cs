@@ -197,6 +197,8 @@ public abstract class AbstractUIScreen : MonoBehaviour
 
 		//We do all the calculations based on the bottom of the component
 		float maximumScrollablePixels = m_ScrollRect.content.rect.height - m_ScrollRect.viewport.rect.height;
+		if(maximumScrollablePixels <= 0f)
+			return;
 		float currentHeightPosition = m_ScrollRect.content.rect.height - offsetPos.y;
 
 		float currentPositionSnapped = m_ScrollRect.normalizedPosition.y * maximumScrollablePixels;
@@ -208,7 +210,7 @@ public abstract class AbstractUIScreen : MonoBehaviour
 		{
 			float heightDiff = (currentHeightPosition - topOfElementScrollPosition);
 			float newHeightPosition = currentPositionSnapped + heightDiff;
-			// Divides by the scrollable height, which is zero when content fits the viewport.
+			// Divides by the scrollable height, which the check above keeps positive.
 			float newVerticalPosition = newHeightPosition / maximumScrollablePixels;
 
 			m_ScrollRect.verticalNormalizedPosition = newVerticalPosition;
