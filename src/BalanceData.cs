@@ -133,10 +133,10 @@ public class BalanceData : MonoBehaviour
 
     public int GetLevelUpCost(int rank)
     {
-        // Triangular(rank) scales the climb, so each rank costs one climb more than the previous.
-        // With base 200 and climb 20, assuming Triangular(n) = n(n+1)/2, rank 3 costs 200 + 6*20 =
-        // 320.
-        return progressionBalance.baseRankCost + Utilities.Triangular(rank) * progressionBalance.rankCostClimb;
+        // The rank scales the climb linearly, so each rank costs one climb more than the previous.
+        // With base 200 and climb 20, rank 3 costs 200 + 3*20 =
+        // 260.
+        return progressionBalance.baseRankCost + rank * progressionBalance.rankCostClimb;
     }    
 
     public int GetRequiredRank(int itemID)
