@@ -398,13 +398,13 @@ public class BarracksUI : AbstractUIScreen {
 				timer.displayedNumber = minute * 100 + second;
 				// This beeps once each time the seconds value changes while it is 10 or below.
 				// lastSecondsRemaining stops a repeat beep in the same second.
-				if (second <= 10 && lastSecondsRemaining != second)
+				if (minute == 0 && second <= 10 && lastSecondsRemaining != second)
 				{
 					GUIManager.GetInstance().PlayUISound(timerBeep);
 					lastSecondsRemaining = second;
 				}
 
-				if (second <= 10)
+				if (minute == 0 && second <= 10)
 				{
 					// The timer's visibility flips every 0.25 s of unscaled time, so it blinks
 					// during the final seconds.
@@ -420,7 +420,7 @@ public class BarracksUI : AbstractUIScreen {
 
 				// Auto-submit needs at least one chosen fighter and fires only once per opening,
 				// because autoSubmitTriggered is reset only in Open. An empty squad is never sent.
-				if (second <= 1 && selectedSquad.Count > 0 && !autoSubmitTriggered && GameManager.GetInstance().currentState == GameState.Starting) {
+				if (minute == 0 && second <= 1 && selectedSquad.Count > 0 && !autoSubmitTriggered && GameManager.GetInstance().currentState == GameState.Starting) {
 					autoSubmitTriggered = true;
 					GameManager.GetInstance().SetCharacters(Utilities.Serialize(selectedSquad), PhotonNetwork.player);
 
