@@ -124,9 +124,9 @@ public class Barricade : DestructibleEntity
     {        
         base.LoadSavedState(data);
         currentProperties.currentHP = data.currentHP;
-		// A saved HP of exactly 0 replays the death without effects, so a loaded map shows debris
+		// A saved HP of 0 or less replays the death without effects, so a loaded map shows debris
 		// instead of an intact mesh.
-		if (data.currentHP == 0) 
+		if (data.currentHP <= 0) 
 		{
             Die(-transform.forward * 3000, false, 0, false, 1);
 		} 
