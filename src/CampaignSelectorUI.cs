@@ -410,18 +410,29 @@ public class CampaignSelectorUI : AbstractUIScreen
 					SteamUGC.GetQueryUGCKeyValueTag(lastQueryHandle, (uint)i, (uint)j, out text, 99u, out text2, 99u);
 					if (text == "PlayersMin")
 					{
-						// int.Parse throws on a value that is not a number, which aborts the rest
-						// of this reply.
-						mapData.recommendedPlayersMin = int.Parse(text2);
+						// A value that is not a number is skipped and the default is kept.
+						int parsed;
+						if (int.TryParse(text2, out parsed))
+						{
+							mapData.recommendedPlayersMin = parsed;
+						}
 					}
 					if (text == "PlayersMax")
 					{
-						mapData.recommendedPlayersMax = int.Parse(text2);
+						int parsed;
+						if (int.TryParse(text2, out parsed))
+						{
+							mapData.recommendedPlayersMax = parsed;
+						}
 					}
 					// Only this key is matched ignoring case; the others must match exactly.
 					if (text.Equals("Difficulty", StringComparison.InvariantCultureIgnoreCase))
 					{
-						mapData.difficulty = (MapDifficulty)int.Parse(text2);
+						int parsed;
+						if (int.TryParse(text2, out parsed))
+						{
+							mapData.difficulty = (MapDifficulty)parsed;
+						}
 					}
 					if (text == "MapTips")
 					{
