@@ -61,9 +61,9 @@ public class CharacterData : System.ICloneable
     {
         this.unit = unit;
         this.inventory = inventory;
+        currentEffects = new List<Effect>();
         CalculateCurrentProperties();
         status.currentHealth = currentProperties.maxHP;
-        currentEffects = new List<Effect>();
        
 		// -1 means the kill reward has not been set yet. It becomes pointCost_total times the
 		// multiplayer or single-player multiplier, e.g. a cost of 200 with a multiplier of 0.5
@@ -432,8 +432,8 @@ public class CharacterData : System.ICloneable
 			moveSpeed = Mathf.Lerp(AssetDB.GetInstance().balanceData.GetRaceData(this.race).walkSpeedMin, AssetDB.GetInstance().balanceData.GetRaceData(this.race).walkSpeedMax, percentSpeed);
 		}
 
-		if (percentSpeed > 1.0f)
-			moveSpeed = moveSpeed * percentSpeed;
+		if (currentProperties.movementSpeed > 100.0f)
+			moveSpeed = moveSpeed * (currentProperties.movementSpeed / 100.0f);
 
 		// Animate
 		anim = AnimationSlot.Walk;
