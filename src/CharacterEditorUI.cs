@@ -170,6 +170,7 @@ public class CharacterEditorUI : AbstractUIScreen {
         if (requireSave) {
             GUIManager.GetInstance().OpenMessageDialog(Texts.GetText("UI.CharacterEditor.UnsavedChangedWarning"), DialogType.YesNoMessage, delegate(bool res) {
                     if (res) {
+                        requireSave = false;
                         CloseInternal(nextScreen);
                         //CAREFUL recursive call, the flag has been changed so we won't encounter this again. use a different dialogue though when modifying
                         GUIManager.GetInstance().OpenNextScreen(getScreenEnum(), nextScreen);
@@ -471,8 +472,11 @@ public class CharacterEditorUI : AbstractUIScreen {
         ClearDynamicList(categorySeparatorList);
         int rowItems = 0;
 
-        // Reads element 0 without a count check, so this relies on the filtered list holding at
-        // least one item.
+        // An empty filtered list leaves nothing to list; otherwise element 0 sets the first
+        // header.
+        if (filteredArmoryItems.Count == 0) {
+            return;
+        }
         ItemType lastType = filteredArmoryItems[0].itemData.itemType;
         WeaponCategory lastCategory = filteredArmoryItems[0].itemData.weaponDefinition.category;
         string headerKey;
@@ -742,8 +746,7 @@ public class CharacterEditorUI : AbstractUIScreen {
     }
 
     private void FilterArmoryItems() {
-        // When no individual filter is on, falling back to show-all avoids an empty list, which
-        // RebuildArmoryList cannot handle.
+        // When no individual filter is on, it falls back to show-all.
         if (!(showMelee | showLight | showHeavy | showThrown | showAmmo | showArmor | showSkillItem | showConsumed | showTraps)) {
             showAll = true;
         }
