@@ -89,6 +89,7 @@ public class DayLightCycle : Photon.MonoBehaviour
     //Timer for autumatically changing effects between 1 and 10 min.
     private float dynamicWeatherTimer = 60;
     private bool wasUnderground;
+    private SpecialEffect visibilityAppliedParticles;
     /// <summary>
     /// Static, so it outlives a scene reload and the next match's random hour can be spaced from
     /// the previous one.
@@ -199,13 +200,15 @@ public class DayLightCycle : Photon.MonoBehaviour
         if (RoofPoppingManager.GetInstance() != null)
         {
             bool underground = RoofPoppingManager.GetInstance().IsTerrainPoppedAtPosition(transform.position);
-            // Visibility is only changed when the underground state flips, not every frame.
-            if (wasUnderground != underground && activeWeatherParticles != null)
+            // Visibility is only changed when the underground state flips or the active effect
+            // changes, not every frame.
+            if ((wasUnderground != underground || visibilityAppliedParticles != activeWeatherParticles) && activeWeatherParticles != null)
             {
                 Utilities.SetRendererVisibilityMode(activeWeatherParticles.gameObject, !underground);
             }
 
             wasUnderground = underground;
+            visibilityAppliedParticles = activeWeatherParticles;
         }
     }
     public void Recalculate()
