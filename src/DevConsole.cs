@@ -121,11 +121,15 @@ public class DevConsole : MonoBehaviour
                 if (stats != null) {
                     GUI.Label(new Rect(Screen.width - 600, 0, 500, 20), "Net: " + NetStatus() + " " + stats.TotalMessageCount + " msg/s, avg "+ avgMsgSum/avgMsgCount + " msg/s, peaks:" + msgPeakCount + ", max:" + maxMsgCount + " msg/s");
                 }
-                GUI.Label(new Rect(Screen.width - 350, 20, 400, 20), "OnGUI: " + GUIManager.GetInstance().IsMouseOverGUI() + " Cam Y pos: " + IsoCameraMovement.GetInstance().transform.position.y + " roof pop Y:" + RoofPoppingManager.GetInstance().roofPoppingY);
+                if (IsoCameraMovement.GetInstance() != null && RoofPoppingManager.GetInstance() != null) {
+                    GUI.Label(new Rect(Screen.width - 350, 20, 400, 20), "OnGUI: " + GUIManager.GetInstance().IsMouseOverGUI() + " Cam Y pos: " + IsoCameraMovement.GetInstance().transform.position.y + " roof pop Y:" + RoofPoppingManager.GetInstance().roofPoppingY);
+                }
 
                 GUILayout.BeginArea(new Rect(Screen.width - 300, 40, 300, 800));
                 GUILayout.BeginVertical();
 
+                if (daylight != null)
+                {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Time of day:");
                 GUILayout.FlexibleSpace();
@@ -175,6 +179,7 @@ public class DevConsole : MonoBehaviour
                     daylight.PlayWeatherEffect(daylight.selectedWeatherSetting);
                 }
                 GUILayout.EndHorizontal();
+                }
 
                 GameMechanics.overKillMode = GUILayout.Toggle(GameMechanics.overKillMode, "Overkill mode");
                 GameMechanics.godMode = GUILayout.Toggle(GameMechanics.godMode, "GodMode");
