@@ -134,8 +134,8 @@ public class Dialogue
                 }
             }
 
-            // The item check replaces the objective result, so a topic needing both an objective
-            // and items opens on items alone.
+            // The item check combines with the objective result, so a topic needing both an
+            // objective and items opens only when both hold.
             if(topic.inclusionItemRefs.Count > 0)
             {
                 bool hasItems = true;
@@ -157,7 +157,7 @@ public class Dialogue
                         hasItems = false;
                     }
                 }
-                state = hasItems;
+                state = hasItems && (topic.inclusionObjectiveID.Length == 0 || state);
             }
 
             // Check if topic should be deactivated by objective state
