@@ -70,7 +70,8 @@ public class DoorEntity : DestructibleEntity
 
 		anim = GetComponentInChildren<Animation>();
 
-		anim.cullingType = AnimationCullingType.AlwaysAnimate;
+		if(anim != null)
+			anim.cullingType = AnimationCullingType.AlwaysAnimate;
 
 		if(anim != null)
 			PlayAnimationEnd(open
@@ -208,6 +209,9 @@ public class DoorEntity : DestructibleEntity
 	// Sets the animation state of the door.
 	private void PlayBlendedAnimation(string clipName)
 	{
+		if (anim == null)
+			return;
+
 		// This reads the clip that is playing now, so an open that interrupts a half-finished
 		// close starts from the matching point.
 		AnimationState oldState = anim[currentClip];
@@ -231,7 +235,7 @@ public class DoorEntity : DestructibleEntity
 	{
 		// While the door moves, line of sight is refreshed every half second. A final call after
 		// the clip ends records where the door came to rest.
-		while (anim.isPlaying)
+		while (anim != null && anim.isPlaying)
 		{
 			NotifyLOSOfStateChange ();
 			yield return new WaitForSeconds (0.5f);
@@ -427,9 +431,9 @@ public class DoorEntity : DestructibleEntity
 		locked = false;
 
 		if (!open)
-			photonView.RPC("Open", PhotonTargets.All);
+			Open();
 
-		photonView.RPC("PlayDestroyedSound", PhotonTargets.All);
+		PlayDestroyedSound();
 	}
 
 	public override ImpactFX GetEffectSequenceForDamageType(VisualDamageType damageType, Limb limb, HitType hitType)
