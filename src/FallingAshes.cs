@@ -12,7 +12,7 @@ public class FallingAshes : MonoBehaviour {
 	/// <summary>
 	/// Stores the 3D position of each ash piece.
 	/// </summary>
-	private static Vector3[] ashPositions;
+	private Vector3[] ashPositions;
 	public RectTransform[] ashPrefabs;
 	private RectTransform[] ashInstances;
 
