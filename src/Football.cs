@@ -101,18 +101,17 @@ public class FootBall : SynchedEntity
             }
         }
 
-        // At most one expired entry is removed per frame. The break and the catch deal with
-        // changing the dictionary while iterating it, so other entries may miss a decrement that
-        // frame.
+        // Expired entries are removed each frame. The loop iterates over a copy of the keys, so
+        // entries can be changed or removed while iterating.
         try
         {
-            foreach (UnitController key in ignoredCollisions.Keys)
+            foreach (UnitController key in new List<UnitController>(ignoredCollisions.Keys))
             {
                 float val = ignoredCollisions[key] - Time.deltaTime;
                 if (val <= 0f)
                 {
                     ignoredCollisions.Remove(key);
-                    break;
+                    continue;
                 }
                 ignoredCollisions[key] = val;
             }
