@@ -310,7 +310,7 @@ public class GUIManager : Photon.MonoBehaviour
     if (videoPlayer.gameObject.activeInHierarchy) {
       long currentFrame = videoPlayer.frame;
       long totalFrames = Convert.ToInt64(videoPlayer.frameCount);
-      if (currentFrame >= totalFrames)
+      if (currentFrame >= 0 && currentFrame >= totalFrames - 1)
         VideoEnded(videoPlayer);
     }
 
