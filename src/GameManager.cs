@@ -413,9 +413,9 @@ public partial class GameManager : Photon.MonoBehaviour
 
 				ServerConfig mapServerConfig = Utilities.LazyClone<ServerConfig>(currentMapData.GetRecommendedSetting());
 
-				SetServerConfig(mapServerConfig);
 				if(PhotonNetwork.isMasterClient)
 				{
+					SetServerConfig(mapServerConfig);
 					this.ClearTeams();
 					this.AddRemoveAIPlayersAsNecessary();
 					UpdateServerInfo();
@@ -4229,7 +4229,7 @@ public partial class GameManager : Photon.MonoBehaviour
 		{
 			canSwitch = false;
 		}
-		if(newTeam > 0)
+		if(newTeam >= 0)
 		{
 			if(newTeam > currentMapData.teams.Count - 1 || (currentMapData.teams[newTeam].playerLimit != -1 && GetPlayersInTeam(newTeam).Count >= currentMapData.teams[newTeam].playerLimit))
 			{
@@ -4539,8 +4539,8 @@ public partial class GameManager : Photon.MonoBehaviour
 			result = (data.inclusionObjectiveState == ObjectiveState.None && !campaignObjectiveStateStorage.ContainsKey(data.inclusionObjectiveID))
 				|| (campaignObjectiveStateStorage.ContainsKey(data.inclusionObjectiveID) && (campaignObjectiveStateStorage[data.inclusionObjectiveID] == (int)data.inclusionObjectiveState || data.inclusionObjectiveState == ObjectiveState.Any));
 		}
-		if((data.exclusionObjectiveID.Length > 0 && data.inclusionObjectiveState == ObjectiveState.None && !campaignObjectiveStateStorage.ContainsKey(data.exclusionObjectiveID))
-			|| (campaignObjectiveStateStorage.ContainsKey(data.exclusionObjectiveID) && (campaignObjectiveStateStorage[data.exclusionObjectiveID] == (int)data.exclusionObjectiveState || data.inclusionObjectiveState == ObjectiveState.Any)))
+		if((data.exclusionObjectiveID.Length > 0 && data.exclusionObjectiveState == ObjectiveState.None && !campaignObjectiveStateStorage.ContainsKey(data.exclusionObjectiveID))
+			|| (campaignObjectiveStateStorage.ContainsKey(data.exclusionObjectiveID) && (campaignObjectiveStateStorage[data.exclusionObjectiveID] == (int)data.exclusionObjectiveState || data.exclusionObjectiveState == ObjectiveState.Any)))
 		{
 			result = false;
 		}
@@ -4649,7 +4649,7 @@ public partial class GameManager : Photon.MonoBehaviour
 					System.Random rand = new System.Random();
 					do{
 						data.entityID = rand.Next();
-					}while(Entity.usedEntityIDs.ContainsKey(data.entityID));
+					}while(Entity.usedEntityIDs.ContainsKey(data.entityID) || currentCampaignVehicles.Exists(v => v.entityID == data.entityID));
 
 					currentCampaignVehicles.Add(data);
 				}else {
