@@ -998,10 +998,13 @@ public class GameUI : AbstractUIScreen
 			UpdateDynamicList<PDATaskListElement, Objective>(pdaTaskListPrefab, pdaActiveTaskList, GameManager.GetInstance().currentGlobalObjectives);
 
 			// While the PDA is open, the player marker follows the selected unit every frame.
-			Vector3 camPoint = pdaMapCam.WorldToViewportPoint(selectedUnit.transform.position);
-			Vector2 viewPos = new Vector2(camPoint.x * pdaMapTex.width, (1 - camPoint.y) * pdaMapTex.height);
-			viewPos.y = -viewPos.y;
-			pdaPlayerMarker.anchoredPosition = viewPos;
+			if (selectedUnit != null)
+			{
+				Vector3 camPoint = pdaMapCam.WorldToViewportPoint(selectedUnit.transform.position);
+				Vector2 viewPos = new Vector2(camPoint.x * pdaMapTex.width, (1 - camPoint.y) * pdaMapTex.height);
+				viewPos.y = -viewPos.y;
+				pdaPlayerMarker.anchoredPosition = viewPos;
+			}
 
 			pdaBriefingButton.isOn = pdaPageIndex == 0;
 			pdaMapButton.isOn = pdaPageIndex == 1;
@@ -2868,11 +2871,11 @@ public class GameUI : AbstractUIScreen
 				selectedUnit.lastUsedLockpickItem = null;
 			}
 
-			if (!availableTurretItems.Contains(selectedUnit.lastUsedLockpickItem))
+			if (!availableTurretItems.Contains(selectedUnit.lastUsedTurretItem))
 			{
 				selectedUnit.lastUsedTurretItem = null;
 			}
-			if (!availableBarricadeItems.Contains(selectedUnit.lastUsedLockpickItem))
+			if (!availableBarricadeItems.Contains(selectedUnit.lastUsedBarricadeItem))
 			{
 				selectedUnit.lastUsedBarricadeItem = null;
 			}
@@ -3430,6 +3433,7 @@ public class GameUI : AbstractUIScreen
 	public void CloseAllWindows()
 	{
 		showCharEditor = false;
+		ClearDynamicList<PerkListElement>(activePerkList);
 		if (showInventory)
 		{
 			showInventory = false;
@@ -4483,10 +4487,13 @@ public class GameUI : AbstractUIScreen
 			ipViewPos.y = -ipViewPos.y;
 			pdaInsertionPointMarker.anchoredPosition = ipViewPos;
 
-			Vector3 camPoint = pdaMapCam.WorldToViewportPoint(selectedUnit.transform.position);
-			Vector2 viewPos = new Vector2(camPoint.x * pdaMapTex.width, (1 - camPoint.y) * pdaMapTex.height);
-			viewPos.y = -viewPos.y;
-			pdaPlayerMarker.anchoredPosition = viewPos;
+			if (selectedUnit != null)
+			{
+				Vector3 camPoint = pdaMapCam.WorldToViewportPoint(selectedUnit.transform.position);
+				Vector2 viewPos = new Vector2(camPoint.x * pdaMapTex.width, (1 - camPoint.y) * pdaMapTex.height);
+				viewPos.y = -viewPos.y;
+				pdaPlayerMarker.anchoredPosition = viewPos;
+			}
 		}
 		else if(pageIndex == 2)
 		{
