@@ -1538,7 +1538,8 @@ public class InputHandler : Photon.MonoBehaviour {
                 if(entityUnderMouse != null) {
                     targetName                          = entityUnderMouse.GetDisplayName();
 
-                    if(entityUnderMouse is UnitController) {
+                    if(entityUnderMouse is UnitController && ((UnitController)entityUnderMouse).GetOwner() != null &&
+                        GameManager.GetInstance().FindPlayerInfo(((UnitController)entityUnderMouse).GetOwner()) != null) {
                         targetName                      += "(" + GameManager.GetInstance().FindPlayerInfo(((UnitController)entityUnderMouse).GetOwner()).Name + ")";
                     }
                 } else {
