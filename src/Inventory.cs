@@ -354,7 +354,7 @@ public class Inventory : Photon.MonoBehaviour
         if (hand1Ref != null && hand1Ref.itemID != AssetDB.ASSET_ID_NONE)
         {
             Item hand1 = Item.LoadItemRef(hand1Ref, isLiveGame);
-            hand1.container = this;
+            if (hand1 != null) hand1.container = this;
 
             slots[1] = hand1;
             // Ammo is only set up in a live game. An explicit ammo reference wins, otherwise the
@@ -378,7 +378,7 @@ public class Inventory : Photon.MonoBehaviour
         if (hand2Ref != null && hand2Ref.itemID != AssetDB.ASSET_ID_NONE)
         {
             Item hand2 = Item.LoadItemRef(hand2Ref, isLiveGame);
-            hand2.container = this;
+            if (hand2 != null) hand2.container = this;
 
             slots[2] = hand2;
             if (hand2 != null && hand2.itemData.itemType == ItemType.Weapon && isLiveGame)
@@ -400,7 +400,7 @@ public class Inventory : Photon.MonoBehaviour
         if (armorRef != null && armorRef.itemID != AssetDB.ASSET_ID_NONE)
         {
             Item armor = Item.LoadItemRef(armorRef, isLiveGame);
-            armor.container = this;
+            if (armor != null) armor.container = this;
 
             slots[0] = armor;
         }
