@@ -60,6 +60,7 @@ public class IsoCameraMovement : MonoBehaviour {
 	private bool lerpZoom;
 
 	private float lerpCounter = -1;
+	private float lerpDuration;
 
 	private float targeHeightLevel;
 
@@ -226,19 +227,19 @@ public class IsoCameraMovement : MonoBehaviour {
 			transform.Translate(xAxisValue * Time.unscaledDeltaTime, 0, zAxisValue * Time.unscaledDeltaTime);
 		}
 
-		// lerpCounter counts down in seconds and is used directly as the lerp fraction, running
-		// from target toward source, so a lerpTime above 1 holds at the source until the counter
-		// drops below 1, then eases in over the last second.
+		// lerpCounter counts down in seconds and, divided by the lerp duration, gives the lerp
+		// fraction, running from target toward source over the whole lerpTime.
 		if (lerpCounter >= 0) {
 			lerpCounter -= Time.unscaledDeltaTime;
+			float lerpFraction = lerpDuration > 0 ? lerpCounter / lerpDuration : 0;
 			if (lerpPos) {
-				transform.position = Vector3.Lerp(lerpTargetPos, lerpSrcPos, lerpCounter);	
+				transform.position = Vector3.Lerp(lerpTargetPos, lerpSrcPos, lerpFraction);	
 			}
 			if (lerpZoom) {
-				isoCamera.transform.position = transform.position - Mathf.Lerp(lerpZoomTarget, lerpZoomSrc, lerpCounter) * isoCamera.transform.forward;
+				isoCamera.transform.position = transform.position - Mathf.Lerp(lerpZoomTarget, lerpZoomSrc, lerpFraction) * isoCamera.transform.forward;
 			}
 			if (lerpRot) {
-				transform.rotation = Quaternion.Slerp(lerpTargetRot, lerpSrcRot, lerpCounter);
+				transform.rotation = Quaternion.Slerp(lerpTargetRot, lerpSrcRot, lerpFraction);
 			}
 			// Reset to -1 rather than 0 so the height-follow check below and IsLerping both see
 			// the lerp as finished. -1 is the idle marker for the whole class.
@@ -321,11 +322,13 @@ public class IsoCameraMovement : MonoBehaviour {
 			lerpZoomSrc = currentZoomLevel;
 			lerpZoomTarget = Mathf.Clamp(newZoom, nearestZoom, farthestZoom);
  			lerpCounter = lerpTime;
+			lerpDuration = lerpTime;
 		} else {
 			// A counter of 0 still passes the >= 0 check for one frame. Any lerp flags left set
 			// then apply with a negative fraction, and the frame ends by clearing all flags, so
 			// this cancels a running lerp.
 			lerpCounter = 0;
+			lerpZoom = false;
 			newZoom = Mathf.Clamp(newZoom, nearestZoom, farthestZoom);
 			isoCamera.transform.position = transform.position - newZoom * isoCamera.transform.forward;
 		}
@@ -341,8 +344,10 @@ public class IsoCameraMovement : MonoBehaviour {
 			// The target rotation is not clamped or normalized.
 			lerpTargetRot = newRotation;
 			lerpCounter = lerpTime;
+			lerpDuration = lerpTime;
 		} else {
 			lerpCounter = 0;
+			lerpRot = false;
 			transform.rotation = newRotation;
 		}
 	}
@@ -356,8 +361,10 @@ public class IsoCameraMovement : MonoBehaviour {
 			lerpSrcPos = transform.position;
 			lerpTargetPos = newPosition;
 			lerpCounter = lerpTime;
+			lerpDuration = lerpTime;
 		} else {
 			lerpCounter = 0;
+			lerpPos = false;
 			transform.position = newPosition;
 			// Resetting the height target stops the height follow from pulling the rig back to its
 			// old height.
@@ -382,8 +389,12 @@ public class IsoCameraMovement : MonoBehaviour {
 			lerpZoomTarget = Mathf.Clamp(newZoom, nearestZoom, farthestZoom);
 
 			lerpCounter = lerpTime;
+			lerpDuration = lerpTime;
 		} else {
 			lerpCounter = 0;
+			lerpPos = false;
+			lerpRot = false;
+			lerpZoom = false;
 			transform.position = newPosition;
 			transform.rotation = newRotation;
 
@@ -442,8 +453,8 @@ public class IsoCameraMovement : MonoBehaviour {
 	}
 
 	public bool IsLerping() {
-		// Both checks are needed, because a counter of 0 set by an instant move can still have
-		// stale flags set.
+		// Both checks are needed, because a counter of 0 set by an instant move passes the
+		// first check.
 		return (lerpCounter != -1 && (lerpPos || lerpRot || lerpZoom));
 	}
 }
