@@ -731,7 +731,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
         {
             ShotHolder results = GameManager.GetInstance().gameMechanics.ShootAt(targetPos, null, this, targetLimb, attackData);
             weaponController.CreateProjectile(results, attackData);
-            yield return new WaitForSeconds(effect.attackDuration / attackData.fireMode.shots);
+            yield return new WaitForSeconds((effect != null ? effect.attackDuration : 0f) / attackData.fireMode.shots);
         }
 
         if (itemData.trapProperties.smokeGrenade)
@@ -866,7 +866,7 @@ public class Item : DestructibleEntity, ICloneable, IEquatable<Item>
         if (ownerPlayerID != -1)
         {
             PlayerInfo playerInfo = GameManager.GetInstance().FindPlayerInfo(ownerPlayerID);
-            return playerInfo.photonPlayer;
+            return playerInfo != null ? playerInfo.photonPlayer : null;
         }
         return null;
     }
