@@ -288,6 +288,8 @@ public class ItemInfoWindow: MonoBehaviour{
 			FillAndCompare( firemode1SpreadLabel, "itemData.trapProperties.trapAttackMode.spread", 0, item, comparedItem );
 			FillAndCompare( firemode1AttSpeedLabel, "itemData.weaponDefinition.fireModes[0].attackSpeed", 0, item, comparedItem );
 			firemode1PenetrationLabel.gameObject.SetActive( item.itemData.trapProperties.trapAttackMode.canPenetrate );
+			firemode1MinRangeLabel.transform.parent.gameObject.SetActive( false );
+			firemode1InaccurateCQCLabel.gameObject.SetActive( false );
 
 			// The attack speed is filled above and then hidden here, so for traps and grenades
 			// only the side effects of that fill call remain.
