@@ -437,7 +437,7 @@ public class ArmorModelProperties
 	/// </summary>
 	public AudioClip[] GetImpactVocals(HitType hitType)
 	{
-		if (armorEffects.impactEffectHolder == null)
+		if (armorEffects == null || armorEffects.impactEffectHolder == null)
 		{
 			return null;
 		}
