@@ -464,7 +464,7 @@ public class LOSManager : Photon.MonoBehaviour {
             // Visibility is recomputed across everyone who detects the target, not just this
             // source. Otherwise one observer's flags would overwrite a teammate's.
             if (srcEntity.IsOwnedBy(PhotonNetwork.player)) {
-                CanSquadDetectUnit(PhotonNetwork.player, targetInfo.entityID, out canSee, out canHear);
+                CanTeamDetectUnit(GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team, targetInfo.entityID, out canSee, out canHear);
                 targetInfo.entity.SetVisible(canSee, canHear);
             }
             else if (srcEntity.team == GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team) {
