@@ -52,6 +52,7 @@ public class LightEmitter : Entity
         // Assumes at least one child Light; index 0 alone drives position, range, shadows and
         // emission.
         originalrelativePosition = lightSource[0].transform.localPosition;
+        targetPosition = originalrelativePosition;
         daylight = DayLightCycle.GetInstance();
         if(sound != null)
         {
@@ -358,7 +359,19 @@ public class LightEmitter : Entity
     #region PHOTON
     public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
     {
+        bool previousState = isOn;
         stream.Serialize(ref isOn);
+        if (!stream.isWriting && previousState != isOn)
+        {
+            if (isOn)
+            {
+                SetStateOn();
+            }
+            else
+            {
+                SetStateOff();
+            }
+        }
         Debug.Log("Light synch " + stream.isWriting + " "  + isOn);
     }
     #endregion
