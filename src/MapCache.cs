@@ -384,11 +384,10 @@ public class MapCache : MonoBehaviour {
     }
 
     public static void WriteCampaignDataFile(CampaignData data) {
-        // The folder and file use campaignName exactly as given; SaveMapAsynch strips invalid
-        // characters only from the map folder it creates, so names with such characters end up in
-        // different folders.
-        Directory.CreateDirectory(MAPDATAFOLDER + data.campaignName);
-        Serialization.SerializeCampaignDataToFile(data, MAPDATAFOLDER + data.campaignName + Path.DirectorySeparatorChar + data.campaignName + ".campaign");
+        // The folder and file use campaignName with invalid file name characters stripped, matching
+        // the map folder that SaveMapAsynch creates.
+        Directory.CreateDirectory(MAPDATAFOLDER + Utilities.StripIvalidFilenameCharacters(data.campaignName));
+        Serialization.SerializeCampaignDataToFile(data, MAPDATAFOLDER + Utilities.StripIvalidFilenameCharacters(data.campaignName) + Path.DirectorySeparatorChar + Utilities.StripIvalidFilenameCharacters(data.campaignName) + ".campaign");
     }
 
     /*
@@ -778,14 +777,15 @@ public class MapCache : MonoBehaviour {
             GameObject envNode = GameObject.Find("Environment");
 
             List<OcclusionDataSet> occlDataSets = occlData.dataSets;
-            // Created once per call and shared by every group. Each group's Combine call gets all
-            // earlier groups' elements again, under the new group's root.
+            // Created once per call and cleared for each group, so each Combine call only gets
+            // that group's elements.
             Dictionary<Material, List<GameObject>> batchesByMaterials = new Dictionary<Material, List<GameObject>>();
             int counter = 1;
             foreach (OcclusionDataSet dataSet in occlDataSets) {
                 GameObject setNode = new GameObject("OcclusionGroup #" + counter++);
                 setNode.transform.parent = envNode.transform;
                 setNode.layer = LayerMask.NameToLayer("OcclusionGroup");
+                batchesByMaterials.Clear();
                 // Only tiles are moved under the group node. Entities in a set stay where they are
                 // but can still be batched.
                 foreach (GameObject element in dataSet.dataSet) {
@@ -794,9 +794,8 @@ public class MapCache : MonoBehaviour {
                     }
 
                     if (GUIManager.isEditingMap == false) {
-                        // element is used here without the null check above, so a destroyed
-                        // element throws.
-                        if (element.tag == "Not Batched")
+                        // Null or destroyed elements are skipped.
+                        if (element == null || element.tag == "Not Batched")
                             continue;
 
                         // limit batches to same material
@@ -1572,9 +1571,9 @@ public class MapCache : MonoBehaviour {
         MapDataLocation location;
         // Save files have no stored location. It is worked out from whether a campaign name is
         // present and from the ID: IDs below OFFICIAL_MAP_THRESHOLD (1000) count as built-in,
-        // everything else as workshop content. An empty campaignName is required here; a null one
-        // would throw.
-        if (save.campaignName.Length > 0) {
+        // everything else as workshop content. A null or empty campaignName counts as no
+        // campaign.
+        if (!string.IsNullOrEmpty(save.campaignName)) {
             location = save.mapSteamID < OFFICIAL_MAP_THRESHOLD ? MapDataLocation.OfficialCampaigns : MapDataLocation.UGCCampaign;
         } else {
             location = save.mapSteamID < OFFICIAL_MAP_THRESHOLD ? MapDataLocation.OfficialMaps : MapDataLocation.UGC;
@@ -1596,8 +1595,10 @@ public class MapCache : MonoBehaviour {
 
             // The map is opened as a live game, so entities are deserialized without InitEntity.
             // The saved state is then applied in LoadEntityStates.
-            yield return CoroutineUtils.StartThrowingCoroutine(this, DoOpenMap(selectedMap, true, () => {}), (e)=>{thrownError = e;});
+            Coroutine loadSaveRoutine = null;
+            yield return CoroutineUtils.StartThrowingCoroutine(this, DoOpenMap(selectedMap, true, () => { loadSaveRoutine = currentMapLoadingRoutine; }), (e)=>{thrownError = e;});
             if (thrownError != null) throw thrownError;
+            currentMapLoadingRoutine = loadSaveRoutine;
             yield return null;
 
             GameManager.GetInstance().FindSpawnPoints();
@@ -1665,13 +1666,12 @@ public class MapCache : MonoBehaviour {
         GUIManager.GetInstance().gameGUI.RefreshObjectiveMarkers();
 
         PlayerInfo me = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
-        // Units with charGMIndex -1 return 1 whichever side they are on, so the comparer is not
-        // consistent and those units land in no fixed place. Bit i of selectedCharacterMask refers
+        // Units with charGMIndex -1 sort after all others. Bit i of selectedCharacterMask refers
         // to me.units[i] after this sort, so the order must match the one at save time or other
         // units get selected.
         me.units.Sort((UnitController x, UnitController y) => {
-            if (x.charGMIndex == -1) return 1;
-            if (y.charGMIndex == -1) return 1;
+            if (x.charGMIndex == -1) return y.charGMIndex == -1 ? 0 : 1;
+            if (y.charGMIndex == -1) return -1;
             return x.charGMIndex.CompareTo(y.charGMIndex);
         });
 
@@ -1710,6 +1710,10 @@ public class MapCache : MonoBehaviour {
                 targetEntity = Entity.usedEntityIDs[savedState.entityID];
             } else {
                 Entity prefab = AssetDB.GetInstance().GetPrefab<Entity>(savedState.assetID);
+                if (prefab == null) {
+                    Debug.LogWarning("Missing entity ID: " + savedState.assetID);
+                    continue;
+                }
 
                 // Instantiate the entity
                 Transform newEntity = Instantiate(prefab.gameObject.transform, savedState.position.V3, savedState.rotation.Q);
@@ -1771,9 +1775,11 @@ public class MapCache : MonoBehaviour {
     }
 
     public void SaveGame(string saveName, Texture2D image) {
-        // Failures only show a message. Time.timeScale and the loading screen are left however
-        // DoCreateSaveFile had them at the point of failure.
+        // Failures show a message and put back the time scale and the in-game screen.
+        float storedTimeScale = Time.timeScale;
         CoroutineUtils.StartThrowingCoroutine(this, DoCreateSaveFile(saveName, image), (e) => {
+            Time.timeScale = storedTimeScale;
+            GUIManager.GetInstance().SetCurrentScreen(GUIManager.GUIScreen.ingame);
             GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.Generic.SaveGameError") + e.Message);
         });
     }
