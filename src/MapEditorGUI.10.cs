@@ -126,11 +126,12 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 				GUILayout.BeginHorizontal ();
 				
-				takeTarget = DrawEnumSettingEditor<DialogueTakeType> ((object)takeTarget, ref needToSaveMap, "Said by: ", Utilities.GetEnumValues<DialogueTakeType> (), 300);
-				// needToSaveMap is shared by the whole frame. Once any editor sets it, it stays
-				// true for every later row in this loop, and each of those rows rewrites its
-				// target too.
-				if (needToSaveMap) {
+				bool takeTargetChanged = false;
+				takeTarget = DrawEnumSettingEditor<DialogueTakeType> ((object)takeTarget, ref takeTargetChanged, "Said by: ", Utilities.GetEnumValues<DialogueTakeType> (), 300);
+				// needToSaveMap is shared by the whole frame, so each row tracks its own change
+				// and rewrites its target only when its own editor reports one.
+				if (takeTargetChanged) {
+					needToSaveMap = true;
 					int takeIndex = i;
 					var takeTargets = selectedTopic.takeTargets;
 					// Other is stored as an empty string, so the tag reference field starts blank
