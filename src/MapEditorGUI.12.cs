@@ -36,6 +36,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
             {
                 IsoCameraMovement.GetInstance().SetPosition(scripts[i].transform.position, false, 0.5f);
                 Select(scripts[i].gameObject, false, false);
+                GUILayout.EndHorizontal();
+                GUILayout.EndVertical();
+                GUILayout.EndScrollView();
+                EndEditorWindow();
                 return;
             }
             GUILayout.FlexibleSpace();
@@ -80,6 +84,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
             {
                 IsoCameraMovement.GetInstance().SetPosition(timers[i].transform.position, false, 0.5f);
                 Select(timers[i].gameObject, false, false);
+                GUILayout.EndVertical();
+                GUILayout.EndScrollView();
+                EndEditorWindow();
                 return;
             }
         }
