@@ -60,7 +60,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                         // The random yaw spans a window of randomRot degrees centred on zero. For
                         // example, randomRot = 90 gives a value between -45 and 45.
                         newRot.y = UnityEngine.Random.Range(-randomRot / 2f, randomRot / 2f);
-                        selectedObjects[i].transform.rotation *= Quaternion.Euler(newRot);
+                        selectedObjects[i].transform.rotation *= Quaternion.Euler(0f, newRot.y, 0f);
                     }
                     IUndoableAction action = new TranslateAction(selectedObjects, oldVectors, oldQuaternions);
                     UndoableActionPerformed(action);
