@@ -175,6 +175,8 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 				changed = true;
 				// The list has shifted after removal. Stop iterating for this pass; the next pass
 				// redraws the remaining seats.
+				GUILayout.EndHorizontal();
+				GUILayout.EndVertical();
 				break;
 			}
 			GUILayout.EndHorizontal();
