@@ -48,8 +48,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				responses.RemoveAt (i);
 				// Removing shifts later items down, so the loop stops here. This also skips the
-				// rest of this box, and the EndHorizontal and EndVertical calls for it are never
-				// reached this pass.
+				// rest of this box, so its horizontal and vertical groups are closed first.
+				GUILayout.EndHorizontal ();
+				GUILayout.EndVertical ();
 				break;
 			}
 			GUILayout.EndHorizontal ();
