@@ -214,9 +214,9 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			UnityEngine.GUILayout.EndVertical();
 			UnityEngine.GUILayout.FlexibleSpace();
 		} else {
-			// Unlike the open dialog, this grid uses a fixed rect sized to row count times
-			// ButtonHeight; for example 10 maps give a height of 10 * ButtonHeight before scaling.
-			this.mapListSelectionIndex = UnityEngine.GUI.SelectionGrid(ScaledSubRect(0, 0, 770, mapListLength * ButtonHeight), this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", 40));
+			// Like the open dialog, this grid is laid out so the scroll view gets its full height
+			// and can scroll to every entry.
+			this.mapListSelectionIndex = UnityEngine.GUILayout.SelectionGrid(this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", 40), new UnityEngine.GUILayoutOption[0]);
 		}
 		UnityEngine.GUILayout.EndScrollView();
 		UnityEngine.GUILayout.EndArea();
