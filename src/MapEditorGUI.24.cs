@@ -212,7 +212,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		// Keep the column on screen below the top bar. The scroll view height is capped at half
 		// the screen, and longer lists scroll.
-		float yPos = Mathf.Clamp(preferredYPos, ScaledSize(150), Screen.height - height);
+		float yPos = Mathf.Clamp(preferredYPos, ScaledSize(150), Screen.height - Mathf.Clamp(height, 0, Screen.height / 2));
 
 		Rect rect = new Rect(ScaledSize(825) + ((depth)*width), yPos, width, Mathf.Clamp(height, 0, Screen.height / 2));
 		isMouseOverGUI |= rect.Contains(Event.current.mousePosition); // Stop drag selection when inside GUI
