@@ -315,6 +315,11 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                     {
                         floorData = set.FindTileDataOfType(TileType.Floor_Middle);
                     }
+                    if (floorData == null)
+                    {
+                        itemCount--;
+                        continue;
+                    }
 
                     if (GUILayout.Toggle(tilePressed, GetTileImage(floorData.variations[0], new Vector3(0f, -90f, 0f)), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
                     {
