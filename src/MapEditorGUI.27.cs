@@ -544,6 +544,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							CanConnectFloor (rightPos, TileNodeState.FloorClaimedDL) &&
 							GetArrayNodeState (topRightPos) == TileNodeState.None && longForwardNeighbourTileState != TileNodeState.None && longRightNeighbourTileState != TileNodeState.None) {
 
+							ConnectOrClaimFloor (arrayNodePosition, TileNodeState.FloorClaimedFull);
 							ConnectOrClaimFloor (forwardPos, TileNodeState.FloorClaimedDL);
 							ConnectOrClaimFloor (topLeftPos, TileNodeState.FloorClaimedDR);
 							ConnectOrClaimFloor (leftPos,TileNodeState.FloorClaimedUR | TileNodeState.FloorClaimedDR);
