@@ -178,13 +178,17 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
         if (addOcclGroup)
         {
-            // The whole occlusion group containing obj is added. obj itself is removed again so
-            // the toggle below adds it back instead of deselecting it.
+            // The whole occlusion group containing obj is added. obj itself is skipped so the
+            // toggle below decides it, as for a plain click.
             List<GameObject> newObjects = roofPoppingManager.GetContainingSet(obj).dataList;
-            selectedObjects.AddRange(newObjects);
-            selectedObjects.Remove(obj);
-            // do not include terrain
-            selectedObjects.Remove(Terrain.activeTerrain.gameObject);
+            foreach (GameObject groupObj in newObjects)
+            {
+                // do not include terrain
+                if (groupObj == obj || groupObj == Terrain.activeTerrain.gameObject || selectedObjects.Contains(groupObj))
+                    continue;
+                selectedObjects.Add(groupObj);
+                AddHighlight(groupObj);
+            }
         }
 
         // if this was selected already, deselect it
