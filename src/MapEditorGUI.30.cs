@@ -87,16 +87,6 @@ public partial class MapEditorGUI : AbstractGUIScreen
                         }
                     }
 
-                    //Remove the now obsolete positions
-                    foreach (Vector3 pos in removalList)
-                    {
-                        // Whatever is still in removalList falls outside the current drag
-                        // rectangle, so its preview instance is discarded.
-                        GameObject go = tempInstances[pos];
-                        tempInstances.Remove(pos);
-                        Destroy(go);
-                    }
-                    removalList.Clear();
                 }
                 //Single placement
                 else if (!tempInstances.ContainsKey(objectBeingPlaced.transform.position))
@@ -106,6 +96,21 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     GameObject instance = placeInstance(objectBeingPlaced.transform.position, objectBeingPlaced.transform.rotation);
                     tempInstances.Add(objectBeingPlaced.transform.position, instance);
                 }
+                else
+                {
+                    removalList.Remove(objectBeingPlaced.transform.position);
+                }
+
+                //Remove the now obsolete positions
+                foreach (Vector3 pos in removalList)
+                {
+                    // Whatever is still in removalList falls outside the current drag
+                    // rectangle, so its preview instance is discarded.
+                    GameObject go = tempInstances[pos];
+                    tempInstances.Remove(pos);
+                    Destroy(go);
+                }
+                removalList.Clear();
             }
         }
 
