@@ -284,17 +284,17 @@ public partial class MapEditorGUI : AbstractGUIScreen
                             }
 
                             //clip when missing data to the right
-                            if (splatOrHeightCoordX + usedBrushSizeX >= dataWidth)
+                            if (splatOrHeightCoordX + usedBrushSizeX > dataWidth)
                             {
                                 //clip size
-                                int clip = (splatOrHeightCoordX + usedBrushSizeX - (dataWidth - 1));
-                                // Clips so that the coordinate plus the size ends at dataWidth -
-                                // 1; for example x=510, size=6, width=513 gives clip 4 and size 2.
+                                int clip = (splatOrHeightCoordX + usedBrushSizeX - dataWidth);
+                                // Clips so that the coordinate plus the size ends at dataWidth;
+                                // for example x=510, size=6, width=513 gives clip 3 and size 3.
                                 usedBrushSizeX -= clip;
                             }
-                            if (splatOrHeightCoordY + usedBrushSizeY >= dataHeight)
+                            if (splatOrHeightCoordY + usedBrushSizeY > dataHeight)
                             {
-                                int clip = (splatOrHeightCoordY + usedBrushSizeY - (dataHeight - 1));
+                                int clip = (splatOrHeightCoordY + usedBrushSizeY - dataHeight);
                                 usedBrushSizeY -= clip;
                             }
 
@@ -510,10 +510,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
                         if (brushMap[x, y] > 0.01f)
                         {
                             // The target is the pre-stroke weight plus strength times brush
-                            // weight, and the weight never goes down, so a drag over the same spot
-                            // stops once it reaches that target.
-                            float theTarget = Mathf.Max(tmpSplatMap[x, y, selectedTerrainTextureIndex], 
-                                terrainBrushStrength[(int)selectedTerrainTool] * brushMap[x, y] + preStrokeSplatMap[terrainOffSetY +  x, terrainOffSetX + y, selectedTerrainTextureIndex]);
+                            // weight, capped at 1, and the weight never goes down, so a drag over
+                            // the same spot stops once it reaches that target.
+                            float theTarget = Mathf.Min(1f, Mathf.Max(tmpSplatMap[x, y, selectedTerrainTextureIndex], 
+                                terrainBrushStrength[(int)selectedTerrainTool] * brushMap[x, y] + preStrokeSplatMap[terrainOffSetY +  x, terrainOffSetX + y, selectedTerrainTextureIndex]));
                             tmpSplatMap[x, y, selectedTerrainTextureIndex] = theTarget;
 
                             Normalize(x, y, selectedTerrainTextureIndex, tmpSplatMap);
