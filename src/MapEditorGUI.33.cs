@@ -385,10 +385,10 @@ public partial class MapEditorGUI: AbstractGUIScreen {
                 }
             }
 
-            if(ws.team == -1) {
+            if(ws.team == -1 || ws.team > editedMap.teams.Count - 1) {
                 mapWarnings.Add(new MapWarning(MapWarningType.MissingWaveSystemTeam).SetTextVariable("{WAVESYS}", ws.name));
             } else {
-                // A wave system's team index is not range-checked against the team list.
+                // A wave system's team index is within the team list here.
                 waveSystemsForTeamCount[ws.team]++;
                 if(waveSystemSpawnPointCount[ws.team] == 0) {
                     mapWarnings.Add(new MapWarning(MapWarningType.NoSpawnForWaveSystem).SetTextVariable("{WAVESYS}", ws.name));
