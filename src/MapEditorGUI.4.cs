@@ -356,10 +356,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
                 terrainBrushProjectorInstance.gameObject.SetActive(true);
                 Projector p = terrainBrushProjectorInstance.GetComponent<Projector>();
-                // This uses XOR rather than OR, so it flips the tile bits. If the mask already
-                // held tileLayerMask from terrain mode, tiles are projected onto again. If not,
-                // they become ignored.
-                p.ignoreLayers = p.ignoreLayers ^ tileLayerMask;
+                // The tile bits are cleared, so the detail brush is always projected onto tiles,
+                // whatever mode came before.
+                p.ignoreLayers = p.ignoreLayers & ~(int)tileLayerMask;
                 // The near plane is set to -1.5, a much shallower reach than the -100 used in
                 // terrain mode.
                 p.nearClipPlane = -1.5f;
