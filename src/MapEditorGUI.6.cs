@@ -83,6 +83,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
         else
         {
             DrawTileList(selectedSet, filteredTiles, filteredEntities, showTileNames, ref showSets);
+            if (showSets)
+            {
+                filteredSets = new List<TileSet>(availableSets);
+            }
         }
     }
 
