@@ -363,8 +363,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 			}
 		GUILayout.EndVertical();
 
-		// This else branch is also reached when selectedSettings is null, and it then dereferences
-		// selectedSettings.
+		// The mission settings branch is skipped while selectedSettings is null.
 		if (selectedSettings != null && editedMap.supportedGameStyle != GameStyleID.CampaignMission)
 		{
 			GUILayout.Label("Recommended settings for " + editedMap.supportedGameStyle, GetScaledTextStyle("LabelDarkLeft",40));
@@ -372,7 +371,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 				ShowServerSettingsEditor(selectedSettings);
 			GUILayout.EndVertical();
 		}
-		else
+		else if (selectedSettings != null)
 		{
 			GUILayout.Label("Mission settings:", GetScaledTextStyle("LabelDarkLeft", 40));
 			GUILayout.BeginVertical(workingSkin.box);
@@ -463,8 +462,8 @@ public partial class MapEditorGUI:AbstractGUIScreen
 							editingCampaignName = false;
 							// Renaming folders on disk is skipped for unsaved new files and for
 							// names that are empty after stripping invalid filename characters.
-							// The in-memory name below is still updated whenever the stripped name
-							// is non-empty, even if the disk rename was refused.
+							// The in-memory name below is updated whenever the stripped name
+							// is non-empty, unless the disk rename was refused.
 							if (editedMap.campaignData.campaignName != tempCampaignName && !unsavedNewFile && Utilities.StripIvalidFilenameCharacters(tempCampaignName).Trim().Length > 0)
 							{
 								string oldName = Utilities.StripIvalidFilenameCharacters(editedMap.campaignData.campaignName);
@@ -493,6 +492,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 										POPUP,
 										"Cannot rename, campaign already exists:\n" + newName,
 										DialogType.OkMessage);
+									tempCampaignName = editedMap.campaignData.campaignName;
 								}
 							}
 							if (Utilities.StripIvalidFilenameCharacters(tempCampaignName).Trim().Length > 0)
