@@ -42,8 +42,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			if (GUILayout.Button("X", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
 			{
 				// Removing shifts later items down, so the loop stops here instead of reading a
-				// shifted or out-of-range index; the horizontal group is left open for this frame.
+				// shifted or out-of-range index; the open groups are closed before leaving.
 				conditions.RemoveAt(i);
+				GUILayout.EndHorizontal();
+				GUILayout.EndVertical();
 				break;
 			}
 			GUILayout.EndHorizontal();
