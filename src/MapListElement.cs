@@ -12,7 +12,7 @@ public class MapListElement : MonoBehaviour
 		this.mapName.text = mapData.name;
 		this.mapName.color = (selected ? this.selectedTextColor : this.normalTitleTextColor);
 		// RequestUserInformation returns true while the persona name is still being fetched; the
-		// text is then left null so Update retries until it returns false.
+		// text is then left empty so Update retries until it returns false.
 		this.mapAuthor.text = (SteamFriends.RequestUserInformation(new CSteamID(mapData.author), true) ? null : Texts.GetText("UI.MapPicker.Author").Replace("{NAME}", SteamFriends.GetFriendPersonaName(new CSteamID(mapData.author))));
 		this.mapAuthor.color = (selected ? this.selectedTextColor : this.normalAuthorTextColor);
 		if (this.difficulty != null)
@@ -81,7 +81,7 @@ public class MapListElement : MonoBehaviour
 	private void Update()
 	{
 		// Polls each frame until the author's persona name has been fetched.
-		if (this.mapAuthor.text == null)
+		if (string.IsNullOrEmpty(this.mapAuthor.text))
 		{
 			this.mapAuthor.text = (SteamFriends.RequestUserInformation(new CSteamID(this.mapData.author), true) ? null : Texts.GetText("UI.MapPicker.Author").Replace("{NAME}", SteamFriends.GetFriendPersonaName(new CSteamID(this.mapData.author))));
 		}
