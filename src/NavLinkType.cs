@@ -33,10 +33,14 @@ public class NavLinkType : MonoBehaviour
 
 	void OnDestroy()
 	{
-		// Remove uses NavLinkKey.Equals, so if another key has nearby or swapped endpoints, that
-		// entry may be removed instead and the two lists go out of step.
-		linkKeyList.Remove(key);
-		linkValueList.Remove(this);
+		// Remove by this component's own index so both lists stay in step, even when another key
+		// has nearby or swapped endpoints.
+		int index = linkValueList.IndexOf(this);
+		if (index != -1)
+		{
+			linkKeyList.RemoveAt(index);
+			linkValueList.RemoveAt(index);
+		}
 	}
 
 	/// <summary>
