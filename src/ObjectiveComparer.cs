@@ -10,8 +10,8 @@ public class ObjectiveComparer : IComparer<Objective>
 	{
 		if (o1.state == ObjectiveState.Enabled)
 		{
-			return -1;
+			return o2.state == ObjectiveState.Enabled ? 0 : -1;
 		}
-		return 0;
+		return o2.state == ObjectiveState.Enabled ? 1 : 0;
 	}
 }
