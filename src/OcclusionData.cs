@@ -296,7 +296,7 @@ public class OcclusionData : MonoBehaviour
 	/// <summary>
 	/// Places obj into the set of whatever lies under it, within 3.2 below to 1 above its position.
 	/// Failing that it uses the first overlapping set, and then the terrain set. The reverse lookup
-	/// table is not updated here.
+	/// table is updated to the chosen set.
 	/// </summary>
 	public void RegisterDynamicObject(GameObject obj)
 	{
@@ -310,6 +310,7 @@ public class OcclusionData : MonoBehaviour
 			{
 				containingSet.dataList.Add(obj);
 				containingSet.dataSet.Add(obj);
+				reverseLookupTable[obj] = containingSet;
 			}
 			// Returns even when the hit object belongs to no set, so the fallbacks below are
 			// skipped in that case.
@@ -326,6 +327,7 @@ public class OcclusionData : MonoBehaviour
 				{
 					containingSet2.dataList.Add(obj);
 					containingSet2.dataSet.Add(obj);
+					reverseLookupTable[obj] = containingSet2;
 					break;
 				}
 			}
@@ -336,6 +338,7 @@ public class OcclusionData : MonoBehaviour
 		{
 			containingSet3.dataList.Add(obj);
 			containingSet3.dataSet.Add(obj);
+			reverseLookupTable[obj] = containingSet3;
 		}
 	}
 
@@ -385,6 +388,7 @@ public class OcclusionData : MonoBehaviour
 				{
 					containingSet2.dataList.Add(obj);
 					containingSet2.dataSet.Add(obj);
+					reverseLookupTable[obj] = containingSet2;
 					return containingSet2;
 				}
 			}
