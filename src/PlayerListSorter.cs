@@ -15,7 +15,7 @@ public class PlayerListSorter : IComparer<PlayerInfo>
 
         if (x.photonPlayer == null)
         {
-            return 1;
+            return y.photonPlayer == null ? 0 : 1;
         }
         else if (y.photonPlayer == null)
         {
