@@ -155,7 +155,7 @@ public class PlayerPopupMenu : MonoBehaviour
 
     public void MoveToTeam(PlayerPopupMoveTeamListElement element)
     {
-        if (GameManager.GetInstance() != null)
+        if (GameManager.GetInstance() != null && info != null)
         {
             GameManager.GetInstance().SwitchPlayersTeamMidGame(info.playerID, element.data.teamIndex, true);
         }
