@@ -33,6 +33,7 @@ public class PopupMessage : MonoBehaviour
         this.gameObject.SetActive(true);
 
         this.dialogCallback = dialogCallback;
+        this.passwordDialogCallback = null;
 
         genericTextMessageGroup.SetActive(false);
         textInutGroup.SetActive(false);
@@ -124,9 +125,11 @@ public class PopupMessage : MonoBehaviour
 
         this.passwordDialogCallback = passwordDialogCallback;
 
-        // The cast selects the bool-only overload; passwordDialogCallback stays set while
-        // dialogCallback is cleared.
+        // The cast selects the bool-only overload; passwordDialogCallback is set again after it while
+        // dialogCallback stays cleared.
         OpenMessageDialog(message, type, (System.Action<bool>) null);
+
+        this.passwordDialogCallback = passwordDialogCallback;
     }
 
     /// <summary>
