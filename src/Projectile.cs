@@ -136,8 +136,8 @@ public class Projectile : Photon.MonoBehaviour
 		// damaged and given effects on impact.
 		if (target == null && targetEntity != null)
 		{
-			target = shotTargets[0].entity;
-			targetLimb = Utilities.GetFirstLimbFromMask(shotTargets[0].limbMask);
+			target = targetEntity;
+			targetLimb = Utilities.GetFirstLimbFromMask(limbMask);
 			// The offset is stored in the bone's local space so the aim point stays on the same
 			// spot of the limb as it animates.
 			targetLimbOffset = target.GetLimbBone(targetLimb).InverseTransformDirection(target.GetRandomLimbSurfacePoint(targetLimb, base.transform.position) - target.GetLimbBone(targetLimb).position);
@@ -474,7 +474,7 @@ public class Projectile : Photon.MonoBehaviour
 		{
 			vector = hitInfo.normal;
 		}
-		int layerMask = (1 << LayerMask.NameToLayer("EnvironmentOpaque")) | (1 << LayerMask.NameToLayer("EnvironmentTransparent")) | (1 << LayerMask.NameToLayer("Object"));
+		int layerMask = (1 << LayerMask.NameToLayer("EnvironmentOpaque")) | (1 << LayerMask.NameToLayer("EnvironmentTransparent")) | (1 << LayerMask.NameToLayer("Object")) | (1 << LayerMask.NameToLayer("MiniMap"));
 		int num = Physics.OverlapSphereNonAlloc(targetLocation, 1f, Utilities.overlapColliderBuffer, layerMask);
 		Terrain terrain = null;
 		TileMetadata tileMetadata = null;
