@@ -7,6 +7,7 @@ public class RaceListElement : MonoBehaviour, IDynamicListElement<RaceID>
 
     internal RaceID currentVal;
     private bool wasSelected = false;
+    private bool hasApplied = false;
 
     public Color normalTextColor;
     public Color selectedTextColor;
@@ -18,14 +19,15 @@ public class RaceListElement : MonoBehaviour, IDynamicListElement<RaceID>
 
     public void UpdateUI(RaceID data, bool selected)
     {
-        // Text and colour are rebuilt only when the race or the selection state changes, which
+        // Text and colour are rebuilt on the first call and when the race or the selection state changes, which
         // avoids a text lookup every refresh.
-        if (data != currentVal || wasSelected != selected)
+        if (!hasApplied || data != currentVal || wasSelected != selected)
         {
             text.text = Texts.GetText("UI.CharacterEditor.Race." + data + ".displayname");
             text.color = selected ? selectedTextColor : normalTextColor;
         }
         currentVal = data;
         wasSelected = selected;
+        hasApplied = true;
     }
 }
