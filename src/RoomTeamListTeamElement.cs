@@ -71,7 +71,7 @@ public class RoomTeamListTeamElement : MonoBehaviour, IDynamicListElement<TeamDa
             {
                 // New rows are created inactive-agnostic from the prefab and switched on
                 // explicitly below.
-                GameObject newPlayerListElementGO = Instantiate(playerPrefab.gameObject, playerListParent, true);
+                GameObject newPlayerListElementGO = Instantiate(playerPrefab.gameObject, playerListParent, false);
                 RoomTeamListPlayerElement newPlayerListElement = newPlayerListElementGO.GetComponent<RoomTeamListPlayerElement>();
                 activePlayerList.Add(newPlayerListElement);
                 newPlayerListElement.gameObject.SetActive(true);
