@@ -208,9 +208,9 @@ public class ScriptEngine : Photon.MonoBehaviour {
 		List<Entity> entities = new List<Entity>();
 				
 		foreach(Entity entity in allEntities) {
-			// tagName on the entity must be non-null or Equals throws; entities registered with a
-			// null tag still carry that null field.
-			if (entity.entityType == type && entity.tagName.Equals(tagName)) {
+			// Entities registered with a null tag still carry that null field, so the static
+			// comparison is used.
+			if (entity.entityType == type && string.Equals(entity.tagName, tagName)) {
 				entities.Add(entity);
 			}
 		}		
