@@ -1251,8 +1251,18 @@ public class ScriptEvent : Entity
                             if (playerInfo3.units.Contains(unit))
                             {
                                 // remove character from player
+                                int removedCharIndex = unit.charGMIndex;
                                 playerInfo3.characters.RemoveAt(unit.charGMIndex);
                                 playerInfo3.units.Remove(unit);
+
+                                // later character entries moved down by one
+                                foreach (UnitController otherUnit in playerInfo3.units)
+                                {
+                                    if (otherUnit.charGMIndex > removedCharIndex)
+                                    {
+                                        otherUnit.charGMIndex--;
+                                    }
+                                }
 
                                 unit.charGMIndex = -1;
 
