@@ -365,16 +365,13 @@ public static class Serialization {
                             compressedDataStream.Flush();
                             compressedDataStream.Close();
 
-                            byte[] compressedData = compressedStream.GetBuffer();
-                            // GetBuffer returns the stream's whole internal array, which can be
-                            // longer than the bytes written. Trailing zero bytes are scanned off
-                            // from the end before the file is written. The scan stops at index 0,
-                            // so at least one byte always remains.
-                            int nonZeroLength = compressedData.Length - 1;
-                            while (nonZeroLength > 0 && compressedData[nonZeroLength] == 0) nonZeroLength--;
-                            // The new array is one longer than the last non-zero index. The block
-                            // copy below copies nonZeroLength bytes into it.
-                            byte[] trimmedCompressedData = new byte[nonZeroLength + 1];
+                            byte[] compressedData = compressedStream.ToArray();
+                            // ToArray returns exactly the bytes written, without the unused tail
+                            // of the stream's internal array, so no trimming is needed.
+                            int nonZeroLength = compressedData.Length;
+                            // The block copy below copies all nonZeroLength bytes into the new
+                            // array.
+                            byte[] trimmedCompressedData = new byte[nonZeroLength];
                             Buffer.BlockCopy(compressedData, 0, trimmedCompressedData, 0, nonZeroLength);
 
                             File.WriteAllBytes(filePath, trimmedCompressedData);
@@ -1868,13 +1865,12 @@ public static class Serialization {
                             compressedDataStream.Flush();
                             compressedDataStream.Close();
 
-                            byte[] compressedData = compressedStream.GetBuffer();
-                            // The same trailing-zero scan as in the map writer. The campaign
+                            byte[] compressedData = compressedStream.ToArray();
+                            // The same exact-length copy as in the map writer. The campaign
                             // reader, like the map reader, stops after the stated uncompressed
                             // length.
-                            int nonZeroLength = compressedData.Length - 1;
-                            while (nonZeroLength > 0 && compressedData[nonZeroLength] == 0) nonZeroLength--;
-                            byte[] trimmedCompressedData = new byte[nonZeroLength + 1];
+                            int nonZeroLength = compressedData.Length;
+                            byte[] trimmedCompressedData = new byte[nonZeroLength];
                             Buffer.BlockCopy(compressedData, 0, trimmedCompressedData, 0, nonZeroLength);
 
                             File.WriteAllBytes(filePath, trimmedCompressedData);
