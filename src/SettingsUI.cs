@@ -562,6 +562,12 @@ public class SettingsUI : AbstractUIScreen
 		GUIManager.GetInstance().CloseDialog();
 		currentSettings.selectedResolution = oldResolution;
 		editedSettings.selectedResolution = oldResolution;
+		currentSettings.settingsVersion = SettingsHolder.currentRevision;
+		PlayerPrefs.SetString("Settings", Utilities.StringSerializeObject(currentSettings));
+		PlayerPrefs.SetInt("Screen Manager Resolution Width", oldResolution.width);
+		PlayerPrefs.SetInt("Screen Manager Resolution Height", oldResolution.height);
+		PlayerPrefs.SetInt("RefreshRate", oldResolution.refreshRate);
+		PlayerPrefs.Save();
 		if (Cursor.lockState == CursorLockMode.Confined)
 		{
 			Cursor.lockState = CursorLockMode.None;
