@@ -267,6 +267,11 @@ public class SliceTest : MonoBehaviour
                 ref newUv, ref newUv1, ref newUv2, ref newTriangles, ref done);
         }
 
+        if (newVertices == null)
+        {
+            yield break;
+        }
+
         // A fresh Mesh is built, so the shared asset that other renderers may use is left
         // unchanged.
         mesh = new Mesh();
@@ -641,8 +646,10 @@ public class SliceTest : MonoBehaviour
                 }
                 weights[i] = weight;
             }
-        } catch (System.Exception)
+        } catch (System.Exception e)
         {
+            Debug.LogException(e);
+            newVertices = null;
         }
         // Set outside the try, so the waiting coroutine is released even after an exception.
         done = true;
