@@ -458,19 +458,23 @@ public class SoloMissionUI : AbstractUIScreen
                     string keyValueKey = "";
                     string keyValueValue = "";
                     SteamUGC.GetQueryUGCKeyValueTag(lastQueryHandle, (uint)i, (uint)e, out keyValueKey, 99, out keyValueValue, 99);
+                    int parsedValue;
                     if (keyValueKey == "PlayersMin")
                     {
-                        // int.Parse throws on a malformed tag value, aborting the rest of this
-                        // callback; the CRC uses TryParse and stays 0 on failure.
-                        data.recommendedPlayersMin = int.Parse(keyValueValue);
+                        // A malformed tag value is skipped and the field keeps its default; the
+                        // CRC uses TryParse and stays 0 on failure.
+                        if (int.TryParse(keyValueValue, out parsedValue))
+                            data.recommendedPlayersMin = parsedValue;
                     }
                     if (keyValueKey == "PlayersMax")
                     {
-                        data.recommendedPlayersMax = int.Parse(keyValueValue);
+                        if (int.TryParse(keyValueValue, out parsedValue))
+                            data.recommendedPlayersMax = parsedValue;
                     }
                     if (keyValueKey.Equals("Difficulty", StringComparison.OrdinalIgnoreCase))
                     {
-                        data.difficulty = (MapDifficulty)int.Parse(keyValueValue);
+                        if (int.TryParse(keyValueValue, out parsedValue))
+                            data.difficulty = (MapDifficulty)parsedValue;
                     }
                     if (keyValueKey == "MapTips")
                     {
