@@ -174,6 +174,7 @@ public class SpawnPoint : Entity
 			isSpawnEnabled = (bool)serializedState["SpawnEnabled"];
 		else
 			isSpawnEnabled = true;
+		originalEnabledState = isSpawnEnabled;
 
 		// In the editor the collider becomes a trigger so it can be picked without blocking; in
 		// play the point is hidden.
