@@ -37,6 +37,7 @@ public class SteamUGC_Worker
 	SteamAPICall_t updateCall;
 
 	CallResult<SubmitItemUpdateResult_t> OnSubmitItemUpdateResultCallResult;
+	CallResult<CreateItemResult_t> OnCreateItemResultCallResult;
 
 	public SteamUGC_Worker(MapData map)
 	{
@@ -54,9 +55,9 @@ public class SteamUGC_Worker
 			if(m_PublishedFileId == PublishedFileId_t.Invalid)
 			{
 				SteamAPICall_t call = SteamUGC.CreateItem(SteamUtils.GetAppID(), EWorkshopFileType.k_EWorkshopFileTypeCommunity);
-				// The CallResult is a local here; the create request and upload only continue from
+				// The CallResult is kept in a field; the create request and upload only continue from
 				// its callback.
-				CallResult<CreateItemResult_t> OnCreateItemResultCallResult = CallResult<CreateItemResult_t>.Create(OnCreateItemResult);
+				OnCreateItemResultCallResult = CallResult<CreateItemResult_t>.Create(OnCreateItemResult);
 				OnCreateItemResultCallResult.Set(call);
 			}
 			else {
