@@ -97,14 +97,14 @@ public abstract class SynchedEntity : Entity
 					stream.Serialize(ref tmpRot);
 
 					//Check if data length has changed, reset buffer.
-					if(synchedTransforms.Length != count)
+					if(synchedTransforms == null || synchedTransforms.Length != count)
 					{
 						this.latestCorrectPos = new Vector3[count];
 						this.onUpdatePos = new Vector3[count];
 						this.latestCorrectRot = new Quaternion[count];
 						this.onUpdateRot = new Quaternion[count];
 
-						for(int j = 0; j < synchedTransforms.Length; j++)
+						for(int j = 0; j < count; j++)
 						{
 							onUpdatePos[j] = tmpPos;
 							onUpdateRot[j] = tmpRot;
@@ -116,7 +116,7 @@ public abstract class SynchedEntity : Entity
 					latestCorrectRot[i] = tmpRot;
 
 					//Get neww current transform values before snopping to the received one.	
-					if(synchedTransforms != null && synchedTransforms[i] != null)
+					if(synchedTransforms != null && i < synchedTransforms.Length && synchedTransforms[i] != null)
 					{
 						onUpdatePos[i] = (synchTypes[i] == SynchType.Global) ? synchedTransforms[i].position : synchedTransforms[i].localPosition;
 						onUpdateRot[i] = (synchTypes[i] == SynchType.Global) ? synchedTransforms[i].rotation : synchedTransforms[i].localRotation;
