@@ -19,9 +19,9 @@ public class TerrainDataHolder
 
 	public void LoadData(TerrainData data)
 	{
-		// GetHeights returns rows equal to the heightmap resolution, so the + 1 changes the
-		// resolution on each load.
-		data.heightmapResolution = heightMap.GetLength(0) + 1;
+		// GetHeights returns rows equal to the heightmap resolution, so the row count is the
+		// resolution to restore.
+		data.heightmapResolution = heightMap.GetLength(0);
 		data.SetHeights(0, 0, heightMap);
 		data.alphamapResolution = alphaMap.GetLength(0);
 		// If the number of paint layers changed since saving, extra layers are dropped or
