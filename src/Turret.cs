@@ -406,7 +406,7 @@ public class Turret : DestructibleEntity
 					target = GetClosestValidTurretTarget();
 
 					// Keep the chosen target only if it is within range
-					if(target != null  &&   weapon1 != null &&  !weapon1.ValidateRange(this, target)  &&  weapon2 != null &&  !weapon2.ValidateRange(this, target)  )
+					if(target != null  &&  (weapon1 != null || weapon2 != null)  &&  (weapon1 == null || !weapon1.ValidateRange(this, target))  &&  (weapon2 == null || !weapon2.ValidateRange(this, target))  )
 						target = null;
 
 					if(target != null)
