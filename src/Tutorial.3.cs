@@ -2889,7 +2889,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("pushkickdoor") as DoorEntity;
+				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("mines_door2") as DoorEntity;
 				if(door.open == true && Utilities.EveryUnscaledXSeconds("TutorialDoorCondition", 2))
 				{
 					LockObjectiveDoor("mines_door2");
@@ -2925,7 +2925,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("pushkickdoor") as DoorEntity;
+				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("mines_door2") as DoorEntity;
 				if(door.open == true && Utilities.EveryUnscaledXSeconds("TutorialDoorCondition", 2))
 				{
 					LockObjectiveDoor("mines_door2");
@@ -2961,7 +2961,7 @@ public partial class Tutorial : AbstractGUIScreen
 			}
 			if(currentPass == TutorialPass.Update)
 			{
-				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("pushkickdoor") as DoorEntity;
+				DoorEntity door = ScriptEngine.GetInstance().FindFirstEntityWithTagName("mines_door2") as DoorEntity;
 				if(door.open == true && Utilities.EveryUnscaledXSeconds("TutorialDoorCondition", 2))
 				{
 					LockObjectiveDoor("mines_door2");
