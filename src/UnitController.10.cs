@@ -282,7 +282,7 @@ public partial class UnitController : DestructibleEntity
 
 					if (sourceInventory.isTrader)
 					{
-						PlayerInfo info = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
+						PlayerInfo info = GameManager.GetInstance().FindPlayerInfo(unit.ownerPlayer);
 						info.cash += equipedItem.itemData.collectibleProps.costPerUnit * sourceInventory.buyPricePercent / 100f;
 					}
 					if (slot != InventorySlot.None)
@@ -317,12 +317,12 @@ public partial class UnitController : DestructibleEntity
 					}
 					if (sourceInventory.isTrader)
 					{
-						PlayerInfo info = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
+						PlayerInfo info = GameManager.GetInstance().FindPlayerInfo(unit.ownerPlayer);
 						float cost = item.itemData.collectibleProps.costPerUnit * sourceInventory.sellPricePercent / 100f;
 						if (info.cash > cost)
 						{
 							Item newItem = sourceInventory.Remove(item, 1);
-							unit.inventory.Add(newItem);
+							item = unit.inventory.Add(newItem);
 							info.cash -= cost;
 							
 						}
@@ -817,7 +817,7 @@ public partial class UnitController : DestructibleEntity
 			PhotonView collector	= PhotonView.Find(currentTask.netId);
 
 			inventoryParent			= collector == null ? null : collector.gameObject.GetComponent<Entity>();
-			Inventory inventory		= Utilities.GetCachedComponent<Inventory>(collector.gameObject);
+			Inventory inventory		= collector == null ? null : Utilities.GetCachedComponent<Inventory>(collector.gameObject);
 			
 			if (inventoryParent != null)
 			{
