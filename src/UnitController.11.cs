@@ -52,7 +52,7 @@ public partial class UnitController : DestructibleEntity
                     if (targetInventory.isTrader)
                     {
                         // Buying from trader
-                        PlayerInfo localInfo = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
+                        PlayerInfo localInfo = GameManager.GetInstance().FindPlayerInfo(unit.ownerPlayer);
                         // The price is per unit, scaled by the trader's sell percent. For example,
                         // 4 units at 25 each with sellPricePercent 150 cost 4 * 25 * 150 / 100 =
                         // 150.
@@ -86,7 +86,7 @@ public partial class UnitController : DestructibleEntity
                 {
                     if (targetInventory.isTrader)
                     {
-                        PlayerInfo localInfo = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
+                        PlayerInfo localInfo = GameManager.GetInstance().FindPlayerInfo(unit.ownerPlayer);
                         // The cash is credited using buyPricePercent before the item is removed.
                         // For example, 4 units at 25 each with 50 percent credit 4 * 25 * 50 / 100
                         // = 50.
@@ -779,7 +779,7 @@ public partial class UnitController : DestructibleEntity
 
             Item itemToBuild = Utilities.FindItemById(currentTask.netId);
 
-            if (itemToBuild.itemData.itemType != ItemType.Buildable)
+            if (itemToBuild == null || itemToBuild.itemData.itemType != ItemType.Buildable)
                 return false;
 
             if (!unit.inventory.ContainsItem(currentTask.netId))
