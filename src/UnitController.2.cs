@@ -621,7 +621,7 @@ public partial class UnitController : DestructibleEntity
                 List<DialogueTopic> activeTopicsOberservedUnits = entity.GetDialogue().GetActiveTopics(playerUnits);
                 if (activeTopicsOberservedUnits.Count > 0)
                 {
-                    if (Vector3.Distance(transform.position, body.transform.position) <= 2.0f)
+                    if (Vector3.Distance(transform.position, entity.transform.position) <= 2.0f)
                     {
                         return true;
                     }
