@@ -335,8 +335,8 @@ public partial class UnitController : DestructibleEntity
                 }
                 else
                 {
-                    // If activeWeaponController is null, this line is reached and dereferences it.
-                    unit.outOfAmmo = !(unit.activeWeaponController.HasAmmoToShoot(unit.inventory) || unit.activeWeaponController.CanReload(unit.inventory));
+                    // If activeWeaponController is null, this line is reached and outOfAmmo stays false.
+                    unit.outOfAmmo = unit.activeWeaponController != null && !(unit.activeWeaponController.HasAmmoToShoot(unit.inventory) || unit.activeWeaponController.CanReload(unit.inventory));
                 }
             }
 
@@ -680,11 +680,10 @@ public partial class UnitController : DestructibleEntity
             unit.sneakIndicator.transform.rotation = unit.indicator.transform.rotation;
 
             //Skip move action if we can shoot our target
-            if (currentTask.targetEntity != null && unit.IsActionPending(Action.Aim))
+            if (currentTask.targetEntity != null && unit.activeWeaponController != null && unit.IsActionPending(Action.Aim))
             {
                 bool tooClose, tooFar;
-                // The null check comes after this call, so a null activeWeaponController fails
-                // here first.
+                // A null activeWeaponController is excluded above, before this call is made.
                 unit.activeWeaponController.ValidateRange(unit, currentTask.targetEntity, out tooClose, out tooFar, 0.8f);
                 if (unit.activeWeaponController != null && !tooFar && !tooClose && LOSManager.GetInstance().CanUnitSeeTarget(unit.photonView.viewID, currentTask.targetEntity.photonView.viewID))
                 {
