@@ -713,7 +713,15 @@ public partial class UnitController : DestructibleEntity
 			}
 			if (item.GetAmount() <= 0)
 			{
-				GameManager.GetInstance().NetDestroy(unit.inventory.Remove(item).gameObject);
+				if (unit.inventory.IsItemEquiped(item))
+				{
+					unit.inventory.DropFromSlot(unit.inventory.GetItemsSlot(item));
+					GameManager.GetInstance().NetDestroy(item.gameObject);
+				}
+				else
+				{
+					GameManager.GetInstance().NetDestroy(unit.inventory.Remove(item).gameObject);
+				}
 				unit.inventory.Synchronize(unit.photonView);
 				unit.charInfo.CalculateCurrentProperties();			
 				unit.SynchCharData();
@@ -866,7 +874,7 @@ public partial class UnitController : DestructibleEntity
 				MissionManager.GetInstance().Healed_Event(unit, targetEntity, pointsHealed);
 
 				// score for healing team
-				if (unit.GetOwnerPlayerID() != targetUnit.GetOwnerPlayerID() && GameManager.GetInstance().IsFriendly(unit, targetUnit))
+				if (targetUnit != null && unit.GetOwnerPlayerID() != targetUnit.GetOwnerPlayerID() && GameManager.GetInstance().IsFriendly(unit, targetUnit))
 				{
 					// Score only comes from healing friendly units owned by another player.
 					// Example: a reward of 0.5 with 40 points healed gives 20.
