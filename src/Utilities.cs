@@ -2470,7 +2470,7 @@ public class Utilities : Photon.MonoBehaviour
                     var v = cutVerts[p];
                     isPointAbovePlane[p] = (v.x * plane[0]) + (v.y * plane[1]) + (v.z * plane[2]) + plane[3] > 0;
                 }
-                for (int point1 = 0; point1 < cutTris.Length - 3; point1 += 3)
+                for (int point1 = 0; point1 <= cutTris.Length - 3; point1 += 3)
                 {
                     if (isPointAbovePlane[cutTris[point1]] != isPointAbovePlane[cutTris[point1 + 1]] || isPointAbovePlane[cutTris[point1]] != isPointAbovePlane[cutTris[point1 + 2]])
                     {
@@ -2584,7 +2584,7 @@ public class Utilities : Photon.MonoBehaviour
             }
 
             // Remove triangles that are completely within clipping area
-            for (int i = 0; i < cutTris.Length - 3; i += 3)
+            for (int i = 0; i <= cutTris.Length - 3; i += 3)
             {
                 if (cutTris[i] == 0 && cutTris[i + 1] == 0 && cutTris[i + 2] == 0)
                     continue;
