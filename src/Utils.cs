@@ -34,6 +34,7 @@ public class CoroutineWithData {
                 result = current;
             }
             catch (Exception exception) {
+                if (errorHandler == null) throw;
                 errorHandler(exception);
                 yield break;
             }
