@@ -483,7 +483,7 @@ public abstract class VisibleEntity : SynchedEntity
 
                     for (int i = 0; i < materials.Length; i++)
                     {
-                        if (materials[i].shader != fadeShader)
+                        if (materials[i] != null && materials[i].shader != fadeShader)
                         {
                             materials[i].shader = fadeShader;
                         }
@@ -540,7 +540,7 @@ public abstract class VisibleEntity : SynchedEntity
                         // parallel.
                         for (int i = 0; i < materials.Length; i++)
                         {
-                            if (materials[i].shader != originalShaderMats[i].shader)
+                            if (materials[i] != null && originalShaderMats[i] != null && materials[i].shader != originalShaderMats[i].shader)
                             {
                                 materials[i].shader = originalShaderMats[i].shader;
                             }
@@ -594,7 +594,7 @@ public abstract class VisibleEntity : SynchedEntity
                 for (int i = 0; i < materials.Length; i++)
                 {
                     //Set rim color
-                    if (materials[i].HasProperty("_RimColor"))
+                    if (materials[i] != null && materials[i].HasProperty("_RimColor"))
                     {
                         if (highlightColor.HasValue)
                         {
