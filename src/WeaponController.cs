@@ -444,7 +444,7 @@ public class WeaponController : Photon.MonoBehaviour
         }
         if (currentMode.caliber == weaponItem.itemData.weaponDefinition.caliber)
         {
-            if (ammo != null && IsAmmoCompatible(newAmmo))
+            if (ammo != null && IsAmmoCompatible(ammo))
             {
                 if (inventory.GetAmountOfItem(ammo) > 0)
                 {
