@@ -134,7 +134,8 @@ public partial class UnitController : DestructibleEntity
 		// Check to prevent glitched runtime state
 		if(!initialised) return;
 		
-		if (shownEquipedArmor != null && shownEquipedArmor.GetActiveInstance() != null)
+		if (shownEquipedArmor != null && shownEquipedArmor.GetActiveInstance() != null
+			&& shownEquipedArmor.GetActiveInstance().armorModelProperties.armorEffects != null)
 		{
 			AudioClip crippleSound = shownEquipedArmor.GetActiveInstance().armorModelProperties.armorEffects.armor_Sounds.GetCrippleSound((Limb)limb);
 			if(crippleSound != null) vocalAudioSource.PlayOneShot(crippleSound);
