@@ -127,10 +127,12 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.Label("World map location name", GetScaledTextStyle("LabelDarkLeft", 40));
         if (GUILayout.Button("X", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
-            // Removing returns at once and leaves the box and row opened above unclosed; the
+            // Removing returns at once, so the box and row opened above are closed first; the
             // caller's loop then skips the next entry for this frame because indices shift down by
             // one.
             editedMap.campaignData.locations.Remove(location);
+            GUILayout.EndHorizontal();
+            GUILayout.EndVertical();
             return;
         }
 
