@@ -548,6 +548,15 @@ public class RecruitMasterUI : MonoBehaviour
                 myInfo.units.RemoveAt(i);
                 myInfo.characters.RemoveAt(i);
 
+                // later character entries moved down by one
+                foreach (UnitController otherUnit in myInfo.units)
+                {
+                    if (otherUnit.charGMIndex > unit.charGMIndex)
+                    {
+                        otherUnit.charGMIndex--;
+                    }
+                }
+
                 GameObject.Destroy(unit.gameObject);
 
                 --i;
