@@ -548,19 +548,22 @@ public class MapSelectorUI : AbstractUIScreen
 					string key;
 					string value;
 					SteamUGC.GetQueryUGCKeyValueTag(lastQueryHandle, (uint)i, (uint)t, out key, 99U, out value, 99U);
+					int parsedValue;
 					if (key == "PlayersMin")
 					{
-						// int.Parse throws on a malformed tag value, which aborts processing of
-						// the rest of the page.
-						mapData.recommendedPlayersMin = int.Parse(value);
+						// A malformed tag value is skipped and the field keeps its default.
+						if (int.TryParse(value, out parsedValue))
+							mapData.recommendedPlayersMin = parsedValue;
 					}
 					if (key == "PlayersMax")
 					{
-						mapData.recommendedPlayersMax = int.Parse(value);
+						if (int.TryParse(value, out parsedValue))
+							mapData.recommendedPlayersMax = parsedValue;
 					}
 					if (key.Equals("Difficulty", System.StringComparison.CurrentCultureIgnoreCase))
 					{
-						mapData.difficulty = (MapDifficulty)int.Parse(value);
+						if (int.TryParse(value, out parsedValue))
+							mapData.difficulty = (MapDifficulty)parsedValue;
 					}
 					if (key == "MapTips")
 					{
