@@ -39,4 +39,39 @@ public class RecruitMasterTests
 		Assert.Equal(new[] { "Lead", "Wren" }, me.units.Select(u => u.charInfo.name));
 		Assert.InRange(Vector3.Distance(me.units[1].transform.position, lead.transform.position), 0f, 3f);
 	}
+
+	[Fact]
+	public void DismissingTheFirstRecruitKeepsTheLaterOnesCharacterIndex()
+	{
+		UnitController lead = CampaignMissionTests.PlayFirstMission("Landing");
+		RecruitMasterUI window = GUIManager.GetInstance().gameGUI.recruitMasterWindow;
+		PlayerInfo me = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
+		UnitController master = UnityEngine.Object.FindObjectsOfType<UnitController>().Single(u => u.isRecruitMaster);
+		System.Action<Transform, string> doubleClick = (list, name) =>
+		{
+			RecruitListElement row = list.GetComponentsInChildren<RecruitListElement>().Single(r => r.characterData.name == name);
+			window.SetSelectedCharacter(row);
+			window.SetSelectedCharacter(row);
+			EngineLoop.Step();
+		};
+
+		// Both recruits join the squad; then Fox, the first of them, is dismissed with a double click on its squad row.
+		lead.InteractWithEntity(master.photonView.viewID, false);
+		StartTests.RunUntil(() => window.gameObject.activeSelf, 300);
+		EngineLoop.Step();
+		doubleClick(window.charListParent, "Fox");
+		doubleClick(window.charListParent, "Wren");
+		window.DonePressed();
+		EngineLoop.Run(5);
+		lead.InteractWithEntity(master.photonView.viewID, false);
+		StartTests.RunUntil(() => window.gameObject.activeSelf, 300);
+		EngineLoop.Step();
+		doubleClick(window.squadListParent, "Fox");
+		window.DonePressed();
+		EngineLoop.Run(5);
+
+		// Wren moved up to the second place of the squad, and its unit points at that character.
+		Assert.Equal(new[] { "Lead", "Wren" }, me.characters.Select(c => c.name));
+		Assert.Equal(new[] { 0, 1 }, me.units.Select(u => u.charGMIndex));
+	}
 }
