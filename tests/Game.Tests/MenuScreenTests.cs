@@ -80,6 +80,32 @@ public class MenuScreenTests
 	}
 
 	[Fact]
+	public void ArmoryFilterOfAnEmptyCategoryShowsNoRowsAndAllShowsTheItemsAgain()
+	{
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.Item("Coat", 0x00040005, ItemType.Armor);
+		CharacterEditorUI editor = gui.charEditor;
+		gui.CreateNewChar();
+		EngineLoop.Step();
+		editor.ToggleArmory();
+
+		// The filter buttons call ToggleArmoryFilter with their index; no test hands in a consumable.
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			editor.ToggleArmoryFilter((int)ArmoryFilter.Consumed);
+			EngineLoop.Step();
+		});
+		Assert.DoesNotMatch("Error|Exception", log);
+		Assert.True(editor.armoryFilterButtons[(int)ArmoryFilter.Consumed].isOn);
+		Assert.DoesNotContain(editor.GetComponentsInChildren<InventoryListElement>(), r => r.dragSource == DragLocation.Armory);
+
+		editor.ToggleArmoryFilter((int)ArmoryFilter.All);
+		EngineLoop.Step();
+		Assert.Contains(editor.GetComponentsInChildren<InventoryListElement>(), r => r.dragSource == DragLocation.Armory && r.item.itemData.assetID == 0x00040005);
+		editor.ToggleArmory();
+	}
+
+	[Fact]
 	public void ANewCharactersRaceAndGenderAreChangedInTheEditor()
 	{
 		GUIManager gui = StartTests.StartGame("Tester");
