@@ -94,6 +94,36 @@ public class MatchPickerTests
 	}
 
 	[Fact]
+	public void ATurretPassesOverAnEnemyBeyondItsGunsRangeForOneInRange()
+	{
+		// The turret's gun reaches 20 metres: the raider is in the turret's sight but beyond its range. A scout of the
+		// computer's waits out of its sight.
+		UnitController ash = PlaySolo(() =>
+		{
+			Content.Rifle(0x00040101, 0x00040102);
+			ItemData kit = Content.TurretKit(0x00040301, 0x00030101, 0x00040302);
+			Resources.Load<ItemHolder>("Items_MP/TurretGun").itemData.weaponDefinition.fireModes[0].maxRange = 20f;
+			return kit;
+		}, map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
+			Content.Unit(new CharacterData { name = "Scout" }, new Vector3(30f, 0f, 45f), 1, "Idle"));
+		Item kit = ash.inventory.items.Single(i => i.itemData.itemType == ItemType.Buildable);
+		// Built where build mode's preview stands, as in the test above.
+		GUIManager.GetInstance().GetInputHandler().StartBuildMode(kit);
+		EngineLoop.Step();
+		Turret preview = UnityEngine.Object.FindObjectOfType<Turret>();
+		ash.ConstructItem(kit.photonView.viewID, preview.transform.position, preview.transform.rotation, Utilities.GetReachPosition(preview, ash));
+		StartTests.RunUntil(() => !ash.inventory.items.Contains(kit), 900);
+		EngineLoop.Run(60);
+
+		// The scout is sent within the gun's range, as its player would send it: the turret shoots it, not the raider.
+		UnitController[] enemies = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.OrderBy(u => u.charInfo.name).ToArray();
+		InputHandler.MoveSelectedUnits(new Vector3(4f, 0f, 14f), new System.Collections.Generic.List<UnitController> { enemies[1] }, false);
+		StartTests.RunUntil(() => enemies[1].charInfo.status.currentHealth < 100f, 900);
+		Assert.Equal(("Raider", 100f), (enemies[0].charInfo.name, enemies[0].charInfo.status.currentHealth));
+		Assert.InRange(enemies[1].charInfo.status.currentHealth, 0f, 99f);
+	}
+
+	[Fact]
 	public void AUnitSitsInACarAndGetsOut()
 	{
 		// The car stands beside the spawn point, coming into view as the match starts.
