@@ -170,6 +170,30 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void TheWarningsListNamesAWaveSystemWhoseTeamTheMapLacks()
+	{
+		// A map of the player's own whose file holds a wave system of a team past its last one.
+		GUIManager gui = StartTests.StartGame("Tester");
+		Content.MyMap("Outpost", map => map.wavesystems.Add(new WaveSystem { name = "Raiders", team = map.teams.Count }));
+		MapEditorGUI editor = OpenEditor(gui);
+		EditorDriving.Press("Open");
+		EditorDriving.Press("Outpost");
+		EditorDriving.Press("OK");
+		Load();
+
+		List<MapWarning> warnings = null;
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			EditorDriving.Press("Setup");
+			EditorDriving.Press(" Refresh ");
+			warnings = (List<MapWarning>)typeof(MapEditorGUI).GetField("mapWarnings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+		});
+
+		Assert.DoesNotMatch("Error|Exception", log);
+		Assert.Contains(warnings, w => w.type == MapWarningType.MissingWaveSystemTeam && w.GetText().Contains("Raiders"));
+	}
+
+	[Fact]
 	public void AGoalsPositionMarkerIsShownAndItsAlignMoveUndone()
 	{
 		// A map of the player's own with a goal whose target position is a marker on it (the goal's New button, which
