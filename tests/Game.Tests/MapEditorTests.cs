@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -303,18 +304,33 @@ public class MapEditorTests
 		gui.popupMessageUI.Close(true);
 		EditorDriving.Steps();
 		LobbyTests.Host(gui, "Room", "", "4", false);
+		// A second workshop map of the mode, published with a player count tag that is not a number.
+		PublishedFileId_t ridge = PublishedFileId_t.Invalid;
+		CallResult<CreateItemResult_t>.Create((created, failed) => ridge = created.m_nPublishedFileId)
+			.Set(SteamUGC.CreateItem(SteamUtils.GetAppID(), EWorkshopFileType.k_EWorkshopFileTypeCommunity));
+		EditorDriving.Steps();
+		UGCUpdateHandle_t update = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), ridge);
+		SteamUGC.SetItemTitle(update, "Ridge");
+		SteamUGC.SetItemTags(update, new[] { SteamUGC_Worker.steamGameStyleTags[(int)GameStyleID.LastTeamStanding] });
+		SteamUGC.AddItemKeyValueTag(update, "PlayersMin", "two");
+		SteamUGC.SubmitItemUpdate(update, "");
 		// What the room's change-map button opens; then its workshop tab and the map's mode.
 		gui.SetCurrentScreen(GUIManager.GUIScreen.mapSelection);
 		MapSelectorUI selector = gui.mapselection;
 		selector.ShowUserGeneratedContent(true);
-		selector.SetModeFilter((int)GameStyleID.LastTeamStanding);
-		EditorDriving.Steps();
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			selector.SetModeFilter((int)GameStyleID.LastTeamStanding);
+			EditorDriving.Steps();
+		});
 
 		List<(string, string)> rows = new List<(string, string)>();
 		foreach (MapListElement row in selector.mapListParent.GetComponentsInChildren<MapListElement>())
 			if (row != selector.mapPrefab)
 				rows.Add((row.mapName.text, row.mapAuthor.text));
-		Assert.Equal(new[] { ("Hilltop", Texts.GetText("UI.MapPicker.Author").Replace("{NAME}", "Tester")) }, rows);
+		string author = Texts.GetText("UI.MapPicker.Author").Replace("{NAME}", "Tester");
+		Assert.DoesNotMatch("Error|Exception", log);
+		Assert.Equal(new[] { ("Hilltop", author), ("Ridge", author) }, rows);
 	}
 }
 
