@@ -283,4 +283,45 @@ public class MatchTests
 		Assert.Equal(0, UnityEngine.Object.FindObjectOfType<SpawnPoint>().team);
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<UnitController>());
 	}
+
+	[Fact]
+	public void ThePDAKeepsUpdatingWhenTheFallenUnitLeavesTheSelection()
+	{
+		// Ash, selected; beside him a raider of the computer's with a rifle, idle until its player orders it.
+		UnitController ash = MatchTriggerTests.PlaySolo(new CharacterData(),
+			() => Content.Rifle(0x00040101, 0x00040102),
+			map => map.definedAIBehaviors.Add(new AIBehaviorHolder { name = "Idle" }),
+			Content.Unit(new CharacterData { name = "Raider", hand1Ref = new ItemRef(0x00040101, 1), hand1AmmoRef = new ItemRef(0x00040102, 10) }, new Vector3(16f, 0f, 10f), 1, "Idle"));
+		UnitController raider = GameManager.GetInstance().GetAllPlayerInfo().Single(p => p.team == 1).units.Single();
+		InputHandler input = GUIManager.GetInstance().GetInputHandler();
+		GameUI ui = GUIManager.GetInstance().gameGUI;
+		Assert.Equal(new[] { ash }, input.GetSelectedUnits());
+
+		// The raider fires at Ash, as its player orders, until he falls (the round is lost).
+		for (int shot = 0; shot < 10 && ash.IsAlive(); shot++)
+		{
+			float fired = raider.activeWeaponController.lastShotTime;
+			raider.ShootEntity(ash.photonView.viewID);
+			StartTests.RunUntil(() => raider.activeWeaponController.lastShotTime != fired, 300);
+			EngineLoop.Run(30);
+		}
+		Assert.False(ash.IsAlive());
+		// Right away Tab opens the PDA on its map page. While it is open the fallen Ash leaves the selection, with no one
+		// left to pick; then the PDA's tasks tab is pressed (its button opens page 3).
+		string log = StartTests.ErrorsWhile(() =>
+		{
+			EditorDriving.Hold(KeyCode.Tab, 1);
+			StartTests.RunUntil(() => input.GetSelectedUnits().Count == 0, 300);
+			ui.OpenPDA(3);
+			EngineLoop.Run(5);
+		});
+
+		Assert.Empty(input.GetSelectedUnits());
+		Assert.True(ui.pdaWindow.activeSelf);
+		Assert.Equal((false, true), (ui.pdaMapButton.isOn, ui.pdaTasksButton.isOn));
+		Assert.DoesNotMatch("Error|Exception", log);
+		// Tab closes the PDA again.
+		EditorDriving.Hold(KeyCode.Tab, 1);
+		Assert.False(ui.pdaWindow.activeSelf);
+	}
 }
