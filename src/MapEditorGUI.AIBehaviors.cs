@@ -441,7 +441,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.BeginHorizontal();
 		// The single | (not ||) makes both the toggle and the label button get drawn every frame;
 		// either one flips the navmesh display.
-		if (GUILayout.Toggle(showNavMesh, GUIContent.none, style, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != showNavMesh | GUILayout.Button("Show navmesh", GetScaledTextStyle("LabelDarkLeft", 35)))
+		if (GUILayout.Toggle(showNavMesh, GUIContent.none, style, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != showNavMesh | GUILayout.Button("Show navmesh", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			showNavMesh = !showNavMesh;
 			if (showNavMesh)

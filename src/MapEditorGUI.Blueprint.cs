@@ -21,13 +21,13 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUILayout.EndHorizontal();
 
         GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(50)));
-        GUILayout.Label("BluePrint brushes:", GetScaledTextStyle("LabelDarkLeft",40,TextAnchor.LowerLeft), GUILayout.Height(ScaledSize(50)));
+        GUILayout.Label("BluePrint brushes:", GetScaledTextStyle("LabelDarkLeft",kMediumFont,TextAnchor.LowerLeft), GUILayout.Height(ScaledSize(50)));
         GUILayout.FlexibleSpace();
         // The non-short-circuit | evaluates both operands, so the toggle and the button are always
         // drawn. IMGUI needs the same controls in the same order on every event, or the layout and
         // repaint passes drift apart.
         if (GUILayout.Toggle(showBPOverlay, GUIContent.none, GUILayout.Height(ScaledSize(50))) != showBPOverlay
-            | GUILayout.Button("Show overlay", GetScaledTextStyle("LabelDarkLeft", 40)))
+            | GUILayout.Button("Show overlay", GetScaledTextStyle("LabelDarkLeft", kMediumFont)))
         {
             showBPOverlay = !showBPOverlay;
         }
@@ -204,21 +204,21 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         // The eraser and wrecking ball use no tile style, so they get no style picker.
         if (activeBPTool != BluePrintTools.Eraser && activeBPTool != BluePrintTools.WreckingBall)
         {
-            GUILayout.Label("Active brush: " + activeBPTool, GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.Height(ScaledSize(50)));
+            GUILayout.Label("Active brush: " + activeBPTool, GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.Height(ScaledSize(50)));
 
             GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(50)));
             //------------ Tile specific
-            GUILayout.Label("Select tile style: ", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.Width(ScaledSize(200)), GUILayout.Height(ScaledSize(50)));
+            GUILayout.Label("Select tile style: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.Width(ScaledSize(200)), GUILayout.Height(ScaledSize(50)));
             //.  Event.current.keyCode == KeyCode.Tab causes a textfield to lose focus, so we comsume the event
             if (Event.current.keyCode == KeyCode.Tab || Event.current.character == '\t') Event.current.Use();
-            tileFilterText = GUILayout.TextField(tileFilterText, GetScaledTextStyle("textarea", 40), GUILayout.Height(ScaledSize(50)));
+            tileFilterText = GUILayout.TextField(tileFilterText, GetScaledTextStyle("textarea", kMediumFont), GUILayout.Height(ScaledSize(50)));
 
             // The hint is drawn over the empty text field, and only on repaint, so that it never
             // takes input.
             if (tileFilterText.Equals(string.Empty) && Event.current.type == EventType.Repaint)
             {
                 Rect hintRect = GUILayoutUtility.GetLastRect();
-                GUI.Label(hintRect, " Search...", GetScaledTextStyle("LabelDimLeft",40));
+                GUI.Label(hintRect, " Search...", GetScaledTextStyle("LabelDimLeft",kMediumFont));
             }
             GUILayout.EndHorizontal();
         }
@@ -251,7 +251,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                         itemCount++;
                         // The toggle differs from its input only on the frame the user clicks it,
                         // so this block runs once per click.
-                        if (GUILayout.Toggle(tilePressed, GetTileImage(wallData.variations[0], Vector3.zero), GetScaledTextStyle("MapEditorItemButton",40), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
+                        if (GUILayout.Toggle(tilePressed, GetTileImage(wallData.variations[0], Vector3.zero), GetScaledTextStyle("MapEditorItemButton",kMediumFont), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
                         {
                             selectedBPTileSet = set;
                             lastUsedBPWallSet = set;
@@ -321,7 +321,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                         continue;
                     }
 
-                    if (GUILayout.Toggle(tilePressed, GetTileImage(floorData.variations[0], new Vector3(0f, -90f, 0f)), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
+                    if (GUILayout.Toggle(tilePressed, GetTileImage(floorData.variations[0], new Vector3(0f, -90f, 0f)), GetScaledTextStyle("MapEditorItemButton", kMediumFont), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
                     {
                         selectedBPTileSet = set;
                         lastUsedBPFloorSet = set;
@@ -388,7 +388,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                     }
 
                     bool tilePressed = (selectedBPTileSet == set);
-                    if (GUILayout.Toggle(tilePressed, GetTileImage(roofData.variations[0], new Vector3(0f, -90f, 0f)), GetScaledTextStyle("MapEditorItemButton",40), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
+                    if (GUILayout.Toggle(tilePressed, GetTileImage(roofData.variations[0], new Vector3(0f, -90f, 0f)), GetScaledTextStyle("MapEditorItemButton",kMediumFont), GUILayout.Width(ScaledSize(190)), GUILayout.Height(ScaledSize(350))) != tilePressed)
                     {
                         selectedBPTileSet = set;
                         lastUsedBPRoofSet = set;

@@ -17,9 +17,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
         
         campaignLocationsScrollPosition = GUILayout.BeginScrollView(campaignLocationsScrollPosition);
         GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(70)));
-        GUILayout.Label("Locations: " + editedMap.campaignData.locations.Count, GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Locations: " + editedMap.campaignData.locations.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.FlexibleSpace();
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60),GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont),GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             editedMap.campaignData.locations.Add(new CampaignLocation());
         }
@@ -87,7 +87,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // marker.
                 DrawTextWithOutline(
                     new Rect(positionOnMap.x - ScaledSize(400) / 2, positionOnMap.y - ScaledSize(locationSize.y) / 2 - ScaledSize(50), ScaledSize(400), ScaledSize(50)),
-                    editedMap.campaignData.locations[i].locationName, GetScaledTextStyle("LabelBrightCenter", 40, TextAnchor.MiddleCenter), Color.black, 2);            
+                    editedMap.campaignData.locations[i].locationName, GetScaledTextStyle("LabelBrightCenter", kMediumFont, TextAnchor.MiddleCenter), Color.black, 2);            
 
                 GUI.Label(new Rect(positionOnMap.x - ScaledSize(locationSize.x) / 2, positionOnMap.y - ScaledSize(locationSize.y) / 2,ScaledSize(locationSize.x),ScaledSize(locationSize.y)), "", workingSkin.GetStyle("WorldMapLocationCircle" + editedMap.campaignData.locations[i].locationSize));
             }
@@ -124,8 +124,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.BeginVertical(workingSkin.box);
 
         GUILayout.BeginHorizontal();
-        GUILayout.Label("World map location name", GetScaledTextStyle("LabelDarkLeft", 40));
-        if (GUILayout.Button("X", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        GUILayout.Label("World map location name", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             // Removing returns at once, so the box and row opened above are closed first; the
             // caller's loop then skips the next entry for this frame because indices shift down by
@@ -138,9 +138,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         GUILayout.EndHorizontal();
         // A null name is shown as empty, and typing is cut off at 128 characters.
-        location.locationName = GUILayout.TextArea(location.locationName ?? string.Empty, 128, GetScaledTextStyle("textarea", 40));
+        location.locationName = GUILayout.TextArea(location.locationName ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont));
 
-        GUILayout.Label("Mission file name", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Mission file name", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         // The red tint checks the file name as saved before this frame's edit, so the colour
         // catches up one frame after typing.
         bool missionFileExists = File.Exists(MapCache.MAPDATAFOLDER + editedMap.campaignData.campaignName + Path.DirectorySeparatorChar + location.missionName + ".map");
@@ -150,11 +150,11 @@ public partial class MapEditorGUI : AbstractGUIScreen
             // later controls are not tinted.
             GUI.contentColor = Color.red;
         }
-        location.missionName = GUILayout.TextArea(location.missionName ?? string.Empty, 128, GetScaledTextStyle("textarea", 40));
+        location.missionName = GUILayout.TextArea(location.missionName ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont));
         GUI.contentColor = Color.white;
 
         GUILayout.BeginHorizontal();
-        GUILayout.Label("WorldMap position: [" + (int)location.worldMapPosition.x + ", " + (int)location.worldMapPosition.y + "]", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("WorldMap position: [" + (int)location.worldMapPosition.x + ", " + (int)location.worldMapPosition.y + "]", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
         // Pressing while another location is awaiting placement only cancels that one; a second
         // press is needed to pick this location.
@@ -184,19 +184,19 @@ public partial class MapEditorGUI : AbstractGUIScreen
         toggleStyle.overflow = new RectOffset(padding, padding, padding, padding);
         // A non-short-circuit | makes both the toggle and the label button get drawn every frame;
         // with || the label would disappear whenever the toggle changed.
-        if (GUILayout.Toggle(location.canBeRevisited, GUIContent.none, toggleStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != location.canBeRevisited | GUILayout.Button("Can be re-visited", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(location.canBeRevisited, GUIContent.none, toggleStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != location.canBeRevisited | GUILayout.Button("Can be re-visited", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             location.canBeRevisited = !location.canBeRevisited;
             somethingWasChanged = true;
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Inclusion objective ID", GetScaledTextStyle("LabelDarkLeft", 40));
-        location.inclusionObjectiveID = GUILayout.TextArea(location.inclusionObjectiveID ?? string.Empty, 128, GetScaledTextStyle("textarea", 40));
+        GUILayout.Label("Inclusion objective ID", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        location.inclusionObjectiveID = GUILayout.TextArea(location.inclusionObjectiveID ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont));
         location.inclusionObjectiveState = DrawEnumSettingEditor<ObjectiveState>(location.inclusionObjectiveState, ref somethingWasChanged, "Objective state: ", Utilities.GetEnumValues<ObjectiveState>(), 300);
 
-        GUILayout.Label("Exclusion objective ID", GetScaledTextStyle("LabelDarkLeft", 40));
-        location.exclusionObjectiveID = GUILayout.TextArea(location.exclusionObjectiveID ?? string.Empty, 128, GetScaledTextStyle("textarea", 40));
+        GUILayout.Label("Exclusion objective ID", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        location.exclusionObjectiveID = GUILayout.TextArea(location.exclusionObjectiveID ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont));
         location.exclusionObjectiveState = DrawEnumSettingEditor<ObjectiveState>(location.exclusionObjectiveState, ref somethingWasChanged, "Objective state: ", Utilities.GetEnumValues<ObjectiveState>(), 300);
         
         GUILayout.EndVertical();

@@ -473,13 +473,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
 
         GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(35)));
-        GUILayout.Label(title, GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.FlexibleSpace();
         // The non-short-circuit | makes all three buttons draw every frame. With || the later
         // buttons would be skipped after a click, and the control layout would change between
         // IMGUI's Layout and Repaint passes. Any of the three buttons flips the value.
         if (GUILayout.Button(GUIContent.none, workingSkin.GetStyle("GameSettingsArrowLeft"), GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35)))
-            | GUILayout.Button(input == null ? "---" : ((bool)input ? "ON" : "OFF"), GetScaledTextStyle("LabelDarkCenter", 40), GUILayout.Width(ScaledSize(width - 70)),
+            | GUILayout.Button(input == null ? "---" : ((bool)input ? "ON" : "OFF"), GetScaledTextStyle("LabelDarkCenter", kMediumFont), GUILayout.Width(ScaledSize(width - 70)),
                                 GUILayout.Height(ScaledSize(35)))
             | GUILayout.Button(GUIContent.none, workingSkin.GetStyle("GameSettingsArrowRight"), GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))))
         {
@@ -506,7 +506,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
 
         GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(35)));
-        GUILayout.Label(title, GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.FlexibleSpace();
         // RepeatButton reports true on every event while it is held. The EveryXSeconds check keyed
         // by title throttles holding to about one step per 0.3 s, so two editors with the same
@@ -524,7 +524,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             }
         }
         string nameToShow = input == null ? "---" : input.ToString(); if (nameToShow == null) { nameToShow = input.ToString(); }
-        if (GUILayout.Button(nameToShow, GetScaledTextStyle("LabelDarkCenter", 40), GUILayout.Width(ScaledSize(width - 70)),
+        if (GUILayout.Button(nameToShow, GetScaledTextStyle("LabelDarkCenter", kMediumFont), GUILayout.Width(ScaledSize(width - 70)),
                                 GUILayout.Height(ScaledSize(35))))
         {
             int index = Array.IndexOf(values, input);

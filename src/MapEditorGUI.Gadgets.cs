@@ -21,7 +21,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		bool focusTextField = false;
 
 		// Dialog Title Button
-		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.Width(ScaledSize(300))))
+		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.Width(ScaledSize(300))))
 		{
 			focusTextField = true;
 		}
@@ -72,7 +72,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 
 		GUI.SetNextControlName("textfield_" + title);
-		textFieldValue =  GUILayout.TextField(textFieldValue, GetScaledTextStyle("LabelDarkCenter", 40), GUILayout.Width(ScaledSize(150)), GUILayout.Height(ScaledSize(35)));
+		textFieldValue =  GUILayout.TextField(textFieldValue, GetScaledTextStyle("LabelDarkCenter", kMediumFont), GUILayout.Width(ScaledSize(150)), GUILayout.Height(ScaledSize(35)));
 		int controlID = GUIUtility.keyboardControl;
 		// Select the whole text once, on the frame keyboard focus moves onto this field, so typing
 		// replaces the value instead of appending to it. lastKeyboardControl is shared by every
@@ -259,11 +259,11 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				selectedID = i;
 			}
-			GUI.Label(selectableRect, currentSelection[i], GetScaledTextStyle(isSelected ? "LabelSelectedLeft" : "LabelDarkLeft", 40));
+			GUI.Label(selectableRect, currentSelection[i], GetScaledTextStyle(isSelected ? "LabelSelectedLeft" : "LabelDarkLeft", kMediumFont));
 			if (popupData.ContainsKey(name))
 			{
 				GUI.Label(selectableRect, new GUIContent("> "),
-					GetScaledTextStyle(isSelected ? "LabelSelectedLeft" : "LabelDarkLeft", 40, TextAnchor.MiddleRight));
+					GetScaledTextStyle(isSelected ? "LabelSelectedLeft" : "LabelDarkLeft", kMediumFont, TextAnchor.MiddleRight));
 			}
 		}
 		GUI.EndScrollView();

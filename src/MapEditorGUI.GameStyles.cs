@@ -22,8 +22,8 @@ public partial class MapEditorGUI:AbstractGUIScreen
 		GUILayout.BeginVertical(workingSkin.box);
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(60)));
-				teamData.teamName = GUILayout.TextField(teamData.teamName, GetScaledTextStyle("textarea", 40));
-				if (GUILayout.Button("X",GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60)),GUILayout.Width(ScaledSize(60))))
+				teamData.teamName = GUILayout.TextField(teamData.teamName, GetScaledTextStyle("textarea", kMediumFont));
+				if (GUILayout.Button("X",GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60)),GUILayout.Width(ScaledSize(60))))
 				{
 					// The index must be taken before Remove, because team references everywhere
 					// are list positions. Every stored team index above it shifts down by one, and
@@ -97,7 +97,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 			GUILayout.EndHorizontal();
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(60f)));
-				GUILayout.Label("Max players:", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Max players:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				// -1 is the stored value for no limit and is shown as the infinity sign. An empty
 				// field or the sign itself maps back to -1. Any other text that does not parse,
 				// such as "5a", leaves the limit unchanged.
@@ -108,7 +108,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 				}
 				maxPlayerString = GUILayout.TextField(
 					maxPlayerString, 
-					GetScaledTextStyle("textarea", 40), 
+					GetScaledTextStyle("textarea", kMediumFont), 
 					GUILayout.Width(ScaledSize(100f)),
 					GUILayout.Height(ScaledSize(50f)));
 				int parsedPlayerLimit;
@@ -152,7 +152,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						teamData.playerLimit = -1;
 					}
 				}
-				GUILayout.Label("AI substitute", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("AI substitute", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.EndHorizontal();
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40f)));
@@ -168,14 +168,14 @@ public partial class MapEditorGUI:AbstractGUIScreen
 				{
 					teamData.roleRequired = !teamData.roleRequired;
 				}
-				GUILayout.Label("Role required", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Role required", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.EndHorizontal();
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40f)));
-				GUILayout.Label("Roles " + teamData.roles.Count, GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Roles " + teamData.roles.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				GUILayout.FlexibleSpace();
 				if (GUILayout.Button("+",
-					GetScaledTextStyle("button", 60),
+					GetScaledTextStyle("button", kLargeFont),
 					GUILayout.Height(ScaledSize(60)),GUILayout.Width(ScaledSize(60))))
 				{
 					teamData.roles.Add(new Role());
@@ -191,8 +191,8 @@ public partial class MapEditorGUI:AbstractGUIScreen
 				GUILayout.BeginVertical(workingSkin.box);
 
 					GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40)));
-						role.roleName = GUILayout.TextField(role.roleName, GetScaledTextStyle("textarea", 40));
-						if (GUILayout.Button("X",GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60)),GUILayout.Width(ScaledSize(60))))
+						role.roleName = GUILayout.TextField(role.roleName, GetScaledTextStyle("textarea", kMediumFont));
+						if (GUILayout.Button("X",GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60)),GUILayout.Width(ScaledSize(60))))
 						{
 							// Role ids only mean something within a team, so only references whose
 							// team equals this team's index are remapped. References to role i
@@ -251,7 +251,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 					GUILayout.EndHorizontal();
 
 					GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(60f)));
-						GUILayout.Label("Max players:", GetScaledTextStyle("LabelDarkLeft", 40));
+						GUILayout.Label("Max players:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 						string maxPlayerStringRole = "" + role.playerLimit;
 						if(role.playerLimit == -1)
 						{
@@ -259,7 +259,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						}
 						maxPlayerStringRole = GUILayout.TextField(
 							maxPlayerStringRole, 
-							GetScaledTextStyle("textarea", 40), 
+							GetScaledTextStyle("textarea", kMediumFont), 
 							GUILayout.Width(ScaledSize(100f)),
 							GUILayout.Height(ScaledSize(50f)));
 						int parsedPlayerLimitRole;
@@ -288,7 +288,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 	{
 		BeginEditorWindow();
 		gameStyleSettingScrollPosition = GUILayout.BeginScrollView(gameStyleSettingScrollPosition);
-		GUILayout.Label("Supported GameStyle:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Supported GameStyle:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 			GameStyleID[] availableGameStyles = Utilities.GetEnumValues<GameStyleID>();
 			for(int i = 0; i < availableGameStyles.Length; i++)
@@ -315,7 +315,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						GUILayout.Height(ScaledSize(40)),GUILayout.Width(ScaledSize(40)))
 						!= supported | GUILayout.Button(
 						gameStyle.ToString(),
-						GetScaledTextStyle(supported ? "LabelSelectedLeft":"LabelDarkLeft",40), 
+						GetScaledTextStyle(supported ? "LabelSelectedLeft":"LabelDarkLeft",kMediumFont), 
 						GUILayout.Height(ScaledSize(40))))
 					{	
 						// The dialog is asynchronous: the mode switch below happens right away,
@@ -366,14 +366,14 @@ public partial class MapEditorGUI:AbstractGUIScreen
 		// The mission settings branch is skipped while selectedSettings is null.
 		if (selectedSettings != null && editedMap.supportedGameStyle != GameStyleID.CampaignMission)
 		{
-			GUILayout.Label("Recommended settings for " + editedMap.supportedGameStyle, GetScaledTextStyle("LabelDarkLeft",40));
+			GUILayout.Label("Recommended settings for " + editedMap.supportedGameStyle, GetScaledTextStyle("LabelDarkLeft",kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
 				ShowServerSettingsEditor(selectedSettings);
 			GUILayout.EndVertical();
 		}
 		else if (selectedSettings != null)
 		{
-			GUILayout.Label("Mission settings:", GetScaledTextStyle("LabelDarkLeft", 40));
+			GUILayout.Label("Mission settings:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
 			bool unused = false;
 			// Hour -1 is shown as "Random". Valid hours are 0 to 23.
@@ -400,9 +400,9 @@ public partial class MapEditorGUI:AbstractGUIScreen
 
 		if(editedMap.supportedGameStyle == GameStyleID.CampaignMission && editedMap.campaignData == null)
 		{
-			GUILayout.Label("Campaign setup:", GetScaledTextStyle("LabelDarkLeft", 40));
+			GUILayout.Label("Campaign setup:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
-				GUILayout.Label("Not asigned to any campaign yet!", GetScaledTextStyle("LabelBrightRedLeft", 40));
+				GUILayout.Label("Not asigned to any campaign yet!", GetScaledTextStyle("LabelBrightRedLeft", kMediumFont));
 				if (GUILayout.Button("Create new"))
 				{
 					editedMap.campaignData = new CampaignData();
@@ -446,14 +446,14 @@ public partial class MapEditorGUI:AbstractGUIScreen
 		}
 		else if(editedMap.supportedGameStyle == GameStyleID.CampaignMission && editedMap.campaignData != null)
 		{
-			GUILayout.Label("Campaign setup:", GetScaledTextStyle("LabelDarkLeft", 40));
+			GUILayout.Label("Campaign setup:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
-				GUILayout.Label("Campaign Name:", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Campaign Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				GUILayout.BeginHorizontal();
 					// The field is read-only until Edit is pressed. While editing, text goes into
 					// tempCampaignName and is committed only on Save.
 					GUI.enabled = editingCampaignName;
-					tempCampaignName = GUILayout.TextArea(editingCampaignName ? tempCampaignName: (editedMap.campaignData.campaignName??string.Empty), 128, GetScaledTextStyle("textarea", 40));
+					tempCampaignName = GUILayout.TextArea(editingCampaignName ? tempCampaignName: (editedMap.campaignData.campaignName??string.Empty), 128, GetScaledTextStyle("textarea", kMediumFont));
 					GUI.enabled = true;
 					if (GUILayout.Button(editingCampaignName ? "Save": "Edit"))
 					{
@@ -507,8 +507,8 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						}
 					}
 				GUILayout.EndHorizontal();
-				GUILayout.Label("Campaign Description:", GetScaledTextStyle("LabelDarkLeft", 40));
-				editedMap.campaignData.description = GUILayout.TextArea(editedMap.campaignData.description ?? string.Empty, 500, GetScaledTextStyle("textarea", 40), GUILayout.MaxHeight(ScaledSize(120)));
+				GUILayout.Label("Campaign Description:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+				editedMap.campaignData.description = GUILayout.TextArea(editedMap.campaignData.description ?? string.Empty, 500, GetScaledTextStyle("textarea", kMediumFont), GUILayout.MaxHeight(ScaledSize(120)));
 				// Non-ASCII characters are stripped from the description on every pass, so they
 				// cannot be typed at all.
 				editedMap.campaignData.description = Regex.Replace(editedMap.campaignData.description, @"[^\u0000-\u007F]+", string.Empty);
@@ -530,16 +530,16 @@ public partial class MapEditorGUI:AbstractGUIScreen
 			// which means it has been saved at least once.
 			if (File.Exists(MapCache.MAPDATAFOLDER + editedMap.campaignData.campaignName + Path.DirectorySeparatorChar + editedMap.campaignData.campaignName + ".campaign"))
 			{
-				GUILayout.Label("Campaign assets:", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Campaign assets:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				GUILayout.BeginVertical(workingSkin.box);
 					
 					bool hasPreview = File.Exists(MapCache.MAPDATAFOLDER + editedMap.campaignData.campaignName + Path.DirectorySeparatorChar + "Preview.jpg");
 					GUILayout.Label(hasPreview ? "Preview.jpg - check" : "Preview.jpg - missing!", 
-					                GetScaledTextStyle(hasPreview ? "LabelDarkLeft": "LabelBrightRedLeft", 40));
+					                GetScaledTextStyle(hasPreview ? "LabelDarkLeft": "LabelBrightRedLeft", kMediumFont));
 					
 					bool hasWorldMap = File.Exists(MapCache.MAPDATAFOLDER + editedMap.campaignData.campaignName + Path.DirectorySeparatorChar + "WorldMap.jpg");
 					GUILayout.Label(hasWorldMap ? "WorldMap.jpg - check" : "WorldMap.jpg - missing!", 
-					                GetScaledTextStyle(hasWorldMap ? "LabelDarkLeft": "LabelBrightRedLeft", 40));
+					                GetScaledTextStyle(hasWorldMap ? "LabelDarkLeft": "LabelBrightRedLeft", kMediumFont));
 					
 					if (GUILayout.Button("Open campaign folder"))
 					{
@@ -630,11 +630,11 @@ public partial class MapEditorGUI:AbstractGUIScreen
 
 		if (editedMap.supportedGameStyle == GameStyleID.CampaignMission || editedMap.supportedGameStyle == GameStyleID.SoloMission)
 		{
-			GUILayout.Label("Briefing data:", GetScaledTextStyle("LabelDarkLeft", 40));
+			GUILayout.Label("Briefing data:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
-				GUILayout.Label("Briefer Name:", GetScaledTextStyle("LabelDarkLeft", 40));
-				editedMap.brieferPersonName = GUILayout.TextArea(editedMap.brieferPersonName, 128, GetScaledTextStyle("textarea", 40));
-				GUILayout.Label("Briefer Face:", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Briefer Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+				editedMap.brieferPersonName = GUILayout.TextArea(editedMap.brieferPersonName, 128, GetScaledTextStyle("textarea", kMediumFont));
+				GUILayout.Label("Briefer Face:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				GUILayout.BeginVertical(GUILayout.Width(ScaledSize(185f)));
 					// -1 means the stored face name is not among allFaces, and the missing-face
 					// image is shown. Pressing < from -1 wraps to the last face, and > goes to the
@@ -651,7 +651,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 					
 					GUILayout.Label(new GUIContent(selFace == -1? guiManager.GetFaceCache().missingFace: allFaces[selFace]),GetScaledMargin("TileImage"),GUILayout.Width(ScaledSize(185)),GUILayout.Height(ScaledSize(262)));
 					GUILayout.BeginHorizontal();
-						if (GUILayout.Button(" < ", GetScaledTextStyle("button", 35)))
+						if (GUILayout.Button(" < ", GetScaledTextStyle("button", kSmallFont)))
 						{
 							selFace --;
 							if (selFace < 0)
@@ -661,7 +661,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 							editedMap.brieferPersonFace = allFaces[selFace].name;
 						}
 						GUILayout.FlexibleSpace();
-						if (GUILayout.Button(" > ", GetScaledTextStyle("button", 35)))
+						if (GUILayout.Button(" > ", GetScaledTextStyle("button", kSmallFont)))
 						{									
 							selFace ++;										
 							if (selFace >= allFaces.Length)
@@ -672,8 +672,8 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						}
 					GUILayout.EndHorizontal();
 				GUILayout.EndVertical();
-				GUILayout.Label("Briefing text:", GetScaledTextStyle("LabelDarkLeft", 40));
-				editedMap.briefingText = GUILayout.TextArea(editedMap.briefingText ?? string.Empty, 1500, GetScaledTextStyle("textarea", 40), GUILayout.MaxHeight(ScaledSize(500)));
+				GUILayout.Label("Briefing text:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+				editedMap.briefingText = GUILayout.TextArea(editedMap.briefingText ?? string.Empty, 1500, GetScaledTextStyle("textarea", kMediumFont), GUILayout.MaxHeight(ScaledSize(500)));
 			GUILayout.EndVertical();
 		}
 		GUILayout.FlexibleSpace();

@@ -13,7 +13,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     {
         BeginEditorWindow();
         GUILayout.BeginHorizontal();
-        if (GUILayout.Button("Back", GetScaledTextStyle("button", 35)))
+        if (GUILayout.Button("Back", GetScaledTextStyle("button", kSmallFont)))
         {
             if (currentContent == EditorContent.campaignCharacterEditor)
                 SetEditorContent(EditorContent.gameStyles);
@@ -38,7 +38,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             {
                 GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(40)));
 
-                GUILayout.Label("Name: ", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Name: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 editedcharData.name = GUILayout.TextField(editedcharData.name, GetScaledTextStyle("textarea", 30));
                 
                 GUILayout.EndHorizontal();
@@ -65,9 +65,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // for example, 40 stat points plus 25 of gear shows 65. It is computed before the
                 // stat editors below run, so a change made this frame appears on the next repaint.
                 int totalPointValue = editedcharData.spentStatPoints.GetPointCostTotal() + tempInventory.GetTotalCost();
-                GUILayout.Label("Char. point value:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Char. point value:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 GUILayout.FlexibleSpace();
-                GUILayout.Label(totalPointValue.ToString(), GetScaledTextStyle("LabelDarkLeft", 40, TextAnchor.MiddleCenter), GUILayout.Width(ScaledSize(270)));
+                GUILayout.Label(totalPointValue.ToString(), GetScaledTextStyle("LabelDarkLeft", kMediumFont, TextAnchor.MiddleCenter), GUILayout.Width(ScaledSize(270)));
                 // In campaign missions, gained experience is forced to equal the stat point cost
                 // on every draw, so whatever value it had is overwritten while this screen is
                 // open.
@@ -116,7 +116,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
             GUILayout.EndVertical();
 
-            GUILayout.Label("Spent Stat points: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Spent Stat points: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
             GUILayout.BeginVertical(workingSkin.box);
 
@@ -152,7 +152,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
             //Virtues & vices
 
-            GUILayout.Label("Virtues & vices: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Virtues & vices: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
             GUILayout.BeginVertical(workingSkin.box, GUILayout.Height(ScaledSize(300)));
 
@@ -199,7 +199,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 if (value)
                     labelStyle = "LabelBrightLeft";
 
-                GUILayout.Label(perk.ToString(), GetScaledTextStyle(labelStyle, 40), GUILayout.Height(ScaledSize(40)));
+                GUILayout.Label(perk.ToString(), GetScaledTextStyle(labelStyle, kMediumFont), GUILayout.Height(ScaledSize(40)));
                 GUILayout.EndHorizontal();
             }
 
@@ -207,7 +207,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
             GUILayout.EndVertical();
 
-            GUILayout.Label("Appearance: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Appearance: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
             {
                 GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(350)));
@@ -236,7 +236,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                                         GUILayout.Height(ScaledSize(262)));
                         GUILayout.BeginHorizontal();
                         {
-                            if (GUILayout.Button(" < ", GetScaledTextStyle("button", 35)))
+                            if (GUILayout.Button(" < ", GetScaledTextStyle("button", kSmallFont)))
                             {
                                 // From -1 (face not found) this gives -2, which the wrap sends to
                                 // the last face. Pressing ">" from -1 gives 0, the first face.
@@ -249,7 +249,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                             }
 
                             GUILayout.FlexibleSpace();
-                            if (GUILayout.Button(" > ", GetScaledTextStyle("button", 35)))
+                            if (GUILayout.Button(" > ", GetScaledTextStyle("button", kSmallFont)))
                             {
                                 curFace++;
                                 if (curFace >= availableFaces.Length) curFace = 0;
@@ -303,7 +303,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                                     labelStyle = "LabelDimLeft";
                                 if (value && !enabled)
                                     labelStyle = "LabelDimRedLeft";
-                                GUILayout.Label(decoration.ToString(), GetScaledTextStyle(labelStyle, 40),
+                                GUILayout.Label(decoration.ToString(), GetScaledTextStyle(labelStyle, kMediumFont),
                                                 GUILayout.Height(ScaledSize(40)), GUILayout.Width(ScaledSize(300)));
                             }
                             GUILayout.EndHorizontal();
@@ -318,7 +318,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 {
                     GUILayout.BeginVertical();
                     {
-                        GUILayout.Label("Skin color", GetScaledTextStyle("LabelDarkLeft", 35));
+                        GUILayout.Label("Skin color", GetScaledTextStyle("LabelDarkLeft", kSmallFont));
                         // An empty, unstyled button acts as a clickable swatch; the colour itself
                         // is painted over its rect on Repaint.
                         if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
@@ -347,7 +347,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     GUILayout.Space(ScaledSize(30));
                     GUILayout.BeginVertical();
                     {
-                        GUILayout.Label("Hair color", GetScaledTextStyle("LabelDarkLeft", 35));
+                        GUILayout.Label("Hair color", GetScaledTextStyle("LabelDarkLeft", kSmallFont));
                         if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
                         {
                             OpenCustomColorDialog(editedcharData.hairColor.ToColor(), GetCustomColorPickerPos,
@@ -368,7 +368,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     GUILayout.Space(ScaledSize(30));
                     GUILayout.BeginVertical();
                     {
-                        GUILayout.Label("Player col.", GetScaledTextStyle("LabelDarkLeft", 35));
+                        GUILayout.Label("Player col.", GetScaledTextStyle("LabelDarkLeft", kSmallFont));
                         if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
                         {
                             OpenCustomColorDialog(editedcharData.playerColor.ToColor(), GetCustomColorPickerPos,
@@ -386,7 +386,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     }
                     GUILayout.EndVertical();
                     GUILayout.Space(ScaledSize(30));
-                    if (GUILayout.Button("Randomize", GetScaledTextStyle("button", 35)))
+                    if (GUILayout.Button("Randomize", GetScaledTextStyle("button", kSmallFont)))
                     {
                         // The id filled in by RandomizeCharacter is discarded; only the
                         // gender-dependent colours and decorations are kept.

@@ -20,19 +20,19 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             workingSkin.verticalScrollbar);
 
         // Display settings.
-        GUILayout.Label("Display properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Display properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"),
             GUILayout.Height(ScaledSize(40)));
-        GUILayout.Label("Name: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Name: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         editedItemData.displayProps.displayName =
             GUILayout.TextField(editedItemData.displayProps.displayName, GetScaledTextStyle("textarea", 30));
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Description:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Description:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         // A null description is shown as empty, so the first edit stores a non-null string.
         editedItemData.displayProps.description = GUILayout.TextArea(editedItemData.displayProps.description ?? string.Empty,
-            GetScaledTextStyle("textarea", 40));
+            GetScaledTextStyle("textarea", kMediumFont));
 
         // Dropped & equipped model.
         DrawAssetRefPropertyEditor(AssetDB.GetAssetPath(editedItemData.displayProps.droppedModelID), AssetRefType.ItemModel,
@@ -59,7 +59,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUILayout.EndVertical();
 
         // Collectible settngs.
-        GUILayout.Label("Collectible properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Collectible properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         // Cost and weight are kept within 0 to 9999999 by the range editor.
@@ -83,7 +83,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         if ((editedItemData.collectibleProps.showInInventory !=
              GUILayout.Toggle(editedItemData.collectibleProps.showInInventory, GUIContent.none, style,
                  GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))))
-            | GUILayout.Button("Show in inventory", GetScaledTextStyle("LabelDarkLeft", 35))) {
+            | GUILayout.Button("Show in inventory", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             editedItemData.collectibleProps.showInInventory = !editedItemData.collectibleProps.showInInventory;
         }
 
@@ -96,7 +96,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         if ((editedItemData.collectibleProps.bowAmmo !=
              GUILayout.Toggle(editedItemData.collectibleProps.bowAmmo, GUIContent.none, style2,
                  GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))))
-            | GUILayout.Button("Bow ammo", GetScaledTextStyle("LabelDarkLeft", 35))) {
+            | GUILayout.Button("Bow ammo", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             editedItemData.collectibleProps.bowAmmo = !editedItemData.collectibleProps.bowAmmo;
         }
 
@@ -105,7 +105,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUILayout.EndVertical();
 
         // Equip effect.
-        GUILayout.Label("Equip effect: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Equip effect: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         // One row per stat, shown in this fixed order.
@@ -135,7 +135,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
         // Ammo Settings.
         if (editedItemData.itemType == ItemType.Ammo) {
-            GUILayout.Label("Ammo properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Ammo properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
 
             editedItemData.ammoProps.caliber = DrawEnumSettingEditor(editedItemData.ammoProps.caliber, ref dataChanged,
@@ -153,7 +153,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             if ((editedItemData.ammoProps.isTrap !=
                  GUILayout.Toggle(editedItemData.ammoProps.isTrap, GUIContent.none, style,
                      GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))))
-                | GUILayout.Button("Is trap", GetScaledTextStyle("LabelDarkLeft", 35))) {
+                | GUILayout.Button("Is trap", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
                 editedItemData.ammoProps.isTrap = !editedItemData.ammoProps.isTrap;
             }
 
@@ -181,14 +181,14 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         }
 
         if (editedItemData.itemType == ItemType.Consumable) {
-            GUILayout.Label("Consumable properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Consumable properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
 
             GUILayout.EndVertical();
         }
 
         if (editedItemData.itemType == ItemType.SkillItem) {
-            GUILayout.Label("Skill item properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Skill item properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
 
             GUILayout.EndVertical();
@@ -196,14 +196,14 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
         // Weapon Settings.
         if (editedItemData.itemType == ItemType.Weapon) {
-            GUILayout.Label("Weapon properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Weapon properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
 
             GUILayout.EndVertical();
         }
 
         if (editedItemData.itemType == ItemType.Trap) {
-            GUILayout.Label("Trap properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Trap properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box);
 
             GUILayout.EndVertical();
@@ -232,7 +232,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
     public bool DrawInventory(Inventory editedInventory, bool showHandSlots = true, bool showArmorSlots = true, bool showTraderFlag = true) {
         bool result = false;
 
-        GUILayout.Label("Inventory: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Inventory: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         // Draw the item slots
@@ -306,10 +306,10 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
         // Inventory items.
         GUILayout.BeginHorizontal();
-        GUILayout.Label("Contents: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Contents: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.FlexibleSpace();
 
-        if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40))) {
+        if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont))) {
             showPopupArmory = !showPopupArmory;
         }
 
@@ -329,7 +329,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         foreach (Item item in editedInventory.items) {
             count++;
             GUILayout.Label(new GUIContent(item.GetDisplayName(), item.GetImage()),
-                GetScaledTextStyle("MapEditorItemButton", 40),
+                GetScaledTextStyle("MapEditorItemButton", kMediumFont),
                 GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
             Rect itemRect = GUILayoutUtility.GetLastRect();
 
@@ -337,7 +337,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             // read back each frame.
             string amount = GUI.TextField(
                 new Rect(itemRect.x + itemRect.width - ScaledSize(80), itemRect.y, ScaledSize(80), ScaledSize(40)),
-                "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", 40));
+                "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", kMediumFont));
 
             // The leading "x" is stripped so that the number alone is parsed.
             if (amount.StartsWith("x")) {
@@ -385,7 +385,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             if ((editedInventory.isTrader !=
                  GUILayout.Toggle(editedInventory.isTrader, GUIContent.none, style, GUILayout.Width(ScaledSize(35)),
                      GUILayout.Height(ScaledSize(35))))
-                | GUILayout.Button("Is Trader", GetScaledTextStyle("LabelDarkLeft", 35))) {
+                | GUILayout.Button("Is Trader", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
                 editedInventory.isTrader = !editedInventory.isTrader;
             }
 

@@ -18,7 +18,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	private void DrawItemInstanceEditor(DroppedItemHolder itemHolderInstance) {
 		DrawEntityTagEditor(itemHolderInstance);
 
-		GUILayout.Label("Item properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Item properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
 		GUILayout.BeginVertical(workingSkin.box);
 		bool changed = false;
@@ -26,7 +26,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 		GUILayout.BeginHorizontal();
 		GUILayout.FlexibleSpace();
-		GUILayout.Label(new GUIContent(itemData.GetDisplayName(), AssetDB.GetInstance().GetPrefab<Texture2D>(itemData.displayProps.imageRef)), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
+		GUILayout.Label(new GUIContent(itemData.GetDisplayName(), AssetDB.GetInstance().GetPrefab<Texture2D>(itemData.displayProps.imageRef)), GetScaledTextStyle("MapEditorItemButton", kMediumFont), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 
@@ -46,7 +46,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		GUILayout.EndVertical();
 
 		if (AssetDB.GetInstance().FindItemData(itemHolderInstance.itemRef.itemID).itemType == ItemType.Weapon) {
-			GUILayout.Label("Loaded ammo: ", GetScaledTextStyle("LabelDarkLeft", 40));
+			GUILayout.Label("Loaded ammo: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
 			Item itemInstance = itemHolderInstance.tmpLoadedAmmo;
 			GUILayout.Label(new GUIContent(itemInstance == null ? "Ammo" : string.Empty, itemInstance == null ? null : itemInstance.GetImage()), workingSkin.button, GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(148)));
@@ -54,7 +54,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			Rect itemLabelRect = GUILayoutUtility.GetLastRect();
 
 			if (itemInstance != null) {
-				string newAmountStr = GUI.TextField(new Rect(itemLabelRect.x + itemLabelRect.width - ScaledSize(80), itemLabelRect.y, ScaledSize(80), ScaledSize(40)), "x" + itemInstance.GetAmount(), GetScaledTextStyle("LabelDarkRight", 40));
+				string newAmountStr = GUI.TextField(new Rect(itemLabelRect.x + itemLabelRect.width - ScaledSize(80), itemLabelRect.y, ScaledSize(80), ScaledSize(40)), "x" + itemInstance.GetAmount(), GetScaledTextStyle("LabelDarkRight", kMediumFont));
 
 				// The field shows the amount as "x12". Strip the prefix so the number alone is
 				// parsed.
@@ -80,7 +80,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 				HandleDropEvent(droppedEvent);
 			}, itemHolderInstance);
 
-			if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40))) {
+			if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont))) {
 				showPopupArmory = !showPopupArmory;
 			}
 			GUILayout.EndVertical();
@@ -97,7 +97,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 		bool changed = false;
 
-		GUILayout.Label("Vehicle properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Vehicle properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
 		GUILayout.BeginVertical(workingSkin.box);
 		vehicleInstance.currentHP = DrawIntRangeSettingsEditor((int)vehicleInstance.currentHP, ref changed, "Current HP:", 0, (int)vehicleInstance.GetMaxHP(), width: 300);
@@ -114,7 +114,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		// The non-short-circuit `|` makes sure the button is always laid out. IMGUI needs the same
 		// controls on every event, and `||` would skip the button whenever the toggle changed.
 		// Clicking either one flips the flag.
-		if (GUILayout.Toggle(vehicleInstance.customVehicleData, GUIContent.none, toggleStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != vehicleInstance.customVehicleData | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", 35))) {
+		if (GUILayout.Toggle(vehicleInstance.customVehicleData, GUIContent.none, toggleStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != vehicleInstance.customVehicleData | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
 			vehicleInstance.customVehicleData = !vehicleInstance.customVehicleData;
 
 			// Turning custom data off reverts to a copy of the prefab's data. Seat items are
@@ -135,7 +135,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUI.enabled = false;
 		}
 
-		GUILayout.Label("Custom properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Custom properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 		vehicleInstance.vehicleData.maxHP = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.maxHP, ref changed, "Max HP:", 1, 999999, width: 300);
 		vehicleInstance.vehicleData.collisionDamage = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.collisionDamage, ref changed, "Collision Dmg.:", 0, 999999, width: 300);
@@ -145,12 +145,12 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		vehicleInstance.vehicleData.brakeStrength = DrawIntRangeSettingsEditor((int)vehicleInstance.vehicleData.brakeStrength, ref changed, "Brake strength:", 1, 360, width: 300);
 		GUILayout.EndVertical();
 
-		GUILayout.Label("Seats:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Seats:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 		GUILayout.BeginHorizontal();
 
-		GUILayout.Label("Number Seats: " + vehicleInstance.vehicleData.seats.Count, GetScaledTextStyle("LabelDarkLeft", 40));
-		if (GUILayout.Button("+", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(50)), GUILayout.Width(ScaledSize(50)))) {
+		GUILayout.Label("Number Seats: " + vehicleInstance.vehicleData.seats.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+		if (GUILayout.Button("+", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(50)), GUILayout.Width(ScaledSize(50)))) {
 			Seat newSeat = new Seat();
 			// Numbered from the current count, so with 3 seats the new one is "Seat 4".
 			newSeat.name = "Seat " + (vehicleInstance.vehicleData.seats.Count + 1);
@@ -167,10 +167,10 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 			GUILayout.BeginVertical(workingSkin.box);
 			GUILayout.BeginHorizontal();
-			GUILayout.Label("Seat name:", GetScaledTextStyle("LabelDarkLeft", 40));
-			seat.name = GUILayout.TextField(seat.name, GetScaledTextStyle("textarea", 40));
+			GUILayout.Label("Seat name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+			seat.name = GUILayout.TextField(seat.name, GetScaledTextStyle("textarea", kMediumFont));
 
-			if (GUILayout.Button("X", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(50)), GUILayout.Width(ScaledSize(50)))) {
+			if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(50)), GUILayout.Width(ScaledSize(50)))) {
 				vehicleInstance.vehicleData.seats.RemoveAt(i);
 				changed = true;
 				// The list has shifted after removal. Stop iterating for this pass; the next pass

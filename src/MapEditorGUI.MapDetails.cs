@@ -206,19 +206,19 @@ public partial class MapEditorGUI : AbstractGUIScreen
         // With ||, a toggle click would skip the button and change the IMGUI layout for that
         // event.
         if (GUILayout.Toggle(isPublic, GUIContent.none, circleSelectorStyle2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isPublic |
-            GUILayout.Button("Public", GetScaledTextStyle("LabelDarkLeft", 35)))
+            GUILayout.Button("Public", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             editedMap.workshopVisiblity = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPublic;
         }
         GUILayout.Space(20);
         if (GUILayout.Toggle(isHidden, GUIContent.none, circleSelectorStyle2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isHidden |
-            GUILayout.Button("Hidden", GetScaledTextStyle("LabelDarkLeft", 35)))
+            GUILayout.Button("Hidden", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             editedMap.workshopVisiblity = ERemoteStoragePublishedFileVisibility.k_ERemoteStoragePublishedFileVisibilityPrivate;
         }
         GUILayout.FlexibleSpace();
         if (GUILayout.Toggle(editedMap.workInProgress, GUIContent.none, circleSelectorStyle2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != editedMap.workInProgress |
-            GUILayout.Button("Work in progress", GetScaledTextStyle("LabelDarkLeft", 35)))
+            GUILayout.Button("Work in progress", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             // Work in progress flips independently of the visibility choice; clearing the local
             // flags only affects drawing later this frame, and workshopVisiblity keeps its value.
@@ -294,7 +294,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.FlexibleSpace();
         // Caps teams at eight; the + button is greyed out at the limit.
         GUI.enabled = editedMap.teams.Count < 8;
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             TeamData td = new TeamData();
             // The new team starts with one entry per existing team; ExtendArray then adds one more

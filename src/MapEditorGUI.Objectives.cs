@@ -17,7 +17,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 		transmissionEditorScrollPosition = GUILayout.BeginScrollView(transmissionEditorScrollPosition, new GUILayoutOption[0]);
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-		GUILayout.Label("Radio transmissions: ", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Radio transmissions: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.FlexibleSpace();
 		if (GUILayout.Button("+", GetScaledTextStyle("button", ButtonHeight), new GUILayoutOption[]
 		{
@@ -40,7 +40,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(150f))
 		});
 		transmissionsScrollPosition = GUILayout.BeginScrollView(transmissionsScrollPosition, new GUILayoutOption[0]);
-		int num = GUILayout.SelectionGrid(transmissionSelectionIndex, array, 1, GetScaledTextStyle("ServerList", 40), new GUILayoutOption[0]);
+		int num = GUILayout.SelectionGrid(transmissionSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
 		if (num != transmissionSelectionIndex)
 		{
 			transmissionSelectionIndex = num;
@@ -73,10 +73,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			}
 		}
 		GUILayout.Space(AbstractGUIScreen.ScaledSize(20f));
-		GUILayout.Label("Selected radio transmission properties:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Selected radio transmission properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.BeginVertical(workingSkin.box, new GUILayoutOption[0]);
-		GUILayout.Label("ID: (press enter to save)", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
-		tempString = GUILayout.TextField(tempString, GetScaledTextStyle("textarea", 40), new GUILayoutOption[0]);
+		GUILayout.Label("ID: (press enter to save)", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
+		tempString = GUILayout.TextField(tempString, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[0]);
 		// Enter is read from Event.current on any event type, so the ID is written while the key
 		// event is current; edits to tempString are not saved until then.
 		if (Event.current.keyCode == KeyCode.Return || Event.current.keyCode == KeyCode.KeypadEnter)
@@ -90,9 +90,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(70f))
 		});
-		GUILayout.Label("Pages: " + editedMap.transmissions.Count, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Pages: " + editedMap.transmissions.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.FlexibleSpace();
-		if (GUILayout.Button("+", GetScaledTextStyle("button", 60), new GUILayoutOption[]
+		if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -116,7 +116,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			// Moving a page up removes it and reinserts it one slot earlier; j > 0 keeps the
 			// insert index at zero or above. The list changes mid-loop, so the following rows may
 			// shift for the rest of this pass.
-			if (j > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+			if (j > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -127,7 +127,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			}
 			// The bound is read after any move above, so the last page never shows a down button
 			// and j + 1 stays within the list.
-			if (j < editedMap.transmissions[transmissionSelectionIndex].pages.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+			if (j < editedMap.transmissions[transmissionSelectionIndex].pages.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -136,7 +136,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				editedMap.transmissions[transmissionSelectionIndex].pages.Remove(radioTransmissionPage);
 				editedMap.transmissions[transmissionSelectionIndex].pages.Insert(j + 1, radioTransmissionPage);
 			}
-			if (GUILayout.Button("X", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+			if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -150,7 +150,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(185f))
 			});
-			GUILayout.Label("Face:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Face:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			GUILayout.BeginVertical(new GUILayoutOption[]
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(185f))
@@ -173,7 +173,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			});
 			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 			GUILayout.FlexibleSpace();
-			if (GUILayout.Button(" < ", GetScaledTextStyle("button", 35), new GUILayoutOption[0]))
+			if (GUILayout.Button(" < ", GetScaledTextStyle("button", kSmallFont), new GUILayoutOption[0]))
 			{
 				// Stepping back from -1 (no match) gives -2, which wraps to the last face;
 				// stepping back from 0 also wraps to the last face.
@@ -185,7 +185,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				radioTransmissionPage.portrait = allFaces[num2].name;
 			}
 			GUILayout.FlexibleSpace();
-			if (GUILayout.Button(" > ", GetScaledTextStyle("button", 35), new GUILayoutOption[0]))
+			if (GUILayout.Button(" > ", GetScaledTextStyle("button", kSmallFont), new GUILayoutOption[0]))
 			{
 				// Stepping forward from -1 gives 0, so an unmatched portrait goes to the first
 				// face; past the end it wraps to 0.
@@ -201,12 +201,12 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			GUILayout.EndVertical();
 			GUILayout.EndVertical();
 			GUILayout.BeginVertical(new GUILayoutOption[0]);
-			GUILayout.Label("Name:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			// Null text is replaced by empty because TextArea needs a string; the name is capped
 			// at 128 characters and the page text at 1500.
-			radioTransmissionPage.senderName = GUILayout.TextArea(radioTransmissionPage.senderName ?? string.Empty, 128, GetScaledTextStyle("textarea", 40), new GUILayoutOption[0]);
-			GUILayout.Label("text:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
-			radioTransmissionPage.pageText = GUILayout.TextArea(radioTransmissionPage.pageText ?? string.Empty, 1500, GetScaledTextStyle("textarea", 40), new GUILayoutOption[]
+			radioTransmissionPage.senderName = GUILayout.TextArea(radioTransmissionPage.senderName ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[0]);
+			GUILayout.Label("text:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
+			radioTransmissionPage.pageText = GUILayout.TextArea(radioTransmissionPage.pageText ?? string.Empty, 1500, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.MaxHeight(AbstractGUIScreen.ScaledSize(500f))
 			});
@@ -243,8 +243,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			objectiveSelectionIndex = -1;
 		}
-		GUILayout.Label("Objectives: " + editedMap.objectives.Count, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
-		if (GUILayout.Button("Set default", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+		GUILayout.Label("Objectives: " + editedMap.objectives.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
+		if (GUILayout.Button("Set default", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(40f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(200f))
@@ -253,7 +253,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			editedMap.SetDefaultObjectives();
 		}
 		GUILayout.FlexibleSpace();
-		if (GUILayout.Button("+", GetScaledTextStyle("button", 60), new GUILayoutOption[]
+		if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -276,7 +276,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			array[i] = editedMap.objectives[i].objectiveID;
 		}
-		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", 40), new GUILayoutOption[0]);
+		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
 		if (objectiveSelectionIndex != num)
 		{
 			objectiveSelectionIndex = num;
@@ -293,7 +293,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 		else
 		{
-			GUILayout.Label("Select an Objective!", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Select an Objective!", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		}
 		GUILayout.FlexibleSpace();
 		EndEditorWindow();
@@ -326,9 +326,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			objectiveSelectionIndex = -1;
 		}
-		GUILayout.Label("Objectives: " + editedMap.campaignData.globalObjectives.Count, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Objectives: " + editedMap.campaignData.globalObjectives.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.FlexibleSpace();
-		if (GUILayout.Button("+", GetScaledTextStyle("button", 60), new GUILayoutOption[]
+		if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -349,7 +349,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			array[i] = editedMap.campaignData.globalObjectives[i].objectiveID;
 		}
-		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", 40), new GUILayoutOption[0]);
+		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
 		if (objectiveSelectionIndex != num)
 		{
 			objectiveSelectionIndex = num;
@@ -366,7 +366,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 		else
 		{
-			GUILayout.Label("Select an Objective!", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Select an Objective!", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		}
 		GUILayout.FlexibleSpace();
 		EndEditorWindow();
@@ -397,14 +397,14 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			tempString = objective.objectiveID;
 		}
-		GUILayout.Label("Objective Details:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Objective Details:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.BeginVertical(workingSkin.box, new GUILayoutOption[0]);
 		GUILayout.BeginHorizontal(new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f))
 		});
-		GUILayout.Label("Objective ID:(press enter to save)", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
-		if (num2 > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+		GUILayout.Label("Objective ID:(press enter to save)", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
+		if (num2 > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -416,7 +416,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			// the item just moved.
 			objectiveSelectionIndex--;
 		}
-		if (num2 < editedObjectives.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+		if (num2 < editedObjectives.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -426,7 +426,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			editedObjectives.Insert(num2 + 1, objective);
 			objectiveSelectionIndex++;
 		}
-		if (GUILayout.Button("X", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+		if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -438,14 +438,14 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			objectiveSelectionIndex = -1;
 		}
 		GUILayout.EndHorizontal();
-		tempString = GUILayout.TextField(tempString, GetScaledTextStyle("textarea", 40), new GUILayoutOption[0]);
+		tempString = GUILayout.TextField(tempString, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[0]);
 		if (Event.current.keyCode == KeyCode.Return || Event.current.keyCode == KeyCode.KeypadEnter)
 		{
 			objective.objectiveID = tempString;
 			GUIUtility.keyboardControl = 0;
 		}
-		GUILayout.Label("Objective description:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
-		objective.objectiveDescription = GUILayout.TextField(objective.objectiveDescription, GetScaledTextStyle("textarea", 40), new GUILayoutOption[]
+		GUILayout.Label("Objective description:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
+		objective.objectiveDescription = GUILayout.TextField(objective.objectiveDescription, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.ExpandWidth(true)
 		});
@@ -460,9 +460,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		if (!globalObjective)
 		{
 			objective.team = DrawTeamSettingEditor(objective.team, ref isBool, "Team:");
-			GUILayout.Label("Target Zone Name:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Target Zone Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			objective.targetZone = DrawTagNameReferenceField(objective.targetZone);
-			GUILayout.Label("Target Entity TagName:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Target Entity TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			objective.targetEntityTagName = DrawTagNameReferenceField(objective.targetEntityTagName);
 			GUILayout.BeginHorizontal(new GUILayoutOption[]
 			{
@@ -474,13 +474,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-			}) != objective.markAliveOnly | GUILayout.Button("Mark alive entity only", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+			}) != objective.markAliveOnly | GUILayout.Button("Mark alive entity only", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 			{
 				objective.markAliveOnly = !objective.markAliveOnly;
 			}
 			GUILayout.EndHorizontal();
 			bool flag;
-			GUILayout.Label("Target Position:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+			GUILayout.Label("Target Position:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			GUILayout.BeginHorizontal(new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(60f))
@@ -488,7 +488,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			objective.targetPosition = DrawTagNameReferenceField(objective.targetPosition, out flag);
 			// The New button is offered only while no position tag is set. It starts placing a
 			// position marker whose tag matches the one written into the objective.
-			if (objective.targetPosition.Length == 0 && GUILayout.Button("New", GetScaledTextStyle("button", 40), new GUILayoutOption[]
+			if (objective.targetPosition.Length == 0 && GUILayout.Button("New", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(40f)),
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(100f))
@@ -519,7 +519,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-			}) != objective.moveCameraAtStart | GUILayout.Button("Move Camera here at start", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+			}) != objective.moveCameraAtStart | GUILayout.Button("Move Camera here at start", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 			{
 				objective.moveCameraAtStart = !objective.moveCameraAtStart;
 			}
@@ -537,7 +537,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-			}) != objective.alwaysShowInMiddle | GUILayout.Button("Always show in middle", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+			}) != objective.alwaysShowInMiddle | GUILayout.Button("Always show in middle", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 			{
 				objective.alwaysShowInMiddle = !objective.alwaysShowInMiddle;
 				// Being always shown in the middle and being hidden are mutually exclusive, so
@@ -556,7 +556,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-			}) != objective.alwaysShowInCorner | GUILayout.Button("Always show in corner", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+			}) != objective.alwaysShowInCorner | GUILayout.Button("Always show in corner", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 			{
 				objective.alwaysShowInCorner = !objective.alwaysShowInCorner;
 				if (objective.alwaysShowInCorner)
@@ -573,7 +573,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-			}) != objective.showObjectiveMarker | GUILayout.Button("Show objective marker", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+			}) != objective.showObjectiveMarker | GUILayout.Button("Show objective marker", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 			{
 				objective.showObjectiveMarker = !objective.showObjectiveMarker;
 				// Turning the marker off also clears its text, and the text field stays disabled
@@ -584,7 +584,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 			}
 			GUI.enabled = objective.showObjectiveMarker;
-			objective.markerText = GUILayout.TextField(objective.markerText ?? string.Empty, GetScaledTextStyle("textarea", 40), new GUILayoutOption[]
+			objective.markerText = GUILayout.TextField(objective.markerText ?? string.Empty, GetScaledTextStyle("textarea", kMediumFont), new GUILayoutOption[]
 			{
 				GUILayout.ExpandWidth(true)
 			});
@@ -599,7 +599,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(35f)),
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(35f))
-		}) != objective.hiddenObjective | GUILayout.Button("Hidden objective", GetScaledTextStyle("LabelDarkLeft", 35), new GUILayoutOption[0]))
+		}) != objective.hiddenObjective | GUILayout.Button("Hidden objective", GetScaledTextStyle("LabelDarkLeft", kSmallFont), new GUILayoutOption[0]))
 		{
 			objective.hiddenObjective = !objective.hiddenObjective;
 			// Hiding the objective clears the middle display and the marker flag, but leaves
@@ -625,9 +625,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(70f))
 		});
-		GUILayout.Label("Zones: " + zones.Count, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Zones: " + zones.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.FlexibleSpace();
-		if (GUILayout.Button("+", GetScaledTextStyle("button", 60), new GUILayoutOption[]
+		if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
@@ -645,7 +645,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				text = "Unnamed zone";
 			}
-			if (GUILayout.Button(text, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]))
+			if (GUILayout.Button(text, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]))
 			{
 				IsoCameraMovement.GetInstance().SetPosition(zones[i].transform.position, false, 0.5f);
 				Select(zones[i].gameObject, false, false);

@@ -7,7 +7,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		if(this.FindObjectiveByID(tagName) == null) {
 			UnityEngine.GUI.contentColor = UnityEngine.Color.red;
 		}
-		tagName = UnityEngine.GUILayout.TextField(tagName, this.GetScaledTextStyle("textarea", 40), new UnityEngine.GUILayoutOption[]{UnityEngine.GUILayout.ExpandWidth(true)});
+		tagName = UnityEngine.GUILayout.TextField(tagName, this.GetScaledTextStyle("textarea", kMediumFont), new UnityEngine.GUILayoutOption[]{UnityEngine.GUILayout.ExpandWidth(true)});
 		UnityEngine.GUI.contentColor = UnityEngine.Color.white;
 		if(UnityEngine.GUILayout.Button(">", new UnityEngine.GUILayoutOption[]{UnityEngine.GUILayout.Height(AbstractGUIScreen.ScaledSize(50)), UnityEngine.GUILayout.Width(AbstractGUIScreen.ScaledSize(50))})) {
 			// The invisible separator U+2063 marks the field as waiting for a popup choice; a
@@ -92,17 +92,17 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		isMouseOverGUI |= position.Contains(UnityEngine.Event.current.mousePosition);
 		DrawQuad(position, this.guiBackgroundColor);
 		UnityEngine.GUI.Box(position, "Open map", this.GetScaledTextStyle("Box", ButtonHeight));
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 0f, 60, 265, 50), "My maps", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.MyMaps ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 0f, 60, 265, 50), "My maps", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.MyMaps ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableOwnedMaps(null, null);
 			this.openDialogType = OpenDialogType.MyMaps;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 266, 60, 265, 50), "Templates", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Templates ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 266, 60, 265, 50), "Templates", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Templates ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableTemplates();
 			this.openDialogType = OpenDialogType.Templates;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 533, 60, 265, 50), "Campaigns", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Campaigns ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 533, 60, 265, 50), "Campaigns", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Campaigns ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableCampaignMaps();
 			this.openDialogType = OpenDialogType.Campaigns;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
@@ -123,7 +123,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		if(this.openDialogType == OpenDialogType.Campaigns && this.mapList.Length > 0) {
 			// The Length > 0 check above means campaignNames[0] always exists here.
 			string groupName = campaignNames.Length == 0 ? string.Empty : campaignNames[0];
-			UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0]);
+			UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 			UnityEngine.GUILayout.BeginVertical(workingSkin.box, new UnityEngine.GUILayoutOption[0]);
 			for(int j = 0; j < this.mapList.Length; j++) {
 				if(groupName != campaignNames[j]) {
@@ -131,23 +131,23 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 					// The open vertical box is closed before the next header, so Begin and End
 					// calls stay paired; the last box is closed after the loop.
 					UnityEngine.GUILayout.EndVertical();
-					UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0]);
+					UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 					UnityEngine.GUILayout.BeginVertical(workingSkin.box, new UnityEngine.GUILayoutOption[0]);
 				}
-				if(UnityEngine.GUILayout.Button(mapNames[j], this.GetScaledTextStyle(this.mapListSelectionIndex == j ? "LabelBrightLeftSelected" : "LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0])) {
+				if(UnityEngine.GUILayout.Button(mapNames[j], this.GetScaledTextStyle(this.mapListSelectionIndex == j ? "LabelBrightLeftSelected" : "LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0])) {
 					this.mapListSelectionIndex = j;
 				}
 			}
 			UnityEngine.GUILayout.EndVertical();
 			UnityEngine.GUILayout.FlexibleSpace();
 		} else {
-			this.mapListSelectionIndex = UnityEngine.GUILayout.SelectionGrid(this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", 40), new UnityEngine.GUILayoutOption[0]);
+			this.mapListSelectionIndex = UnityEngine.GUILayout.SelectionGrid(this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 		}
 		UnityEngine.GUILayout.EndScrollView();
 		UnityEngine.GUILayout.EndArea();
 		// The index is checked against the current list because switching tabs swaps mapList
 		// without resetting the selection, which may then be out of range or -1.
-		if(UnityEngine.GUI.Button(ScaledSubRect(695, 745, 100, 50), "OK", this.GetScaledTextStyle("Button", 40)) && this.mapListSelectionIndex >= 0 && this.mapListSelectionIndex < mapNames.Length) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(695, 745, 100, 50), "OK", this.GetScaledTextStyle("Button", kMediumFont)) && this.mapListSelectionIndex >= 0 && this.mapListSelectionIndex < mapNames.Length) {
 			if(this.openDialogType == OpenDialogType.MyMaps) {
 				this.DoOpenMap(mapNames[this.mapListSelectionIndex]);
 			} else if(this.openDialogType == OpenDialogType.Campaigns) {
@@ -159,7 +159,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			// callback.
 			this.unsavedNewFile = false;
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(495, 745, 200, 50), "Cancel", this.GetScaledTextStyle("Button", 40))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(495, 745, 200, 50), "Cancel", this.GetScaledTextStyle("Button", kMediumFont))) {
 			this.CloseDialog(AbstractGUIScreen.ME_OPENMAP, false);
 		}
 	}
@@ -170,17 +170,17 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		isMouseOverGUI |= position.Contains(UnityEngine.Event.current.mousePosition);
 		DrawQuad(position, this.guiBackgroundColor);
 		UnityEngine.GUI.Box(position, "Import from:", this.GetScaledTextStyle("Box", ButtonHeight));
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 0f, 60, 265, 50), "My maps", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.MyMaps ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 0f, 60, 265, 50), "My maps", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.MyMaps ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableOwnedMaps(null, null);
 			this.openDialogType = OpenDialogType.MyMaps;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 266, 60, 265, 50), "Templates", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Templates ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 266, 60, 265, 50), "Templates", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Templates ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableTemplates();
 			this.openDialogType = OpenDialogType.Templates;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(position, 533, 60, 265, 50), "Campaigns", this.GetScaledTextStyle("button", 40, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Campaigns ? brightGreen : darkGreen))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(position, 533, 60, 265, 50), "Campaigns", this.GetScaledTextStyle("button", kMediumFont, UnityEngine.TextAnchor.MiddleCenter, false, false, this.openDialogType == OpenDialogType.Campaigns ? brightGreen : darkGreen))) {
 			mapList = this.guiManager.mapCache.GetAvailableCampaignMaps();
 			this.openDialogType = OpenDialogType.Campaigns;
 			this.openMapScrollPosition = UnityEngine.Vector2.zero;
@@ -198,16 +198,16 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		this.openMapScrollPosition = UnityEngine.GUILayout.BeginScrollView(this.openMapScrollPosition, new UnityEngine.GUILayoutOption[0]);
 		if(this.openDialogType == OpenDialogType.Campaigns && this.mapList.Length > 0) {
 			string groupName = campaignNames.Length == 0 ? string.Empty : campaignNames[0];
-			UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0]);
+			UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 			UnityEngine.GUILayout.BeginVertical(workingSkin.box, new UnityEngine.GUILayoutOption[0]);
 			for(int j = 0; j < this.mapList.Length; j++) {
 				if(groupName != campaignNames[j]) {
 					groupName = campaignNames[j];
 					UnityEngine.GUILayout.EndVertical();
-					UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0]);
+					UnityEngine.GUILayout.Label(groupName, this.GetScaledTextStyle("LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 					UnityEngine.GUILayout.BeginVertical(workingSkin.box, new UnityEngine.GUILayoutOption[0]);
 				}
-				if(UnityEngine.GUILayout.Button(mapNames[j], this.GetScaledTextStyle(this.mapListSelectionIndex == j ? "LabelBrightLeftSelected" : "LabelDarkLeft", 40), new UnityEngine.GUILayoutOption[0])) {
+				if(UnityEngine.GUILayout.Button(mapNames[j], this.GetScaledTextStyle(this.mapListSelectionIndex == j ? "LabelBrightLeftSelected" : "LabelDarkLeft", kMediumFont), new UnityEngine.GUILayoutOption[0])) {
 					this.mapListSelectionIndex = j;
 				}
 			}
@@ -216,13 +216,13 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		} else {
 			// Like the open dialog, this grid is laid out so the scroll view gets its full height
 			// and can scroll to every entry.
-			this.mapListSelectionIndex = UnityEngine.GUILayout.SelectionGrid(this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", 40), new UnityEngine.GUILayoutOption[0]);
+			this.mapListSelectionIndex = UnityEngine.GUILayout.SelectionGrid(this.mapListSelectionIndex, mapNames, 1, this.GetScaledTextStyle("ServerList", kMediumFont), new UnityEngine.GUILayoutOption[0]);
 		}
 		UnityEngine.GUILayout.EndScrollView();
 		UnityEngine.GUILayout.EndArea();
 		// On OK the map data is read and passed to importDialogCallback; the dialog is not closed
 		// here.
-		if(UnityEngine.GUI.Button(ScaledSubRect(695, 745, 100, 50), "OK", this.GetScaledTextStyle("Button", 40)) && this.mapListSelectionIndex >= 0 && this.mapListSelectionIndex < mapNames.Length) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(695, 745, 100, 50), "OK", this.GetScaledTextStyle("Button", kMediumFont)) && this.mapListSelectionIndex >= 0 && this.mapListSelectionIndex < mapNames.Length) {
 			if(this.openDialogType == OpenDialogType.MyMaps) {
 				// 0uL and an empty campaign name are passed where no published ID or campaign
 				// applies to the location.
@@ -233,7 +233,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 				this.importDialogCallback(this.guiManager.mapCache.ReadMapData(MapDataLocation.Templates, 0uL, mapNames[this.mapListSelectionIndex], string.Empty));
 			}
 		}
-		if(UnityEngine.GUI.Button(ScaledSubRect(495, 745, 200, 50), "Cancel", this.GetScaledTextStyle("Button", 40))) {
+		if(UnityEngine.GUI.Button(ScaledSubRect(495, 745, 200, 50), "Cancel", this.GetScaledTextStyle("Button", kMediumFont))) {
 			this.CloseDialog(AbstractGUIScreen.ME_OPENMAP, false);
 		}
 	}

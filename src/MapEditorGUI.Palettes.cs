@@ -33,14 +33,14 @@ public partial class MapEditorGUI : AbstractGUIScreen
             }
         }
         string oldFilter = tileFilterText;
-        tileFilterText = GUILayout.TextField(tileFilterText, GetScaledTextStyle("textarea", 40));
+        tileFilterText = GUILayout.TextField(tileFilterText, GetScaledTextStyle("textarea", kMediumFont));
         // The placeholder is drawn only on Repaint because GetLastRect gives the text field's real
         // rectangle only after layout has run. The field stays empty underneath, so the
         // placeholder text never becomes part of the filter.
         if (tileFilterText.Equals(string.Empty) && Event.current.type == EventType.Repaint)
         {
             Rect dimRect = GUILayoutUtility.GetLastRect();
-            GUI.Label(dimRect, " Search...", GetScaledTextStyle("LabelDimLeft", 40));
+            GUI.Label(dimRect, " Search...", GetScaledTextStyle("LabelDimLeft", kMediumFont));
         }
         // The lists are rebuilt only on the frame the filter text changes. On other frames the
         // filtered lists passed by reference are reused as they are.
@@ -132,7 +132,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect dimRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(dimRect, ts.tileSetName, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                DrawTextWithOutline(dimRect, ts.tileSetName, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
             }
             // Two sets per row. A row is closed and a new one opened after every second item, and
             // the EndHorizontal after the loop closes the last row even when it is empty.
@@ -150,7 +150,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private void DrawTileList(TileSet selectedSet, List<TileData> tiles, List<Entity> entities, bool showNames, ref bool showSets)
     {
         GUILayout.BeginHorizontal();
-        if (GUILayout.Button("Back", GetScaledTextStyle("button", 35)))
+        if (GUILayout.Button("Back", GetScaledTextStyle("button", kSmallFont)))
         {
             showSets = true;
             tileFilterText = string.Empty;
@@ -161,7 +161,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 SetEditorContent(EditorContent.tiles);
             }
         }
-        GUILayout.Label("TileSet: " + (selectedSet == null ? "None" : selectedSet.tileSetName), GetScaledTextStyle("LabelWhite", 40, TextAnchor.UpperLeft));
+        GUILayout.Label("TileSet: " + (selectedSet == null ? "None" : selectedSet.tileSetName), GetScaledTextStyle("LabelWhite", kMediumFont, TextAnchor.UpperLeft));
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         tileScrollPosition = GUILayout.BeginScrollView(tileScrollPosition, false, false, GUIStyle.none, workingSkin.verticalScrollbar);
@@ -181,7 +181,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 Rect dimRect = GUILayoutUtility.GetLastRect();
                 if (showNames)
                 {
-                    DrawTextWithOutline(dimRect, t.name, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                    DrawTextWithOutline(dimRect, t.name, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
                 }
                 if (selected)
                 {
@@ -191,7 +191,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // "x 3 ".
                 if (t.variations.Length > 1)
                 {
-                    DrawTextWithOutline(dimRect, "x " + t.variations.Length + " ", GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.UpperRight), Color.black, 2);
+                    DrawTextWithOutline(dimRect, "x " + t.variations.Length + " ", GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.UpperRight), Color.black, 2);
                 }
             }
             // Four tiles per row, using the same close-and-reopen pattern as the set list.
@@ -220,7 +220,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect dimRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
                 if (selected)
                 {
                     GUI.Label(dimRect, GUIContent.none, workingSkin.GetStyle("MapEditorSelection"));
@@ -255,7 +255,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect dimRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
                 if (selected)
                 {
                     GUI.Label(dimRect, GUIContent.none, workingSkin.GetStyle("MapEditorSelection"));
@@ -407,7 +407,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect dimRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(dimRect, data.name, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                DrawTextWithOutline(dimRect, data.name, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
                 if (selected)
                 {
                     GUI.Label(dimRect, GUIContent.none, workingSkin.GetStyle("MapEditorSelection"));
@@ -441,7 +441,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect dimRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter), Color.black, 2);
+                DrawTextWithOutline(dimRect, entity.GetDisplayName(), GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter), Color.black, 2);
                 if (selected)
                 {
                     GUI.Label(dimRect, GUIContent.none, workingSkin.GetStyle("MapEditorSelection"));
@@ -540,7 +540,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             columnCount++;
             // Selection is a reference comparison with the item being placed.
             bool selected = (srcItemDataBeingPlaced == i);
-            if (GUILayout.Toggle(selected, new GUIContent(i.GetDisplayName(), AssetDB.GetInstance().GetPrefab<Texture2D>(i.displayProps.imageRef)), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188))) != selected)
+            if (GUILayout.Toggle(selected, new GUIContent(i.GetDisplayName(), AssetDB.GetInstance().GetPrefab<Texture2D>(i.displayProps.imageRef)), GetScaledTextStyle("MapEditorItemButton", kMediumFont), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188))) != selected)
             {
                 StartPlacingItem(i);
             }

@@ -23,7 +23,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		// IMGUI gets the same controls each pass; with '||' the button would be skipped once the
 		// toggle fires and the layout would fall out of step.
 		if( (GUILayout.Toggle(light.GetState(), GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.GetState()) |
-			GUILayout.Button("Is On", GetScaledTextStyle("LabelDarkLeft", 35)) )
+			GUILayout.Button("Is On", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.ToggleState();
 		}
@@ -35,7 +35,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg1 = -(int)ScaledSize(10);
 		style2.overflow = new RectOffset(neg1,neg1,neg1,neg1);
 		if( (GUILayout.Toggle(light.nightLight, GUIContent.none, style2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.nightLight) |
-			GUILayout.Button("Night light", GetScaledTextStyle("LabelDarkLeft", 35)) )
+			GUILayout.Button("Night light", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.nightLight = !light.nightLight;
 		}
@@ -47,7 +47,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg2 = -(int)ScaledSize(10);
 		style1.overflow = new RectOffset(neg2,neg2,neg2,neg2);
 		if( (GUILayout.Toggle(light.shadowEnabled, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.shadowEnabled) |
-			GUILayout.Button("Cast shadows", GetScaledTextStyle("LabelDarkLeft", 35)) )
+			GUILayout.Button("Cast shadows", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.shadowEnabled = !light.shadowEnabled;
 		}
@@ -95,7 +95,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg3 = -(int)ScaledSize(10);
 		style3.overflow = new RectOffset(neg3,neg3,neg3,neg3);
 		if( GUILayout.Toggle(light.lightProperties.doFlicker, GUIContent.none, style3, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doFlicker 
-			| GUILayout.Button("Flicker", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Flicker", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			light.lightProperties.doFlicker = !light.lightProperties.doFlicker;
 			// Flicker and blink exclude each other: turning either one on or off always clears the
@@ -142,7 +142,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg4 = -(int)ScaledSize(10);
 		style4.overflow = new RectOffset(neg4,neg4,neg4,neg4);
 		if(GUILayout.Toggle(light.lightProperties.doBlink, GUIContent.none, style4, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doBlink 
-			| GUILayout.Button("Blink", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Blink", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			light.lightProperties.doBlink = !light.lightProperties.doBlink;
 			light.lightProperties.doFlicker = false;
@@ -180,7 +180,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 
 		//reset button
-		if (GUILayout.Button("Reset defaults", GetScaledTextStyle("Button", 35)))
+		if (GUILayout.Button("Reset defaults", GetScaledTextStyle("Button", kSmallFont)))
 		{
 
 			//load original light properties
@@ -273,7 +273,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg1 = -(int)ScaledSize(10);
 		style1.overflow = new RectOffset(neg1,neg1,neg1,neg1);
 		if( GUILayout.Toggle(zone.isZoneEnabled, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.isZoneEnabled
-			| GUILayout.Button("Zone Enabled", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Zone Enabled", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			zone.isZoneEnabled = !zone.isZoneEnabled;
 			changed = true;
@@ -333,7 +333,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			int neg = -(int)ScaledSize(10);
 			style.overflow = new RectOffset(neg,neg,neg,neg);
 			if( (GUILayout.Toggle(zone.critical, GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.critical) |
-				GUILayout.Button("Critical death", GetScaledTextStyle("LabelDarkLeft", 35)) )
+				GUILayout.Button("Critical death", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 			{
 				zone.critical = !zone.critical;
 			}
@@ -373,7 +373,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			//accept items
 			changed |= HandleDrop(mineFieldItemRect, DragLocation.MineFieldItem, HandleDropEvent);
 
-			if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40)))
+			if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont)))
 			{
 				showPopupArmory = !showPopupArmory;
 				// Opening or closing the armory also sets its filter to traps, so the list matches
@@ -479,7 +479,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg = -(int)ScaledSize(10);
 		style.overflow = new RectOffset(neg,neg,neg,neg);
 		if( GUILayout.Toggle(barricade.indestructible, GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.indestructible
-			| GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			barricade.indestructible = !barricade.indestructible;
 		}
@@ -490,7 +490,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		int neg1 = -(int)ScaledSize(10);
 		style1.overflow = new RectOffset(neg1,neg1,neg1,neg1);
 		if( GUILayout.Toggle(barricade.customProperties, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.customProperties
-			| GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			barricade.customProperties = !barricade.customProperties;
 			if(!barricade.customProperties)

@@ -632,7 +632,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 	{
 		Vector3 screenSpacePos = Camera.main.WorldToScreenPoint(screenPosSrc.transform.position);
 		Vector3 objectPos = src.transform.position;
-		GUIStyle t = GetScaledTextStyle("LabelSelectedLeft", 40);
+		GUIStyle t = GetScaledTextStyle("LabelSelectedLeft", kMediumFont);
 		// Up to two decimals, so 2.5 shows "2.5" and 3 shows "3".
 		string msg = "  Y: " + objectPos.y.ToString("0.##");
 		Vector2 textSize = t.CalcSize(new GUIContent(msg));

@@ -26,12 +26,12 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         // which keeps the IMGUI layout the same across passes. With || the button would be skipped
         // whenever the toggle changed. A click on either the circle or the label flips the flag
         // once.
-        if ((GUILayout.Toggle(turret.indestructible, GUIContent.none, circleStyleIndestructible, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.indestructible) | UnityEngine.GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(turret.indestructible, GUIContent.none, circleStyleIndestructible, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.indestructible) | UnityEngine.GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             turret.indestructible = !turret.indestructible;
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Turret properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Turret properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
         turret.team = DrawTeamSettingEditor(turret.team, ref changedAValue, "Team:");
         GUILayout.EndVertical();
@@ -40,7 +40,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUIStyle circleStyle = workingSkin.GetStyle("CircleSelector");
         int checkboxOffset = -(int)ScaledSize(10f);
         circleStyle.overflow = new RectOffset(checkboxOffset, checkboxOffset, checkboxOffset, checkboxOffset);
-        if ((GUILayout.Toggle(turret.customProperties, GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.customProperties) | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(turret.customProperties, GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.customProperties) | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             turret.customProperties = !turret.customProperties;
             if (!turret.customProperties) {
                 // Turning custom properties off restores the prefab's values. They are cloned so
@@ -57,7 +57,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         if (!turret.customProperties) {
             GUI.enabled = false;
         }
-        GUILayout.Label("Turret Properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Turret Properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         //Current health
@@ -78,7 +78,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUIStyle circleStyleOverride = workingSkin.GetStyle("CircleSelector");
         int checkboxOffsetOverride = -(int)ScaledSize(10f);
         circleStyleOverride.overflow = new RectOffset(checkboxOffsetOverride, checkboxOffsetOverride, checkboxOffsetOverride, checkboxOffsetOverride);
-        if ((GUILayout.Toggle(turret.mapEntityInvOverride, GUIContent.none, circleStyleOverride, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.mapEntityInvOverride) | GUILayout.Button("Inventory override", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(turret.mapEntityInvOverride, GUIContent.none, circleStyleOverride, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != turret.mapEntityInvOverride) | GUILayout.Button("Inventory override", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             turret.mapEntityInvOverride = !turret.mapEntityInvOverride;
             // Turning the override off reloads the inventory without the map override and
             // refreshes the visible weapons. Turning it on only asks for a refresh below.
@@ -110,7 +110,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
     //Generic Entity
     private void DrawGenericEntityInstanceEditor(Entity entity) {
-        GUILayout.Label(entity.gameObject.name + " properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label(entity.gameObject.name + " properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         DrawEntityTagEditor(entity);
         GUILayout.FlexibleSpace();
     }
@@ -121,12 +121,12 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
         // "Is On" and "Is Off" act as a radio pair over one state. Clicking either one flips the
         // state and calls SwitchOn or SwitchOff to match.
-        GUILayout.Label("State:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("State:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginHorizontal();
         GUIStyle circleStyle = workingSkin.GetStyle("CircleSelector");
         int checkboxOffset = -(int)ScaledSize(10f);
         circleStyle.overflow = new RectOffset(checkboxOffset, checkboxOffset, checkboxOffset, checkboxOffset);
-        if ((GUILayout.Toggle(switchEntity.GetState(), GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.GetState()) | GUILayout.Button("Is On", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(switchEntity.GetState(), GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.GetState()) | GUILayout.Button("Is On", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             switchEntity.currentState = !switchEntity.currentState;
             if (switchEntity.currentState) {
                 switchEntity.SwitchOn();
@@ -143,7 +143,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         circleStyle2.overflow = new RectOffset(checkboxOffset2, checkboxOffset2, checkboxOffset2, checkboxOffset2);
         // This compares against the inverted state, so the circle shows as filled when the switch
         // is off.
-        if ((GUILayout.Toggle(!switchEntity.GetState(), GUIContent.none, circleStyle2, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != !switchEntity.GetState()) | GUILayout.Button("Is Off", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(!switchEntity.GetState(), GUIContent.none, circleStyle2, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != !switchEntity.GetState()) | GUILayout.Button("Is Off", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             switchEntity.currentState = !switchEntity.currentState;
             if (switchEntity.currentState) {
                 switchEntity.SwitchOn();
@@ -162,7 +162,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUIStyle circleStyle3 = workingSkin.GetStyle("CircleSelector");
         int checkboxOffset3 = -(int)ScaledSize(10f);
         circleStyle3.overflow = new RectOffset(checkboxOffset3, checkboxOffset3, checkboxOffset3, checkboxOffset3);
-        if ((GUILayout.Toggle(switchEntity.singleUse, GUIContent.none, circleStyle3, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.singleUse) | GUILayout.Button("Single use", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(switchEntity.singleUse, GUIContent.none, circleStyle3, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.singleUse) | GUILayout.Button("Single use", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             switchEntity.singleUse = !switchEntity.singleUse;
         }
         GUILayout.EndHorizontal();
@@ -172,7 +172,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUIStyle circleStyle4 = workingSkin.GetStyle("CircleSelector");
         int checkboxOffset4 = -(int)ScaledSize(10f);
         circleStyle4.overflow = new RectOffset(checkboxOffset4, checkboxOffset4, checkboxOffset4, checkboxOffset4);
-        if ((GUILayout.Toggle(switchEntity.territoryKillSwitch, GUIContent.none, circleStyle4, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.territoryKillSwitch) | GUILayout.Button("Territory KillSwitch", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(switchEntity.territoryKillSwitch, GUIContent.none, circleStyle4, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != switchEntity.territoryKillSwitch) | GUILayout.Button("Territory KillSwitch", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             switchEntity.territoryKillSwitch = !switchEntity.territoryKillSwitch;
             // Turning on kill-switch mode puts the switch on team 1 and clears single use, which
             // keeps the rule enforced above.
@@ -203,28 +203,28 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
     private void DrawScriptEventInstanceEditor(ScriptEvent script) {
         bool changedAValue = false;
-        GUILayout.Label("Description:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Description:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         // The ?? guards a null tag before it reaches TextArea. Input is capped at 128 characters.
         // For script events, this tag is the description that is passed to the condition and
         // response editors.
-        script.tagName = GUILayout.TextArea(script.tagName ?? string.Empty, 128, GetScaledTextStyle("textarea", 40));
+        script.tagName = GUILayout.TextArea(script.tagName ?? string.Empty, 128, GetScaledTextStyle("textarea", kMediumFont));
 
-        GUILayout.Label("Comment:", GetScaledTextStyle("LabelDarkLeft", 40));
-        script.scriptComment = GUILayout.TextArea(script.scriptComment ?? string.Empty, 500, GetScaledTextStyle("textarea", 40), GUILayout.MaxHeight(ScaledSize(120f)));
+        GUILayout.Label("Comment:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        script.scriptComment = GUILayout.TextArea(script.scriptComment ?? string.Empty, 500, GetScaledTextStyle("textarea", kMediumFont), GUILayout.MaxHeight(ScaledSize(120f)));
 
         GUILayout.BeginHorizontal();
         GUIStyle circleStyle = workingSkin.GetStyle("CircleSelector");
         int checkboxOffset = -(int)ScaledSize(10f);
         circleStyle.overflow = new RectOffset(checkboxOffset, checkboxOffset, checkboxOffset, checkboxOffset);
-        if ((GUILayout.Toggle(script.triggerOnlyOnce, GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != script.triggerOnlyOnce) | GUILayout.Button("Trigger only once", GetScaledTextStyle("LabelDarkLeft", 35))) {
+        if ((GUILayout.Toggle(script.triggerOnlyOnce, GUIContent.none, circleStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != script.triggerOnlyOnce) | GUILayout.Button("Trigger only once", GetScaledTextStyle("LabelDarkLeft", kSmallFont))) {
             script.triggerOnlyOnce = !script.triggerOnlyOnce;
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Trigger:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Trigger:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal();
-        GUILayout.Label(script.triggerType.ToString(), GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label(script.triggerType.ToString(), GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
         GUILayout.FlexibleSpace();
         // The popup sends its choice back through the callback into scriptTriggerSelectResult.
@@ -264,39 +264,39 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         switch (script.triggerType) {
             case ScriptTriggerType.DeathEvent:
             case ScriptTriggerType.ObjectDestroyedEvent:
-                GUILayout.Label("Trigger Entity TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Trigger Entity TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter killer team:");
                 break;
 
             case ScriptTriggerType.AllTargetsDead:
 
-                GUILayout.Label("Trigger Targets TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Trigger Targets TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter targets team:");
                 break;
 
             case ScriptTriggerType.DoorUsedEvent:
 
-                GUILayout.Label("Target Door TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target Door TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter user team:");
-                GUILayout.Label("Filter user TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter user TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
                 break;
 
             case ScriptTriggerType.SwitchUsedEvent:
 
-                GUILayout.Label("Target switch TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target switch TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter user team:");
-                GUILayout.Label("Filter user TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter user TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
                 break;
 
             case ScriptTriggerType.SkillUsedEvent:
 
-                GUILayout.Label("Target entity TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target entity TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
 
                 script.triggerSkill = DrawEnumSettingEditor(script.triggerSkill, ref changedAValue, "Used skill:",
@@ -309,29 +309,29 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                     );
 
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter unit team:");
-                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
                 break;
 
             case ScriptTriggerType.ZoneEnterEvent:
             case ScriptTriggerType.ZoneExitEvent:
-                GUILayout.Label("Target zone TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target zone TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter unit team:");
-                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
                 break;
 
             case ScriptTriggerType.WaveEnded:
             case ScriptTriggerType.WaveStarted:
-                GUILayout.Label("Wavesystem Name:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Wavesystem Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawWaveSystemReferenceField(script.triggerTagName);
                 // The "Any" label suggests index 0 means no wave filter.
                 script.triggerWaveIndex = DrawIntRangeSettingsEditor(script.triggerWaveIndex, ref changedAValue, "Filter wave:", 0, 999, 0.25f, 1, 5, false, false, true, false, "Any", 300f);
                 break;
 
             case ScriptTriggerType.TimerEnded:
-                GUILayout.Label("Target timer TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target timer TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 break;
 
@@ -347,10 +347,10 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
             case ScriptTriggerType.CountUnitsInZone:
 
-                GUILayout.Label("Target zone TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Target zone TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter unit team:");
-                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
 
                 DrawIntComparisonEditor(ref script.triggerComparisonType, ref script.triggerComparisonValue, ref changedAValue, "Units in zone ");
@@ -358,22 +358,22 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
             case ScriptTriggerType.TopicDiscussed:
 
-                GUILayout.Label("DialogueID:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("DialogueID:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 // Dialogue and topic IDs are entered as free text, not picked from tag references.
-                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
-                GUILayout.Label("TopicID:", GetScaledTextStyle("LabelDarkLeft", 40));
-                script.triggerTagName2 = GUILayout.TextField(script.triggerTagName2, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
+                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
+                GUILayout.Label("TopicID:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+                script.triggerTagName2 = GUILayout.TextField(script.triggerTagName2, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
                 break;
 
             case ScriptTriggerType.DialogueEnded:
 
-                GUILayout.Label("DialogueID:", GetScaledTextStyle("LabelDarkLeft", 40));
-                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
+                GUILayout.Label("DialogueID:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
                 break;
 
             case ScriptTriggerType.CheckObjectiveOnStart:
 
-                GUILayout.Label("Objective ID:", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
+                GUILayout.Label("Objective ID:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
                 script.triggerTagName = DrawObjectiveReferenceField(script.triggerTagName);
                 script.triggerObjectiveState = DrawEnumSettingEditor(script.triggerObjectiveState, ref changedAValue, "Expected state:",
                     Utilities.GetEnumValues<ObjectiveState>(),
@@ -383,20 +383,20 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
             case ScriptTriggerType.VideoEnded:
 
-                GUILayout.Label("Video file:", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
-                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
+                GUILayout.Label("Video file:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
+                script.triggerTagName = GUILayout.TextField(script.triggerTagName, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
                 break;
 
             case ScriptTriggerType.ItemPickedUp:
                 script.triggerTeam = DrawTeamSettingEditor(script.triggerTeam, ref changedAValue, "Filter unit team:");
 
-                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName2 = DrawTagNameReferenceField(script.triggerTagName2);
 
-                GUILayout.Label("Filter item TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter item TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 script.triggerTagName = DrawTagNameReferenceField(script.triggerTagName);
 
-                GUILayout.Label("Filter item:", GetScaledTextStyle("LabelDarkLeft", 40));
+                GUILayout.Label("Filter item:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
                 // For item pickups, triggerWaveIndex holds the item ID, and 0 means no item
                 // filter.
                 ItemData item = script.triggerWaveIndex == 0 ? null : AssetDB.GetInstance().FindItemData(script.triggerWaveIndex);
@@ -418,7 +418,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                 changedAValue |= HandleDrop(scriptTrigerItemSlotRect, DragLocation.ScriptTrigger, HandleDropEvent, script);
 
 
-                if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40))) {
+                if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont))) {
                     showPopupArmory = !showPopupArmory;
                 }
                 break;
@@ -431,8 +431,8 @@ public partial class MapEditorGUI : AbstractGUIScreen {
         GUILayout.BeginHorizontal();
         // Both "+" popups follow the same pattern as the trigger picker: choose in the popup, and
         // the choice is applied on a later event.
-        GUILayout.Label("Conditions: " + script.conditions.Count, GetScaledTextStyle("LabelDarkLeft", 40));
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f)))) {
+        GUILayout.Label("Conditions: " + script.conditions.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f)))) {
             scriptConditionSelectResult = null;
             TogglePopup();
             popupCallBack = (s) => scriptConditionSelectResult = s;
@@ -459,8 +459,8 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
         GUILayout.Space(30f);
         GUILayout.BeginHorizontal();
-        GUILayout.Label("Responses: " + script.responses.Count, GetScaledTextStyle("LabelDarkLeft", 40));
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f)))) {
+        GUILayout.Label("Responses: " + script.responses.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f)))) {
             scriptResponseSelectResult = null;
             TogglePopup();
             popupCallBack = (s) => scriptResponseSelectResult = s;

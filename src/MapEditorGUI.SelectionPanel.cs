@@ -65,7 +65,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     IUndoableAction action = new TranslateAction(selectedObjects, oldVectors, oldQuaternions);
                     UndoableActionPerformed(action);
                 }
-                GUILayout.Label(string.Empty + (int)randomRot, GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.Height(ScaledSize(40)));
+                GUILayout.Label(string.Empty + (int)randomRot, GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.Height(ScaledSize(40)));
                 // The slider keeps the random window between 5 and 360 degrees.
                 randomRot = GUILayout.HorizontalSlider(randomRot, 5f, 360f, GUILayout.Width(ScaledSize(300)), GUILayout.Height(ScaledSize(40)));
                 GUILayout.EndHorizontal();
@@ -88,7 +88,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     if (selectedObjects[i] != null)
                     {
                         string name = selectedObjects[i].name;
-                        if (GUILayout.Button(name, GetScaledTextStyle("LabelDarkLeft", 40)))
+                        if (GUILayout.Button(name, GetScaledTextStyle("LabelDarkLeft", kMediumFont)))
                         {
                             // Clicking a name narrows the selection to that one object. The rest
                             // of this frame's drawing is skipped because the selection has
@@ -231,13 +231,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
         // would be skipped whenever the toggle changed, which alters the IMGUI control sequence
         // between the Layout and Repaint passes. Clicking either the circle or the label flips the
         // value.
-        if (GUILayout.Toggle(isIndestructible, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isIndestructible | GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(isIndestructible, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isIndestructible | GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             door.indestructible = !door.indestructible;
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("State:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("State:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         GUIStyle circleSelectorStyleInner = workingSkin.GetStyle("CircleSelector");
@@ -247,7 +247,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         bool isDoorOpen = door.open;
         // The three state rows act as radio buttons. Open, Closed and Locked each set both flags
         // so that exactly one state holds.
-        if (GUILayout.Toggle(isDoorOpen, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorOpen | GUILayout.Button("Open", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(isDoorOpen, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorOpen | GUILayout.Button("Open", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             door.open = true;
             door.locked = false;
@@ -259,7 +259,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.BeginHorizontal();
         // Closed is not stored. It is derived as neither open nor locked.
         bool isDoorClosed = !door.open && !door.locked;
-        if (GUILayout.Toggle(isDoorClosed, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorClosed | GUILayout.Button("Closed", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(isDoorClosed, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorClosed | GUILayout.Button("Closed", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             door.open = false;
             door.locked = false;
@@ -270,7 +270,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         GUILayout.BeginHorizontal();
         bool isDoorLocked = door.locked;
-        if (GUILayout.Toggle(isDoorLocked, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorLocked | GUILayout.Button("Locked", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(isDoorLocked, GUIContent.none, circleSelectorStyleInner, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != isDoorLocked | GUILayout.Button("Locked", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             // Locking an open door closes it first, so a door is never both open and locked.
             door.locked = true;
@@ -301,7 +301,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         int scaledCircleSelectorPadding1 = (int)-ScaledSize(10);
         circleSelectorStyle1.overflow = new RectOffset(scaledCircleSelectorPadding1, scaledCircleSelectorPadding1, scaledCircleSelectorPadding1, scaledCircleSelectorPadding1);
         bool invertDirection = door.invertDirection;
-        if (GUILayout.Toggle(invertDirection, GUIContent.none, circleSelectorStyle1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != invertDirection | GUILayout.Button("Invert direction", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(invertDirection, GUIContent.none, circleSelectorStyle1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != invertDirection | GUILayout.Button("Invert direction", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             door.invertDirection = !door.invertDirection;
             // Force model refresh
@@ -317,7 +317,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         int scaledCircleSelectorPadding2 = (int)-ScaledSize(10);
         circleSelectorStyle2.overflow = new RectOffset(scaledCircleSelectorPadding2, scaledCircleSelectorPadding2, scaledCircleSelectorPadding2, scaledCircleSelectorPadding2);
         bool customDoorProperties = door.customDoorProperties;
-        if (GUILayout.Toggle(customDoorProperties, GUIContent.none, circleSelectorStyle2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != customDoorProperties | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(customDoorProperties, GUIContent.none, circleSelectorStyle2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != customDoorProperties | GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             door.customDoorProperties = !door.customDoorProperties;
 
@@ -338,7 +338,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
 
         bool isGUIChanged = false;
-        GUILayout.Label("Door Properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Door Properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         door.currentProperties.requiredLockPickSkill = DrawIntRangeSettingsEditor(door.currentProperties.requiredLockPickSkill, ref isGUIChanged, "Required lockpick skill:", 0, 200, 0.1f, 1, 10, false, false, false, false, string.Empty, 300);
@@ -374,14 +374,14 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUIStyle circleSelectorStyle = workingSkin.GetStyle("CircleSelector");
         int scaledCircleSelectorPadding = (int)-ScaledSize(10);
         circleSelectorStyle.overflow = new RectOffset(scaledCircleSelectorPadding, scaledCircleSelectorPadding, scaledCircleSelectorPadding, scaledCircleSelectorPadding);
-        if (GUILayout.Toggle(spawn.isSpawnEnabled, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != spawn.isSpawnEnabled | GUILayout.Button("Spawn Enabled", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(spawn.isSpawnEnabled, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != spawn.isSpawnEnabled | GUILayout.Button("Spawn Enabled", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             spawn.isSpawnEnabled = !spawn.isSpawnEnabled;
             isGUIChanged = true;
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Spawn point properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Spawn point properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         spawn.type = DrawEnumSettingEditor<SpawnPoint.SpawnType>(spawn.type, ref isGUIChanged, "Type:", Utilities.GetEnumValues<SpawnPoint.SpawnType>(), 300);
@@ -479,7 +479,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         circleSelectorStyle.overflow = new RectOffset(scaledCircleSelectorPadding, scaledCircleSelectorPadding, scaledCircleSelectorPadding, scaledCircleSelectorPadding);
         // A mixed enabled state is shown as off. Clicking it therefore enables every spawn point.
         bool usableState = state == null ? false : (bool)state;
-        if (GUILayout.Toggle(usableState, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != usableState | GUILayout.Button("Spawn Enabled", GetScaledTextStyle("LabelDarkLeft", 35)))
+        if (GUILayout.Toggle(usableState, GUIContent.none, circleSelectorStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != usableState | GUILayout.Button("Spawn Enabled", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
         {
             for (int i = 0; i < spawns.Count; i++)
             {
@@ -488,7 +488,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
         GUILayout.EndHorizontal();
 
-        GUILayout.Label("Spawn point properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Spawn point properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
 
         SpawnPoint.SpawnType newType = DrawEnumSettingEditor<SpawnPoint.SpawnType>(type, ref isGUIChanged, "Type:", Utilities.GetEnumValues<SpawnPoint.SpawnType>(), 300);

@@ -14,7 +14,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)) });
 
 		bool beginRenameTF = false;
-		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0])) {
+		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0])) {
 			beginRenameTF = true;
 		}
 		GUILayout.FlexibleSpace();
@@ -41,7 +41,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		// exactly these six members, in this order, starting at 0.
 		comparisonLabel = comparisonTypeLabels[(int)type];
 
-		if (GUILayout.Button(comparisonLabel, GetScaledTextStyle("LabelDarkCenter", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(100f)), GUILayout.Height(ScaledSize(35f)) })) {
+		if (GUILayout.Button(comparisonLabel, GetScaledTextStyle("LabelDarkCenter", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(100f)), GUILayout.Height(ScaledSize(35f)) })) {
 			int dir = (int)type + 1;
 			dir %= Utilities.GetEnumValues<ComparisonType>().Length;
 			type = (ComparisonType)dir;
@@ -66,7 +66,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUI.FocusControl("textfield_" + title);
 		}
 		GUI.SetNextControlName("textfield_" + title);
-		string stringVal = GUILayout.TextField(value.ToString(), GetScaledTextStyle("LabelDarkCenter", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(100f)), GUILayout.Height(ScaledSize(35f)) });
+		string stringVal = GUILayout.TextField(value.ToString(), GetScaledTextStyle("LabelDarkCenter", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(100f)), GUILayout.Height(ScaledSize(35f)) });
 		int newIntVal;
 		// A failed parse yields 0, so clearing the field or typing letters sets the value to 0 and
 		// marks the data changed.
@@ -114,7 +114,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)) });
 
 		bool beginRenameTF = false;
-		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0])) {
+		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0])) {
 			beginRenameTF = true;
 		}
 
@@ -154,7 +154,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUI.FocusControl("textfield_" + title);
 		}
 		GUI.SetNextControlName("textfield_" + title);
-		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(width - 70f)), GUILayout.Height(ScaledSize(35f)) });
+		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(width - 70f)), GUILayout.Height(ScaledSize(35f)) });
 
 		int keyboardControl = GUIUtility.keyboardControl;
 		if (keyboardControl != this.lastKeyboardControl) {
@@ -238,7 +238,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 		float result = input;
 		GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)) });
 		bool beginRenameTF = false;
-		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0])) {
+		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0])) {
 			beginRenameTF = true;
 		}
 		GUILayout.FlexibleSpace();
@@ -268,7 +268,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUI.FocusControl("textfield_" + title);
 		}
 		GUI.SetNextControlName("textfield_" + title);
-		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(width - 70f)), GUILayout.Height(ScaledSize(35f)) });
+		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(width - 70f)), GUILayout.Height(ScaledSize(35f)) });
 
 		int keyboardControl = GUIUtility.keyboardControl;
 		if (keyboardControl != this.lastKeyboardControl) {
@@ -335,7 +335,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	}
 	
 	private void DrawArmorPropertiesEditor(DestructibleEntity data, ref bool dataChanged) {
-		GUILayout.Label("Armor Properties:", GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[0]);
+		GUILayout.Label("Armor Properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 		GUILayout.BeginVertical(workingSkin.box, new GUILayoutOption[0]);
 		// Each case writes the returned value back into the concrete type's own storage, so every
 		// entity type listed here must have a cast that matches its entityType. Resistance is read
@@ -420,9 +420,9 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	
 	private void DrawAssetRefPropertyEditor(string input, AssetRefType type, string title, Action<string> callBack) {
 		GUILayout.BeginHorizontal(this.workingSkin.GetStyle("GameSettingsHighligh"), new GUILayoutOption[0]);
-		GUILayout.Label(title, this.GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(250f)) });
+		GUILayout.Label(title, this.GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(250f)) });
 		bool hasInput = input != null && input.Length != 0;
-		if (GUILayout.Button((!hasInput) ? "Click to select..." : input, this.GetScaledTextStyle("button", 35, TextAnchor.MiddleLeft), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)), GUILayout.ExpandWidth(true) })) {
+		if (GUILayout.Button((!hasInput) ? "Click to select..." : input, this.GetScaledTextStyle("button", kSmallFont, TextAnchor.MiddleLeft), new GUILayoutOption[] { GUILayout.Height(ScaledSize(35f)), GUILayout.ExpandWidth(true) })) {
 			TogglePopup();
 			this.popupCallBack = callBack;
 			// Input.mousePosition counts y from the bottom of the screen, while GUI coordinates
@@ -470,7 +470,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	private int DrawBrushSettingEditor(int input, ref bool dataChanged, string title, int minVal, int maxVal, float stepSpeed, int step, int largeStep, bool zeroIsOFF = false, bool wrap = false, bool displayAsTime = false) {
 		int result = input;
 		bool beginRenameTF = false;
-		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(300f)) })) {
+		if (GUILayout.Button(title, GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(300f)) })) {
 			beginRenameTF = true;
 		}
 		if (GUILayout.RepeatButton(GUIContent.none, workingSkin.GetStyle("GameSettingsArrowLeft"), new GUILayoutOption[] { GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f)) }) && (Event.current.type == EventType.ScrollWheel || Utilities.EveryXSeconds(title, stepSpeed))) {
@@ -500,7 +500,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUI.FocusControl("textfield_" + title);
 		}
 		GUI.SetNextControlName("textfield_" + title);
-		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", 40), new GUILayoutOption[] { GUILayout.Width(ScaledSize(150f)), GUILayout.Height(ScaledSize(35f)) });
+		text = GUILayout.TextField(text, GetScaledTextStyle("LabelDarkCenter", kMediumFont), new GUILayoutOption[] { GUILayout.Width(ScaledSize(150f)), GUILayout.Height(ScaledSize(35f)) });
 
 		int keyboardControl = GUIUtility.keyboardControl;
 		if (keyboardControl != lastKeyboardControl) {

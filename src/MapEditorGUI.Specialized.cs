@@ -17,13 +17,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.BeginVertical(workingSkin.box);
 			GUILayout.BeginHorizontal();
-			GUILayout.Label(conditions[i].conditionType.ToString(), GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
+			GUILayout.Label(conditions[i].conditionType.ToString(), GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
 			GUILayout.FlexibleSpace();
 			// Move up swaps in place; the same condition is then drawn at its new index in later
 			// frames, so this frame's rest of the loop uses whatever now sits at i.
 			if (i > 0)
 			{
-				if (GUILayout.Button("/\\", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
+				if (GUILayout.Button("/\\", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
 				{
 					ScripCondition condition = conditions[i];
 					conditions.RemoveAt(i);
@@ -32,14 +32,14 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			}
 			if (i < conditions.Count-1)
 			{
-				if (GUILayout.Button("\\/", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
+				if (GUILayout.Button("\\/", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
 				{
 					ScripCondition condition = conditions[i];
 					conditions.RemoveAt(i);
 					conditions.Insert(i+1, condition);
 				}
 			}
-			if (GUILayout.Button("X", GetScaledTextStyle("button", 40), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
+			if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), GUILayout.Height(ScaledSize(60f)), GUILayout.Width(ScaledSize(60f))))
 			{
 				// Removing shifts later items down, so the loop stops here instead of reading a
 				// shifted or out-of-range index; the open groups are closed before leaving.
@@ -54,32 +54,32 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				case ScriptConditionType.AreAllTargetsDead:
 				{
-					GUILayout.Label("Trigger Targets TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Trigger Targets TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					conditions[i].conditionTeam = DrawTeamSettingEditor(conditions[i].conditionTeam, ref changed, "Filter targets team:");
 					break;
 				}
 				case ScriptConditionType.IsEntityInZone:
 				{
-					GUILayout.Label("Target Zone TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target Zone TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
-					GUILayout.Label("Target Entity TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target Entity TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName2 = DrawTagNameReferenceField(conditions[i].conditionTagName2);
 					break;
 				}
 				case ScriptConditionType.CountUnitsInZone:
 				{
-					GUILayout.Label("Target Zone TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target Zone TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					conditions[i].conditionTeam = DrawTeamSettingEditor(conditions[i].conditionTeam, ref changed, "Filter unit team:");
-					GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Filter unit TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName2 = DrawTagNameReferenceField(conditions[i].conditionTagName2);
 					DrawIntComparisonEditor(ref conditions[i].conditionComparisonType, ref conditions[i].conditionComparisonValue, ref changed, "Units in zone ");
 					break;
 				}
 				case ScriptConditionType.IsWaveActive:
 				{
-					GUILayout.Label("Wavesystem Name:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Wavesystem Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawWaveSystemReferenceField(conditions[i].conditionTagName);
 					conditions[i].conditionWaveIndex = DrawIntRangeSettingsEditor(conditions[i].conditionWaveIndex, ref changed, "Filter wave:", 0, 999, 0.25f, 1, 5, 
 						false, false, true, false, "Any", 300);
@@ -87,7 +87,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 				case ScriptConditionType.IsTimerActive:
 				{
-					GUILayout.Label("Target timer Name:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target timer Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					break;
 				}
@@ -105,7 +105,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 				case ScriptConditionType.CheckObjectiveState:
 				{
-					GUILayout.Label("Objective ID:", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
+					GUILayout.Label("Objective ID:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
 					conditions[i].conditionTagName = DrawObjectiveReferenceField(conditions[i].conditionTagName);
 					conditions[i].conditionObjectiveState = DrawEnumSettingEditor(conditions[i].conditionObjectiveState, ref changed, "Expected state:", Utilities.GetEnumValues<ObjectiveState>(), 300);
 					break;
@@ -120,8 +120,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					
 				// What items are needed?
 					GUILayout.BeginHorizontal();
-					GUILayout.Label("Needed Items: " + conditions[i].conditionItemRefs.Count, GetScaledTextStyle("LabelDarkLeft", 40));
-					if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40)))
+					GUILayout.Label("Needed Items: " + conditions[i].conditionItemRefs.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+					if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont)))
 					{
 						showPopupArmory = !showPopupArmory;
 					}
@@ -141,13 +141,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							Item item = itemRef != null && itemRef.itemID != 0 ? Utilities.LoadItem(itemRef.itemID, false) : null;
 							if (item != null)
 							{
-								GUILayout.Label(new GUIContent(item.GetDisplayName(), item.GetImage()), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
+								GUILayout.Label(new GUIContent(item.GetDisplayName(), item.GetImage()), GetScaledTextStyle("MapEditorItemButton", kMediumFont), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
 								Rect r = GUILayoutUtility.GetLastRect();
 								GUI.Label(mineFieldItemRect, new GUIContent(item == null ? string.Empty : item.GetDisplayName(),
 									item == null ? null : item.GetImage(), string.Empty), GetScaledTextStyle("MapEditorItemButton", 30));
 								// amount
 								item.SetAmount(itemRef.amount);
-								string amount = GUI.TextField(new Rect(r.x + r.width - ScaledSize(80), r.y, ScaledSize(80), ScaledSize(40)), "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", 40));
+								string amount = GUI.TextField(new Rect(r.x + r.width - ScaledSize(80), r.y, ScaledSize(80), ScaledSize(40)), "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", kMediumFont));
 								// The field shows the amount prefixed with "x"; the prefix is
 								// stripped before parsing.
 								if (amount.StartsWith("x"))
@@ -186,8 +186,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 					
 				// What items are needed?
 					GUILayout.BeginHorizontal();
-					GUILayout.Label("Needed Items: " + conditions[i].conditionItemRefs.Count, GetScaledTextStyle("LabelDarkLeft", 40));
-					if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", 40)))
+					GUILayout.Label("Needed Items: " + conditions[i].conditionItemRefs.Count, GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+					if (GUILayout.Button(showPopupArmory ? "< Hide Armory" : "Show Armory >", GetScaledTextStyle("button", kMediumFont)))
 					{
 						showPopupArmory = !showPopupArmory;
 					}
@@ -201,13 +201,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 							Item item = itemRef != null && itemRef.itemID != 0 ? Utilities.LoadItem(itemRef.itemID, false) : null;
 							if (item != null)
 							{
-								GUILayout.Label(new GUIContent(item.GetDisplayName(), item.GetImage()), GetScaledTextStyle("MapEditorItemButton", 40), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
+								GUILayout.Label(new GUIContent(item.GetDisplayName(), item.GetImage()), GetScaledTextStyle("MapEditorItemButton", kMediumFont), GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(188)));
 								Rect r = GUILayoutUtility.GetLastRect();
 								GUI.Label(mineFieldItemRect, new GUIContent(item == null ? string.Empty : item.GetDisplayName(),
 									item == null ? null : item.GetImage(), string.Empty), GetScaledTextStyle("MapEditorItemButton", 30));
 								// amount
 								item.SetAmount(itemRef.amount);
-								string amount = GUI.TextField(new Rect(r.x + r.width - ScaledSize(80), r.y, ScaledSize(80), ScaledSize(40)), "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", 40));
+								string amount = GUI.TextField(new Rect(r.x + r.width - ScaledSize(80), r.y, ScaledSize(80), ScaledSize(40)), "x" + item.GetAmount(), GetScaledTextStyle("LabelDarkRight", kMediumFont));
 								if (amount.StartsWith("x"))
 								{
 									amount = amount.Substring(1);
@@ -236,7 +236,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 				case ScriptConditionType.CheckLightState:
 				{
-					GUILayout.Label("Target light TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target light TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					// This condition type reuses conditionTeam to hold the required light state;
 					// -1 would not be a valid state value, so it is moved to 0 before the cast.
@@ -249,7 +249,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				}
 				case ScriptConditionType.CheckSwitchState:
 				{
-					GUILayout.Label("Target switch TagName:", GetScaledTextStyle("LabelDarkLeft", 40));
+					GUILayout.Label("Target switch TagName:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 					conditions[i].conditionTagName = DrawTagNameReferenceField(conditions[i].conditionTagName);
 					// Same reuse of conditionTeam as a switch state, with -1 mapped to 0 before
 					// the cast.
@@ -290,15 +290,15 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				timer.displayIngame = !timer.displayIngame;
 			}
-			if (GUILayout.Button("Display in-game", GetScaledTextStyle("LabelDarkLeft", 40)))
+			if (GUILayout.Button("Display in-game", GetScaledTextStyle("LabelDarkLeft", kMediumFont)))
 			{
 				timer.displayIngame = !timer.displayIngame;
 			}
 			GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
 
-		GUILayout.Label("Displayed label:", GetScaledTextStyle("LabelDarkLeft", 40));
-		timer.displayedLabel = GUILayout.TextField(timer.displayedLabel, GetScaledTextStyle("textarea", 40));
+		GUILayout.Label("Displayed label:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+		timer.displayedLabel = GUILayout.TextField(timer.displayedLabel, GetScaledTextStyle("textarea", kMediumFont));
 
 		GUILayout.Space(20f);
 		timer.startValue = DrawIntRangeSettingsEditor(timer.startValue, ref changed, "Start value", 1, 999999, 0.1f, 1, 1, false, true, false, false, string.Empty, 300);
@@ -312,7 +312,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				timer.autoStart = !timer.autoStart;
 			}
-			if (GUILayout.Button("Auto start", GetScaledTextStyle("LabelDarkLeft", 40)))
+			if (GUILayout.Button("Auto start", GetScaledTextStyle("LabelDarkLeft", kMediumFont)))
 			{
 				timer.autoStart = !timer.autoStart;
 			}
@@ -328,7 +328,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				timer.repeat = !timer.repeat;
 			}
-			if (GUILayout.Button("Repeat", GetScaledTextStyle("LabelDarkLeft", 40)))
+			if (GUILayout.Button("Repeat", GetScaledTextStyle("LabelDarkLeft", kMediumFont)))
 			{
 				timer.repeat = !timer.repeat;
 			}
@@ -342,13 +342,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 	{
 		DrawEntityTagEditor(text);
 
-		GUILayout.Label("Custom text properties: ", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Custom text properties: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 
 		bool changed = false;
 			GUILayout.BeginHorizontal();
-				GUILayout.Label("Text:", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
-				string temp = GUILayout.TextField(text.text ?? string.Empty, GetScaledTextStyle("textarea", 35), GUILayout.ExpandWidth(true));
+				GUILayout.Label("Text:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
+				string temp = GUILayout.TextField(text.text ?? string.Empty, GetScaledTextStyle("textarea", kSmallFont), GUILayout.ExpandWidth(true));
 				if (temp != text.text)
 				{
 					text.text = temp;
@@ -364,7 +364,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			}
 
 			GUILayout.BeginHorizontal();
-				GUILayout.Label("Base color:", GetScaledTextStyle("LabelDarkLeft", 40));
+				GUILayout.Label("Base color:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(300)), GUILayout.Height(ScaledSize(30))))
 				{
 					OpenCustomColorDialog(text.textColor, GetCustomColorPickerPos, 
@@ -401,11 +401,11 @@ public partial class MapEditorGUI : AbstractGUIScreen
 	private void DrawEntityTagEditor(Entity entity)
 	{
 		GUILayout.BeginHorizontal();
-			GUILayout.Label("Tag name:", GetScaledTextStyle("LabelDarkLeft", 40), GUILayout.ExpandWidth(false));
+			GUILayout.Label("Tag name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), GUILayout.ExpandWidth(false));
 			// The old name is captured before editing so the script engine can re-key the entity;
 			// this runs every frame even when the name is unchanged.
 			string oldName = entity.tagName;
-			entity.tagName = GUILayout.TextField(entity.tagName ?? string.Empty, GetScaledTextStyle("textarea", 35), GUILayout.ExpandWidth(true));
+			entity.tagName = GUILayout.TextField(entity.tagName ?? string.Empty, GetScaledTextStyle("textarea", kSmallFont), GUILayout.ExpandWidth(true));
 
 			ScriptEngine scriptEngine = ScriptEngine.GetInstance();
 			scriptEngine.UpdateTaggedEntityName(oldName, entity.tagName, entity);
@@ -439,7 +439,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUI.contentColor = Color.red;
 		}
-		tagName = GUILayout.TextField(tagName, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
+		tagName = GUILayout.TextField(tagName, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
 
 		// Content colour is global IMGUI state and must be reset right after the field, or later
 		// controls would also draw red.
@@ -586,7 +586,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUI.contentColor = Color.red;
 		}
-		tagName = GUILayout.TextField(tagName, GetScaledTextStyle("textarea", 40), GUILayout.ExpandWidth(true));
+		tagName = GUILayout.TextField(tagName, GetScaledTextStyle("textarea", kMediumFont), GUILayout.ExpandWidth(true));
 
 		GUI.contentColor = Color.white;
 

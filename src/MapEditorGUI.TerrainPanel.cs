@@ -15,7 +15,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         // Indexed by (int)selectedTerrainTool, so this order must match the TerrainTool enum order
         // exactly.
         string[] TerrainToolText = { "Raise / Lower height", "Paint height", "Smooth height", "Paint texture", "Smooth texture", "Sample texture" };
-        GUILayout.Label("Tool: " + TerrainToolText[(int)selectedTerrainTool], GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Tool: " + TerrainToolText[(int)selectedTerrainTool], GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal();
@@ -55,7 +55,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.EndHorizontal();
         GUILayout.EndVertical();
 
-        GUILayout.Label("Brush: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Brush: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal();
@@ -111,7 +111,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.EndHorizontal();
         GUILayout.EndVertical();
 
-        GUILayout.Label("Brush settings", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Brush settings", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(35)));
         // The size is limited to 1 through SizeX + SizeZ of the edited map.
@@ -132,7 +132,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         terrainBrushRotation[(int)selectedTerrainTool] = DrawBrushSettingEditor(terrainBrushRotation[(int)selectedTerrainTool], ref dirty, "Brush Rotation:", 0, 359, 0.1f, 1, 10, false, true);
         GUILayout.FlexibleSpace();
         // The random rotation flag is shared by all tools and does not mark the brush dirty.
-        if (GUILayout.Toggle(randomBrushRotation, " Random Rotation ", GetScaledTextStyle("MapEditorToggleButton", 35))!= randomBrushRotation)
+        if (GUILayout.Toggle(randomBrushRotation, " Random Rotation ", GetScaledTextStyle("MapEditorToggleButton", kSmallFont))!= randomBrushRotation)
         {
             randomBrushRotation = !randomBrushRotation;
         }
@@ -144,7 +144,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             // The height range is centred on zero; for example, SizeY 64 gives -32 to 32.
             brushHeight = DrawBrushSettingEditor(brushHeight, 1, ref dirty, "Height:", -editedMap.SizeY / 2f, editedMap.SizeY / 2f, 0.1f, 0.1f, 5f, false, false);
             GUILayout.FlexibleSpace();
-            if (GUILayout.Button("Flatten", GetScaledTextStyle("Button", 40)))
+            if (GUILayout.Button("Flatten", GetScaledTextStyle("Button", kMediumFont)))
             {
                 FlattenTerrain(brushHeight);
             }
@@ -156,7 +156,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         {
             // A negative index means no texture is selected. Otherwise the index points into the
             // active terrain's splatPrototypes.
-            GUILayout.Label("Texture: " + (selectedTerrainTextureIndex >= 0 ? Terrain.activeTerrain.terrainData.splatPrototypes[selectedTerrainTextureIndex].texture.name : "None"), GetScaledTextStyle("LabelDarkLeft", 40));
+            GUILayout.Label("Texture: " + (selectedTerrainTextureIndex >= 0 ? Terrain.activeTerrain.terrainData.splatPrototypes[selectedTerrainTextureIndex].texture.name : "None"), GetScaledTextStyle("LabelDarkLeft", kMediumFont));
             GUILayout.BeginVertical(workingSkin.box, GUILayout.ExpandHeight(true));
             terrainTextureScrollPos = GUILayout.BeginScrollView(terrainTextureScrollPos, false, false, GUIStyle.none, workingSkin.verticalScrollbar);
             GUILayout.BeginHorizontal();
@@ -385,7 +385,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         bool dirty = false;
         BeginEditorWindow();
 
-        GUILayout.Label("Brush settings", GetScaledTextStyle("LabelDarkLeft", 40)); 
+        GUILayout.Label("Brush settings", GetScaledTextStyle("LabelDarkLeft", kMediumFont)); 
         GUILayout.BeginVertical(workingSkin.box);
         GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(35)));
         detailBrushSize = DrawBrushSettingEditor(detailBrushSize, ref dirty, "Brush size:", 1, editedMap.SizeX + editedMap.SizeZ, 0.1f, 1, 5);
@@ -400,10 +400,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.EndVertical();
 
         GUILayout.BeginHorizontal();
-        GUILayout.Label("Painted objects: ", GetScaledTextStyle("LabelDarkLeft", 40));
+        GUILayout.Label("Painted objects: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
         GUILayout.FlexibleSpace();
         // Selects every brush set, in index order.
-        if (GUILayout.Button(" Select all ", GetScaledTextStyle("Button", 40)))
+        if (GUILayout.Button(" Select all ", GetScaledTextStyle("Button", kMediumFont)))
         {
             selectedDetailBrushes.Clear();
             for (int i = 0; i < detailBrushSets.Length; i++)
@@ -449,7 +449,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect r = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(r, detailBrushSets[brushID].name, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter, true, false), Color.black, 2);
+                DrawTextWithOutline(r, detailBrushSets[brushID].name, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter, true, false), Color.black, 2);
                 if (brushSelected)
                 {
                     GUI.Label(r, GUIContent.none, workingSkin.GetStyle("MapEditorSelection"));
@@ -457,7 +457,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 // The variation count is shown only when a set has more than one variation.
                 if (detailBrushSets[brushID].variations.Length > 1)
                 {
-                    DrawTextWithOutline(r, "x " + detailBrushSets[brushID].variations.Length + " ", GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.UpperRight, true, false), Color.black, 2);
+                    DrawTextWithOutline(r, "x " + detailBrushSets[brushID].variations.Length + " ", GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.UpperRight, true, false), Color.black, 2);
                 }
             }
             column++;

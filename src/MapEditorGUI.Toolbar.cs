@@ -237,7 +237,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUI.Label(ScaledSubRect(tsr, 480, 0, 250, 40), "Y-LEVEL", GetScaledTextStyle("LabelMapEditor", 30));
         // The label shows the camera height as an integer. It shows "?" when there is no camera.
         GUI.Label(ScaledSubRect(tsr, 480, 40, 80, 80), isoCamera == null ? "?" : "" + (int)isoCamera.transform.position.y, GetScaledTextStyle("LabelDarkRight", ButtonHeight));
-        if (GUI.Button(ScaledSubRect(tsr, 560, 40, 40, 40), "/\\", GetScaledTextStyle("MapEditorMenuButton", 40)) && isoCamera != null) {
+        if (GUI.Button(ScaledSubRect(tsr, 560, 40, 40, 40), "/\\", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
             // Stepping up or down by one and then rounding puts the height back on a whole number.
             // For example, 3.4 becomes 4.4 and then 4.
             isoCamera.transform.position += Vector3.up;
@@ -245,7 +245,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             pos.y = Mathf.Round(isoCamera.transform.position.y);
             isoCamera.transform.position = pos;
         }
-        if (GUI.Button(ScaledSubRect(tsr, 560, 80, 40, 40), "\\/", GetScaledTextStyle("MapEditorMenuButton", 40)) && isoCamera != null) {
+        if (GUI.Button(ScaledSubRect(tsr, 560, 80, 40, 40), "\\/", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
             isoCamera.transform.position -= Vector3.up;
             Vector3 pos = isoCamera.transform.position;
             pos.y = Mathf.Round(isoCamera.transform.position.y);

@@ -12,8 +12,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 	{
 		// Display template reference
 		GUILayout.BeginHorizontal();
-		GUILayout.Label("Template: " + unitInstance.GetDisplayName(), GetScaledTextStyle("LabelDarkLeft", 40));
-		if (GUILayout.Button("Open", GetScaledTextStyle("button", 35)))
+		GUILayout.Label("Template: " + unitInstance.GetDisplayName(), GetScaledTextStyle("LabelDarkLeft", kMediumFont));
+		if (GUILayout.Button("Open", GetScaledTextStyle("button", kSmallFont)))
 		{
 			// Switches to the character editor on this unit's template definition and loads the
 			// faces for its race and gender.
@@ -27,7 +27,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		// Display essential edited scene instance properties
 		bool didChange = false;
-		GUILayout.Label("Scene unit properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Scene unit properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 
 		
@@ -81,7 +81,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			// needs the same controls in the same order on each event, and || would skip the
 			// button whenever the toggle flips. Clicking either one flips the flag.
 			if ((GUILayout.Toggle(unitInstance.isRecruitMaster, GUIContent.none, gs, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != unitInstance.isRecruitMaster)
-				| GUILayout.Button("Is Recrui tMaster", GetScaledTextStyle("LabelDarkLeft", 35)))
+				| GUILayout.Button("Is Recrui tMaster", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 			{
 				unitInstance.isRecruitMaster = !unitInstance.isRecruitMaster;
 			}
@@ -95,7 +95,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		gs2.overflow = new RectOffset(tmpshort2, tmpshort2, tmpshort2, tmpshort2);
 		if ((GUILayout.Toggle(unitInstance.mapEntityAppearanceOverride, GUIContent.none, gs2, GUILayout.Width(ScaledSize(35f)), 
 			GUILayout.Height(ScaledSize(35f))) != unitInstance.mapEntityAppearanceOverride)
-			| GUILayout.Button("Appearance override", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Appearance override", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			unitInstance.mapEntityAppearanceOverride = !unitInstance.mapEntityAppearanceOverride;
 			// Turning the override off restores the template look. Both the override colors and
@@ -123,7 +123,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			// at 118, before the row ends.
 			GUI.enabled = false;
 		}
-		if(GUILayout.Button("Randomize", GetScaledTextStyle("button", 35)))
+		if(GUILayout.Button("Randomize", GetScaledTextStyle("button", kSmallFont)))
 		{
 			// Randomizing also produces a name. That output goes into this throwaway string, so
 			// the unit's name stays unchanged.
@@ -144,7 +144,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.BeginVertical(workingSkin.box, GUILayout.MinHeight(ScaledSize(300)));
 		GUILayout.BeginHorizontal();
 		
-		GUILayout.Label("Skin color", GetScaledTextStyle("LabelDarkLeft", 35), GUILayout.Width(ScaledSize(120)));
+		GUILayout.Label("Skin color", GetScaledTextStyle("LabelDarkLeft", kSmallFont), GUILayout.Width(ScaledSize(120)));
 		if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
 		{
 			OpenCustomColorDialog(unitInstance.skinColorOverride.ToColor(), GetCustomColorPickerPos, (Color res) => 
@@ -160,7 +160,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			DrawQuad(GUILayoutUtility.GetLastRect(), unitInstance.skinColorOverride.ToColor());
 		}
-		GUILayout.Label(" Hair color", GetScaledTextStyle("LabelDarkLeft", 35), GUILayout.Width(ScaledSize(120)));
+		GUILayout.Label(" Hair color", GetScaledTextStyle("LabelDarkLeft", kSmallFont), GUILayout.Width(ScaledSize(120)));
 		if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
 		{
 			OpenCustomColorDialog(unitInstance.hairColorOverride.ToColor(), GetCustomColorPickerPos, (Color res) => 
@@ -174,7 +174,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			DrawQuad(GUILayoutUtility.GetLastRect(), unitInstance.hairColorOverride.ToColor());
 		}
-		GUILayout.Label(" Armor color", GetScaledTextStyle("LabelDarkLeft", 35), GUILayout.Width(ScaledSize(140)));
+		GUILayout.Label(" Armor color", GetScaledTextStyle("LabelDarkLeft", kSmallFont), GUILayout.Width(ScaledSize(140)));
 		if (GUILayout.Button(string.Empty, GUIStyle.none, GUILayout.Width(ScaledSize(100)), GUILayout.Height(ScaledSize(30))))
 		{
 			OpenCustomColorDialog(unitInstance.playerColorOverride.ToColor(), GetCustomColorPickerPos, (Color res) => 
@@ -190,7 +190,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 		GUILayout.FlexibleSpace();
 		GUILayout.EndHorizontal();
-		GUILayout.Label("Decorations:", GetScaledTextStyle("LabelDarkLeft", 35));
+		GUILayout.Label("Decorations:", GetScaledTextStyle("LabelDarkLeft", kSmallFont));
 		decorationScrollPosition = GUILayout.BeginScrollView(decorationScrollPosition, false, true, GUIStyle.none, workingSkin.verticalScrollbar);
 		GUILayout.BeginVertical();
 		foreach (var dec in Utilities.GetEnumValues<DecorationID>())
@@ -236,7 +236,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				styleName = "LabelDimRedLeft";
 			}
-			GUILayout.Label(dec.ToString(), GetScaledTextStyle(styleName, 40), GUILayout.Height(ScaledSize(40)));
+			GUILayout.Label(dec.ToString(), GetScaledTextStyle(styleName, kMediumFont), GUILayout.Height(ScaledSize(40)));
 			GUILayout.EndHorizontal();
 		}
 		GUILayout.FlexibleSpace();
@@ -253,7 +253,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		gs3.overflow = new RectOffset(tmpshort3, tmpshort3, tmpshort3, tmpshort3);
 		if ((GUILayout.Toggle(unitInstance.mapEntityInvOverride, GUIContent.none, gs3, GUILayout.Width(ScaledSize(35f)), 
 			GUILayout.Height(ScaledSize(35f))) != unitInstance.mapEntityInvOverride)
-			| GUILayout.Button("Inventory override", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Inventory override", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			unitInstance.mapEntityInvOverride = !unitInstance.mapEntityInvOverride;
 			// Turning the inventory override off copies the template's hand, armor and item refs
@@ -305,7 +305,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		gs4.overflow = new RectOffset(tmpshort4, tmpshort4, tmpshort4, tmpshort4);
 		if ((GUILayout.Toggle(showWeaponRangeIndicator, GUIContent.none, gs4, GUILayout.Width(ScaledSize(35f)),
 			GUILayout.Height(ScaledSize(35f))) != showWeaponRangeIndicator)
-			| GUILayout.Button("Show main weapon range", GetScaledTextStyle("LabelDarkLeft", 35)))
+			| GUILayout.Button("Show main weapon range", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			showWeaponRangeIndicator = !showWeaponRangeIndicator;
 		}
@@ -332,7 +332,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		bool didChange = false;
 
 		// Display essential edited scene instance properties
-		GUILayout.Label("Scene unit properties:", GetScaledTextStyle("LabelDarkLeft", 40));
+		GUILayout.Label("Scene unit properties:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 		GUILayout.BeginVertical(workingSkin.box);
 
 

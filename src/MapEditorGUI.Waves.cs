@@ -11,7 +11,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(70)));
         GUILayout.Label("Script events: " + scripts.Count, GetScaledTextStyle("LabelDarkLeft"));
         GUILayout.FlexibleSpace();
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             StartPlacingEntity(Resources.Load<ScriptEvent>("Entities/Misc/ScriptEvent"), PlacementMode.RayCast, TilePlacementMode.Single);
             // Place a single script event rather than keeping placement active for repeated
@@ -61,7 +61,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(70)));
         GUILayout.Label("Timers: " + timers.Count, GetScaledTextStyle("LabelDarkLeft"));
         GUILayout.FlexibleSpace();
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             StartPlacingEntity(Resources.Load<Timer>("Entities/Misc/Timer"), PlacementMode.RayCast, TilePlacementMode.Single);
             // Place a single timer and then leave placement mode.
@@ -105,7 +105,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(70)));
         GUILayout.Label("Spawn points: " + spawnPoints.Count, GetScaledTextStyle("LabelDarkLeft"));
         GUILayout.FlexibleSpace();
-        if (GUILayout.Button("+", GetScaledTextStyle("button", 60), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
+        if (GUILayout.Button("+", GetScaledTextStyle("button", kLargeFont), GUILayout.Height(ScaledSize(60)), GUILayout.Width(ScaledSize(60))))
         {
             StartPlacingEntity(Resources.Load<SpawnPoint>("Entities/Misc/SpawnPoint"), PlacementMode.RayCast, TilePlacementMode.Single);
         }
@@ -279,7 +279,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
 
         // Fifteen waves per row. For example, 17 waves take two rows of 15 and 2.
-        int waveIndex = GUILayout.SelectionGrid(waveSelectionIndex, waveGridContents, 15, GetScaledTextStyle("ServerList", 40, TextAnchor.MiddleCenter));
+        int waveIndex = GUILayout.SelectionGrid(waveSelectionIndex, waveGridContents, 15, GetScaledTextStyle("ServerList", kMediumFont, TextAnchor.MiddleCenter));
         if (waveIndex != waveSelectionIndex)
         {
             waveSelectionIndex = waveIndex;
@@ -382,8 +382,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
             // known.
             if (Event.current.type == EventType.Repaint)
             {
-                DrawTextWithOutline(linkLastRect, editedMap.GetCharacterDefinition(ent.entityID).name, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.UpperCenter, true, false), Color.black, 2);
-                DrawTextWithOutline(linkLastRect, "x " + ent.count, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerRight, true, false), Color.black, 2);
+                DrawTextWithOutline(linkLastRect, editedMap.GetCharacterDefinition(ent.entityID).name, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.UpperCenter, true, false), Color.black, 2);
+                DrawTextWithOutline(linkLastRect, "x " + ent.count, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerRight, true, false), Color.black, 2);
             }
             // A click selects a tile only while no control owns the mouse, so finishing a drag
             // does not also change the selection.
@@ -478,7 +478,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             if (Event.current.type == EventType.Repaint)
             {
                 Rect drawRect = GUILayoutUtility.GetLastRect();
-                DrawTextWithOutline(drawRect, def.name, GetScaledTextStyle("LabelDarkCenter", 40, TextAnchor.LowerCenter, true, false), Color.black, 2);
+                DrawTextWithOutline(drawRect, def.name, GetScaledTextStyle("LabelDarkCenter", kMediumFont, TextAnchor.LowerCenter, true, false), Color.black, 2);
             }
             // Four creatures per row. For example, 10 definitions give rows of 4, 4 and 2.
             if (itemIndex == 4)

@@ -140,7 +140,7 @@ public partial class Tutorial : AbstractGUIScreen {
 				//render and animate highlight
 				DrawQuad(overlayRect, OverlayColor);
 				if (highlightText.Length > 0) {
-					DrawTextWithOutline(overlayRect, highlightText, GetScaledTextStyle("LabelBrightCenter", 60, TextAnchor.MiddleCenter, false, false), Color.black, 1);
+					DrawTextWithOutline(overlayRect, highlightText, GetScaledTextStyle("LabelBrightCenter", kLargeFont, TextAnchor.MiddleCenter, false, false), Color.black, 1);
 				}
 				Rect invArrowRect2 = SubRect(overlayRect, overlayRect.width / 2 - ScaledSize(80), -ScaledSize(190), ScaledSize(160), ScaledSize(196));
 				// When pulsing downward, the swing is capped at a third of the highlight height.
@@ -159,7 +159,7 @@ public partial class Tutorial : AbstractGUIScreen {
 				if (overlayRect != emptyRect) {
 					DrawQuad(overlayRect, OverlayColor);
 					if (highlightText.Length > 0) {
-						DrawTextWithOutline(overlayRect, highlightText, GetScaledTextStyle("LabelBrightCenter", 60, TextAnchor.MiddleCenter, false, false), Color.black, 1);
+						DrawTextWithOutline(overlayRect, highlightText, GetScaledTextStyle("LabelBrightCenter", kLargeFont, TextAnchor.MiddleCenter, false, false), Color.black, 1);
 					}
 					Rect pulseArrowRect = SubRect(overlayRect, overlayRect.width / 2 - ScaledSize(80), -ScaledSize(190), ScaledSize(160), ScaledSize(196));
 					// Screens with the target near the top (raw y under 200 pixels, not scaled)
@@ -270,7 +270,7 @@ public partial class Tutorial : AbstractGUIScreen {
 				// convert into GUI space.
 				Vector3 targetPosition = Camera.main.WorldToScreenPoint(objectiveMarker.transform.position);
 				DrawTextWithOutline(new Rect(targetPosition.x - ScaledSize(300), Screen.height - targetPosition.y - ScaledSize(120), ScaledSize(600), ScaledSize(200)), objectiveText,
-					GetScaledTextStyle("LabelSelectedCenter", 60, TextAnchor.MiddleCenter, false, false), Color.black, 2);
+					GetScaledTextStyle("LabelSelectedCenter", kLargeFont, TextAnchor.MiddleCenter, false, false), Color.black, 2);
 			}
 
 			// The "can't do that" notice is suppressed while a chapter result is shown or the

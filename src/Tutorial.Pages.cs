@@ -1307,22 +1307,22 @@ public partial class Tutorial : AbstractGUIScreen
 						Rect dropLeft = SubRect(inventoryRect,ScaledSize(-300),0,ScaledSize(300),inventoryRect.height);
 						DrawQuad(dropLeft,OverlayColor);
 						DrawTextWithOutline(dropLeft,
-						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",60,TextAnchor.MiddleCenter, false, false),Color.black,1);
+						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",kLargeFont,TextAnchor.MiddleCenter, false, false),Color.black,1);
 
 						Rect dropTop = SubRect(inventoryRect,ScaledSize(-300),ScaledSize(-300),inventoryRect.width+ScaledSize(600),ScaledSize(300));
 						DrawQuad(dropTop,OverlayColor);
 						DrawTextWithOutline(dropTop,
-						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",60,TextAnchor.MiddleCenter, false, false),Color.black,1);
+						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",kLargeFont,TextAnchor.MiddleCenter, false, false),Color.black,1);
 						
 						Rect dropBottom = SubRect(inventoryRect,ScaledSize(-300),inventoryRect.height,inventoryRect.width+ScaledSize(600),ScaledSize(100));
 						DrawQuad(dropBottom,OverlayColor);
 						DrawTextWithOutline(dropBottom,
-						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",60,TextAnchor.MiddleCenter, false, false),Color.black,1);
+						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",kLargeFont,TextAnchor.MiddleCenter, false, false),Color.black,1);
 
 						Rect dropRight = SubRect(inventoryRect,inventoryRect.width,0,ScaledSize(300),inventoryRect.height);
 						DrawQuad(dropRight,OverlayColor);
 						DrawTextWithOutline(dropRight,
-						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",60,TextAnchor.MiddleCenter, false, false),Color.black,1);
+						         Texts.GetText("UI.Generic.Drop"),GetScaledTextStyle("LabelBrightCenter",kLargeFont,TextAnchor.MiddleCenter, false, false),Color.black,1);
 					}
 					else
 					{
