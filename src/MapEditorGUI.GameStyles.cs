@@ -124,18 +124,18 @@ public partial class MapEditorGUI:AbstractGUIScreen
 			GUILayout.EndHorizontal();
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40f)));
-				GUIStyle cklst = workingSkin.GetStyle("CircleSelector");
-				int clstcrn = -(int)ScaledSize(10f);
+				GUIStyle aiSubstituteStyle = workingSkin.GetStyle("CircleSelector");
+				int aiSubstituteOverflow = -(int)ScaledSize(10f);
 				// The circle selector style is shared from the skin. The negative overflow of
 				// ScaledSize(10) pixels on each side is reapplied every pass so it follows the
 				// current scale.
-				cklst.overflow = new RectOffset(clstcrn, clstcrn, clstcrn, clstcrn);
+				aiSubstituteStyle.overflow = new RectOffset(aiSubstituteOverflow, aiSubstituteOverflow, aiSubstituteOverflow, aiSubstituteOverflow);
 				// Toggle returns the new state, so comparing it with the stored flag detects a
 				// click without a separate state variable.
 				if (GUILayout.Toggle(
 						teamData.addAIWhenEmpty, 
 						GUIContent.none, 
-						cklst, 
+						aiSubstituteStyle, 
 						GUILayout.Height(ScaledSize(40f)), GUILayout.Width(ScaledSize(40f)))
 					!= teamData.addAIWhenEmpty)
 				{
@@ -156,13 +156,13 @@ public partial class MapEditorGUI:AbstractGUIScreen
 			GUILayout.EndHorizontal();
 
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40f)));
-				GUIStyle ckrst = workingSkin.GetStyle("CircleSelector");
-				int ckrn = -(int)ScaledSize(10f);
-				ckrst.overflow = new RectOffset(ckrn, ckrn, ckrn, ckrn);
+				GUIStyle roleRequiredStyle = workingSkin.GetStyle("CircleSelector");
+				int roleRequiredOverflow = -(int)ScaledSize(10f);
+				roleRequiredStyle.overflow = new RectOffset(roleRequiredOverflow, roleRequiredOverflow, roleRequiredOverflow, roleRequiredOverflow);
 				if (GUILayout.Toggle(
 						teamData.roleRequired, 
 						GUIContent.none,
-						ckrst,
+						roleRequiredStyle,
 						GUILayout.Height(ScaledSize(40f)), GUILayout.Width(ScaledSize(40f)))
 					!= teamData.roleRequired)
 				{
@@ -302,16 +302,16 @@ public partial class MapEditorGUI:AbstractGUIScreen
 
 				bool supported = editedMap.supportedGameStyle == gameStyle;
 				GUILayout.BeginHorizontal(workingSkin.GetStyle("GameSettingsHighligh"), GUILayout.Height(ScaledSize(40)));
-					GUIStyle cklato = workingSkin.GetStyle("CircleSelector");
-					int clat = -(int)ScaledSize(10f);
-					cklato.overflow = new RectOffset(clat, clat, clat, clat);
+					GUIStyle circleStyle = workingSkin.GetStyle("CircleSelector");
+					int circleOverflow = -(int)ScaledSize(10f);
+					circleStyle.overflow = new RectOffset(circleOverflow, circleOverflow, circleOverflow, circleOverflow);
 					// The non-short-circuit | makes both the toggle and the label button draw
 					// every pass. With || the button would be skipped whenever the toggle changed,
 					// which would alter the IMGUI control layout for that frame.
 					if (GUILayout.Toggle(
 						supported,
 						GUIContent.none,
-						cklato, 
+						circleStyle, 
 						GUILayout.Height(ScaledSize(40)),GUILayout.Width(ScaledSize(40)))
 						!= supported | GUILayout.Button(
 						gameStyle.ToString(),
