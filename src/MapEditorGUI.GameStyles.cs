@@ -635,7 +635,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 				GUILayout.Label("Briefer Name:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 				editedMap.brieferPersonName = GUILayout.TextArea(editedMap.brieferPersonName, 128, GetScaledTextStyle("textarea", kMediumFont));
 				GUILayout.Label("Briefer Face:", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
-				GUILayout.BeginVertical(GUILayout.Width(ScaledSize(185f)));
+				GUILayout.BeginVertical(GUILayout.Width(ScaledSize(FaceCache.CHARFACEWIDTH)));
 					// -1 means the stored face name is not among allFaces, and the missing-face
 					// image is shown. Pressing < from -1 wraps to the last face, and > goes to the
 					// first.
@@ -649,7 +649,7 @@ public partial class MapEditorGUI:AbstractGUIScreen
 						}
 					}
 					
-					GUILayout.Label(new GUIContent(selFace == -1? guiManager.GetFaceCache().missingFace: allFaces[selFace]),GetScaledMargin("TileImage"),GUILayout.Width(ScaledSize(185)),GUILayout.Height(ScaledSize(262)));
+					GUILayout.Label(new GUIContent(selFace == -1? guiManager.GetFaceCache().missingFace: allFaces[selFace]),GetScaledMargin("TileImage"),GUILayout.Width(ScaledSize(FaceCache.CHARFACEWIDTH)),GUILayout.Height(ScaledSize(FaceCache.CHARFACEHEIGHT)));
 					GUILayout.BeginHorizontal();
 						if (GUILayout.Button(" < ", GetScaledTextStyle("button", kSmallFont)))
 						{

@@ -215,7 +215,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                     GUILayout.Label(new GUIContent(GetUnitImage(editedcharData, 190, 350)), GetScaledMargin("TileImage"),
                                     GUILayout.Width(ScaledSize(190)),
                                     GUILayout.Height(ScaledSize(350)));
-                    GUILayout.BeginVertical(GUILayout.Width(ScaledSize(185)));
+                    GUILayout.BeginVertical(GUILayout.Width(ScaledSize(FaceCache.CHARFACEWIDTH)));
                     {
                         // -1 means the stored face file name is not in the current list; the
                         // placeholder missingFace is shown instead.
@@ -232,8 +232,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
                         GUILayout.Label(new GUIContent(curFace == -1
                                                            ? guiManager.GetFaceCache().missingFace
                                                            : availableFaces[curFace]),
-                                        GetScaledMargin("TileImage"), GUILayout.Width(ScaledSize(185)),
-                                        GUILayout.Height(ScaledSize(262)));
+                                        GetScaledMargin("TileImage"), GUILayout.Width(ScaledSize(FaceCache.CHARFACEWIDTH)),
+                                        GUILayout.Height(ScaledSize(FaceCache.CHARFACEHEIGHT)));
                         GUILayout.BeginHorizontal();
                         {
                             if (GUILayout.Button(" < ", GetScaledTextStyle("button", kSmallFont)))

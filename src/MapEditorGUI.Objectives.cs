@@ -148,12 +148,12 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 			GUILayout.BeginVertical(new GUILayoutOption[]
 			{
-				GUILayout.Width(AbstractGUIScreen.ScaledSize(185f))
+				GUILayout.Width(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEWIDTH))
 			});
 			GUILayout.Label("Face:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			GUILayout.BeginVertical(new GUILayoutOption[]
 			{
-				GUILayout.Width(AbstractGUIScreen.ScaledSize(185f))
+				GUILayout.Width(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEWIDTH))
 			});
 			// num2 stays -1 when the stored portrait name matches no face, and the missing-face
 			// image is shown instead.
@@ -168,8 +168,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			}
 			GUILayout.Label(new GUIContent((num2 != -1) ? allFaces[num2] : guiManager.GetFaceCache().missingFace), GetScaledMargin("TileImage"), new GUILayoutOption[]
 			{
-				GUILayout.Width(AbstractGUIScreen.ScaledSize(185f)),
-				GUILayout.Height(AbstractGUIScreen.ScaledSize(262f))
+				GUILayout.Width(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEWIDTH)),
+				GUILayout.Height(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEHEIGHT))
 			});
 			GUILayout.BeginHorizontal(new GUILayoutOption[0]);
 			GUILayout.FlexibleSpace();
