@@ -69,18 +69,18 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		// Recruitmaster flag (conditional, works only if campaign mission)
 		GUILayout.BeginHorizontal();
-		GUIStyle gs = workingSkin.GetStyle("CircleSelector");
+		GUIStyle recruitMasterStyle = workingSkin.GetStyle("CircleSelector");
 		// A negative overflow shrinks the drawn circle by the scaled 10 px on each side. The style
 		// comes from the shared skin, so the change persists for every later use of
 		// "CircleSelector".
-		int tmpshort = -(int)ScaledSize(10f);
-		gs.overflow = new RectOffset(tmpshort, tmpshort, tmpshort, tmpshort);
+		int recruitMasterOverflow = -(int)ScaledSize(10f);
+		recruitMasterStyle.overflow = new RectOffset(recruitMasterOverflow, recruitMasterOverflow, recruitMasterOverflow, recruitMasterOverflow);
 		if (editedMap.supportedGameStyle == GameStyleID.CampaignMission)
 		{
 			// The bitwise | makes both the toggle and the label button draw on every pass. IMGUI
 			// needs the same controls in the same order on each event, and || would skip the
 			// button whenever the toggle flips. Clicking either one flips the flag.
-			if ((GUILayout.Toggle(unitInstance.isRecruitMaster, GUIContent.none, gs, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != unitInstance.isRecruitMaster)
+			if ((GUILayout.Toggle(unitInstance.isRecruitMaster, GUIContent.none, recruitMasterStyle, GUILayout.Width(ScaledSize(35f)), GUILayout.Height(ScaledSize(35f))) != unitInstance.isRecruitMaster)
 				| GUILayout.Button("Is Recrui tMaster", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 			{
 				unitInstance.isRecruitMaster = !unitInstance.isRecruitMaster;
@@ -90,10 +90,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		GUILayout.EndVertical(); // box
 		GUILayout.BeginHorizontal();
-		GUIStyle gs2 = workingSkin.GetStyle("CircleSelector");
-		int tmpshort2 = -(int)ScaledSize(10f);
-		gs2.overflow = new RectOffset(tmpshort2, tmpshort2, tmpshort2, tmpshort2);
-		if ((GUILayout.Toggle(unitInstance.mapEntityAppearanceOverride, GUIContent.none, gs2, GUILayout.Width(ScaledSize(35f)), 
+		GUIStyle appearanceOverrideStyle = workingSkin.GetStyle("CircleSelector");
+		int appearanceOverrideOverflow = -(int)ScaledSize(10f);
+		appearanceOverrideStyle.overflow = new RectOffset(appearanceOverrideOverflow, appearanceOverrideOverflow, appearanceOverrideOverflow, appearanceOverrideOverflow);
+		if ((GUILayout.Toggle(unitInstance.mapEntityAppearanceOverride, GUIContent.none, appearanceOverrideStyle, GUILayout.Width(ScaledSize(35f)), 
 			GUILayout.Height(ScaledSize(35f))) != unitInstance.mapEntityAppearanceOverride)
 			| GUILayout.Button("Appearance override", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
@@ -198,16 +198,16 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			GUILayout.BeginHorizontal(GUILayout.Height(ScaledSize(40)));
 			bool toggleValue = unitInstance.mapEntityDecorationOverride.Contains(dec.ToString());
 			bool toggleWorks = unitInstance.shownEquipedArmor.GetActiveInstance().armorModelProperties.HasDecoration(dec);
-			GUIStyle gs1 = workingSkin.GetStyle(toggleWorks ? "CircleSelector" : "CircleSelectorDim");
+			GUIStyle decorationStyle = workingSkin.GetStyle(toggleWorks ? "CircleSelector" : "CircleSelectorDim");
 			// Red marks a decoration that is selected but that the active armor model cannot show.
 			// Selection is stored regardless of support.
 			if (toggleValue && !toggleWorks)
 			{
-				gs1 = workingSkin.GetStyle("CircleSelectorRed");
+				decorationStyle = workingSkin.GetStyle("CircleSelectorRed");
 			}
-			int tmpshort1 = -(int)ScaledSize(10f);
-			gs1.overflow = new RectOffset(tmpshort1, tmpshort1, tmpshort1, tmpshort1);
-			if(GUILayout.Toggle(toggleValue, GUIContent.none, gs1, GUILayout.Height(ScaledSize(40)), GUILayout.Width(ScaledSize(40))) != toggleValue)
+			int decorationOverflow = -(int)ScaledSize(10f);
+			decorationStyle.overflow = new RectOffset(decorationOverflow, decorationOverflow, decorationOverflow, decorationOverflow);
+			if(GUILayout.Toggle(toggleValue, GUIContent.none, decorationStyle, GUILayout.Height(ScaledSize(40)), GUILayout.Width(ScaledSize(40))) != toggleValue)
 			{
 				// Decorations are stored by their enum name, so the list holds at most one entry
 				// per name via this contains check.
@@ -248,10 +248,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		bool recolorFinished = false;
 
 		GUILayout.BeginHorizontal();
-		GUIStyle gs3 = workingSkin.GetStyle("CircleSelector");
-		int tmpshort3 = -(int)ScaledSize(10f);
-		gs3.overflow = new RectOffset(tmpshort3, tmpshort3, tmpshort3, tmpshort3);
-		if ((GUILayout.Toggle(unitInstance.mapEntityInvOverride, GUIContent.none, gs3, GUILayout.Width(ScaledSize(35f)), 
+		GUIStyle inventoryOverrideStyle = workingSkin.GetStyle("CircleSelector");
+		int inventoryOverrideOverflow = -(int)ScaledSize(10f);
+		inventoryOverrideStyle.overflow = new RectOffset(inventoryOverrideOverflow, inventoryOverrideOverflow, inventoryOverrideOverflow, inventoryOverrideOverflow);
+		if ((GUILayout.Toggle(unitInstance.mapEntityInvOverride, GUIContent.none, inventoryOverrideStyle, GUILayout.Width(ScaledSize(35f)), 
 			GUILayout.Height(ScaledSize(35f))) != unitInstance.mapEntityInvOverride)
 			| GUILayout.Button("Inventory override", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
@@ -300,10 +300,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		// weapon range indicator
 		GUILayout.BeginHorizontal();
-		GUIStyle gs4 = workingSkin.GetStyle("CircleSelector");
-		int tmpshort4 = -(int)ScaledSize(10f);
-		gs4.overflow = new RectOffset(tmpshort4, tmpshort4, tmpshort4, tmpshort4);
-		if ((GUILayout.Toggle(showWeaponRangeIndicator, GUIContent.none, gs4, GUILayout.Width(ScaledSize(35f)),
+		GUIStyle weaponRangeStyle = workingSkin.GetStyle("CircleSelector");
+		int weaponRangeOverflow = -(int)ScaledSize(10f);
+		weaponRangeStyle.overflow = new RectOffset(weaponRangeOverflow, weaponRangeOverflow, weaponRangeOverflow, weaponRangeOverflow);
+		if ((GUILayout.Toggle(showWeaponRangeIndicator, GUIContent.none, weaponRangeStyle, GUILayout.Width(ScaledSize(35f)),
 			GUILayout.Height(ScaledSize(35f))) != showWeaponRangeIndicator)
 			| GUILayout.Button("Show main weapon range", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
