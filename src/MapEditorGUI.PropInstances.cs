@@ -14,15 +14,15 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.BeginHorizontal();
 		// GetStyle hands back the shared skin style, so setting overflow here changes it for every
 		// use of "CircleSelector". Each block below sets the same value again.
-		GUIStyle style = workingSkin.GetStyle("CircleSelector");
+		GUIStyle isOnStyle = workingSkin.GetStyle("CircleSelector");
 		// A negative overflow shrinks the drawn circle inside its 35-unit box. For example, if
 		// ScaledSize(10) is 10, the circle is inset by 10 on every side.
-		int neg = -(int)ScaledSize(10);
-		style.overflow = new RectOffset(neg,neg,neg,neg);
+		int isOnOverflow = -(int)ScaledSize(10);
+		isOnStyle.overflow = new RectOffset(isOnOverflow,isOnOverflow,isOnOverflow,isOnOverflow);
 		// The single '|' (not '||') runs both the toggle and the label button every frame, so
 		// IMGUI gets the same controls each pass; with '||' the button would be skipped once the
 		// toggle fires and the layout would fall out of step.
-		if( (GUILayout.Toggle(light.GetState(), GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.GetState()) |
+		if( (GUILayout.Toggle(light.GetState(), GUIContent.none, isOnStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.GetState()) |
 			GUILayout.Button("Is On", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.ToggleState();
@@ -31,10 +31,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		//draw night light
 		GUILayout.BeginHorizontal();
-		GUIStyle style2 = workingSkin.GetStyle("CircleSelector");
-		int neg1 = -(int)ScaledSize(10);
-		style2.overflow = new RectOffset(neg1,neg1,neg1,neg1);
-		if( (GUILayout.Toggle(light.nightLight, GUIContent.none, style2, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.nightLight) |
+		GUIStyle nightLightStyle = workingSkin.GetStyle("CircleSelector");
+		int nightLightOverflow = -(int)ScaledSize(10);
+		nightLightStyle.overflow = new RectOffset(nightLightOverflow,nightLightOverflow,nightLightOverflow,nightLightOverflow);
+		if( (GUILayout.Toggle(light.nightLight, GUIContent.none, nightLightStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.nightLight) |
 			GUILayout.Button("Night light", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.nightLight = !light.nightLight;
@@ -43,10 +43,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		//draw shadow checkbox
 		GUILayout.BeginHorizontal();
-		GUIStyle style1 = workingSkin.GetStyle("CircleSelector");
-		int neg2 = -(int)ScaledSize(10);
-		style1.overflow = new RectOffset(neg2,neg2,neg2,neg2);
-		if( (GUILayout.Toggle(light.shadowEnabled, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.shadowEnabled) |
+		GUIStyle shadowStyle = workingSkin.GetStyle("CircleSelector");
+		int shadowOverflow = -(int)ScaledSize(10);
+		shadowStyle.overflow = new RectOffset(shadowOverflow,shadowOverflow,shadowOverflow,shadowOverflow);
+		if( (GUILayout.Toggle(light.shadowEnabled, GUIContent.none, shadowStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.shadowEnabled) |
 			GUILayout.Button("Cast shadows", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 		{
 			light.shadowEnabled = !light.shadowEnabled;
@@ -91,10 +91,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		//draw flicker checkbox
 		GUILayout.BeginHorizontal();
-		GUIStyle style3 = workingSkin.GetStyle("CircleSelector");
-		int neg3 = -(int)ScaledSize(10);
-		style3.overflow = new RectOffset(neg3,neg3,neg3,neg3);
-		if( GUILayout.Toggle(light.lightProperties.doFlicker, GUIContent.none, style3, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doFlicker 
+		GUIStyle flickerStyle = workingSkin.GetStyle("CircleSelector");
+		int flickerOverflow = -(int)ScaledSize(10);
+		flickerStyle.overflow = new RectOffset(flickerOverflow,flickerOverflow,flickerOverflow,flickerOverflow);
+		if( GUILayout.Toggle(light.lightProperties.doFlicker, GUIContent.none, flickerStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doFlicker 
 			| GUILayout.Button("Flicker", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			light.lightProperties.doFlicker = !light.lightProperties.doFlicker;
@@ -138,10 +138,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		//draw blink checkbox
 		GUILayout.BeginHorizontal();
-		GUIStyle style4 = workingSkin.GetStyle("CircleSelector");
-		int neg4 = -(int)ScaledSize(10);
-		style4.overflow = new RectOffset(neg4,neg4,neg4,neg4);
-		if(GUILayout.Toggle(light.lightProperties.doBlink, GUIContent.none, style4, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doBlink 
+		GUIStyle blinkStyle = workingSkin.GetStyle("CircleSelector");
+		int blinkOverflow = -(int)ScaledSize(10);
+		blinkStyle.overflow = new RectOffset(blinkOverflow,blinkOverflow,blinkOverflow,blinkOverflow);
+		if(GUILayout.Toggle(light.lightProperties.doBlink, GUIContent.none, blinkStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != light.lightProperties.doBlink 
 			| GUILayout.Button("Blink", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			light.lightProperties.doBlink = !light.lightProperties.doBlink;
@@ -269,10 +269,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 		//draw enabled toggle
 		GUILayout.BeginHorizontal();
-		GUIStyle style1 = workingSkin.GetStyle("CircleSelector");
-		int neg1 = -(int)ScaledSize(10);
-		style1.overflow = new RectOffset(neg1,neg1,neg1,neg1);
-		if( GUILayout.Toggle(zone.isZoneEnabled, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.isZoneEnabled
+		GUIStyle zoneEnabledStyle = workingSkin.GetStyle("CircleSelector");
+		int zoneEnabledOverflow = -(int)ScaledSize(10);
+		zoneEnabledStyle.overflow = new RectOffset(zoneEnabledOverflow,zoneEnabledOverflow,zoneEnabledOverflow,zoneEnabledOverflow);
+		if( GUILayout.Toggle(zone.isZoneEnabled, GUIContent.none, zoneEnabledStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.isZoneEnabled
 			| GUILayout.Button("Zone Enabled", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			zone.isZoneEnabled = !zone.isZoneEnabled;
@@ -329,10 +329,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 			//draw critical toggle
 			GUILayout.BeginHorizontal();
-			GUIStyle style = workingSkin.GetStyle("CircleSelector");
-			int neg = -(int)ScaledSize(10);
-			style.overflow = new RectOffset(neg,neg,neg,neg);
-			if( (GUILayout.Toggle(zone.critical, GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.critical) |
+			GUIStyle criticalStyle = workingSkin.GetStyle("CircleSelector");
+			int criticalOverflow = -(int)ScaledSize(10);
+			criticalStyle.overflow = new RectOffset(criticalOverflow,criticalOverflow,criticalOverflow,criticalOverflow);
+			if( (GUILayout.Toggle(zone.critical, GUIContent.none, criticalStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != zone.critical) |
 				GUILayout.Button("Critical death", GetScaledTextStyle("LabelDarkLeft", kSmallFont)) )
 			{
 				zone.critical = !zone.critical;
@@ -475,10 +475,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		DrawEntityTagEditor(barricade);
 
 		GUILayout.BeginHorizontal();
-		GUIStyle style = workingSkin.GetStyle("CircleSelector");
-		int neg = -(int)ScaledSize(10);
-		style.overflow = new RectOffset(neg,neg,neg,neg);
-		if( GUILayout.Toggle(barricade.indestructible, GUIContent.none, style, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.indestructible
+		GUIStyle indestructibleStyle = workingSkin.GetStyle("CircleSelector");
+		int indestructibleOverflow = -(int)ScaledSize(10);
+		indestructibleStyle.overflow = new RectOffset(indestructibleOverflow,indestructibleOverflow,indestructibleOverflow,indestructibleOverflow);
+		if( GUILayout.Toggle(barricade.indestructible, GUIContent.none, indestructibleStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.indestructible
 			| GUILayout.Button("Indestructible", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			barricade.indestructible = !barricade.indestructible;
@@ -486,10 +486,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.EndHorizontal();
 
 		GUILayout.BeginHorizontal();
-		GUIStyle style1 = workingSkin.GetStyle("CircleSelector");
-		int neg1 = -(int)ScaledSize(10);
-		style1.overflow = new RectOffset(neg1,neg1,neg1,neg1);
-		if( GUILayout.Toggle(barricade.customProperties, GUIContent.none, style1, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.customProperties
+		GUIStyle customPropertiesStyle = workingSkin.GetStyle("CircleSelector");
+		int customPropertiesOverflow = -(int)ScaledSize(10);
+		customPropertiesStyle.overflow = new RectOffset(customPropertiesOverflow,customPropertiesOverflow,customPropertiesOverflow,customPropertiesOverflow);
+		if( GUILayout.Toggle(barricade.customProperties, GUIContent.none, customPropertiesStyle, GUILayout.Width(ScaledSize(35)), GUILayout.Height(ScaledSize(35))) != barricade.customProperties
 			| GUILayout.Button("Custom properties", GetScaledTextStyle("LabelDarkLeft", kSmallFont)))
 		{
 			barricade.customProperties = !barricade.customProperties;
