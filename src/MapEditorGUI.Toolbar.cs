@@ -15,10 +15,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
     void DrawToolBar()
     {
         // main menu
-        Rect mmGR = new Rect(0, 0, Screen.width, ScaledSize(150));
-        DrawQuad(mmGR, guiBackgroundColor);
+        Rect toolbarRect = new Rect(0, 0, Screen.width, ScaledSize(150));
+        DrawQuad(toolbarRect, guiBackgroundColor);
         // check for GUI clash with this area
-        isMouseOverGUI |= mmGR.Contains(Event.current.mousePosition);
+        isMouseOverGUI |= toolbarRect.Contains(Event.current.mousePosition);
 
         int c = 0;
         GUI.Label(ScaledSubRect(0, 0, 150, 40), "FILE", GetScaledTextStyle("LabelMapEditor", 30));
@@ -180,11 +180,11 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUI.color = Color.white;
 
         // transform gadgets
-        Rect tsr = new Rect(Screen.width - ScaledSize(600), 0, ScaledSize(600), ScaledSize(150));
-        GUI.Label(ScaledSubRect(tsr, 0, 0, 250, 40), "TRANSFORM CONTROLS", GetScaledTextStyle("LabelMapEditor", 30));
+        Rect rightToolbarRect = new Rect(Screen.width - ScaledSize(600), 0, ScaledSize(600), ScaledSize(150));
+        GUI.Label(ScaledSubRect(rightToolbarRect, 0, 0, 250, 40), "TRANSFORM CONTROLS", GetScaledTextStyle("LabelMapEditor", 30));
         // snap to grid
         GUI.color = snapToGrid ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect(tsr, 0, 40, 80, 90), snapToGrid, new GUIContent("gridlock", menuButtons[28]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != snapToGrid)
+        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 0, 40, 80, 90), snapToGrid, new GUIContent("gridlock", menuButtons[28]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != snapToGrid)
         {
             // Every change to grid snap, pivot or space refreshes the translate gadget, so it
             // matches the new setting.
@@ -193,24 +193,24 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
         // local/global switch
         GUI.color = Color.white;
-        if (GUI.Button(ScaledSubRect(tsr, 80, 40, 80, 90), new GUIContent(pivotPoint ? "pivot" : "center", menuButtons[29]), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 80, 40, 80, 90), new GUIContent(pivotPoint ? "pivot" : "center", menuButtons[29]), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             pivotPoint = !pivotPoint;
             UpdateTranslateGadget();
         }
 
-        if (GUI.Button(ScaledSubRect(tsr, 160, 40, 80, 90), new GUIContent(localSpace ? "local" : "global", menuButtons[30]), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 160, 40, 80, 90), new GUIContent(localSpace ? "local" : "global", menuButtons[30]), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             localSpace = !localSpace;
             UpdateTranslateGadget();
         }
-        if (GUI.Button(ScaledSubRect(tsr, 240, 40, 80, 90), new GUIContent(continuousPlacement ? "cont." : "single",
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 240, 40, 80, 90), new GUIContent(continuousPlacement ? "cont." : "single",
             continuousPlacement? menuButtons[33] : menuButtons[32]), GetScaledTextStyle("MapEditorMenuToggle", 30)))
         {
             continuousPlacement = !continuousPlacement;
         }
         // selection toggles
-        GUI.Label(ScaledSubRect(tsr, 320, 0, 250, 40), "SELECTION", GetScaledTextStyle("LabelMapEditor", 30));
+        GUI.Label(ScaledSubRect(rightToolbarRect, 320, 0, 250, 40), "SELECTION", GetScaledTextStyle("LabelMapEditor", 30));
 
         GUIStyle CircleSelector = workingSkin.GetStyle("CircleSelector");
         // A negative overflow shrinks the circle selector's drawn area by 10 scaled units on each
@@ -220,24 +220,24 @@ public partial class MapEditorGUI : AbstractGUIScreen
         CircleSelector.overflow = new RectOffset(overFlowValue,overFlowValue,overFlowValue,overFlowValue);
 
         // Each selection filter can be flipped from its circle or from its label.
-        if (GUI.Toggle(ScaledSubRect(tsr, 320, 40, 35, 35), selectTiles, GUIContent.none, CircleSelector) != selectTiles)           
+        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 320, 40, 35, 35), selectTiles, GUIContent.none, CircleSelector) != selectTiles)           
             selectTiles = !selectTiles;
-        if (GUI.Button(ScaledSubRect(tsr, 350, 40, 100, 35), "Tiles", GetScaledTextStyle("LabelDarkLeft", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 350, 40, 100, 35), "Tiles", GetScaledTextStyle("LabelDarkLeft", 30)))
             selectTiles = !selectTiles;
-        if (GUI.Toggle(ScaledSubRect(tsr, 320, 75, 35, 35), selectEntities, GUIContent.none, CircleSelector) != selectEntities)
+        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 320, 75, 35, 35), selectEntities, GUIContent.none, CircleSelector) != selectEntities)
             selectEntities = !selectEntities;
-        if (GUI.Button(ScaledSubRect(tsr, 350, 75, 150, 35), "Entities", GetScaledTextStyle("LabelDarkLeft", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 350, 75, 150, 35), "Entities", GetScaledTextStyle("LabelDarkLeft", 30)))
             selectEntities = !selectEntities;
-        if (GUI.Toggle(ScaledSubRect(tsr, 320, 110, 35, 35), selectUnits, GUIContent.none, CircleSelector) != selectUnits)
+        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 320, 110, 35, 35), selectUnits, GUIContent.none, CircleSelector) != selectUnits)
             selectUnits = !selectUnits;
-        if (GUI.Button(ScaledSubRect(tsr, 350, 110, 150, 35), "Units", GetScaledTextStyle("LabelDarkLeft", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 350, 110, 150, 35), "Units", GetScaledTextStyle("LabelDarkLeft", 30)))
             selectUnits = !selectUnits;
 
         // tile elevation
-        GUI.Label(ScaledSubRect(tsr, 480, 0, 250, 40), "Y-LEVEL", GetScaledTextStyle("LabelMapEditor", 30));
+        GUI.Label(ScaledSubRect(rightToolbarRect, 480, 0, 250, 40), "Y-LEVEL", GetScaledTextStyle("LabelMapEditor", 30));
         // The label shows the camera height as an integer. It shows "?" when there is no camera.
-        GUI.Label(ScaledSubRect(tsr, 480, 40, 80, 80), isoCamera == null ? "?" : "" + (int)isoCamera.transform.position.y, GetScaledTextStyle("LabelDarkRight", ButtonHeight));
-        if (GUI.Button(ScaledSubRect(tsr, 560, 40, 40, 40), "/\\", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
+        GUI.Label(ScaledSubRect(rightToolbarRect, 480, 40, 80, 80), isoCamera == null ? "?" : "" + (int)isoCamera.transform.position.y, GetScaledTextStyle("LabelDarkRight", ButtonHeight));
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 560, 40, 40, 40), "/\\", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
             // Stepping up or down by one and then rounding puts the height back on a whole number.
             // For example, 3.4 becomes 4.4 and then 4.
             isoCamera.transform.position += Vector3.up;
@@ -245,7 +245,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             pos.y = Mathf.Round(isoCamera.transform.position.y);
             isoCamera.transform.position = pos;
         }
-        if (GUI.Button(ScaledSubRect(tsr, 560, 80, 40, 40), "\\/", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 560, 80, 40, 40), "\\/", GetScaledTextStyle("MapEditorMenuButton", kMediumFont)) && isoCamera != null) {
             isoCamera.transform.position -= Vector3.up;
             Vector3 pos = isoCamera.transform.position;
             pos.y = Mathf.Round(isoCamera.transform.position.y);
