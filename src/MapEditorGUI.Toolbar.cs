@@ -22,7 +22,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         int c = 0;
         GUI.Label(ScaledSubRect(0, 0, 150, 40), "FILE", GetScaledTextStyle("LabelMapEditor", 30));
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Exit", menuButtons[3], "Exit"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Exit", menuButtons[3], "Exit"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             guiManager.OpenMessageDialog("Are you sure you want to \nleave the current game and return to menu ? ", DialogType.YesNoMessage, (res) =>
             {
@@ -40,7 +40,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 }
             });
         }
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("New", menuButtons[0], "NewFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("New", menuButtons[0], "NewFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             // The UI is reset straight after the coroutine starts, without waiting for the new map
             // to finish loading.
@@ -48,7 +48,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             ResetUI();
         }
 
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Open", menuButtons[1], "OpenFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Open", menuButtons[1], "OpenFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             // The owned-map list is fetched when the dialog opens, not on every draw.
             mapList = guiManager.mapCache.GetAvailableOwnedMaps();
@@ -56,22 +56,22 @@ public partial class MapEditorGUI : AbstractGUIScreen
             openDialogType = OpenDialogType.MyMaps;
         }
 
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Save", menuButtons[2], "SaveFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Save", menuButtons[2], "SaveFile"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             SavePressed();
         }
 
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Help", menuButtons[31], "Help"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Help", menuButtons[31], "Help"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             OpenGenericDialog(HELP_WINDOW, GetHelpWindowRect, DrawHelpWindow);
         }
 
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Undo", menuButtons[4], "Undo"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Undo", menuButtons[4], "Undo"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             Undo();
         }
 
-        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), new GUIContent("Redo", menuButtons[5], "Redo"), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent("Redo", menuButtons[5], "Redo"), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             Redo();
         }
@@ -80,7 +80,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUI.color = play ? selectionGUIColor : Color.white;
         // A toggle reports a click by returning a value other than its current state. Clicking the
         // active mode therefore reselects that mode and re-runs SetEditorContent.
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), play, new GUIContent("Play", menuButtons[38]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != play)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), play, new GUIContent("Play", menuButtons[38]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != play)
             SetEditorContent(EditorContent.PlayTest);
 
         GUI.color = Color.white;
@@ -109,16 +109,16 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUI.color = Color.white;
         GUI.Label(ScaledSubRect(c * MENUBUTTON_WIDTH, 0, 150, 40), "SCENERY", GetScaledTextStyle("LabelMapEditor", 30));
         GUI.color = terrain ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), terrain, new GUIContent("Terrain", menuButtons[6]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != terrain)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), terrain, new GUIContent("Terrain", menuButtons[6]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != terrain)
             SetEditorContent(EditorContent.terrain);
         GUI.color = tiles ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), tiles, new GUIContent("Tiles", menuButtons[7]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != tiles)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), tiles, new GUIContent("Tiles", menuButtons[7]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != tiles)
             SetEditorContent(EditorContent.tiles);
         GUI.color = objects ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), objects, new GUIContent("Objects", menuButtons[9]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != objects)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), objects, new GUIContent("Objects", menuButtons[9]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != objects)
             SetEditorContent(EditorContent.objects);
         GUI.color = detailBrush ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), detailBrush, new GUIContent("Detail", menuButtons[34]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != detailBrush)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), detailBrush, new GUIContent("Detail", menuButtons[34]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != detailBrush)
             SetEditorContent(EditorContent.detailBrush);
 
         GUI.color = Color.white;
@@ -126,13 +126,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         GUI.Label(ScaledSubRect(c * MENUBUTTON_WIDTH, 0, 350, 40), "ENTITIES & ITEMS", GetScaledTextStyle("LabelMapEditor", 30));
         GUI.color = units ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), units, new GUIContent("Units", menuButtons[11]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != units)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), units, new GUIContent("Units", menuButtons[11]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != units)
             SetEditorContent(EditorContent.units);
         GUI.color = vehicles ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), vehicles, new GUIContent("Cars", menuButtons[12]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != vehicles)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), vehicles, new GUIContent("Cars", menuButtons[12]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != vehicles)
             SetEditorContent(EditorContent.vehicles);
         GUI.color = armory ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), armory, new GUIContent("Items", menuButtons[13]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != armory)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), armory, new GUIContent("Items", menuButtons[13]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != armory)
             SetEditorContent(EditorContent.Armory);
 
         GUI.color = Color.white;
@@ -140,31 +140,31 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
         GUI.Label(ScaledSubRect((c) * MENUBUTTON_WIDTH, 0, 350, 40), "MAP SETUP & SCRIPTS", GetScaledTextStyle("LabelMapEditor", 30));
         GUI.color = details ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), details, new GUIContent("Setup", menuButtons[20]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != details)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), details, new GUIContent("Setup", menuButtons[20]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != details)
             SetEditorContent(EditorContent.details);
         GUI.color = teams ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), teams, new GUIContent("Teams", menuButtons[21]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != teams)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), teams, new GUIContent("Teams", menuButtons[21]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != teams)
             SetEditorContent(EditorContent.teams);
         GUI.color = gameStyles ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), gameStyles, new GUIContent("Settings", menuButtons[22]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != gameStyles)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), gameStyles, new GUIContent("Settings", menuButtons[22]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != gameStyles)
             SetEditorContent(EditorContent.gameStyles);
         GUI.color = objectives ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), objectives, new GUIContent("Goals", menuButtons[23]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != objectives)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), objectives, new GUIContent("Goals", menuButtons[23]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != objectives)
             SetEditorContent(EditorContent.objectives);
         GUI.color = zoneS ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), zoneS, new GUIContent("Zones", menuButtons[24]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != zoneS)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), zoneS, new GUIContent("Zones", menuButtons[24]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != zoneS)
             SetEditorContent(EditorContent.zones);
         GUI.color = script ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), script, new GUIContent("Scripts", menuButtons[25]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != script)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), script, new GUIContent("Scripts", menuButtons[25]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != script)
             SetEditorContent(EditorContent.scripts);
         GUI.color = navigation ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), navigation, new GUIContent("Path", menuButtons[26]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != navigation)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), navigation, new GUIContent("Path", menuButtons[26]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != navigation)
             SetEditorContent(EditorContent.navigation);
         GUI.color = spawn ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), spawn, new GUIContent("Spawn", menuButtons[27]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != spawn)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), spawn, new GUIContent("Spawn", menuButtons[27]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != spawn)
             SetEditorContent(EditorContent.spawn);
         GUI.color = wave ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), wave, new GUIContent("Waves", menuButtons[36]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != wave)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), wave, new GUIContent("Waves", menuButtons[36]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != wave)
         {
             SetEditorContent(EditorContent.wave);
             // The keyboard focus is dropped, so a text field from the previous mode does not keep
@@ -172,7 +172,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
             GUIUtility.keyboardControl = 0; //clear keyboard focus
         }
         GUI.color = AI ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, 80, 90), AI, new GUIContent("AI", menuButtons[37]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != AI)
+        if (GUI.Toggle(ScaledSubRect((c++) * MENUBUTTON_WIDTH, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), AI, new GUIContent("AI", menuButtons[37]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != AI)
         {
             SetEditorContent(EditorContent.AI);
             GUIUtility.keyboardControl = 0; //clear keyboard focus
@@ -184,7 +184,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
         GUI.Label(ScaledSubRect(rightToolbarRect, 0, 0, 250, 40), "TRANSFORM CONTROLS", GetScaledTextStyle("LabelMapEditor", 30));
         // snap to grid
         GUI.color = snapToGrid ? selectionGUIColor : Color.white;
-        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 0, 40, 80, 90), snapToGrid, new GUIContent("gridlock", menuButtons[28]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != snapToGrid)
+        if (GUI.Toggle(ScaledSubRect(rightToolbarRect, 0, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), snapToGrid, new GUIContent("gridlock", menuButtons[28]), GetScaledTextStyle("MapEditorMenuToggle", 30)) != snapToGrid)
         {
             // Every change to grid snap, pivot or space refreshes the translate gadget, so it
             // matches the new setting.
@@ -193,18 +193,18 @@ public partial class MapEditorGUI : AbstractGUIScreen
         }
         // local/global switch
         GUI.color = Color.white;
-        if (GUI.Button(ScaledSubRect(rightToolbarRect, 80, 40, 80, 90), new GUIContent(pivotPoint ? "pivot" : "center", menuButtons[29]), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 80, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent(pivotPoint ? "pivot" : "center", menuButtons[29]), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             pivotPoint = !pivotPoint;
             UpdateTranslateGadget();
         }
 
-        if (GUI.Button(ScaledSubRect(rightToolbarRect, 160, 40, 80, 90), new GUIContent(localSpace ? "local" : "global", menuButtons[30]), GetScaledTextStyle("MapEditorMenuButton", 30)))
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 160, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent(localSpace ? "local" : "global", menuButtons[30]), GetScaledTextStyle("MapEditorMenuButton", 30)))
         {
             localSpace = !localSpace;
             UpdateTranslateGadget();
         }
-        if (GUI.Button(ScaledSubRect(rightToolbarRect, 240, 40, 80, 90), new GUIContent(continuousPlacement ? "cont." : "single",
+        if (GUI.Button(ScaledSubRect(rightToolbarRect, 240, 40, MENUBUTTON_WIDTH, MENUBUTTON_HEIGHT), new GUIContent(continuousPlacement ? "cont." : "single",
             continuousPlacement? menuButtons[33] : menuButtons[32]), GetScaledTextStyle("MapEditorMenuToggle", 30)))
         {
             continuousPlacement = !continuousPlacement;
