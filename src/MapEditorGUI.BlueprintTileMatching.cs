@@ -154,7 +154,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     								// A cross fits any of the four turns, so the rotation is
     								// random. Random.Range with int arguments excludes its upper
     								// bound, so the multiplier is 0 to 4.
-    								CacheTempTile (tempNodeTileSets [arrayNodePosition], type, arrayNodePosition, Quaternion.Euler (new Vector3 (0.0f, MENUBUTTON_HEIGHT * UnityEngine.Random.Range (0, 5), 0.0f)));
+    								CacheTempTile (tempNodeTileSets [arrayNodePosition], type, arrayNodePosition, Quaternion.Euler (new Vector3 (0.0f, 90 * UnityEngine.Random.Range (0, 5), 0.0f)));
     								hasChanged = true;
     							}
     						}

@@ -554,7 +554,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				{
 					// A right-click with grid snap turns the object in fixed steps, backwards
 					// while Shift is held, and SnapRotation then removes any drift.
-					objectBeingPlaced.transform.RotateAround(objectBeingPlaced.transform.position, Vector3.up, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -90 : MENUBUTTON_HEIGHT);
+					objectBeingPlaced.transform.RotateAround(objectBeingPlaced.transform.position, Vector3.up, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -90 : 90);
 					objectBeingPlaced.transform.rotation = SnapRotation(objectBeingPlaced.transform.rotation);
 				}
 				else

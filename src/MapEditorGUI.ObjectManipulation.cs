@@ -257,9 +257,8 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             if(Input.GetMouseButtonUp(1)) {
                 if(snapToGrid) {
                     foreach(GameObject obj in selectedObjects) {
-                        // Shift turns the selection -90 degrees. Otherwise it turns by
-                        // MENUBUTTON_HEIGHT, a constant that is used here as an angle.
-                        obj.transform.RotateAround(gcPivotPoint, Vector3.up, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -90 : MENUBUTTON_HEIGHT);
+                        // Shift turns the selection -90 degrees. Otherwise it turns 90 degrees.
+                        obj.transform.RotateAround(gcPivotPoint, Vector3.up, Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -90 : 90);
                     }
                 } else {
                     placementFreeRotationActive = false;
