@@ -645,7 +645,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		if (snapToGrid)
 		{
 			Rect gridIconRect = new Rect(screenSpacePos.x - textSize.x, Screen.height - screenSpacePos.y + ScaledSize(40f), ScaledSize(80), ScaledSize(80));
-			DrawTextWithOutline(gridIconRect, "#", GetScaledTextStyle("LabelSelectedLeft", MENUBUTTON_WIDTH), Color.black, 2);
+			DrawTextWithOutline(gridIconRect, "#", GetScaledTextStyle("LabelSelectedLeft", 80), Color.black, 2);
 		}
 	}
 
