@@ -30,20 +30,20 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			editedMap.transmissions.Add(radioTransmission);
 		}
 		GUILayout.EndHorizontal();
-		string[] array = new string[editedMap.transmissions.Count];
+		string[] ids = new string[editedMap.transmissions.Count];
 		for (int i = 0; i < editedMap.transmissions.Count; i++)
 		{
-			array[i] = editedMap.transmissions[i].transmissionID;
+			ids[i] = editedMap.transmissions[i].transmissionID;
 		}
 		GUILayout.BeginVertical(workingSkin.box, new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(150f))
 		});
 		transmissionsScrollPosition = GUILayout.BeginScrollView(transmissionsScrollPosition, new GUILayoutOption[0]);
-		int num = GUILayout.SelectionGrid(transmissionSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
-		if (num != transmissionSelectionIndex)
+		int newSelection = GUILayout.SelectionGrid(transmissionSelectionIndex, ids, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
+		if (newSelection != transmissionSelectionIndex)
 		{
-			transmissionSelectionIndex = num;
+			transmissionSelectionIndex = newSelection;
 			// Clearing keyboard focus on a new selection makes the ID field reload from the newly
 			// selected transmission instead of keeping text typed for the previous one.
 			GUIUtility.keyboardControl = 0;
@@ -51,25 +51,25 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.FlexibleSpace();
 		GUILayout.EndScrollView();
 		GUILayout.EndVertical();
-		RadioTransmission radioTransmission2;
+		RadioTransmission selectedTransmission;
 		// With nothing selected the fields still draw against emptyTransmission with input
 		// disabled, so the layout keeps the same controls.
 		if (transmissionSelectionIndex == -1)
 		{
 			GUI.enabled = false;
-			radioTransmission2 = emptyTransmission;
-			tempString = radioTransmission2.transmissionID;
+			selectedTransmission = emptyTransmission;
+			tempString = selectedTransmission.transmissionID;
 			selectedWaveEntityIndex = -1;
 			waveSelectionIndex = -1;
 		}
 		else
 		{
-			radioTransmission2 = editedMap.transmissions[transmissionSelectionIndex];
+			selectedTransmission = editedMap.transmissions[transmissionSelectionIndex];
 			// tempString is only refreshed while no control has focus, so an ID being typed is not
 			// overwritten every frame.
 			if (GUIUtility.keyboardControl == 0)
 			{
-				tempString = radioTransmission2.transmissionID;
+				tempString = selectedTransmission.transmissionID;
 			}
 		}
 		GUILayout.Space(AbstractGUIScreen.ScaledSize(20f));
@@ -81,7 +81,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		// event is current; edits to tempString are not saved until then.
 		if (Event.current.keyCode == KeyCode.Return || Event.current.keyCode == KeyCode.KeypadEnter)
 		{
-			radioTransmission2.transmissionID = tempString;
+			selectedTransmission.transmissionID = tempString;
 			// Dropping keyboard focus lets the zero-focus branch above reload tempString from the
 			// saved ID on the next pass.
 			GUIUtility.keyboardControl = 0;
@@ -155,18 +155,18 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEWIDTH))
 			});
-			// num2 stays -1 when the stored portrait name matches no face, and the missing-face
+			// faceIndex stays -1 when the stored portrait name matches no face, and the missing-face
 			// image is shown instead.
-			int num2 = -1;
+			int faceIndex = -1;
 			for (int k = 0; k < allFaces.Length; k++)
 			{
 				if (allFaces[k].name == radioTransmissionPage.portrait)
 				{
-					num2 = k;
+					faceIndex = k;
 					break;
 				}
 			}
-			GUILayout.Label(new GUIContent((num2 != -1) ? allFaces[num2] : guiManager.GetFaceCache().missingFace), GetScaledMargin("TileImage"), new GUILayoutOption[]
+			GUILayout.Label(new GUIContent((faceIndex != -1) ? allFaces[faceIndex] : guiManager.GetFaceCache().missingFace), GetScaledMargin("TileImage"), new GUILayoutOption[]
 			{
 				GUILayout.Width(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEWIDTH)),
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(FaceCache.CHARFACEHEIGHT))
@@ -177,24 +177,24 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				// Stepping back from -1 (no match) gives -2, which wraps to the last face;
 				// stepping back from 0 also wraps to the last face.
-				num2--;
-				if (num2 < 0)
+				faceIndex--;
+				if (faceIndex < 0)
 				{
-					num2 = allFaces.Length - 1;
+					faceIndex = allFaces.Length - 1;
 				}
-				radioTransmissionPage.portrait = allFaces[num2].name;
+				radioTransmissionPage.portrait = allFaces[faceIndex].name;
 			}
 			GUILayout.FlexibleSpace();
 			if (GUILayout.Button(" > ", GetScaledTextStyle("button", kSmallFont), new GUILayoutOption[0]))
 			{
 				// Stepping forward from -1 gives 0, so an unmatched portrait goes to the first
 				// face; past the end it wraps to 0.
-				num2++;
-				if (num2 >= allFaces.Length)
+				faceIndex++;
+				if (faceIndex >= allFaces.Length)
 				{
-					num2 = 0;
+					faceIndex = 0;
 				}
-				radioTransmissionPage.portrait = allFaces[num2].name;
+				radioTransmissionPage.portrait = allFaces[faceIndex].name;
 			}
 			GUILayout.FlexibleSpace();
 			GUILayout.EndHorizontal();
@@ -271,15 +271,15 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(480f))
 		});
-		string[] array = new string[editedMap.objectives.Count];
+		string[] ids = new string[editedMap.objectives.Count];
 		for (int i = 0; i < editedMap.objectives.Count; i++)
 		{
-			array[i] = editedMap.objectives[i].objectiveID;
+			ids[i] = editedMap.objectives[i].objectiveID;
 		}
-		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
-		if (objectiveSelectionIndex != num)
+		int newSelection = GUILayout.SelectionGrid(objectiveSelectionIndex, ids, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
+		if (objectiveSelectionIndex != newSelection)
 		{
-			objectiveSelectionIndex = num;
+			objectiveSelectionIndex = newSelection;
 			GUIUtility.keyboardControl = 0;
 		}
 		GUILayout.FlexibleSpace();
@@ -344,15 +344,15 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(480f))
 		});
-		string[] array = new string[editedMap.campaignData.globalObjectives.Count];
+		string[] ids = new string[editedMap.campaignData.globalObjectives.Count];
 		for (int i = 0; i < editedMap.campaignData.globalObjectives.Count; i++)
 		{
-			array[i] = editedMap.campaignData.globalObjectives[i].objectiveID;
+			ids[i] = editedMap.campaignData.globalObjectives[i].objectiveID;
 		}
-		int num = GUILayout.SelectionGrid(objectiveSelectionIndex, array, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
-		if (objectiveSelectionIndex != num)
+		int newSelection = GUILayout.SelectionGrid(objectiveSelectionIndex, ids, 1, GetScaledTextStyle("ServerList", kMediumFont), new GUILayoutOption[0]);
+		if (objectiveSelectionIndex != newSelection)
 		{
-			objectiveSelectionIndex = num;
+			objectiveSelectionIndex = newSelection;
 			GUIUtility.keyboardControl = 0;
 		}
 		GUILayout.FlexibleSpace();
@@ -381,13 +381,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUIStyle style = workingSkin.GetStyle("CircleSelector");
 		// A negative overflow of 10 scaled pixels on each side draws the circle toggle smaller
 		// than its layout rect.
-		int num = -(int)AbstractGUIScreen.ScaledSize(10f);
-		style.overflow = new RectOffset(num, num, num, num);
+		int circleOverflow = -(int)AbstractGUIScreen.ScaledSize(10f);
+		style.overflow = new RectOffset(circleOverflow, circleOverflow, circleOverflow, circleOverflow);
 		Objective objective = editedObjectives[editedObjectiveIndex];
 		bool isBool = false;
-		// num2 is the objective's current position, used for the move bounds and for the fallback
+		// objectiveIndex is the objective's current position, used for the move bounds and for the fallback
 		// position tag.
-		int num2 = editedObjectives.IndexOf(objective);
+		int objectiveIndex = editedObjectives.IndexOf(objective);
 		if (editedObjectiveIndex == -1)
 		{
 			GUI.enabled = false;
@@ -404,26 +404,26 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f))
 		});
 		GUILayout.Label("Objective ID:(press enter to save)", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
-		if (num2 > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
+		if (objectiveIndex > 0 && GUILayout.Button("/\\", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
 		}))
 		{
 			editedObjectives.Remove(objective);
-			editedObjectives.Insert(num2 - 1, objective);
+			editedObjectives.Insert(objectiveIndex - 1, objective);
 			// objectiveSelectionIndex is moved along with the objective so the selection stays on
 			// the item just moved.
 			objectiveSelectionIndex--;
 		}
-		if (num2 < editedObjectives.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
+		if (objectiveIndex < editedObjectives.Count - 1 && GUILayout.Button("\\/", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
 		{
 			GUILayout.Height(AbstractGUIScreen.ScaledSize(60f)),
 			GUILayout.Width(AbstractGUIScreen.ScaledSize(60f))
 		}))
 		{
 			editedObjectives.Remove(objective);
-			editedObjectives.Insert(num2 + 1, objective);
+			editedObjectives.Insert(objectiveIndex + 1, objective);
 			objectiveSelectionIndex++;
 		}
 		if (GUILayout.Button("X", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
@@ -479,13 +479,13 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				objective.markAliveOnly = !objective.markAliveOnly;
 			}
 			GUILayout.EndHorizontal();
-			bool flag;
+			bool validTag;
 			GUILayout.Label("Target Position:", GetScaledTextStyle("LabelDarkLeft", kMediumFont), new GUILayoutOption[0]);
 			GUILayout.BeginHorizontal(new GUILayoutOption[]
 			{
 				GUILayout.Height(AbstractGUIScreen.ScaledSize(60f))
 			});
-			objective.targetPosition = DrawTagNameReferenceField(objective.targetPosition, out flag);
+			objective.targetPosition = DrawTagNameReferenceField(objective.targetPosition, out validTag);
 			// The New button is offered only while no position tag is set. It starts placing a
 			// position marker whose tag matches the one written into the objective.
 			if (objective.targetPosition.Length == 0 && GUILayout.Button("New", GetScaledTextStyle("button", kMediumFont), new GUILayoutOption[]
@@ -505,7 +505,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				{
 					// With an empty ID the tag uses the list position, for example
 					// "Objective2.Position" for the third objective.
-					text = "Objective" + num2 + ".Position";
+					text = "Objective" + objectiveIndex + ".Position";
 				}
 				objectBeingPlaced.GetComponent<Entity>().tagName = text;
 				objective.targetPosition = text;
