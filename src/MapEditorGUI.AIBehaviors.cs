@@ -27,7 +27,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			editedMap.definedAIBehaviors.Add(aIBehaviorHolder);
 		}
 		// The two built-in behaviors "Defender_AI" and "Attacker_AI" can never be deleted, renamed
-		// or edited; the same test gates the edit area through flag below.
+		// or edited; the same test gates the edit area through behaviorEditable below.
 		GUI.enabled = behaviorSelection != emptyBehavior && behaviorSelection.name != "Defender_AI" && behaviorSelection.name != "Attacker_AI";
 		if (GUILayout.Button("-", GetScaledTextStyle("button", 50), GUILayout.Height(ScaledSize(50f)), GUILayout.Width(ScaledSize(50f))))
 		{
@@ -50,10 +50,10 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		behaviorListScrollPosition = GUILayout.BeginScrollView(behaviorListScrollPosition);
 		// SelectionGrid returns -1 while nothing is selected, which is why -1 stands for "no
 		// selection" throughout.
-		int num = GUILayout.SelectionGrid(behaviorSelectionIndex, editedMap.GetAIBehaviorNames(), 1, GetScaledTextStyle("ServerList"));
-		if (behaviorSelectionIndex != num)
+		int newSelection = GUILayout.SelectionGrid(behaviorSelectionIndex, editedMap.GetAIBehaviorNames(), 1, GetScaledTextStyle("ServerList"));
+		if (behaviorSelectionIndex != newSelection)
 		{
-			behaviorSelectionIndex = num;
+			behaviorSelectionIndex = newSelection;
 			// Clearing keyboard focus makes the name text field drop its edit buffer, so it shows
 			// tempString for the newly selected behavior.
 			GUIUtility.keyboardControl = 0;
@@ -72,8 +72,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.FlexibleSpace();
 		GUILayout.EndScrollView();
 		GUILayout.EndVertical();
-		bool flag = behaviorSelection != emptyBehavior && behaviorSelection.name != "Defender_AI" && behaviorSelection.name != "Attacker_AI";
-		GUI.enabled = flag;
+		bool behaviorEditable = behaviorSelection != emptyBehavior && behaviorSelection.name != "Defender_AI" && behaviorSelection.name != "Attacker_AI";
+		GUI.enabled = behaviorEditable;
 		GUILayout.Label("Selected behavior: ", GetScaledTextStyle("LabelDarkLeft"));
 		GUILayout.BeginVertical(workingSkin.box);
 		GUILayout.Label("Name: (press enter to save)", GetScaledTextStyle("LabelDarkLeft"));
@@ -91,8 +91,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			{
 				// Units store the behavior by name, so without this pass a rename would leave them
 				// pointing at a name that no longer exists.
-				UnitController[] array = Object.FindObjectsOfType<UnitController>();
-				foreach (UnitController unitController in array)
+				UnitController[] allUnits = Object.FindObjectsOfType<UnitController>();
+				foreach (UnitController unitController in allUnits)
 				{
 					if (unitController != null && unitController.namedAIBehavior == name)
 					{
@@ -104,7 +104,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUILayout.Label("Prioritized tasks:", GetScaledTextStyle("LabelDarkLeft"));
 		// Labels are indexed by the task's numeric ID, so this list must keep the same order and
 		// count as AIBehaviorID; an ID of 19 or higher would go past the end of the array.
-		string[] array2 = new string[19]
+		string[] taskLabels = new string[19]
 		{
 			"None",
 			"Engage Enemy",
@@ -127,36 +127,36 @@ public partial class MapEditorGUI : AbstractGUIScreen
 			"Defend zone"
 		};
 		behaviorTaskListScrollPosition = GUILayout.BeginScrollView(behaviorTaskListScrollPosition);
-		int num2 = -1;
+		int taskToRemove = -1;
 		for (int j = 0; j < behaviorSelection.behaviors.Count; j++)
 		{
 			GUILayout.BeginVertical(workingSkin.box);
 			GUILayout.BeginHorizontal();
-			GUI.enabled = flag;
-			GUILayout.Label(array2[(int)behaviorSelection.behaviors[j].ID], GetScaledTextStyle("LabelDarkLeft"));
+			GUI.enabled = behaviorEditable;
+			GUILayout.Label(taskLabels[(int)behaviorSelection.behaviors[j].ID], GetScaledTextStyle("LabelDarkLeft"));
 			GUILayout.FlexibleSpace();
 			// The up button is disabled on the first task so j - 1 is never negative; the down
 			// button below is disabled on the last task for the same reason with j + 1.
-			GUI.enabled = flag && j > 0;
+			GUI.enabled = behaviorEditable && j > 0;
 			if (GUILayout.Button("^", GetScaledTextStyle("button", 50), GUILayout.Height(ScaledSize(50f)), GUILayout.Width(ScaledSize(50f))))
 			{
 				AIBehaviorRef value = behaviorSelection.behaviors[j - 1];
 				behaviorSelection.behaviors[j - 1] = behaviorSelection.behaviors[j];
 				behaviorSelection.behaviors[j] = value;
 			}
-			GUI.enabled = flag && j < behaviorSelection.behaviors.Count - 1;
+			GUI.enabled = behaviorEditable && j < behaviorSelection.behaviors.Count - 1;
 			if (GUILayout.Button("v", GetScaledTextStyle("button", 50), GUILayout.Height(ScaledSize(50f)), GUILayout.Width(ScaledSize(50f))))
 			{
 				AIBehaviorRef value2 = behaviorSelection.behaviors[j + 1];
 				behaviorSelection.behaviors[j + 1] = behaviorSelection.behaviors[j];
 				behaviorSelection.behaviors[j] = value2;
 			}
-			GUI.enabled = flag;
+			GUI.enabled = behaviorEditable;
 			if (GUILayout.Button("X", GetScaledTextStyle("button", 50), GUILayout.Height(ScaledSize(50f)), GUILayout.Width(ScaledSize(50f))))
 			{
 				// Deletion is deferred until after the loop so the list is not shortened while it
 				// is still being iterated and drawn; only one task can be removed per frame.
-				num2 = j;
+				taskToRemove = j;
 			}
 			GUILayout.EndHorizontal();
 			bool userInputBlocked = false;
@@ -175,7 +175,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 				GUILayout.Label("Target name:", GetScaledTextStyle("LabelDarkLeft"), GUILayout.Width(ScaledSize(170f)));
 				behaviorSelection.behaviors[j].targetName = GUILayout.TextField(behaviorSelection.behaviors[j].targetName, GetScaledTextStyle("textarea"), GUILayout.ExpandWidth(true));
 				// This re-enables the rest of this task's controls even when the behavior is
-				// read-only; the next task's loop pass sets GUI.enabled from flag again.
+				// read-only; the next task's loop pass sets GUI.enabled from behaviorEditable again.
 				GUI.enabled = true;
 				GUILayout.EndHorizontal();
 			}
@@ -225,9 +225,9 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		}
 		// Removing here, after every task has been laid out, keeps the number of IMGUI controls
 		// the same between the layout and repaint passes of this frame.
-		if (num2 != -1)
+		if (taskToRemove != -1)
 		{
-			behaviorSelection.behaviors.RemoveAt(num2);
+			behaviorSelection.behaviors.RemoveAt(taskToRemove);
 		}
 		GUILayout.EndScrollView();
 		if (GUILayout.Button("Add new task", GetScaledTextStyle("button", 50), GUILayout.Height(ScaledSize(50f)), GUILayout.Width(ScaledSize(250f))))
@@ -436,8 +436,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		GUIStyle style = workingSkin.GetStyle("CircleSelector");
 		// A negative overflow shrinks the circle style's drawn area inward by 10 scaled pixels on
 		// every side.
-		int num = (int)(0f - ScaledSize(10f));
-		style.overflow = new RectOffset(num, num, num, num);
+		int circleOverflow = (int)(0f - ScaledSize(10f));
+		style.overflow = new RectOffset(circleOverflow, circleOverflow, circleOverflow, circleOverflow);
 		GUILayout.BeginHorizontal();
 		// The single | (not ||) makes both the toggle and the label button get drawn every frame;
 		// either one flips the navmesh display.
