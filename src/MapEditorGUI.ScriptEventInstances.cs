@@ -239,16 +239,16 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             // 880.
             popupMouseY = Screen.height - (int)Input.mousePosition.y;
             popupData.Clear();
-            List<string> list1 = new List<string>();
-            popupData.Add(string.Empty, list1);
+            List<string> entries = new List<string>();
+            popupData.Add(string.Empty, entries);
             ScriptTriggerType[] values = Utilities.GetEnumValues<ScriptTriggerType>();
             for (int i = 0; i < values.Length; i++) {
-                list1.Add(values[i].ToString());
+                entries.Add(values[i].ToString());
             }
             // These triggers appear only on campaign mission maps.
             if (editedMap.supportedGameStyle != GameStyleID.CampaignMission) {
-                list1.Remove(ScriptTriggerType.MissionExited.ToString());
-                list1.Remove(ScriptTriggerType.VideoEnded.ToString());
+                entries.Remove(ScriptTriggerType.MissionExited.ToString());
+                entries.Remove(ScriptTriggerType.VideoEnded.ToString());
             }
         }
         if (scriptTriggerSelectResult != null) {
@@ -438,11 +438,11 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             popupCallBack = (s) => scriptConditionSelectResult = s;
             popupMouseY = Screen.height - (int)Input.mousePosition.y;
             popupData.Clear();
-            List<string> list1 = new List<string>();
-            popupData.Add(string.Empty, list1);
+            List<string> entries = new List<string>();
+            popupData.Add(string.Empty, entries);
             ScriptConditionType[] values = Utilities.GetEnumValues<ScriptConditionType>();
             for (int i = 0; i < values.Length; i++) {
-                list1.Add(values[i].ToString());
+                entries.Add(values[i].ToString());
             }
         }
         if (scriptConditionSelectResult != null) {
@@ -466,23 +466,23 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             popupCallBack = (s) => scriptResponseSelectResult = s;
             popupMouseY = Screen.height - (int)Input.mousePosition.y;
             popupData.Clear();
-            List<string> list1 = new List<string>();
-            popupData.Add(string.Empty, list1);
+            List<string> entries = new List<string>();
+            popupData.Add(string.Empty, entries);
             ScriptResponseType[] values = Utilities.GetEnumValues<ScriptResponseType>();
             for (int i = 0; i < values.Length; i++) {
-                list1.Add(values[i].ToString());
+                entries.Add(values[i].ToString());
             }
             // These responses only make sense in a campaign, so they are hidden on other map
             // styles.
             if (editedMap.supportedGameStyle != GameStyleID.CampaignMission) {
-                list1.Remove(ScriptResponseType.AddToSquad.ToString());
-                list1.Remove(ScriptResponseType.RemoveFromSquad.ToString());
-                list1.Remove(ScriptResponseType.ChangeCampaignPlayerDecoration.ToString());
-                list1.Remove(ScriptResponseType.PlayVideo.ToString());
-                list1.Remove(ScriptResponseType.OpenCampaignSubMap.ToString());
-                list1.Remove(ScriptResponseType.OpenCampaignLocation.ToString());
-                list1.Remove(ScriptResponseType.SetNextSuggestedCampaignLocation.ToString());
-                list1.Remove(ScriptResponseType.SaveCheckoint.ToString());
+                entries.Remove(ScriptResponseType.AddToSquad.ToString());
+                entries.Remove(ScriptResponseType.RemoveFromSquad.ToString());
+                entries.Remove(ScriptResponseType.ChangeCampaignPlayerDecoration.ToString());
+                entries.Remove(ScriptResponseType.PlayVideo.ToString());
+                entries.Remove(ScriptResponseType.OpenCampaignSubMap.ToString());
+                entries.Remove(ScriptResponseType.OpenCampaignLocation.ToString());
+                entries.Remove(ScriptResponseType.SetNextSuggestedCampaignLocation.ToString());
+                entries.Remove(ScriptResponseType.SaveCheckoint.ToString());
             }
         }
         if (scriptResponseSelectResult != null) {
