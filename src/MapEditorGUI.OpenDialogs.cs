@@ -83,12 +83,12 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 	private UnityEngine.Rect GetOpenDialogPosition() {
 		// An 800 by 800 scaled square centred on screen, matching the rect drawn in the open and
 		// import dialogs.
-		return new UnityEngine.Rect(UnityEngine.Screen.width / 2 - AbstractGUIScreen.ScaledSize(800f) / 2f, UnityEngine.Screen.height / 2 - AbstractGUIScreen.ScaledSize(800f) / 2f, AbstractGUIScreen.ScaledSize(800f), AbstractGUIScreen.ScaledSize(800f));
+		return new UnityEngine.Rect(UnityEngine.Screen.width / 2 - AbstractGUIScreen.ScaledSize(DIALOG_WIDTH) / 2f, UnityEngine.Screen.height / 2 - AbstractGUIScreen.ScaledSize(DIALOG_HEIGHT) / 2f, AbstractGUIScreen.ScaledSize(DIALOG_WIDTH), AbstractGUIScreen.ScaledSize(DIALOG_HEIGHT));
 	}
 
 	private void DrawOpenDialog(int windowId) {
 		UnityEngine.GUI.BringWindowToFront(windowId);
-		UnityEngine.Rect position = new UnityEngine.Rect(0, 0, AbstractGUIScreen.ScaledSize(800f), AbstractGUIScreen.ScaledSize(800f));
+		UnityEngine.Rect position = new UnityEngine.Rect(0, 0, AbstractGUIScreen.ScaledSize(DIALOG_WIDTH), AbstractGUIScreen.ScaledSize(DIALOG_HEIGHT));
 		isMouseOverGUI |= position.Contains(UnityEngine.Event.current.mousePosition);
 		DrawQuad(position, this.guiBackgroundColor);
 		UnityEngine.GUI.Box(position, "Open map", this.GetScaledTextStyle("Box", ButtonHeight));
@@ -166,7 +166,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 	private void DrawImportDialog(int windowId) {
 		UnityEngine.GUI.BringWindowToFront(windowId);
-		UnityEngine.Rect position = new UnityEngine.Rect(0, 0, AbstractGUIScreen.ScaledSize(800f), AbstractGUIScreen.ScaledSize(800f));
+		UnityEngine.Rect position = new UnityEngine.Rect(0, 0, AbstractGUIScreen.ScaledSize(DIALOG_WIDTH), AbstractGUIScreen.ScaledSize(DIALOG_HEIGHT));
 		isMouseOverGUI |= position.Contains(UnityEngine.Event.current.mousePosition);
 		DrawQuad(position, this.guiBackgroundColor);
 		UnityEngine.GUI.Box(position, "Import from:", this.GetScaledTextStyle("Box", ButtonHeight));
