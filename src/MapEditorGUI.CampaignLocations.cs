@@ -39,8 +39,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
         EndEditorWindow();
 
         // draw world map
-        DrawQuad(new Rect(ScaledSize(820), ScaledSize(150), Screen.width - ScaledSize(820), Screen.height - ScaledSize(150)), Color.black);
-        Rect worldMapArea = new Rect(ScaledSize(820), ScaledSize(150), Screen.width - ScaledSize(820), Screen.height - ScaledSize(150));
+        DrawQuad(new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), Screen.width - ScaledSize(EDITORWINDOWWIDTH), Screen.height - ScaledSize(150)), Color.black);
+        Rect worldMapArea = new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), Screen.width - ScaledSize(EDITORWINDOWWIDTH), Screen.height - ScaledSize(150));
 		                              
         // Adds to the flag instead of replacing it, so being over the editor window still counts.
         base.isMouseOverGUI |= worldMapArea.Contains(Event.current.mousePosition);

@@ -326,8 +326,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
 		// The dialogue and topic lists are hidden while the armory or popup menu is open. They
 		// fill the screen to the right of x 820 and below y 150.
 		if (!showPopupArmory && !showPopup) {
-            DrawQuad(new Rect(ScaledSize(820), ScaledSize(150), Screen.width - ScaledSize(820), Screen.height - ScaledSize(150)), guiBackgroundColor);
-            Rect dialogArea = new Rect(ScaledSize(820), ScaledSize(150), Screen.width - ScaledSize(820), Screen.height - ScaledSize(150));
+            DrawQuad(new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), Screen.width - ScaledSize(EDITORWINDOWWIDTH), Screen.height - ScaledSize(150)), guiBackgroundColor);
+            Rect dialogArea = new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), Screen.width - ScaledSize(EDITORWINDOWWIDTH), Screen.height - ScaledSize(150));
             // The flag is OR-ed so a hit registered elsewhere this frame is not cleared.
             isMouseOverGUI |= dialogArea.Contains(Event.current.mousePosition);
             GUILayout.BeginArea(dialogArea);

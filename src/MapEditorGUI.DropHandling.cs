@@ -308,8 +308,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
     private bool DrawPopupArmory(Inventory editedInventory = null)
     {
         bool leaveBrowser = false;
-        DrawQuad(new Rect(ScaledSize(820), ScaledSize(150), ScaledSize(820), Screen.height),guiBackgroundColor);
-        Rect popupWindowArmory = new Rect(ScaledSize(820), ScaledSize(150),ScaledSize(810+20), Screen.height - ScaledSize(150));
+        DrawQuad(new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), ScaledSize(820), Screen.height),guiBackgroundColor);
+        Rect popupWindowArmory = new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150),ScaledSize(810+20), Screen.height - ScaledSize(150));
         // The flag is OR-ed so that other panels drawn this frame can also mark the mouse as over
         // the GUI.
         isMouseOverGUI |= popupWindowArmory.Contains(Event.current.mousePosition);

@@ -282,7 +282,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 	private Rect GetHelpWindowRect()
 	{
 		// Centered on the screen, shifted right by half of 820 scaled units.
-		return new Rect(Screen.width / 2 + ScaledSize(820) / 2 - ScaledSize(1600) / 2, Screen.height / 2 - ScaledSize(1000) / 2,
+		return new Rect(Screen.width / 2 + ScaledSize(EDITORWINDOWWIDTH) / 2 - ScaledSize(1600) / 2, Screen.height / 2 - ScaledSize(1000) / 2,
 			ScaledSize(1600), ScaledSize(1000));
 	}
 

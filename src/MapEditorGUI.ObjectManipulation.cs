@@ -729,7 +729,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
     private void CalcCameraSizeAndPos() {
         // 820 scaled pixels on the left are kept for the side panel. The camera viewport covers
         // the rest of the screen width.
-        float leftBlank = AbstractGUIScreen.ScaledSize(820) / Screen.width; // Ratio of screen dedicated to GUI Sidepanel
+        float leftBlank = AbstractGUIScreen.ScaledSize(EDITORWINDOWWIDTH) / Screen.width; // Ratio of screen dedicated to GUI Sidepanel
         Camera.main.rect = new Rect(leftBlank, 0, 1 - leftBlank, 1);
     }
 

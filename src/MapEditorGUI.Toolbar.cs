@@ -457,7 +457,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
     /// </summary>
     void BeginEditorWindow()
     {
-        DrawQuad(new Rect(0, ScaledSize(150), ScaledSize(820), Screen.height), guiBackgroundColor);
+        DrawQuad(new Rect(0, ScaledSize(150), ScaledSize(EDITORWINDOWWIDTH), Screen.height), guiBackgroundColor);
         isMouseOverGUI |= new Rect(ScaledSize(5), ScaledSize(150), ScaledSize(810), Screen.height - ScaledSize(150)).Contains(Event.current.mousePosition);
         GUILayout.BeginArea(new Rect(ScaledSize(5), ScaledSize(150), ScaledSize(810), Screen.height - ScaledSize(150)));
     }

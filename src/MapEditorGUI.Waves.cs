@@ -461,8 +461,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
     {
         var valueChanged = false;
 
-        DrawQuad(new Rect(ScaledSize(820), ScaledSize(150), ScaledSize(820), Screen.height), guiBackgroundColor);
-        var aiMenuRect = new Rect(ScaledSize(820), ScaledSize(150), ScaledSize(830), Screen.height - ScaledSize(150));
+        DrawQuad(new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), ScaledSize(820), Screen.height), guiBackgroundColor);
+        var aiMenuRect = new Rect(ScaledSize(EDITORWINDOWWIDTH), ScaledSize(150), ScaledSize(830), Screen.height - ScaledSize(150));
         // Marking the mouse as over the GUI keeps clicks on this panel from reaching the map.
         isMouseOverGUI |= aiMenuRect.Contains(Event.current.mousePosition);
         GUILayout.BeginArea(aiMenuRect, GUIContent.none, workingSkin.box);
