@@ -245,7 +245,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             GUILayout.Label(
                 new GUIContent(hand1 == null ? "Hand 1" : string.Empty, hand1 == null ? null : hand1.GetImage()),
                 workingSkin.button,
-                GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(148)));
+                GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)), GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 
             // GUILayoutUtility.GetLastRect is only reliable during Repaint, so the slot rect is
             // cached then and reused by the drag and drop handlers on input events.
@@ -266,8 +266,8 @@ public partial class MapEditorGUI : AbstractGUIScreen {
             GUILayout.Label(
                 new GUIContent(hand2 == null ? "Hand 2" : string.Empty, hand2 == null ? null : hand2.GetImage()),
                 workingSkin.button,
-                GUILayout.Width(ScaledSize(260)),
-                GUILayout.Height(ScaledSize(148)));
+                GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)),
+                GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 
             if (Event.current.type == EventType.Repaint) {
                 hand2Rect = GUILayoutUtility.GetLastRect();

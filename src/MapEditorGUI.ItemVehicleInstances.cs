@@ -49,7 +49,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 			GUILayout.Label("Loaded ammo: ", GetScaledTextStyle("LabelDarkLeft", kMediumFont));
 			GUILayout.BeginVertical(workingSkin.box);
 			Item itemInstance = itemHolderInstance.tmpLoadedAmmo;
-			GUILayout.Label(new GUIContent(itemInstance == null ? "Ammo" : string.Empty, itemInstance == null ? null : itemInstance.GetImage()), workingSkin.button, GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(148)));
+			GUILayout.Label(new GUIContent(itemInstance == null ? "Ammo" : string.Empty, itemInstance == null ? null : itemInstance.GetImage()), workingSkin.button, GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)), GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 
 			Rect itemLabelRect = GUILayoutUtility.GetLastRect();
 
@@ -196,7 +196,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
 
 			if (seat.itemMountPointIndex != -1) {
 				Item seatItemInstance = seat.item;
-				GUILayout.Label(seatItemInstance == null ? "Item slot" : string.Empty, workingSkin.button, GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(148)));
+				GUILayout.Label(seatItemInstance == null ? "Item slot" : string.Empty, workingSkin.button, GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)), GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 
 				// GetLastRect is only valid during Repaint. The rect is cached per seat so that
 				// mouse and drag events use the last painted position.

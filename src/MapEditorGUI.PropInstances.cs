@@ -354,7 +354,7 @@ public partial class MapEditorGUI : AbstractGUIScreen
 
 			// An item ID of 0 means no trap is set, and no load is tried for it.
 			Item trapItem = zone.mineFieldTrapItemID != 0 ? Utilities.LoadItem(zone.mineFieldTrapItemID) : null;
-			GUILayout.Label(trapItem == null ? "Trap item" : "", workingSkin.button, GUILayout.Width(ScaledSize(260)), GUILayout.Height(ScaledSize(148)));
+			GUILayout.Label(trapItem == null ? "Trap item" : "", workingSkin.button, GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)), GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 			// The rect is stored on Repaint and reused in other event passes, where the layout
 			// rect is not valid, so drag and drop hit the same area.
 			if (Event.current.type == EventType.Repaint)

@@ -400,7 +400,7 @@ public partial class MapEditorGUI : AbstractGUIScreen {
                 // For item pickups, triggerWaveIndex holds the item ID, and 0 means no item
                 // filter.
                 ItemData item = script.triggerWaveIndex == 0 ? null : AssetDB.GetInstance().FindItemData(script.triggerWaveIndex);
-                GUILayout.Label(((item == null) ? "Item slot" : string.Empty), workingSkin.button, GUILayout.Width(ScaledSize(260f)), GUILayout.Height(ScaledSize(148f)));
+                GUILayout.Label(((item == null) ? "Item slot" : string.Empty), workingSkin.button, GUILayout.Width(ScaledSize(ITEMIMAGEWIDTH)), GUILayout.Height(ScaledSize(ITEMIMAGEHEIGHT)));
 
                 // GetLastRect returns a usable rect only during Repaint. It is cached in a field
                 // so the label, drag and drop below can use it on other events.
