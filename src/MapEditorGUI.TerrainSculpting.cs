@@ -797,8 +797,8 @@ public partial class MapEditorGUI : AbstractGUIScreen
                 //Depending on mode: Ignore not sideway hits
                 if (ignoreSideWaysHits)
                 {
-                    // Despite its name, this option keeps only hits whose normal is within 45
-                    // degrees of straight up.
+                    // Sideways hits, whose normal is more than 45 degrees from straight up, are
+                    // skipped, so only hits on upward-facing surfaces are kept.
                     if (Vector3.Angle(hit.normal, Vector3.up) > 45) continue;
                 }
                 //If it's a wall top hit ignore it
