@@ -57,10 +57,10 @@ public class MissionManager : MonoBehaviour
 	{
 		DateTime utcNow = DateTime.UtcNow;
 		long ticks = utcNow.Ticks;
-		DateTime dateTime = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
+		DateTime todayUtc = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
 		// Weekly expiry is the first Monday from tomorrow on, at midnight UTC, so a weekly made on
 		// a Monday runs a full week, not zero days.
-		DateTime nextWeekday = MissionManager.GetNextWeekday(dateTime.AddDays(1.0), DayOfWeek.Monday);
+		DateTime nextWeekday = MissionManager.GetNextWeekday(todayUtc.AddDays(1.0), DayOfWeek.Monday);
 		// Seeding from the expiry date means every client rolls the same weekly missions for the
 		// same week.
 		System.Random rngGenerator = new System.Random(nextWeekday.Ticks.GetHashCode());
@@ -79,12 +79,12 @@ public class MissionManager : MonoBehaviour
 		{
 			if (this.currentMissions[j].expiryDate < ticks && this.currentMissions[j].isDailyMission)
 			{
-				DateTime dateTime2 = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
-				dateTime2 = dateTime2.AddDays(1.0);
+				DateTime tomorrowUtc = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
+				tomorrowUtc = tomorrowUtc.AddDays(1.0);
 				// Seeded from tomorrow's midnight, so all clients get the same daily until it
 				// expires at that time.
-				System.Random rngGenerator2 = new System.Random(dateTime2.Ticks.GetHashCode());
-				this.currentMissions[j] = this.GenerateMission(this.currentMissions[j].isDailyMission, dateTime2, rngGenerator2);
+				System.Random rngGenerator2 = new System.Random(tomorrowUtc.Ticks.GetHashCode());
+				this.currentMissions[j] = this.GenerateMission(this.currentMissions[j].isDailyMission, tomorrowUtc, rngGenerator2);
 			}
 		}
 	}
@@ -406,36 +406,36 @@ public class MissionManager : MonoBehaviour
 		if (stream.isWriting)
 		{
 			// Caps each write at five events; the rest wait for later writes.
-			int num = Mathf.Min(5, this.event_queue.Count);
-			stream.Serialize(ref num);
-			for (int i = 0; i < num; i++)
+			int sentCount = Mathf.Min(5, this.event_queue.Count);
+			stream.Serialize(ref sentCount);
+			for (int i = 0; i < sentCount; i++)
 			{
 				Mission_Update_Event mission_Update_Event = this.event_queue.Dequeue();
 				stream.Serialize(ref mission_Update_Event.player);
-				int num2 = (int)mission_Update_Event.statID;
-				stream.Serialize(ref num2);
+				int missionTypeValue = (int)mission_Update_Event.statID;
+				stream.Serialize(ref missionTypeValue);
 				stream.Serialize(ref mission_Update_Event.statValueDelta);
 				this.event_object_pool.Enqueue(mission_Update_Event);
 			}
 			return;
 		}
-		int num3 = 0;
-		stream.Serialize(ref num3);
+		int receivedCount = 0;
+		stream.Serialize(ref receivedCount);
 		// Updates are applied only from the master client and only those addressed to this player.
 		bool fromMasterClient = info.sender != null && info.sender.Equals(PhotonNetwork.masterClient);
-		for (int j = 0; j < num3; j++)
+		for (int j = 0; j < receivedCount; j++)
 		{
 			PhotonPlayer photonPlayer = null;
 			stream.Serialize(ref photonPlayer);
 			int mission = 0;
 			stream.Serialize(ref mission);
-			int num4 = 0;
-			stream.Serialize(ref num4);
+			int progressDelta = 0;
+			stream.Serialize(ref progressDelta);
 			if (fromMasterClient && PhotonNetwork.player.Equals(photonPlayer))
 			{
 				try
 				{
-					this.UpdateMissionProgress((MissionType)mission, num4);
+					this.UpdateMissionProgress((MissionType)mission, progressDelta);
 				}
 				catch (Exception ex)
 				{
@@ -459,28 +459,28 @@ public class MissionManager : MonoBehaviour
 			{
 				missionData.completed = true;
 				MissionAttribute enumAttribute = Utilities.GetEnumAttribute<MissionType, MissionAttribute>(missionData.missionType);
-				int num = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Rank);
-				int num2 = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Progression);
-				int levelUpCost = AssetDB.GetInstance().balanceData.GetLevelUpCost(num);
+				int rank = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Rank);
+				int progression = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Progression);
+				int levelUpCost = AssetDB.GetInstance().balanceData.GetLevelUpCost(rank);
 				// Reward is a share of the current level cost, e.g. cost 1000 and share 0.1 gives
 				// 100 XP.
-				int num3 = (int)((float)levelUpCost * ((!missionData.isDailyMission) ? enumAttribute.rewardXPWeekly : enumAttribute.rewardXPDaily));
-				int num4 = num2 + num3;
+				int rewardXP = (int)((float)levelUpCost * ((!missionData.isDailyMission) ? enumAttribute.rewardXPWeekly : enumAttribute.rewardXPDaily));
+				int newProgression = progression + rewardXP;
 				// At most one rank is gained per completion; e.g. 950 + 100 against 1000 leaves 50
 				// and adds a rank.
-				if (num4 >= levelUpCost)
+				if (newProgression >= levelUpCost)
 				{
-					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Progression, num4 - levelUpCost);
-					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Rank, num + 1);
+					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Progression, newProgression - levelUpCost);
+					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Rank, rank + 1);
 					Hashtable hashtable = new Hashtable();
-					hashtable.Add("Rank", num + 1);
+					hashtable.Add("Rank", rank + 1);
 					// Publishes the new rank as a player property so others in the room can see
 					// it.
 					PhotonNetwork.player.SetCustomProperties(hashtable, null, false);
 				}
 				else
 				{
-					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Progression, num4);
+					SteamAchievements.GetInstance().SetSteamStatValue(SteamStatID.Progression, newProgression);
 				}
 				SteamAchievements.GetInstance().UpdateSteamStats(SteamStatID.Tasks_completed, 1f, true);
 				int[] details = new int[]
@@ -492,8 +492,8 @@ public class MissionManager : MonoBehaviour
 				};
 				// Uploads the completed-task total to the leaderboard, forcing the score even if
 				// lower.
-				int num5 = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Tasks_completed);
-				Steamworks.SteamUserStats.UploadLeaderboardScore(SteamAchievements.leaderboard_Tasks, Steamworks.ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, num5, details, 4);
+				int tasksCompleted = (int)SteamAchievements.GetInstance().GetSteamStatValue(SteamStatID.Tasks_completed);
+				Steamworks.SteamUserStats.UploadLeaderboardScore(SteamAchievements.leaderboard_Tasks, Steamworks.ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodForceUpdate, tasksCompleted, details, 4);
 			}
 			this.SaveMissionData();
 		}
@@ -541,17 +541,17 @@ public class MissionManager : MonoBehaviour
 		else
 		{
 			DateTime utcNow = DateTime.UtcNow;
-			DateTime dateTime = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
-			DateTime nextWeekday = MissionManager.GetNextWeekday(dateTime.AddDays(1.0), DayOfWeek.Monday);
+			DateTime todayUtc = new DateTime(utcNow.Year, utcNow.Month, utcNow.Day, 0, 0, 0, DateTimeKind.Utc);
+			DateTime nextWeekday = MissionManager.GetNextWeekday(todayUtc.AddDays(1.0), DayOfWeek.Monday);
 			// The three weeklies share one RNG, so they differ from each other yet match across
 			// clients.
 			System.Random rngGenerator = new System.Random(nextWeekday.Ticks.GetHashCode());
 			this.currentMissions.Add(this.GenerateMission(false, nextWeekday, rngGenerator));
 			this.currentMissions.Add(this.GenerateMission(false, nextWeekday, rngGenerator));
 			this.currentMissions.Add(this.GenerateMission(false, nextWeekday, rngGenerator));
-			DateTime dateTime2 = dateTime.AddDays(1.0);
-			System.Random rngGenerator2 = new System.Random(dateTime2.Ticks.GetHashCode());
-			this.currentMissions.Insert(0, this.GenerateMission(true, dateTime2, rngGenerator2));
+			DateTime tomorrowUtc = todayUtc.AddDays(1.0);
+			System.Random rngGenerator2 = new System.Random(tomorrowUtc.Ticks.GetHashCode());
+			this.currentMissions.Insert(0, this.GenerateMission(true, tomorrowUtc, rngGenerator2));
 			this.SaveMissionData();
 		}
 	}
@@ -599,20 +599,20 @@ public class MissionManager : MonoBehaviour
 			break;
 		case MissionType.Die_less_than:
 		{
-			GameStyleID[] array = new GameStyleID[]
+			GameStyleID[] dieLessThanStyles = new GameStyleID[]
 			{
 				GameStyleID.FreeForAll,
 				GameStyleID.TeamDeathMatch
 			};
 			// The upper bound is passed as array length, so PseudoRandomRange must exclude it to
 			// stay in range.
-			missionData.paramB = (int)array[Utilities.PseudoRandomRange(random, 0, array.Length)];
+			missionData.paramB = (int)dieLessThanStyles[Utilities.PseudoRandomRange(random, 0, dieLessThanStyles.Length)];
 			break;
 		}
 		case MissionType.Win_matches:
 		case MissionType.Play_matches:
 		{
-			GameStyleID[] array2 = new GameStyleID[]
+			GameStyleID[] matchStyles = new GameStyleID[]
 			{
 				GameStyleID.CaptureTheGas,
 				GameStyleID.Cooperative,
@@ -621,7 +621,7 @@ public class MissionManager : MonoBehaviour
 				GameStyleID.TeamDeathMatch,
 				GameStyleID.Territory
 			};
-			missionData.paramB = (int)array2[Utilities.PseudoRandomRange(random, 0, array2.Length)];
+			missionData.paramB = (int)matchStyles[Utilities.PseudoRandomRange(random, 0, matchStyles.Length)];
 			break;
 		}
 		}
@@ -632,7 +632,7 @@ public class MissionManager : MonoBehaviour
 	{
 		// Days ahead to the target weekday, 0 to 6; adding 7 before % 7 keeps the difference
 		// non-negative.
-		int num = (int)(day - start.DayOfWeek + 7) % 7;
-		return start.AddDays((double)num);
+		int daysAhead = (int)(day - start.DayOfWeek + 7) % 7;
+		return start.AddDays((double)daysAhead);
 	}
 }
