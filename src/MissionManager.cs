@@ -392,8 +392,8 @@ public class MissionManager : MonoBehaviour
 		// When the pool is empty a fresh default struct is used, so the queue may grow past 100.
 		Mission_Update_Event item = (this.event_object_pool.Count > 0) ? this.event_object_pool.Dequeue() : default(Mission_Update_Event);
 		item.player = player;
-		item.statID = ID;
-		item.statValueDelta = delta;
+		item.missionType = ID;
+		item.progressDelta = delta;
 		this.event_queue.Enqueue(item);
 	}
 
@@ -412,9 +412,9 @@ public class MissionManager : MonoBehaviour
 			{
 				Mission_Update_Event mission_Update_Event = this.event_queue.Dequeue();
 				stream.Serialize(ref mission_Update_Event.player);
-				int missionTypeValue = (int)mission_Update_Event.statID;
+				int missionTypeValue = (int)mission_Update_Event.missionType;
 				stream.Serialize(ref missionTypeValue);
-				stream.Serialize(ref mission_Update_Event.statValueDelta);
+				stream.Serialize(ref mission_Update_Event.progressDelta);
 				this.event_object_pool.Enqueue(mission_Update_Event);
 			}
 			return;

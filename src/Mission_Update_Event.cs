@@ -5,14 +5,14 @@ public struct Mission_Update_Event
 {
 	public PhotonPlayer player;
 
-	public MissionType statID;
+	public MissionType missionType;
 
-	public int statValueDelta;
+	public int progressDelta;
 
-	public Mission_Update_Event(PhotonPlayer player, MissionType statID, int valueDelta)
+	public Mission_Update_Event(PhotonPlayer player, MissionType missionType, int valueDelta)
 	{
 		this.player = player;
-		this.statID = statID;
-		this.statValueDelta = valueDelta;
+		this.missionType = missionType;
+		this.progressDelta = valueDelta;
 	}
 }
