@@ -727,19 +727,19 @@ public class Utilities : Photon.MonoBehaviour
         string total = "";
         total += a;
         total += b;
-        int num = a;
-        int.TryParse(total, out num);
+        int concatenated = a;
+        int.TryParse(total, out concatenated);
 
-        return num;
+        return concatenated;
     }
 
     public static int RemoveLastDigit(int amount)
     {
-        string num = "";
-        num = amount + num;
-        num = num.Substring(0, num.Length - 1);
+        string digits = "";
+        digits = amount + digits;
+        digits = digits.Substring(0, digits.Length - 1);
         int number = amount;
-        int.TryParse(num, out number);
+        int.TryParse(digits, out number);
 
         return number;
     }
@@ -2616,55 +2616,55 @@ public class Utilities : Photon.MonoBehaviour
 
     static void GetTriBounds(ref Vector3[] vertices, ref int[] triangles, int triIndex, ref Bounds bounds)
     {
-        float num4 = 2147483648f;
-        float num5 = 2147483648f;
-        float num6 = 2147483648f;
-        float num7 = -2147483648f;
-        float num8 = -2147483648f;
-        float num9 = -2147483648f;
+        float minX = 2147483648f;
+        float minY = 2147483648f;
+        float minZ = 2147483648f;
+        float maxX = -2147483648f;
+        float maxY = -2147483648f;
+        float maxZ = -2147483648f;
         for (int index = triIndex; index < triIndex + 3; ++index)
         {
-            Vector3 vector3 = vertices[triangles[index]];
-            float x = vector3.x;
-            if ((double)x < (double)num4)
-                num4 = x;
-            if ((double)x > (double)num7)
-                num7 = x;
-            float y = vector3.y;
-            if ((double)y < (double)num5)
-                num5 = y;
-            if ((double)y > (double)num8)
-                num8 = y;
-            float z = vector3.z;
-            if ((double)z < (double)num6)
-                num6 = z;
-            if ((double)z > (double)num9)
-                num9 = z;
+            Vector3 vertex = vertices[triangles[index]];
+            float x = vertex.x;
+            if ((double)x < (double)minX)
+                minX = x;
+            if ((double)x > (double)maxX)
+                maxX = x;
+            float y = vertex.y;
+            if ((double)y < (double)minY)
+                minY = y;
+            if ((double)y > (double)maxY)
+                maxY = y;
+            float z = vertex.z;
+            if ((double)z < (double)minZ)
+                minZ = z;
+            if ((double)z > (double)maxZ)
+                maxZ = z;
         }
         Vector3 min = bounds.min;
-        min.x = num4;
-        min.y = num5;
-        min.z = num6;
+        min.x = minX;
+        min.y = minY;
+        min.z = minZ;
         bounds.min = min;
         Vector3 max = bounds.max;
-        max.x = num7;
-        max.y = num8;
-        max.z = num9;
+        max.x = maxX;
+        max.y = maxY;
+        max.z = maxZ;
         bounds.max = max;
     }
 
     static Vector3 GetTriCenter(ref Vector3[] vertices, ref int[] triangles, int triIndex)
     {
-        Vector3 vector3 = Vector3.zero;
+        Vector3 sum = Vector3.zero;
         for (int index = triIndex; index < triIndex + 3; ++index)
-            vector3 += vertices[triangles[index]];
-        return vector3 / 3f;
+            sum += vertices[triangles[index]];
+        return sum / 3f;
     }
 
     public bool GetSidePlane(ref Vector3 p, ref Vector4 plane)
     {
-        float num = (float)((double)p.x * (double)plane.x + (double)p.y * (double)plane.y + (double)p.z * (double)plane.z) + plane.w;
-        if ((double)num > 0.0)
+        float distance = (float)((double)p.x * (double)plane.x + (double)p.y * (double)plane.y + (double)p.z * (double)plane.z) + plane.w;
+        if ((double)distance > 0.0)
             return true;
         else
             return false;
@@ -2672,18 +2672,18 @@ public class Utilities : Photon.MonoBehaviour
 
     public static float DistanceToPoint(ref Vector3 p, ref Vector4 plane)
     {
-        float num = (float)((double)p.x * (double)plane.x + (double)p.y * (double)plane.y + (double)p.z * (double)plane.z) + plane.w;
-        return num;
+        float distance = (float)((double)p.x * (double)plane.x + (double)p.y * (double)plane.y + (double)p.z * (double)plane.z) + plane.w;
+        return distance;
     }
 
     public static float IntersectCommon(ref Vector3 p1, ref Vector3 p2, ref Vector4 plane)
     {
-        float num1 = DistanceToPoint(ref p1, ref plane);
-        Vector3 vector3 = p2 - p1;
-        float num2 = (float)((double)vector3.x * (double)plane.x + (double)vector3.y * (double)plane.y + (double)vector3.z * (double)plane.z);
-        float num3 = num1 - plane.w;
-        float num4 = -((float)plane.w + num3) / num2;
-        return num4;
+        float p1Distance = DistanceToPoint(ref p1, ref plane);
+        Vector3 edge = p2 - p1;
+        float edgeDotNormal = (float)((double)edge.x * (double)plane.x + (double)edge.y * (double)plane.y + (double)edge.z * (double)plane.z);
+        float p1DotNormal = p1Distance - plane.w;
+        float t = -((float)plane.w + p1DotNormal) / edgeDotNormal;
+        return t;
     }
 
     public static int PseudoRandomRange( System.Random generator, int min, int max)
