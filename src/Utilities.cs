@@ -2626,19 +2626,19 @@ public class Utilities : Photon.MonoBehaviour
         {
             Vector3 vertex = vertices[triangles[index]];
             float x = vertex.x;
-            if ((double)x < (double)minX)
+            if (x < minX)
                 minX = x;
-            if ((double)x > (double)maxX)
+            if (x > maxX)
                 maxX = x;
             float y = vertex.y;
-            if ((double)y < (double)minY)
+            if (y < minY)
                 minY = y;
-            if ((double)y > (double)maxY)
+            if (y > maxY)
                 maxY = y;
             float z = vertex.z;
-            if ((double)z < (double)minZ)
+            if (z < minZ)
                 minZ = z;
-            if ((double)z > (double)maxZ)
+            if (z > maxZ)
                 maxZ = z;
         }
         Vector3 min = bounds.min;
@@ -2664,7 +2664,7 @@ public class Utilities : Photon.MonoBehaviour
     public bool GetSidePlane(ref Vector3 p, ref Vector4 plane)
     {
         float distance = (float)((double)p.x * (double)plane.x + (double)p.y * (double)plane.y + (double)p.z * (double)plane.z) + plane.w;
-        if ((double)distance > 0.0)
+        if (distance > 0f)
             return true;
         else
             return false;
@@ -2682,7 +2682,7 @@ public class Utilities : Photon.MonoBehaviour
         Vector3 edge = p2 - p1;
         float edgeDotNormal = (float)((double)edge.x * (double)plane.x + (double)edge.y * (double)plane.y + (double)edge.z * (double)plane.z);
         float p1DotNormal = p1Distance - plane.w;
-        float t = -((float)plane.w + p1DotNormal) / edgeDotNormal;
+        float t = -(plane.w + p1DotNormal) / edgeDotNormal;
         return t;
     }
 
