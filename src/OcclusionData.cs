@@ -70,10 +70,10 @@ public class OcclusionData : MonoBehaviour
 		// Orders by x, then z, then y, so discovery starts from tiles in a stable spatial order.
 		Array.Sort(tileObjects, delegate(GameObject a, GameObject b)
 		{
-			int num = a.transform.position.x.CompareTo(b.transform.position.x);
-			int num2 = a.transform.position.y.CompareTo(b.transform.position.y);
-			int num3 = a.transform.position.z.CompareTo(b.transform.position.z);
-			return (num == 0) ? ((num3 != 0) ? num3 : ((num2 != 0) ? num2 : 0)) : num;
+			int xOrder = a.transform.position.x.CompareTo(b.transform.position.x);
+			int yOrder = a.transform.position.y.CompareTo(b.transform.position.y);
+			int zOrder = a.transform.position.z.CompareTo(b.transform.position.z);
+			return (xOrder == 0) ? ((zOrder != 0) ? zOrder : ((yOrder != 0) ? yOrder : 0)) : xOrder;
 		});
 		for (int i = 0; i < tileObjects.Length; i++)
 		{
@@ -196,75 +196,75 @@ public class OcclusionData : MonoBehaviour
 		{
 			return;
 		}
-		HashSet<GameObject> hashSet = new HashSet<GameObject>();
-		HashSet<OcclusionDataSet> hashSet2 = new HashSet<OcclusionDataSet>();
-		HashSet<GameObject> hashSet3 = new HashSet<GameObject>();
-		List<GameObject> list = new List<GameObject>();
-		hashSet3.Add(startTile);
-		list.Add(startTile);
-		GameObject gameObject = UnityEngine.Object.FindObjectOfType<Terrain>().gameObject;
-		bool flag = IsObjectAboveGround(startTile);
-		while (list.Count > 0)
+		HashSet<GameObject> members = new HashSet<GameObject>();
+		HashSet<OcclusionDataSet> mergedSets = new HashSet<OcclusionDataSet>();
+		HashSet<GameObject> queued = new HashSet<GameObject>();
+		List<GameObject> frontier = new List<GameObject>();
+		queued.Add(startTile);
+		frontier.Add(startTile);
+		GameObject terrainObject = UnityEngine.Object.FindObjectOfType<Terrain>().gameObject;
+		bool startAboveGround = IsObjectAboveGround(startTile);
+		while (frontier.Count > 0)
 		{
-			GameObject gameObject2 = list[0];
+			GameObject current = frontier[0];
 			// Removes the first element, which keeps the walk breadth-first but makes each removal
 			// O(n).
-			list.Remove(gameObject2);
-			hashSet3.Remove(gameObject2);
-			OcclusionDataSet containingSet = GetContainingSet(gameObject2);
+			frontier.Remove(current);
+			queued.Remove(current);
+			OcclusionDataSet containingSet = GetContainingSet(current);
 			if (containingSet != null)
 			{
-				if (!hashSet2.Contains(containingSet))
+				if (!mergedSets.Contains(containingSet))
 				{
-					hashSet2.Add(containingSet);
-					hashSet.UnionWith(containingSet.dataSet);
+					mergedSets.Add(containingSet);
+					members.UnionWith(containingSet.dataSet);
 				}
 				// An object already in a set brings the whole set in, and none of that set's
 				// neighbours are searched again.
 				continue;
 			}
-			if (!hashSet.Contains(gameObject2))
+			if (!members.Contains(current))
 			{
-				hashSet.Add(gameObject2);
+				members.Add(current);
 			}
-			List<Collider> list2 = new List<Collider>();
-			Collider[] collection = Physics.OverlapSphere(gameObject2.transform.position, 1.6f, discoveryLayerMask);
-			list2.AddRange(collection);
+			List<Collider> overlaps = new List<Collider>();
+			Collider[] collection = Physics.OverlapSphere(current.transform.position, 1.6f, discoveryLayerMask);
+			overlaps.AddRange(collection);
 			// The second sphere, 1.5 units higher, reaches objects stacked above the tile, such as
 			// upper floors or roofs.
-			collection = Physics.OverlapSphere(gameObject2.transform.position + Vector3.up * 1.5f, 1.6f, discoveryLayerMask);
-			list2.AddRange(collection);
-			for (int i = 0; i < list2.Count; i++)
+			collection = Physics.OverlapSphere(current.transform.position + Vector3.up * 1.5f, 1.6f, discoveryLayerMask);
+			overlaps.AddRange(collection);
+			for (int i = 0; i < overlaps.Count; i++)
 			{
-				Collider collider = list2[i];
+				Collider collider = overlaps[i];
 				GameObject root = GetRoot(collider.transform.gameObject);
-				if (!(hashSet.Contains(root) || hashSet3.Contains(root) || root == gameObject))
+				if (!(members.Contains(root) || queued.Contains(root) || root == terrainObject))
 				{
-					bool flag2 = IsObjectAboveGround(root);
-					if (flag == flag2)
+					bool rootAboveGround = IsObjectAboveGround(root);
+					if (startAboveGround == rootAboveGround)
 					{
-						list.Add(root);
-						hashSet3.Add(root);
+						frontier.Add(root);
+						queued.Add(root);
 					}
 				}
 			}
 		}
 		// The merged sets are replaced by one set, so set indices shift after every Discover.
-		foreach (OcclusionDataSet item in hashSet2)
+		foreach (OcclusionDataSet mergedSet in mergedSets)
 		{
-			dataSets.Remove(item);
+			dataSets.Remove(mergedSet);
 		}
-		OcclusionDataSet item2 = new OcclusionDataSet().Init(hashSet);
-		dataSets.Add(item2);
-		foreach (GameObject item3 in item2.dataList)
+		OcclusionDataSet newSet = new OcclusionDataSet().Init(members);
+		dataSets.Add(newSet);
+		foreach (GameObject member in newSet.dataList)
 		{
-			if (reverseLookupTable.ContainsKey(item3))
+			if (reverseLookupTable.ContainsKey(member))
 			{
-				reverseLookupTable[item3] = item2;
+				reverseLookupTable[member] = newSet;
 			}
 			else
 			{
-				reverseLookupTable.Add(item3, item2);
+				reverseLookupTable.Add(member, newSet);
 			}
 		}
 	}
@@ -316,10 +316,10 @@ public class OcclusionData : MonoBehaviour
 			// skipped in that case.
 			return;
 		}
-		int num = Physics.OverlapSphereNonAlloc(obj.transform.position, 0.5f, Utilities.overlapColliderBuffer, discoveryLayerMask);
-		if (num > 0)
+		int hitCount = Physics.OverlapSphereNonAlloc(obj.transform.position, 0.5f, Utilities.overlapColliderBuffer, discoveryLayerMask);
+		if (hitCount > 0)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < hitCount; i++)
 			{
 				GameObject root2 = GetRoot(Utilities.overlapColliderBuffer[i].gameObject);
 				OcclusionDataSet containingSet2 = GetContainingSet(root2);
