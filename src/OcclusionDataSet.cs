@@ -39,17 +39,17 @@ public class OcclusionDataSet
 			center += item.transform.position;
 		}
 		center /= dataSet.Count;
-		float num = 0f;
+		float radius = 0f;
 		foreach (GameObject item2 in dataSet)
 		{
-			float num2 = Vector3.Distance(center, item2.transform.position);
-			if (num2 > num)
+			float distance = Vector3.Distance(center, item2.transform.position);
+			if (distance > radius)
 			{
-				num = num2;
+				radius = distance;
 			}
 			aboveGround |= OcclusionData.IsObjectAboveGround(item2);
 		}
-		boundsRadius = num;
+		boundsRadius = radius;
 		return this;
 	}
 
