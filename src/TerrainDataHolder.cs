@@ -54,59 +54,59 @@ public class TerrainDataHolder
 	{
 		try
 		{
-			float num = 0.1f;
-			bool[] array = new bool[alphaMap.GetLength(2)];
-			array[0] = true;
+			float usedThreshold = 0.1f;
+			bool[] layerUsed = new bool[alphaMap.GetLength(2)];
+			layerUsed[0] = true;
 			for (int i = 0; i < alphaMap.GetLength(0); i++)
 			{
 				for (int j = 0; j < alphaMap.GetLength(1); j++)
 				{
 					for (int k = 0; k < alphaMap.GetLength(2); k++)
 					{
-						if (alphaMap[i, j, k] >= num)
+						if (alphaMap[i, j, k] >= usedThreshold)
 						{
-							array[k] = true;
+							layerUsed[k] = true;
 						}
 					}
 				}
 			}
-			int num2 = 0;
-			System.Collections.Generic.List<int> list = new System.Collections.Generic.List<int>(array.Length);
-			for (int l = 0; l < array.Length; l++)
+			int keptCount = 0;
+			System.Collections.Generic.List<int> keptLayerList = new System.Collections.Generic.List<int>(layerUsed.Length);
+			for (int l = 0; l < layerUsed.Length; l++)
 			{
-				if (array[l])
+				if (layerUsed[l])
 				{
-					num2++;
-					list.Add(l);
+					keptCount++;
+					keptLayerList.Add(l);
 				}
 			}
-			int[] array2 = list.ToArray();
+			int[] keptLayers = keptLayerList.ToArray();
 			SplatPrototype[] splatPrototypes = data.splatPrototypes;
-			SplatPrototype[] array3 = new SplatPrototype[num2];
-			for (int m = 0; m < num2; m++)
+			SplatPrototype[] newPrototypes = new SplatPrototype[keptCount];
+			for (int m = 0; m < keptCount; m++)
 			{
-				array3[m] = splatPrototypes[array2[m]];
+				newPrototypes[m] = splatPrototypes[keptLayers[m]];
 			}
-			float[,,] array4 = new float[alphaMap.GetLength(0), alphaMap.GetLength(1), num2];
-			for (int n = 0; n < alphaMap.GetLength(0); n++)
+			float[,,] newAlphaMap = new float[alphaMap.GetLength(0), alphaMap.GetLength(1), keptCount];
+			for (int i = 0; i < alphaMap.GetLength(0); i++)
 			{
-				for (int num3 = 0; num3 < alphaMap.GetLength(1); num3++)
+				for (int j = 0; j < alphaMap.GetLength(1); j++)
 				{
-					for (int num4 = 0; num4 < num2; num4++)
+					for (int layer = 0; layer < keptCount; layer++)
 					{
-						array4[n, num3, num4] = alphaMap[n, num3, array2[num4]];
+						newAlphaMap[i, j, layer] = alphaMap[i, j, keptLayers[layer]];
 					}
 				}
 			}
-			data.splatPrototypes = array3;
-			data.SetAlphamaps(0, 0, array4);
+			data.splatPrototypes = newPrototypes;
+			data.SetAlphamaps(0, 0, newAlphaMap);
 			SurfaceType[] splatSoundMaterials = TerrainSurface.GetInstance().splatSoundMaterials;
-			SurfaceType[] array5 = new SurfaceType[num2];
-			for (int num5 = 0; num5 < num2; num5++)
+			SurfaceType[] newSoundMaterials = new SurfaceType[keptCount];
+			for (int i = 0; i < keptCount; i++)
 			{
-				array5[num5] = splatSoundMaterials[array2[num5]];
+				newSoundMaterials[i] = splatSoundMaterials[keptLayers[i]];
 			}
-			TerrainSurface.GetInstance().splatSoundMaterials = array5;
+			TerrainSurface.GetInstance().splatSoundMaterials = newSoundMaterials;
 		}
 		catch (Exception exception)
 		{
