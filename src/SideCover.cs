@@ -13,31 +13,31 @@ public class SideCover : MonoBehaviour
 	public void MakeSideCover(MapData map)
 	{
 		float max = Mathf.Max(map.SizeX, map.SizeZ);
-		Vector3 vector = new Vector3((0f - max) / 2f, -map.SizeY, max / 2f);
-		Vector3 vector2 = new Vector3(max / 2f, -map.SizeY, max / 2f);
-		Vector3 vector3 = new Vector3((0f - max) / 2f, -map.SizeY, (0f - max) / 2f);
-		Vector3 vector4 = new Vector3(max / 2f, -map.SizeY, (0f - max) / 2f);
-		List<Vector3> list = new List<Vector3>();
-		List<int> list2 = new List<int>();
-		list.Add(vector);
-		list.Add(vector2);
-		list.Add(vector3);
-		list.Add(vector4);
-		list2.Add(0);
-		list2.Add(2);
-		list2.Add(3);
-		list2.Add(0);
-		list2.Add(3);
-		list2.Add(1);
-		ProcessSide(vector, vector2, ref list, ref list2);
-		ProcessSide(vector2, vector4, ref list, ref list2);
-		ProcessSide(vector4, vector3, ref list, ref list2);
-		ProcessSide(vector3, vector, ref list, ref list2);
+		Vector3 minXMaxZ = new Vector3((0f - max) / 2f, -map.SizeY, max / 2f);
+		Vector3 maxXMaxZ = new Vector3(max / 2f, -map.SizeY, max / 2f);
+		Vector3 minXMinZ = new Vector3((0f - max) / 2f, -map.SizeY, (0f - max) / 2f);
+		Vector3 maxXMinZ = new Vector3(max / 2f, -map.SizeY, (0f - max) / 2f);
+		List<Vector3> verts = new List<Vector3>();
+		List<int> tris = new List<int>();
+		verts.Add(minXMaxZ);
+		verts.Add(maxXMaxZ);
+		verts.Add(minXMinZ);
+		verts.Add(maxXMinZ);
+		tris.Add(0);
+		tris.Add(2);
+		tris.Add(3);
+		tris.Add(0);
+		tris.Add(3);
+		tris.Add(1);
+		ProcessSide(minXMaxZ, maxXMaxZ, ref verts, ref tris);
+		ProcessSide(maxXMaxZ, maxXMinZ, ref verts, ref tris);
+		ProcessSide(maxXMinZ, minXMinZ, ref verts, ref tris);
+		ProcessSide(minXMinZ, minXMaxZ, ref verts, ref tris);
 		MeshFilter meshFilter = base.gameObject.AddComponent<MeshFilter>();
 		MeshRenderer meshRenderer = base.gameObject.AddComponent<MeshRenderer>();
 		Mesh mesh = new Mesh();
-		mesh.vertices = list.ToArray();
-		mesh.triangles = list2.ToArray();
+		mesh.vertices = verts.ToArray();
+		mesh.triangles = tris.ToArray();
 		meshFilter.mesh = mesh;
 		// Two-sided shadows let the single-sided walls still cast shadows from either side.
 		meshRenderer.shadowCastingMode = ShadowCastingMode.TwoSided;
@@ -52,34 +52,34 @@ public class SideCover : MonoBehaviour
 	/// </summary>
 	private void ProcessSide(Vector3 A, Vector3 B, ref List<Vector3> verts, ref List<int> tris)
 	{
-		float num = 0.5f / Vector3.Distance(A, B);
-		float num2 = 0f;
-		Vector3 vector = A;
-		Vector3 vector2 = new Vector3(A.x, TerrainSurface.GetInstance().GetHeightAtLocation(A), A.z);
-		while (num2 < 1f)
+		float step = 0.5f / Vector3.Distance(A, B);
+		float t = 0f;
+		Vector3 prevBottom = A;
+		Vector3 prevTop = new Vector3(A.x, TerrainSurface.GetInstance().GetHeightAtLocation(A), A.z);
+		while (t < 1f)
 		{
-			num2 += num;
+			t += step;
 			// Snaps the last step to exactly B when fewer than one step remains, so the wall ends
 			// at the corner.
-			if (1f - num2 < num)
+			if (1f - t < step)
 			{
-				num2 = 1f;
+				t = 1f;
 			}
-			Vector3 vector3 = Vector3.Lerp(A, B, num2);
-			Vector3 vector4 = new Vector3(vector3.x, TerrainSurface.GetInstance().GetHeightAtLocation(vector3), vector3.z);
+			Vector3 bottom = Vector3.Lerp(A, B, t);
+			Vector3 top = new Vector3(bottom.x, TerrainSurface.GetInstance().GetHeightAtLocation(bottom), bottom.z);
 			int count = verts.Count;
-			verts.Add(vector2);
-			verts.Add(vector4);
-			verts.Add(vector);
-			verts.Add(vector3);
+			verts.Add(prevTop);
+			verts.Add(top);
+			verts.Add(prevBottom);
+			verts.Add(bottom);
 			tris.Add(count);
 			tris.Add(count + 2);
 			tris.Add(count + 3);
 			tris.Add(count);
 			tris.Add(count + 3);
 			tris.Add(count + 1);
-			vector2 = vector4;
-			vector = vector3;
+			prevTop = top;
+			prevBottom = bottom;
 		}
 	}
 }
