@@ -1546,9 +1546,8 @@ public class AIBehavior : MonoBehaviour {
 			if (unit.IsActionActive(Action.Idle))
 			{
 				List<GenericZone> zones = new List<GenericZone>();
-				// Despite its name, this holds the lowest teammate count seen so far. It starts at
-				// int.MaxValue so the first zone always qualifies.
-				int highestUnitCountInZone = int.MaxValue;
+				// Starts at int.MaxValue so the first zone always qualifies.
+				int lowestTeammateCount = int.MaxValue;
 
 				List<Entity> tmpZones = ScriptEngine.GetInstance().FindAllEntitiesByType(EntityType.Zone,unit.team);
 				for (int i = 0, count = tmpZones.Count; i < count; i++)
@@ -1580,13 +1579,13 @@ public class AIBehavior : MonoBehaviour {
 						}
 					}
 
-					if (teammateCount < highestUnitCountInZone)
+					if (teammateCount < lowestTeammateCount)
 					{
-						highestUnitCountInZone = teammateCount;
+						lowestTeammateCount = teammateCount;
 						zones.Clear();
 						zones.Add(zone);
 					}
-					else if (teammateCount == highestUnitCountInZone)
+					else if (teammateCount == lowestTeammateCount)
 					{
 						zones.Add(zone);
 					}
