@@ -2074,8 +2074,8 @@ public static class Serialization {
                 using (BinaryWriter outputStream = new BinaryWriter(uncompressedStream, System.Text.Encoding.UTF8)) {
                     Serialize(data, outputStream);
                     byte[] uncompressedData = uncompressedStream.ToArray();
-                    using (MemoryStream compressedStream = new MemoryStream()) {
-                        using (BinaryWriter finalOutput = new BinaryWriter(compressedStream, System.Text.Encoding.UTF8)) {
+                    using (MemoryStream fileBuffer = new MemoryStream()) {
+                        using (BinaryWriter finalOutput = new BinaryWriter(fileBuffer, System.Text.Encoding.UTF8)) {
                             finalOutput.Write(SAVEDATA_HEADER, 0, 8);
                             finalOutput.Write(uncompressedData.Length);
                             // The raw uncompressed bytes go straight after the length field.
@@ -2084,11 +2084,11 @@ public static class Serialization {
                             finalOutput.Write(uncompressedData, 0, uncompressedData.Length);
                             finalOutput.Flush();
                             finalOutput.Close();
-                            // Save files are not deflated, despite the stream name. The payload
+                            // Save files are not deflated. The payload
                             // follows the header and length verbatim, and the reader copies it
                             // back with a plain read. GetBuffer can append unused zero bytes,
                             // which the reader ignores because it reads exactly the stated length.
-                            File.WriteAllBytes(filePath, compressedStream.GetBuffer());
+                            File.WriteAllBytes(filePath, fileBuffer.GetBuffer());
                         }
                     }
                 }
