@@ -620,17 +620,17 @@ public class VehicleEntity : DestructibleEntity
 		}
 		
 		var relVel = GetRelativeVelocity();
-		var relVelZ = relVel.magnitude; //used to handle when the vehicle is going backwards
+		var relSpeed = relVel.magnitude; //used to handle when the vehicle is going backwards
 
 		if (torque > 0)
 		{
-			PlayEngineSound(forwardSound, GetPitch(relVelZ));
+			PlayEngineSound(forwardSound, GetPitch(relSpeed));
 		}
 		else if (torque < 0)
 		{
 			if (torque != 0)
 			{
-				PlayEngineSound(reverseSound, GetPitch(relVelZ));
+				PlayEngineSound(reverseSound, GetPitch(relSpeed));
 			}
 		}
 		else if (torque == 0)
