@@ -633,6 +633,6 @@ public class MissionManager : MonoBehaviour
 		// Days ahead to the target weekday, 0 to 6; adding 7 before % 7 keeps the difference
 		// non-negative.
 		int daysAhead = (int)(day - start.DayOfWeek + 7) % 7;
-		return start.AddDays((double)daysAhead);
+		return start.AddDays(daysAhead);
 	}
 }
