@@ -157,10 +157,10 @@ public class CampaignSelectorUI : AbstractUIScreen
 
 	void Update()
 	{
-		bool flag;
+		bool ioFailed;
 		// The query labels update only after the last sent call has completed; until then the
 		// loading label shows.
-		if (this.showUGC && this.lastQueryCall.m_SteamAPICall != 0uL && SteamUtils.IsAPICallCompleted(this.lastQueryCall, out flag))
+		if (this.showUGC && this.lastQueryCall.m_SteamAPICall != 0uL && SteamUtils.IsAPICallCompleted(this.lastQueryCall, out ioFailed))
 		{
 			this.NoResultLabel.gameObject.SetActive(this.queryResult == EResult.k_EResultOK && this.noResults);
 			this.loadingLabel.gameObject.SetActive(false);
@@ -229,9 +229,9 @@ public class CampaignSelectorUI : AbstractUIScreen
 			}
 			else if (GameManager.GetInstance().currentMapId != 0uL)
 			{
-				ulong num;
-				ulong num2;
-				if (SteamUGC.GetItemDownloadInfo((PublishedFileId_t)GameManager.GetInstance().currentMapId, out num, out num2))
+				ulong bytesDownloaded;
+				ulong bytesTotal;
+				if (SteamUGC.GetItemDownloadInfo((PublishedFileId_t)GameManager.GetInstance().currentMapId, out bytesDownloaded, out bytesTotal))
 				{
 					this.mapName.text = Texts.GetText("UI.Room.MapDownloadingLabel");
 					this.mapDescription.text = string.Empty;
@@ -239,7 +239,7 @@ public class CampaignSelectorUI : AbstractUIScreen
 					this.downloadProgress.gameObject.SetActive(true);
 					// Bytes done over bytes total, with no total giving 0. 25 of 100 shows 0.25
 					// and reports 25 to the master client, at most every 0.1 s.
-					float percentage = (num2 > 0uL) ? (1f * (float)num / (float)num2) : 0f;
+					float percentage = (bytesTotal > 0uL) ? (1f * (float)bytesDownloaded / (float)bytesTotal) : 0f;
 					this.downloadProgress.fillAmount = percentage;
 					this.mapImage.gameObject.SetActive(false);
 					if (Utilities.EveryXSeconds("RoomMapDLUpdate", 0.1f, false))
@@ -396,53 +396,53 @@ public class CampaignSelectorUI : AbstractUIScreen
 				// A score of 0.8 becomes a rating of 4.
 				mapData.rating = steamUGCDetails_t.m_flScore * 5f;
 				mapData.contestWinner = steamUGCDetails_t.m_rgchTags.Contains(SteamUGC_Worker.contestWinnerTag);
-				uint uHeight = 999u;
-				string empty = string.Empty;
-				SteamUGC.GetQueryUGCPreviewURL(lastQueryHandle, (uint)i, out empty, uHeight);
+				uint urlSize = 999u;
+				string previewUrl = string.Empty;
+				SteamUGC.GetQueryUGCPreviewURL(lastQueryHandle, (uint)i, out previewUrl, urlSize);
 				// The preview is filled in later by the coroutine; the map is listed at once
 				// without an image.
-				base.StartCoroutine(DownloadMapPreviews(empty, mapData));
+				base.StartCoroutine(DownloadMapPreviews(previewUrl, mapData));
 				uint queryUGCNumKeyValueTags = SteamUGC.GetQueryUGCNumKeyValueTags(lastQueryHandle, (uint)i);
 				for (int j = 0; j < (long)((ulong)queryUGCNumKeyValueTags); j++)
 				{
-					string text = string.Empty;
-					string text2 = string.Empty;
-					SteamUGC.GetQueryUGCKeyValueTag(lastQueryHandle, (uint)i, (uint)j, out text, 99u, out text2, 99u);
-					if (text == "PlayersMin")
+					string key = string.Empty;
+					string value = string.Empty;
+					SteamUGC.GetQueryUGCKeyValueTag(lastQueryHandle, (uint)i, (uint)j, out key, 99u, out value, 99u);
+					if (key == "PlayersMin")
 					{
 						// A value that is not a number is skipped and the default is kept.
 						int parsed;
-						if (int.TryParse(text2, out parsed))
+						if (int.TryParse(value, out parsed))
 						{
 							mapData.recommendedPlayersMin = parsed;
 						}
 					}
-					if (text == "PlayersMax")
+					if (key == "PlayersMax")
 					{
 						int parsed;
-						if (int.TryParse(text2, out parsed))
+						if (int.TryParse(value, out parsed))
 						{
 							mapData.recommendedPlayersMax = parsed;
 						}
 					}
 					// Only this key is matched ignoring case; the others must match exactly.
-					if (text.Equals("Difficulty", StringComparison.InvariantCultureIgnoreCase))
+					if (key.Equals("Difficulty", StringComparison.InvariantCultureIgnoreCase))
 					{
 						int parsed;
-						if (int.TryParse(text2, out parsed))
+						if (int.TryParse(value, out parsed))
 						{
 							mapData.difficulty = (MapDifficulty)parsed;
 						}
 					}
-					if (text == "MapTips")
+					if (key == "MapTips")
 					{
-						mapData.mapTips = text2;
+						mapData.mapTips = value;
 					}
-					if (text == "MapCRC")
+					if (key == "MapCRC")
 					{
 						// A value that does not parse leaves a CRC of 0, and a server CRC of 0
 						// skips the mismatch check in StartGame.
-						uint.TryParse(text2, out mapData.crc32);
+						uint.TryParse(value, out mapData.crc32);
 					}
 				}
 				list.Add(mapData);
@@ -560,32 +560,32 @@ public class CampaignSelectorUI : AbstractUIScreen
 	public void RollDifficultyModifier(int delta)
     {
         ServerConfig.DifficultyModifier[] enumValues = Utilities.GetEnumValues<ServerConfig.DifficultyModifier>();
-        int num = Array.IndexOf<ServerConfig.DifficultyModifier>(enumValues, this.config.difficultyModifier);
+        int index = Array.IndexOf<ServerConfig.DifficultyModifier>(enumValues, this.config.difficultyModifier);
         // Wraps both ways: with 3 values, index 2 plus 1 gives 0, and index 0 minus 1 gives -1,
         // which becomes 2.
-        int num2 = (num + delta) % enumValues.Length;
-        if (num2 < 0)
+        int next = (index + delta) % enumValues.Length;
+        if (next < 0)
         {
-            num2 = enumValues.Length - 1;
+            next = enumValues.Length - 1;
         }
-        this.config.difficultyModifier = (ServerConfig.DifficultyModifier)num2;
+        this.config.difficultyModifier = (ServerConfig.DifficultyModifier)next;
         GameManager.GetInstance().SetServerConfig(this.config);
     }
 
     public void StartGame()
     {
         // No map data means the map is still downloading.
-        bool flag = GameManager.GetInstance().GetCurrentMapData() != null;
-        bool flag2 = true;
+        bool mapLoaded = GameManager.GetInstance().GetCurrentMapData() != null;
+        bool crcMatches = true;
         if (GameManager.GetInstance().GetCurrentMapData() != null && GameManager.GetInstance().serverMapCrc != 0u && GameManager.GetInstance().currentMapData.crc32 != GameManager.GetInstance().serverMapCrc)
         {
-            flag2 = false;
+            crcMatches = false;
         }
-        if (!flag)
+        if (!mapLoaded)
         {
             GUIManager.GetInstance().OpenMessageDialog(Texts.GetText("UI.Room.MapStillDownloadingError"), DialogType.OkMessage, null);
         }
-        else if (!flag2)
+        else if (!crcMatches)
         {
             GUIManager.GetInstance().ShowMessage(Texts.GetText("UI.Generic.MapCrcMismatch"));
         }
