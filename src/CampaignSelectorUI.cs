@@ -380,7 +380,7 @@ public class CampaignSelectorUI : AbstractUIScreen
 			this.lastPage = Mathf.CeilToInt((float)pCallback.m_unTotalMatchingResults / 50f);
 		}
 		List<MapData> list = new List<MapData>((int)pCallback.m_unNumResultsReturned);
-		for (int i = 0; i < (long)((ulong)pCallback.m_unNumResultsReturned); i++)
+		for (int i = 0; i < pCallback.m_unNumResultsReturned; i++)
 		{
 			SteamUGCDetails_t steamUGCDetails_t;
 			// Results that cannot be read or are not OK are dropped, so the list can be shorter
@@ -403,7 +403,7 @@ public class CampaignSelectorUI : AbstractUIScreen
 				// without an image.
 				base.StartCoroutine(DownloadMapPreviews(previewUrl, mapData));
 				uint queryUGCNumKeyValueTags = SteamUGC.GetQueryUGCNumKeyValueTags(lastQueryHandle, (uint)i);
-				for (int j = 0; j < (long)((ulong)queryUGCNumKeyValueTags); j++)
+				for (int j = 0; j < queryUGCNumKeyValueTags; j++)
 				{
 					string key = string.Empty;
 					string value = string.Empty;
