@@ -169,18 +169,18 @@ public class SettingsUI : AbstractUIScreen
 		Resolution[] resolutions = Screen.resolutions;
 		foreach (Resolution resolution in resolutions)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(resolutionListItemPrefab.gameObject, resolutionListItemPrefab.transform.parent, true);
-			activeResolutionList.Add(gameObject.transform);
-			gameObject.SetActive(true);
-			gameObject.GetComponentInChildren<Text>().text = resolution.width + " x " + resolution.height + " @" + resolution.refreshRate + "Hz";
+			GameObject resolutionItem = UnityEngine.Object.Instantiate(resolutionListItemPrefab.gameObject, resolutionListItemPrefab.transform.parent, true);
+			activeResolutionList.Add(resolutionItem.transform);
+			resolutionItem.SetActive(true);
+			resolutionItem.GetComponentInChildren<Text>().text = resolution.width + " x " + resolution.height + " @" + resolution.refreshRate + "Hz";
 		}
 		string[,] availableLanguages = Texts.GetAvailableLanguages();
 		for (int j = 0; j < availableLanguages.GetLength(0); j++)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(languageListItemPrefab.gameObject, languageListItemPrefab.transform.parent, true);
-			activeLanguageList.Add(gameObject2.transform);
-			gameObject2.SetActive(true);
-			gameObject2.GetComponentInChildren<Text>().text = availableLanguages[j, 1];
+			GameObject languageItem = UnityEngine.Object.Instantiate(languageListItemPrefab.gameObject, languageListItemPrefab.transform.parent, true);
+			activeLanguageList.Add(languageItem.transform);
+			languageItem.SetActive(true);
+			languageItem.GetComponentInChildren<Text>().text = availableLanguages[j, 1];
 		}
 	}
 
@@ -227,13 +227,13 @@ public class SettingsUI : AbstractUIScreen
 		qualityLabel.text = Texts.GetText("UI.Generic.QualityPreset." + editedSettings.qualityPreset);
 		languageLabel.text = Texts.GetLanguageDisplayName(editedSettings.selectedLanguage);
 		customSettingsGroup.SetActive(editedSettings.qualityPreset == QualityPreset.Custom);
-		Button[] componentsInChildren = customSettingsGroup.GetComponentsInChildren<Button>();
-		foreach (Button button in componentsInChildren)
+		Button[] buttons = customSettingsGroup.GetComponentsInChildren<Button>();
+		foreach (Button button in buttons)
 		{
 			button.interactable = editedSettings.qualityPreset == QualityPreset.Custom;
 		}
-		Text[] componentsInChildren2 = customSettingsGroup.GetComponentsInChildren<Text>();
-		foreach (Text text in componentsInChildren2)
+		Text[] labels = customSettingsGroup.GetComponentsInChildren<Text>();
+		foreach (Text text in labels)
 		{
 			text.color = ((editedSettings.qualityPreset != QualityPreset.Custom) ? disabledTextColor : normalTextColor);
 		}
@@ -518,15 +518,15 @@ public class SettingsUI : AbstractUIScreen
 	{
 		T[] enumValues = Utilities.GetEnumValues<T>();
 		// An unknown current value gives IndexOf -1, so the roll starts from -1 + delta.
-		int num = Array.IndexOf(enumValues, currentVal) + delta;
-		int num2 = num % enumValues.Length;
+		int rawIndex = Array.IndexOf(enumValues, currentVal) + delta;
+		int index = rawIndex % enumValues.Length;
 		// Any negative result goes to the last value. This is correct for a delta of -1, but for
 		// larger negative deltas it does not step by the delta.
-		if (num2 < 0)
+		if (index < 0)
 		{
-			num2 = enumValues.Length - 1;
+			index = enumValues.Length - 1;
 		}
-		return enumValues[num2];
+		return enumValues[index];
 	}
 
 	public void ApplySettings()
