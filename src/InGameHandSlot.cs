@@ -97,10 +97,10 @@ public class InGameHandSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 			// The label always shows the current mode, even when the ammo math uses the switched
 			// mode.
 			this.fireModeLabel.text = item.weaponController.GetFiremodeName(item.weaponController.GetCurrentModeIndex());
-			bool flag = unit.activeHand == this.slot;
+			bool isActiveHand = unit.activeHand == this.slot;
 			if (this.inactiveOverlay != null)
 			{
-				this.inactiveOverlay.gameObject.SetActive(!flag);
+				this.inactiveOverlay.gameObject.SetActive(!isActiveHand);
 			}
 			this.cooldown_Overlay.fillAmount = ((!item.weaponController.IsCoolingDown()) ? 0f : Mathf.Clamp(1f - item.weaponController.GetCoolDownRemaining(), 0f, 1f));
 			if (unit.charInfo.status.knockedOut)
@@ -114,24 +114,24 @@ public class InGameHandSlot : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
 			{
 				this.ammoWidget.SetActive(true);
 				float magazineSize = item.weaponController.GetCurrentProperties().magazineSize;
-				float num = (item.weaponController.ammo == null) ? 0f : ((float)item.weaponController.ammo.GetAmount());
-				num = Mathf.Clamp(num, 0f, magazineSize);
-				int num2 = item.weaponController.CountAllCompatibleAmmo(unit.inventory);
+				float loadedAmmo = (item.weaponController.ammo == null) ? 0f : ((float)item.weaponController.ammo.GetAmount());
+				loadedAmmo = Mathf.Clamp(loadedAmmo, 0f, magazineSize);
+				int spareAmmo = item.weaponController.CountAllCompatibleAmmo(unit.inventory);
 				// Yellow shows the loaded fraction and green the fraction left after the next
 				// shot. With magazine 30, ammo 12 and consumption 3, yellow is 0.4 and green 0.3.
-				this.ammoBarGreen.fillAmount = num / magazineSize - currentMode.GetAmmoConsuption() / magazineSize;
-				this.ammoBarYellow.fillAmount = num / magazineSize;
-				this.ammoCountText.text = num.ToString();
-				this.invAmmoCountText.text = num2.ToString();
-				this.invAmmoCountText.color = ((num2 <= 0) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
-				this.invAmmoCountIcon.color = ((num2 <= 0) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
+				this.ammoBarGreen.fillAmount = loadedAmmo / magazineSize - currentMode.GetAmmoConsuption() / magazineSize;
+				this.ammoBarYellow.fillAmount = loadedAmmo / magazineSize;
+				this.ammoCountText.text = loadedAmmo.ToString();
+				this.invAmmoCountText.text = spareAmmo.ToString();
+				this.invAmmoCountText.color = ((spareAmmo <= 0) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
+				this.invAmmoCountIcon.color = ((spareAmmo <= 0) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
 				this.ammoTypeText.text = ((item.weaponController.ammo == null) ? string.Empty : item.weaponController.ammo.itemData.GetAmmoTypeName());
-				this.ammoTypeText.color = ((num <= 0f) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
+				this.ammoTypeText.color = ((loadedAmmo <= 0f) ? InGameHandSlot.brightRed : InGameHandSlot.regularGreen);
 				// The reload prompt appears only for the active hand, with an empty magazine,
 				// spare ammo and no reload running.
-				this.clickToReloadOverlay.gameObject.SetActive(num == 0f && num2 > 0 && this.unit != null && this.unit.activeHand == this.slot && !this.unit.IsActionActive(Action.Reload));
-				this.noAmmoOverlay.gameObject.SetActive(num == 0f && num2 == 0);
-				if (num == 0f)
+				this.clickToReloadOverlay.gameObject.SetActive(loadedAmmo == 0f && spareAmmo > 0 && this.unit != null && this.unit.activeHand == this.slot && !this.unit.IsActionActive(Action.Reload));
+				this.noAmmoOverlay.gameObject.SetActive(loadedAmmo == 0f && spareAmmo == 0);
+				if (loadedAmmo == 0f)
 				{
 					// An empty magazine turns the green bar into a full red bar.
 					this.ammoBarGreen.fillAmount = 1f;
