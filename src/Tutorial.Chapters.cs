@@ -358,47 +358,47 @@ public partial class Tutorial : AbstractGUIScreen
 		// The result is the item's slot rectangle clipped to the scroll view, in top-left screen
 		// coordinates. It is emptyRect when the container is not one of the two GUI lists or the
 		// item is missing.
-		Rect src = Convert(scrollRectTransform);
+		Rect viewRect = Convert(scrollRectTransform);
 		if (container == guiManager.gameGUI.container || container == guiManager.gameGUI.inventory)
 		{
 			// The search is by asset ID, so the first stack of that asset is highlighted, not
 			// necessarily this item instance.
-			Item item2 = container.FindItemByAssetID(item.itemData.assetID);
-			int num = container.items.IndexOf(item2);
-			if (num >= 0)
+			Item firstStack = container.FindItemByAssetID(item.itemData.assetID);
+			int slotIndex = container.items.IndexOf(firstStack);
+			if (slotIndex >= 0)
 			{
 				guiManager.gameGUI.UpdateInventoryScreen();
 				Rect result = emptyRect;
 				if (container == guiManager.gameGUI.container)
 				{
-					result = Convert(guiManager.gameGUI.activeContainerList[num].image.rectTransform);
+					result = Convert(guiManager.gameGUI.activeContainerList[slotIndex].image.rectTransform);
 				}
 				else if (container == guiManager.gameGUI.inventory)
 				{
-					result = Convert(guiManager.gameGUI.activeInventoryList[num].image.rectTransform);
+					result = Convert(guiManager.gameGUI.activeInventoryList[slotIndex].image.rectTransform);
 				}
 				// A slot scrolled fully below or above the view becomes a zero-height strip at
 				// that edge, so the highlight shows which way to scroll.
-				if (result.y > src.y + src.height)
+				if (result.y > viewRect.y + viewRect.height)
 				{
-					return new Rect(result.x, src.y + src.height, result.width, 0f);
+					return new Rect(result.x, viewRect.y + viewRect.height, result.width, 0f);
 				}
-				if (result.y + result.height < src.y)
+				if (result.y + result.height < viewRect.y)
 				{
-					return new Rect(result.x, src.y, result.width, 0f);
+					return new Rect(result.x, viewRect.y, result.width, 0f);
 				}
-				if (result.y + result.height > src.y + src.height)
+				if (result.y + result.height > viewRect.y + viewRect.height)
 				{
-					result.height = src.y + src.height - result.y;
+					result.height = viewRect.y + viewRect.height - result.y;
 					return result;
 				}
-				if (result.y < src.y)
+				if (result.y < viewRect.y)
 				{
-					// num2 is negative. For example a slot at y 80 with height 40 against a view
-					// top of 100 gives num2 of -20, so the result is y 100 with height 20.
-					float num2 = result.y - src.y;
-					result.y = src.y;
-					result.height += num2;
+					// overlap is negative. For example a slot at y 80 with height 40 against a view
+					// top of 100 gives overlap of -20, so the result is y 100 with height 20.
+					float overlap = result.y - viewRect.y;
+					result.y = viewRect.y;
+					result.height += overlap;
 					return result;
 				}
 				return result;
