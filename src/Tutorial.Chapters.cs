@@ -262,12 +262,11 @@ public partial class Tutorial : AbstractGUIScreen
 
 	private void PostChapterCleanup()
 	{
-		UnityEngine.Object[] array = UnityEngine.Object.FindObjectsOfType(typeof(Item));
-		UnityEngine.Object[] array2 = array;
-		foreach (UnityEngine.Object obj in array2)
+		UnityEngine.Object[] items = UnityEngine.Object.FindObjectsOfType(typeof(Item));
+		foreach (UnityEngine.Object obj in items)
 		{
 			Item item = (Item)obj;
-			if (!(item != null))
+			if (item == null)
 			{
 				continue;
 			}
@@ -287,9 +286,8 @@ public partial class Tutorial : AbstractGUIScreen
 				UnityEngine.Object.Destroy(item.gameObject);
 			}
 		}
-		Projectile[] array3 = UnityEngine.Object.FindObjectsOfType<Projectile>();
-		Projectile[] array4 = array3;
-		foreach (Projectile projectile in array4)
+		Projectile[] projectiles = UnityEngine.Object.FindObjectsOfType<Projectile>();
+		foreach (Projectile projectile in projectiles)
 		{
 			projectile.Reset();
 			projectile.ReturnToPoolAfterDelay(0f);
