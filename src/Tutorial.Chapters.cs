@@ -124,11 +124,11 @@ public partial class Tutorial : AbstractGUIScreen
 	{
 		// Searches down from the chapter start, not the page, so the result is always an earlier
 		// chapter. If none is found it falls back to the current page.
-		for (int num = (int)currentChapterId - 1; num >= 0; num--)
+		for (int pageId = (int)currentChapterId - 1; pageId >= 0; pageId--)
 		{
-			if (Utilities.GetEnumAttribute<TutorialPageID, ChapterStart>((TutorialPageID)num) != null)
+			if (Utilities.GetEnumAttribute<TutorialPageID, ChapterStart>((TutorialPageID)pageId) != null)
 			{
-				return (TutorialPageID)num;
+				return (TutorialPageID)pageId;
 			}
 		}
 		// The fallback is the current page, not the chapter start, so fading to it resumes that
@@ -141,11 +141,11 @@ public partial class Tutorial : AbstractGUIScreen
 		TutorialPageID[] enumValues = Utilities.GetEnumValues<TutorialPageID>();
 		// Assumes enum values are contiguous from 0, so the count of values is also the bound of
 		// the casts.
-		for (int num = (int)currentChapterId + 1; num < enumValues.Length; num++)
+		for (int pageId = (int)currentChapterId + 1; pageId < enumValues.Length; pageId++)
 		{
-			if (Utilities.GetEnumAttribute<TutorialPageID, ChapterStart>((TutorialPageID)num) != null)
+			if (Utilities.GetEnumAttribute<TutorialPageID, ChapterStart>((TutorialPageID)pageId) != null)
 			{
-				return (TutorialPageID)num;
+				return (TutorialPageID)pageId;
 			}
 		}
 		// When there is no later chapter, this stays on the current page.
@@ -665,8 +665,8 @@ public partial class Tutorial : AbstractGUIScreen
 		if (item == null)
 		{
 			Debug.Log("Respawning mine");
-			DroppedItemHolder[] array = UnityEngine.Object.FindObjectsOfType<DroppedItemHolder>();
-			foreach (DroppedItemHolder droppedItemHolder in array)
+			DroppedItemHolder[] droppedHolders = UnityEngine.Object.FindObjectsOfType<DroppedItemHolder>();
+			foreach (DroppedItemHolder droppedItemHolder in droppedHolders)
 			{
 				if (tagName.Equals(droppedItemHolder.tagName))
 				{
@@ -740,13 +740,13 @@ public partial class Tutorial : AbstractGUIScreen
 
 	public static Rect Convert(RectTransform transform)
 	{
-		Vector2 vector = Vector2.Scale(transform.rect.size, transform.lossyScale);
+		Vector2 size = Vector2.Scale(transform.rect.size, transform.lossyScale);
 		// The y axis is flipped to a top-left origin, then the pivot offset is removed. For
 		// example a 100 by 50 rect with pivot (0.5, 0.5) at (300, 200) on a 600-pixel screen gives
 		// (250, 375, 100, 50).
-		Rect result = new Rect(transform.position.x, (float)Screen.height - transform.position.y, vector.x, vector.y);
-		result.x -= transform.pivot.x * vector.x;
-		result.y -= (1f - transform.pivot.y) * vector.y;
+		Rect result = new Rect(transform.position.x, (float)Screen.height - transform.position.y, size.x, size.y);
+		result.x -= transform.pivot.x * size.x;
+		result.y -= (1f - transform.pivot.y) * size.y;
 		return result;
 	}
 
