@@ -39,8 +39,7 @@ public class ShotHolder
 		originalTarget = serializedoriginalTarget.V3;
 		usedAmmoItem = Utilities.FindItemById(serializedAmmoId);
 		shooter = (DestructibleEntity)Utilities.FindEntityById(shooterId);
-		ShotResult[] array = shotResults;
-		foreach (ShotResult shotResult in array)
+		foreach (ShotResult shotResult in shotResults)
 		{
 			shotResult.PostDeserialize();
 		}
@@ -64,8 +63,7 @@ public class ShotHolder
 			serializedAmmoId = 0;
 		}
 		shooterId = ((shooter == null) ? 0 : shooter.photonView.viewID);
-		ShotResult[] array = shotResults;
-		foreach (ShotResult shotResult in array)
+		foreach (ShotResult shotResult in shotResults)
 		{
 			shotResult.PreSerialize();
 		}
