@@ -43,14 +43,14 @@ public class IngameCornerObjectiveListElement : MonoBehaviour, IDynamicListEleme
 					// axis and the direction to the target.
 					float y = Quaternion.FromToRotation(Camera.main.transform.right, to).eulerAngles.y;
 					this.arrow.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, -y));
-					float num = Utilities.HorizontalDistance(targetPosition, position);
+					float distance = Utilities.HorizontalDistance(targetPosition, position);
 					// Scale is 1 at distance 0 and 0.5 at 100. The clamp holds it at 0.5 for
 					// anything farther.
-					float num2 = Mathf.InverseLerp(200f, 0f, num);
-					num2 = Mathf.Clamp(num2, 0.5f, 1f);
-					Vector3 vector = Camera.main.WorldToScreenPoint(targetPosition);
+					float scale = Mathf.InverseLerp(200f, 0f, distance);
+					scale = Mathf.Clamp(scale, 0.5f, 1f);
+					Vector3 screenPosition = Camera.main.WorldToScreenPoint(targetPosition);
 					// A target already on screen, above the bottom 180 px, hides the corner entry.
-					if (vector.x > 0f && vector.x < (float)Screen.width && vector.y > 180f && vector.y < (float)Screen.height && !data.alwaysShowInCorner)
+					if (screenPosition.x > 0f && screenPosition.x < (float)Screen.width && screenPosition.y > 180f && screenPosition.y < (float)Screen.height && !data.alwaysShowInCorner)
 					{
 						if (data.alwaysShowInCorner)
 						{
@@ -61,7 +61,7 @@ public class IngameCornerObjectiveListElement : MonoBehaviour, IDynamicListEleme
 							base.gameObject.SetActive(false);
 						}
 					}
-					this.arrow.transform.localScale = Vector3.one * num2;
+					this.arrow.transform.localScale = Vector3.one * scale;
 				}
 			}
 			else
