@@ -110,14 +110,14 @@ public class SeatButton : MonoBehaviour, IPointerClickHandler, IPointerDownHandl
 	public void OnPointerClick(PointerEventData eventData)
 	{
 		pressed = false;
-		int num = seatIndex;
+		int requestedSeat = seatIndex;
 		if (seat.type == SeatType.Passenger)
 		{
 			// For the pooled passenger button, the request targets the next free passenger slot.
 			// With seatIndex 3 and two passengers seated, it requests seat 5.
-			num += passangerSeatsUsed;
+			requestedSeat += passangerSeatsUsed;
 		}
-		gameUI.RequestSeatSwap(num);
+		gameUI.RequestSeatSwap(requestedSeat);
 	}
 
 	public void OnPointerDown(PointerEventData eventData)
