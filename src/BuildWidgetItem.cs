@@ -28,24 +28,24 @@ public class BuildWidgetItem : MonoBehaviour, IDynamicListElement<Item>, IPointe
 				this.image.gameObject.SetActive(true);
 				this.image.texture = item.GetImage();
 			}
-			int num = item.GetAmount();
+			int totalAmount = item.GetAmount();
 			if (item.container != null)
 			{
 				// Adds the amounts of every other buildable of the same type in the container,
 				// skipping this instance, so 2 here plus 3 elsewhere shows "x5".
-				foreach (Item item2 in item.container.GetItemsOfType(ItemType.Buildable, false))
+				foreach (Item otherItem in item.container.GetItemsOfType(ItemType.Buildable, false))
 				{
-					if (!item.InstanceEquals(item2) && item.itemData.constructibleProperties.constructibleType == item2.itemData.constructibleProperties.constructibleType)
+					if (!item.InstanceEquals(otherItem) && item.itemData.constructibleProperties.constructibleType == otherItem.itemData.constructibleProperties.constructibleType)
 					{
-						num += item2.GetAmount();
+						totalAmount += otherItem.GetAmount();
 					}
 				}
 			}
 			// A total of one or less hides the count label.
-			if (this.amount != null && num > 1)
+			if (this.amount != null && totalAmount > 1)
 			{
 				this.amount.gameObject.SetActive(true);
-				this.amount.text = "x" + num.ToString();
+				this.amount.text = "x" + totalAmount.ToString();
 			}
 			else if (this.amount != null)
 			{
