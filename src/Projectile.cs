@@ -451,8 +451,8 @@ public class Projectile : Photon.MonoBehaviour
 			int layerMask = (1 << LayerMask.NameToLayer("Vehicle")) | (1 << LayerMask.NameToLayer("Item"));
 			// Only vehicles and items within spread range are pushed; the shared buffer caps how
 			// many are found.
-			int num = Physics.OverlapSphereNonAlloc(targetLocation, attackData.fireMode.spreadRange, Utilities.overlapColliderBuffer, layerMask);
-			for (int j = 0; j < num; j++)
+			int hitCount = Physics.OverlapSphereNonAlloc(targetLocation, attackData.fireMode.spreadRange, Utilities.overlapColliderBuffer, layerMask);
+			for (int j = 0; j < hitCount; j++)
 			{
 				Collider collider = Utilities.overlapColliderBuffer[j];
 				Rigidbody attachedRigidbody = collider.attachedRigidbody;
@@ -467,18 +467,18 @@ public class Projectile : Photon.MonoBehaviour
 	private void CreateEnvironmentDecalAndHitFX()
 	{
 		RaycastHit hitInfo;
-		Vector3 vector = base.transform.forward;
+		Vector3 hitNormal = base.transform.forward;
 		// A short ray 0.1 units each way along the flight finds the wall normal; without a hit the
 		// flight direction is used.
 		if (LOSManager.GetInstance().RayCast(base.transform.position - base.transform.forward / 10f, base.transform.position + base.transform.forward / 10f, out hitInfo))
 		{
-			vector = hitInfo.normal;
+			hitNormal = hitInfo.normal;
 		}
 		int layerMask = (1 << LayerMask.NameToLayer("EnvironmentOpaque")) | (1 << LayerMask.NameToLayer("EnvironmentTransparent")) | (1 << LayerMask.NameToLayer("Object")) | (1 << LayerMask.NameToLayer("MiniMap"));
-		int num = Physics.OverlapSphereNonAlloc(targetLocation, 1f, Utilities.overlapColliderBuffer, layerMask);
+		int hitCount = Physics.OverlapSphereNonAlloc(targetLocation, 1f, Utilities.overlapColliderBuffer, layerMask);
 		Terrain terrain = null;
 		TileMetadata tileMetadata = null;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < hitCount; i++)
 		{
 			Collider collider = Utilities.overlapColliderBuffer[i];
 			TileMetadata component = OcclusionData.GetRoot(collider.gameObject).GetComponent<TileMetadata>();
@@ -492,7 +492,7 @@ public class Projectile : Photon.MonoBehaviour
 			}
 		}
 		// With nothing near the impact no wall or ground effect is played.
-		if (num <= 0)
+		if (hitCount <= 0)
 		{
 			return;
 		}
@@ -513,12 +513,12 @@ public class Projectile : Photon.MonoBehaviour
 			{
 				if (impactFX.effectID != AssetDB.ASSET_ID_NONE)
 				{
-					GameObject pooledInstance = AssetDB.GetInstance().GetPooledInstance<SpecialEffectSequence>(impactFX.effectID, base.transform.position, Quaternion.LookRotation(vector));
+					GameObject pooledInstance = AssetDB.GetInstance().GetPooledInstance<SpecialEffectSequence>(impactFX.effectID, base.transform.position, Quaternion.LookRotation(hitNormal));
 					pooledInstance.GetComponent<SpecialEffectSequence>().Play(relevant);
 				}
 				if (impactFX.decalNames.Length > 0)
 				{
-					DecalManager.GetInstance().CreateStaticDecal(impactFX.decalNames, impactFX.decalSize, impactFX.decalRandomRotationRange, base.transform.position, -vector);
+					DecalManager.GetInstance().CreateStaticDecal(impactFX.decalNames, impactFX.decalSize, impactFX.decalRandomRotationRange, base.transform.position, -hitNormal);
 				}
 			}
 		}
