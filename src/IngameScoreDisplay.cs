@@ -17,9 +17,9 @@ public class IngameScoreDisplay : MonoBehaviour
 		this.theirTeamLabel.text = string.Empty;
 		if (GameManager.GetInstance().GetServerConfig().gameStyle != GameStyleID.Territory)
 		{
-			int num = GameManager.GetInstance().CountPlayableTeams();
+			int teamCount = GameManager.GetInstance().CountPlayableTeams();
 			this.yourTeamLabel.text = Texts.GetText(GameManager.GetInstance().serverConfig.freeForAllMode ? "UI.InGame.ScoreDisplay.You" : "UI.InGame.ScoreDisplay.YourTeam");
-			this.theirTeamLabel.text = Texts.GetText((num <= 2 && !GameManager.GetInstance().serverConfig.freeForAllMode) ? "UI.InGame.ScoreDisplay.EnemyTeam" : "UI.InGame.ScoreDisplay.BestEnemy");
+			this.theirTeamLabel.text = Texts.GetText((teamCount <= 2 && !GameManager.GetInstance().serverConfig.freeForAllMode) ? "UI.InGame.ScoreDisplay.EnemyTeam" : "UI.InGame.ScoreDisplay.BestEnemy");
 			this.yourScore.text = "0";
 			this.theirScore.text = "0";
 		}
@@ -40,22 +40,22 @@ public class IngameScoreDisplay : MonoBehaviour
 	{
 		if (GameManager.GetInstance().GetServerConfig().gameStyle != GameStyleID.Territory)
 		{
-			int num = 0;
+			int score = 0;
 			PlayerInfo playerInfo = GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player);
 			// A player with a team shows the team's win count. With no team, your own kill total
 			// is shown.
 			if (playerInfo.team != -1)
 			{
-				num = GameManager.GetInstance().currentMapData.teams[playerInfo.team].wins;
+				score = GameManager.GetInstance().currentMapData.teams[playerInfo.team].wins;
 			}
 			else
 			{
-				num = playerInfo.killsTotal;
+				score = playerInfo.killsTotal;
 			}
-			if (this.lastScore_yours != num)
+			if (this.lastScore_yours != score)
 			{
-				this.lastScore_yours = num;
-				this.yourScore.text = num.ToString();
+				this.lastScore_yours = score;
+				this.yourScore.text = score.ToString();
 			}
 			int bestEnemyScore = GameManager.GetInstance().GetBestEnemyScore(playerInfo);
 			if (this.lastScore_theirs != bestEnemyScore)
