@@ -29,9 +29,9 @@ public class PDATaskListElement : MonoBehaviour, IDynamicListElement<Objective>
 
             List<Objective> listOfAssignedObjectives = GameManager.GetInstance().currentGlobalObjectives;
 
-            // Despite the name, this counts the earlier objectives that are visible to this
-            // player, so numbering skips hidden ones.
-            int numberOfHiddenObjectivesToOffset = 0;
+            // Counts the earlier objectives that are visible to this player, so numbering skips
+            // hidden ones.
+            int visibleEarlierObjectives = 0;
             // IndexOf returns -1 when the objective is not in the global list; the loop then runs
             // zero times and the row is numbered 1.
             int index = listOfAssignedObjectives.IndexOf(data);
@@ -43,14 +43,14 @@ public class PDATaskListElement : MonoBehaviour, IDynamicListElement<Objective>
                     // if it belongs to the local player's team.
                     if (listOfAssignedObjectives[i].team == -1 || listOfAssignedObjectives[i].team == GameManager.GetInstance().FindPlayerInfo(PhotonNetwork.player).team)
                     {
-                        numberOfHiddenObjectivesToOffset = numberOfHiddenObjectivesToOffset + 1;
+                        visibleEarlierObjectives = visibleEarlierObjectives + 1;
                     }
                 }
             }
 
             // The {FRAGLIMIT} placeholder in the description is filled from the server config at
             // display time.
-            text.text = (numberOfHiddenObjectivesToOffset + 1) + ". " + (data.state == ObjectiveState.Failed ? Texts.GetText("UI.InGame.PDA.FailedObjectivePrefix") : string.Empty) + (data.state == ObjectiveState.Completed ? Texts.GetText("UI.InGame.PDA.CompletedObjectivePrefix") : string.Empty) + data.GetDescriptionText().Replace("{FRAGLIMIT}", GameManager.GetInstance().serverConfig.fragLimit.ToString());
+            text.text = (visibleEarlierObjectives + 1) + ". " + (data.state == ObjectiveState.Failed ? Texts.GetText("UI.InGame.PDA.FailedObjectivePrefix") : string.Empty) + (data.state == ObjectiveState.Completed ? Texts.GetText("UI.InGame.PDA.CompletedObjectivePrefix") : string.Empty) + data.GetDescriptionText().Replace("{FRAGLIMIT}", GameManager.GetInstance().serverConfig.fragLimit.ToString());
             switch (data.state)
             {
                 case ObjectiveState.Enabled:
