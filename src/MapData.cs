@@ -70,13 +70,13 @@ public class MapData
 	/// <summary>
 	/// This overwrites botCount, botDifficulty and gameStyle on the stored recommendedSettings
 	/// object and then returns that same object, so the map's own config is changed too. Bot count
-	/// is chosen from the stored gameStyle before it is replaced by supportedGameStyle.
+	/// is chosen from supportedGameStyle, which then replaces the stored gameStyle.
 	/// </summary>
 	public ServerConfig GetRecommendedSetting()
 	{
-		if (recommendedSettings.gameStyle == GameStyleID.Cooperative ||
-			recommendedSettings.gameStyle == GameStyleID.SoloMission ||
-			recommendedSettings.gameStyle == GameStyleID.CampaignMission)
+		if (supportedGameStyle == GameStyleID.Cooperative ||
+			supportedGameStyle == GameStyleID.SoloMission ||
+			supportedGameStyle == GameStyleID.CampaignMission)
 		{
 			// Cooperative, solo and campaign missions start without bots; every other mode gets 8
 			// bots.

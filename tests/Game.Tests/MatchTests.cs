@@ -47,7 +47,9 @@ public class MatchTests
 		MapListElement[] rows = solo.mapListParent.GetComponentsInChildren<MapListElement>();
 		Assert.Equal(new[] { "Farmstead" }, rows.Select(r => r.mapData.name));
 
+		// The listed mission's recommended settings are its own style's: a solo mission starts without bots.
 		solo.SelectMap(rows[0]);
+		Assert.Equal((GameStyleID.SoloMission, 0), (GameManager.GetInstance().GetServerConfig().gameStyle, GameManager.GetInstance().GetServerConfig().botCount));
 		EngineLoop.Step();
 		solo.StartGame();
 		PickSquad(gui, "Ash", "Brook");
