@@ -506,9 +506,11 @@ public class GameMechanics : Photon.MonoBehaviour
     {
         float damage = rawDamage;
 
-        // Hostile-fire scaling applies to every hit. Friendly fire is multiplied on top, so a
-        // friendly hit gets both percentages.
-        damage *= gameManager.serverConfig.hostileFirePercent / 100f;
+        // Hostile-fire scaling applies to hits on enemies, friendly-fire scaling to hits on friends.
+        if (gameManager.IsEnemy(shooter, target))
+        {
+            damage *= gameManager.serverConfig.hostileFirePercent / 100f;
+        }
 
         if (gameManager.IsFriendly(shooter.GetOwnerPlayerID(), target))
         {
