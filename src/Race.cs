@@ -50,7 +50,7 @@ public class Race
 	/// animBlendMultiplier defaults to 1 when it is not passed.
 	/// </summary>
 	public Race(RaceID id, bool hasGender, int cost, 
-		StatBounds[] statBounds, 
+		AllStats statBounds, 
 		int defaultBodyRef, int meleeAttack1Ref, int meleeAttack2Ref, int pushKickRef,
 		Skill healSkill,
 		Color defaultSkinColor, Color defaultHairColor, Color defaultPlayerColor, 
@@ -59,6 +59,7 @@ public class Race
 		this.id = id;
 		this.hasGender = hasGender;
 		this.cost = cost;
+		this.statBounds = statBounds;
 		this.defaultBodyRef = defaultBodyRef;
 		this.meleeAttack1Ref = meleeAttack1Ref;
 		this.meleeAttack2Ref = meleeAttack2Ref;

@@ -22,14 +22,13 @@ namespace Start
 			for (int i = 0; i < races.Length; i++)
 			{
 				RaceID id = races[i];
-				Race race = new Race(id, id == RaceID.Human, 1000, null, DefaultBodyID, UnarmedID, UnarmedID, PushKickID,
+				Race race = new Race(id, id == RaceID.Human, 1000, Stats(), DefaultBodyID, UnarmedID, UnarmedID, PushKickID,
 					id == RaceID.Humanoid_Robot ? Skill.Repair : Skill.Medicine,
 					new Color(0.8f, 0.6f, 0.5f), new Color(0.3f, 0.2f, 0.1f), new Color(0.2f, 0.4f, 0.8f),
 					4f, 6f, 1.5f, 2.5f);
 				race.name = id.ToString();
 				race.canCrouch = true;
 				race.hasHands = true;
-				race.statBounds = Stats();
 				data.raceStatData[i] = race;
 			}
 
