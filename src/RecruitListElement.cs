@@ -19,8 +19,8 @@ public class RecruitListElement : MonoBehaviour, IBeginDragHandler, IDragHandler
     public Color invalidTextColor;
 
     /// <summary>
-    /// The name and lock icon are set only when a different character is bound, so inSquad changes
-    /// for the same character do not toggle the lock.
+    /// The name is set only when a different character is bound; the lock icon and the name colour
+    /// follow inSquad on every call.
     /// </summary>
     public void UpdateUI(CharacterData characterData, Sprite background, Texture2D image, bool selected, bool inSquad)
     {
@@ -28,8 +28,8 @@ public class RecruitListElement : MonoBehaviour, IBeginDragHandler, IDragHandler
         {
             this.characterData = characterData;
             nameLabel.text = characterData.name;
-            locked.gameObject.SetActive(inSquad);
         }
+        locked.gameObject.SetActive(inSquad);
 
         // A null sprite hides the background instead of showing an empty white image.
         if (background == null)
